@@ -1,0 +1,22 @@
+using AvalancheX.Business;
+using VELVITO.Library.Invoice;
+
+namespace VELVITO.Library.Doc
+{
+    /// <summary>
+    /// A line that pays a debt, using a single price.
+    /// </summary>
+    public interface IFlowForDebtPayment: IFlowBiz
+    {
+        #region FlowForDebtPayment
+
+        decimal Price { get; set; }
+        /// <summary>
+        /// Called after Price has changed.
+        /// </summary>
+        void OnPriceChanged();
+        #endregion FlowForDebtPayment
+
+    }
+
+}

@@ -1,0 +1,12 @@
+namespace VELVITO.Library.Store
+{
+    /// <summary>
+    /// The result of OpenFlowStoreLocationBrowserBefore.
+    /// </summary>
+    public enum OpenFlowStoreLocationBrowserBeforeState
+    {
+        Cancel,
+        Continue,
+        SkipBrowser
+    }
+}

@@ -12,12 +12,6 @@ using AvalancheX.Security;
 using AvalancheX.Validation;
 using AvalancheX.Transport;
 using AvalancheX.Transport.Client;
-using AvalancheB2BARES;
-using VECTONB2CAPIClient;
-using VECTONB2CContracts;
-using BRATEREX.Library.PersonCockpit;
-using BRATEREX.Library.Organization;
-using BRATEREX.Library.Logistics;
 
 namespace VELVITO.Library.B2B
 {

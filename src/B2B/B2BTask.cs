@@ -15,7 +15,7 @@ using AvalancheX.Components;
 using AvalancheX.Tools;
 using AvalancheX.Transport.Client;
 using AvalancheX;
-using VECTON.Library.B2B;
+using BRATEREX.Library.B2B;
 
 namespace VELVITO.Library.B2B
 {

@@ -9,7 +9,6 @@ namespace VELVITO.Library.B2B
     using AvalancheX.Services;
     using AvalancheX.Transport;
     using AvalancheX.Transport.Client;
-    using AvalancheX.Transport.DataServices;
     using System;
     using System.Linq;
     using System.Linq.Expressions;

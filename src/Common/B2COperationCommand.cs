@@ -109,7 +109,7 @@ namespace VELVITO.Library.Common
             LoadProperty(OperationProperty, operation);
         }
 
-        private async Task ExecuteAsync()
+        private async System.Threading.Tasks.Task ExecuteAsync()
         {
             T operation = await GetB2CAPIContactClient().GetOperationAsync<T>(this.IDOperation, this.B2BPartnerCode, this.Shop);
             LoadProperty(OperationProperty, operation);

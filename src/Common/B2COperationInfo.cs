@@ -7,7 +7,6 @@ using AvalancheX.Business.FieldManager;
 
 using BRATEREX.B2C.Contracts;
 using BRATEREX.B2C.Contracts.Common;
-using BRATEREX.B2C.Contracts.Core;
 
 namespace VELVITO.Library.Common
 {

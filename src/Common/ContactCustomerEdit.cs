@@ -1,6 +1,5 @@
 using AvalancheX;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Core.Settings;
 using AvalancheX.Transport;
 using AvalancheX.Transport.Client;
 using System;

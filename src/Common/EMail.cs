@@ -5,7 +5,7 @@ using AvalancheX.Components;
 using AvalancheX.Services;
 using AvalancheX.Transport.Client;
 using AvalancheX.Validation;
-using AvalancheX.Validation.CommonRules;
+using static AvalancheX.Validation.CommonRules;
 using BRATEREX.Library.Properties;
 using VELVITO.Library.Components;
 using System;
@@ -497,7 +497,7 @@ namespace VELVITO.Library.Common
             {
                 // Running the fetch on a pool thread keeps the caller free while the stored
                 // procedures run.
-                return Task.Run<EMail>(() =>
+                return System.Threading.Tasks.Task.Run<EMail>(() =>
                 {
                     var obj = new EMail();
                     obj.Fetch(criteria);

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using AvalancheX.Serialization;
 using VECTON.Library.Properties;
 
 namespace VELVITO.Library.Common

@@ -5,7 +5,7 @@ using AvalancheX.Data;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Validation;
-using AvalancheX.Validation.CommonRules;
+using static AvalancheX.Validation.CommonRules;
 
 namespace VELVITO.Library.Common
 {

@@ -74,7 +74,7 @@ namespace VELVITO.Library.Common
 			{
 				// The direct server fetch is pushed onto the thread pool so the async call does
 				// not block the caller.
-				return Task.Run(() =>
+				return System.Threading.Tasks.Task.Run(() =>
 				{
 					EventMessageCollection result = new EventMessageCollection();
 					result.Fetch(criteria);

@@ -7,7 +7,7 @@ using System.Runtime.Serialization;
 using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.FieldManager.PropertyMetadata;
+using static AvalancheX.Business.FieldManager.PropertyMetadata;
 using AvalancheX.Components;
 using AvalancheX.Data;
 using AvalancheX.Services;

@@ -20,6 +20,6 @@ namespace VELVITO.Library.Common
         /// <summary>
         /// Asynchronous counterpart of Send.
         /// </summary>
-        Task SendAsync();
+        System.Threading.Tasks.Task SendAsync();
     }
 }

@@ -55,7 +55,7 @@ namespace VELVITO.Library.Common {
 		private static Task<MessageTemplateCollection> GetObjAsync(DialBase<MessageTemplateCollection, MessageTemplate>.Criteria criteria)
 		{
 			// Loads directly on the server, otherwise goes through the data portal.
-			if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server) return Task.Run(() =>
+			if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server) return System.Threading.Tasks.Task.Run(() =>
 			{
 				MessageTemplateCollection obj = new MessageTemplateCollection();
 				obj.Fetch(criteria);
@@ -110,7 +110,7 @@ namespace VELVITO.Library.Common {
 				DeletedList.Clear();
 				foreach (MessageTemplate item in this) item.Update();
 			}
-			ToolChangeLog.Execute("MessageTemplateDialX");
+			ToolChangeLog.Execute("MessageTemplateDialX", null);
 		}
 
 		protected override void DataPortalUpdate()

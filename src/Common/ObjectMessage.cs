@@ -1,6 +1,5 @@
 using System;
 using AvalancheX;
-using AvalancheX.Business.DialX.QueryX;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
 using AvalancheX.Validation;

@@ -115,7 +115,7 @@ namespace VELVITO.Library.Common
             // Server-side creation runs on a thread-pool task so the asynchronous overload does
             // not block the caller.
             if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server)
-                return Task.Run(() =>
+                return System.Threading.Tasks.Task.Run(() =>
                 {
                     var result = new ObjectMessageSend();
                     result.Create(criteria);

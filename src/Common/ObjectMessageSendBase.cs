@@ -185,7 +185,7 @@ namespace VELVITO.Library.Common
             DataPortal.Execute<ObjectMessageSendBase<T>>(this);
         }
 
-        public Task SendAsync()
+        public System.Threading.Tasks.Task SendAsync()
         {
             // Same as Send: EMailAttachmentXml must be loaded before the portal call, since
             // GetEmailMessage reads only this string when building attachments.

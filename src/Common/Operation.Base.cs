@@ -6,7 +6,6 @@ using System.Security.Permissions;
 using AvalancheX;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
-using AvalancheX.Transport.Data;
 using AvalancheX.Transport;
 using AvalancheX.Validation;
 using AvalancheX.Components;

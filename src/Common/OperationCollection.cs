@@ -9,7 +9,6 @@ using AvalancheX.Data;
 using AvalancheX.Serialization;
 using AvalancheX.Services;
 using AvalancheX.Transport.Client;
-using AvalancheX.Transport.Data;
 using AvalancheX.Transport;
 using AvalancheX.Validation;
 using System.Linq;

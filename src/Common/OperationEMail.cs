@@ -7,7 +7,6 @@ using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
-using AvalancheX.Rules;
 using AvalancheX.Validation;
 using AvalancheX.Transport.Client;
 using AvalancheX.Services;

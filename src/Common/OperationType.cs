@@ -5,11 +5,8 @@ using System.Runtime.Serialization;
 using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Rules;
-using AvalancheX.Wrapper;
 using AvalancheX.Data;
 using AvalancheX.Transport.Client;
-using AvalancheX.Transport.Server;
 using AvalancheX.Tools;
 using AvalancheX.Components;
 

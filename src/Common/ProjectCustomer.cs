@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using XmlConvert = System.Xml.XmlConvert;
 using System.Runtime.Serialization;
 using System.ComponentModel.DataAnnotations;
 using AvalancheX;
@@ -10,9 +11,6 @@ using AvalancheX.Transport.Client;
 using AvalancheX.Serialization;
 using AvalancheX.Data;
 using AvalancheX.Services;
-using AvalancheX.Business.Rules;
-using AvalancheX.Business.Rules.RuleResults;
-using BRATEREX.Library.Shared;
 using AvalancheX.Components;
 
 namespace VELVITO.Library.Common

@@ -162,7 +162,7 @@ namespace VELVITO.Library.Common
 			{
 				// Task.Run moves the blocking database call off the calling thread. The outputs
 				// are read from the same instance afterwards.
-				await Task.Run(cmd.Execute);
+				await System.Threading.Tasks.Task.Run(cmd.Execute);
 			}
 			else
 			{

@@ -72,7 +72,7 @@ namespace VELVITO.Library.Common
 			if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server)
 			{
 				// Task.Run keeps the blocking database call off the calling thread.
-				await Task.Run(cmd.Execute);
+				await System.Threading.Tasks.Task.Run(cmd.Execute);
 			}
 			else
 			{

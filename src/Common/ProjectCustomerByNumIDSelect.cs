@@ -66,7 +66,7 @@ namespace VELVITO.Library.Common {
 			// server it runs the synchronous Execute on a thread-pool thread, keeping the caller
 			// asynchronous.
 			if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server)
-				await Task.Run(new Action(cmd.Execute));
+				await System.Threading.Tasks.Task.Run(new Action(cmd.Execute));
 			else
 				cmd = await DataPortal.ExecuteAsync(cmd);
 			return cmd.IDCustomer;

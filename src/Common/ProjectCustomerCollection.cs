@@ -143,7 +143,7 @@ namespace VELVITO.Library.Common
             // it asynchronously.
             if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server)
             {
-                return Task.Run(() =>
+                return System.Threading.Tasks.Task.Run(() =>
                 {
                     ProjectCustomerCollection projectCustomerCollection = new ProjectCustomerCollection();
                     projectCustomerCollection.Fetch(criteria);

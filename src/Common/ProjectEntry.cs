@@ -1,7 +1,6 @@
 using System;
 using AvalancheX.Data;
 using AvalancheX.Business.FieldManager;
-using VELVITO.Library.Common.Localization;
 using AvalancheX.Tools;
 
 namespace VELVITO.Library.Common

@@ -20,7 +20,7 @@ namespace VELVITO.Library.Common
             // First throws when no root node with the expected code exists, so the tree must
             // always hold one.
             var root = this.First(i => i.IDParent == int.MinValue &&
-                i.IDToolType == (int)ToolType.Root && i.Code == Common.Base.AvalancheControllerRootName);
+                i.IDToolType == (int)ToolType.Root && i.Code == AvalancheX.Common.Base.AvalancheControllerRootName);
 
             var controller = this.FirstOrDefault(i => i.IDToolType == (int)ToolType.Controller && i.Code == controllerName);
             // Searches only the direct children of the matched controller, so a method with the

@@ -1,9 +1,8 @@
 using System;
 using AvalancheX.Data;
 using AvalancheX.Business.FieldManager;
-using VELVITO.Library.Common.Localization;
 using AvalancheX.Tools;
-using AvalancheX.Business.FieldManager.PropertyMetadata;
+using static AvalancheX.Business.FieldManager.PropertyMetadata;
 
 namespace VELVITO.Library.Common
 {

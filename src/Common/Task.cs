@@ -315,7 +315,7 @@ namespace VELVITO.Library.Common
             // from DateTimeSupport.CESTNow.
             IDTaskState = 1;
             IDUserAssigned = idUserAssigned;
-            AssignTime = Components.DateTimeSupport.CESTNow;
+            AssignTime = AvalancheX.Components.DateTimeSupport.CESTNow;
         }
 
         public virtual void UnassignTask()
@@ -331,7 +331,7 @@ namespace VELVITO.Library.Common
         {
             // TaskDelay is in minutes; for example, 30 gives CESTNow plus 30 minutes. A value of 0
             // delays until now.
-            DelayTask(Components.DateTimeSupport.CESTNow.Add(TimeSpan.FromMinutes(TaskDelay)));
+            DelayTask(AvalancheX.Components.DateTimeSupport.CESTNow.Add(TimeSpan.FromMinutes(TaskDelay)));
         }
 
         public virtual void DelayTask(DateTime delayTime)
@@ -355,7 +355,7 @@ namespace VELVITO.Library.Common
             // Returns false when the operation type is unknown, when any operation on this task is
             // still unsaved, or when the type names required predecessors and none of them occurs
             // among the nested operations. Otherwise only the listed type IDs are allowed.
-            OperationTypeEntry operationType = (OperationTypeEntry)Components.ToolSupport.GetDial("OperationTypeX").GetEntry("ID", idOperationType);
+            OperationTypeEntry operationType = (OperationTypeEntry)AvalancheX.Components.ToolSupport.GetDial("OperationTypeX").GetEntry("ID", idOperationType);
             if (operationType == null)
             {
                 return false;
@@ -545,7 +545,7 @@ namespace VELVITO.Library.Common
         /// </summary>
         public static Task Get(int idTask, int idTaskType, bool isReadOnly = false)
         {
-            TaskTypeEntry tte = (TaskTypeEntry)Components.ToolSupport.GetDial("TaskTypeX").GetEntry("ID", idTaskType);
+            TaskTypeEntry tte = (TaskTypeEntry)AvalancheX.Components.ToolSupport.GetDial("TaskTypeX").GetEntry("ID", idTaskType);
             if (tte == null)
             {
                 throw new ArgumentException(string.Format("Unknown task type (ID: {0})", idTaskType), "idTaskType");
@@ -626,7 +626,7 @@ namespace VELVITO.Library.Common
             LoadProperty(IDObjectProperty, criteria.IDObject);
             LoadProperty(DescriptionProperty, criteria.Description);
             LoadProperty(IDTaskStateProperty, 0);
-            LoadProperty(CreateTimeProperty, Components.DateTimeSupport.CESTNow);
+            LoadProperty(CreateTimeProperty, AvalancheX.Components.DateTimeSupport.CESTNow);
             LoadProperty(IDContactScopeProperty, criteria.IDContactScope);
             // IDTask and IDTaskType must be loaded before this line, because both child loaders
             // read them from this object.

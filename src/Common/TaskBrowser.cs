@@ -3,15 +3,13 @@ using System.Runtime.Serialization;
 using System.Linq.Expressions;
 using AvalancheX;
 using AvalancheX.Data;
-using AvalancheX.Reflection;
 using AvalancheX.Services;
 using AvalancheX.Transport.Client;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.FieldManager.PropertyMetadata;
+using static AvalancheX.Business.FieldManager.PropertyMetadata;
 using VELVITO.Library;
 using VELVITO.Library.Common;
-using VELVITO.B2C.Client;
 
 namespace VELVITO.Library.Common
 {

@@ -6,8 +6,7 @@ using AvalancheX.Data;
 using AvalancheX.Transport.Client;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.FieldManager.PropertyMetadata;
-using AvalancheX.Attributes.DataAnnotations;
+using static AvalancheX.Business.FieldManager.PropertyMetadata;
 using VELVITO.Library;
 using VELVITO.Library.Common;
 

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
-using AvalancheX.Exceptions;
 using AvalancheX.Services;
 using AvalancheX.Transport.Client;
 using AvalancheX.Validation;

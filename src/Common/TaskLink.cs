@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
-using AvalancheX.Exceptions;
 using AvalancheX.Transport.Client;
 using AvalancheX.Validation;
 using VECTON.Library.Properties;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using VELVITO.Library.Core;
-using VELVITO.Library.Tickets;
 using AvalancheX;
 using AvalancheX.Tools;
 using AvalancheX.Components;
@@ -75,7 +74,7 @@ namespace VELVITO.Library.Common
         {
             if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Client)
             {
-                return Task.Run<TaskLinkCollection>(() =>
+                return System.Threading.Tasks.Task.Run<TaskLinkCollection>(() =>
                 {
                     TaskLinkCollection c = new TaskLinkCollection();
                     c.Fetch(criteria);

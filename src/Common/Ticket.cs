@@ -1,10 +1,9 @@
 using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.FieldManager.PropertyMetadata;
+using static AvalancheX.Business.FieldManager.PropertyMetadata;
 using AvalancheX.Components;
 using AvalancheX.Data;
-using AvalancheX.Rules;
 using AvalancheX.Security;
 using AvalancheX.Services;
 using AvalancheX.Transport;

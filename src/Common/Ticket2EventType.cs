@@ -1,8 +1,6 @@
 using System;
 using AvalancheX;
-using AvalancheX.Data.Provider;
 using AvalancheX.Data;
-using AvalancheX.Business.Interface;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using AvalancheX.Transport;
@@ -12,11 +10,7 @@ using System.Xml.Linq;
 using System.Security.Cryptography;
 using System.IO;
 using AvalancheX.Services;
-using AvalancheX.Business.ObjectValidation.Stereotypes;
-using AvalancheX.ViewModels;
 using System.Dynamic;
-using AvalancheX.Business.Criteria;
-using AvalancheX.Utilities;
 
 namespace VELVITO.Library.Common
 {

@@ -1,8 +1,6 @@
 using System;
 using AvalancheX;
-using AvalancheX.Data.Provider;
 using AvalancheX.Data;
-using AvalancheX.Business.Interface;
 using System.Runtime.Serialization;
 using AvalancheX.Transport;
 using AvalancheX.Transport.Client;
@@ -11,11 +9,7 @@ using System.Security.Cryptography;
 using System.IO;
 using AvalancheX.Services;
 using AvalancheX.Serialization;
-using AvalancheX.Business.ObjectValidation.Stereotypes;
-using AvalancheX.ViewModels;
 using System.Dynamic;
-using AvalancheX.Business.Criteria;
-using AvalancheX.Utilities;
 
 namespace VELVITO.Library.Common
 {

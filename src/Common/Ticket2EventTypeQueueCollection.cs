@@ -2,7 +2,6 @@ using AvalancheX;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
 using AvalancheX.Transport.Client;
-using AvalancheX.Utilities;
 using System;
 using System.Linq;
 using System.Runtime.Serialization;

@@ -50,7 +50,7 @@ namespace VELVITO.Library.Common
         /// <summary>
         /// Always goes through the data portal, even when called on the server.
         /// </summary>
-        public static Task ExecuteAsync(int idTicket, int idEventType)
+        public static System.Threading.Tasks.Task ExecuteAsync(int idTicket, int idEventType)
         {
             return AvalancheX.Transport.Client.DataPortal.ExecuteAsync<Ticket2EventTypeQueueDelete>(new Ticket2EventTypeQueueDelete(idTicket, idEventType));
         }

@@ -77,7 +77,7 @@ namespace VELVITO.Library.Common
         /// </summary>
         /// <param name="idTicket">The IDTicket</param>
         /// <param name="idEventType">The IDEventType</param>
-        public static Task ExecuteAsync(int idTicket, int idEventType)
+        public static System.Threading.Tasks.Task ExecuteAsync(int idTicket, int idEventType)
         {
             // The async variant always goes through the data portal, even on the server, so it
             // does not take the local shortcut the synchronous Execute uses.

@@ -38,7 +38,8 @@ namespace VELVITO.Library.Components
         /// </summary>
         public void SendSMS(string phoneNumber, string messageText, string login, string password)
         {
-            string b_baseUrl = "https://api.smsbrana.cz/smsconnect/http.php";
+            // The gateway address comes from the setting SMSBranaCZUrl; its default is the provider's address.
+            string b_baseUrl = ApplicationContext.ConfigurationManager.GetValue<string>("SMSBranaCZUrl", "https://api.smsbrana.cz/smsconnect/http.php");
 
             LoginCommand loginCommand = new LoginCommand(login, password);
 

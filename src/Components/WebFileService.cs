@@ -118,7 +118,7 @@ namespace VELVITO.Library.Components
         /// <summary>
         /// Vrací soubor jako tuple bytu souboru, název a typ MIME.
         /// </summary>
-        public virtual (byte[] file, string fileName, string mimeType) GetFile(Uri uri)
+        public virtual (byte[] file, string fileName, string mediaType) GetFile(Uri uri)
         {
             // Only the bytes are real here. The name and MIME type are always empty unless a
             // subclass overrides this.

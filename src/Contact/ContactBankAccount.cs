@@ -3,23 +3,17 @@ using System.Xml.Serialization;
 using System.Linq.Expressions;
 using System.Runtime.Serialization;
 using AvalancheX;
-using AvalancheX.Compilation;
 using AvalancheX.Components;
-using AvalancheX.Components.Grid.DataColumn;
 using AvalancheX.Data;
 using AvalancheX.Transport;
-using AvalancheX.Transport.Server;
 using AvalancheX.Properties;
 using AvalancheX.Serialization;
 using AvalancheX.Services;
-using AvalancheX.Threading;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Tools;
 using AvalancheX.Transport.Client;
 using AvalancheX.Validation;
-using BRATEREX.Library.Server;
-using BRATEREX.Library.Shared;
 
 namespace VELVITO.Library.Contact
 {

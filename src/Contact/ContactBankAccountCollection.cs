@@ -11,7 +11,6 @@ using AvalancheX.Properties;
 using AvalancheX.Security;
 using AvalancheX.Serialization;
 using AvalancheX.Services;
-using AvalancheX.Threading;
 using AvalancheX.Tools;
 using AvalancheX.Transport;
 using AvalancheX.Transport.Client;

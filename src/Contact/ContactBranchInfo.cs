@@ -5,7 +5,6 @@ using AvalancheX.Business;
 using AvalancheX.Data;
 using AvalancheX.Transport;
 using AvalancheX.Transport.Client;
-using BRATEREX.Library.Server;
 
 namespace VELVITO.Library.Contact
 {

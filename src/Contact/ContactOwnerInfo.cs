@@ -5,11 +5,7 @@ using AvalancheX.Components;
 using AvalancheX.Data;
 using AvalancheX.Business;
 using AvalancheX.Services;
-using AvalancheX.Server.Data;
-using VECTONB2CAPIClient;
-using AvalancheX.Transport.Server;
 using AvalancheX.Transport.Client;
-using AvalancheX.Specifications;
 using AvalancheX.Tools;
 
 namespace VELVITO.Library.Contact

@@ -2,7 +2,6 @@ using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Components;
-using AvalancheX.Components.Dialogs;
 using AvalancheX.Security;
 using AvalancheX.Transport.Client;
 using System;
@@ -30,7 +29,7 @@ namespace VELVITO.Library.Contact
         /// Not fetched, inserted or updated and not status-tracked, so this flag lives only in
         /// memory and is set only after a successful register lookup.
         /// </summary>
-        private static IPropertyInfo<bool> CanOverwriteDataProperty = RegisterProperty<bool>(p => p.CanOverwriteData, new PropertyMetadata.Fetch(false), new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false), new PropertyMetadata.TrackStatus(false, false, false));
+        private static IPropertyInfo<bool> CanOverwriteDataProperty = RegisterProperty<bool>(p => ((ContactVehicleRegister)p).CanOverwriteData, new PropertyMetadata.Fetch(false), new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false), new PropertyMetadata.TrackStatus(false, false, false));
         /// <summary>
         /// True if data can be copied to log data
         /// </summary>
@@ -39,7 +38,7 @@ namespace VELVITO.Library.Contact
         /// <summary>
         /// Set through LoadProperty, so changing it never marks the object dirty.
         /// </summary>
-        private static IPropertyInfo<bool> SuccesfullyLoadedProperty = RegisterProperty<bool>(p => p.SuccesfullyLoaded, new PropertyMetadata.TrackStatus(false, false, false));
+        private static IPropertyInfo<bool> SuccesfullyLoadedProperty = RegisterProperty<bool>(p => ((ContactVehicleRegister)p).SuccesfullyLoaded, new PropertyMetadata.TrackStatus(false, false, false));
         /// <summary>
         /// True if last loading data was succesfull
         /// </summary>
@@ -49,7 +48,7 @@ namespace VELVITO.Library.Contact
         /// Kept out of persistence; the data is stored as JSON text in the parent's register-data
         /// text entry instead.
         /// </summary>
-        private static IPropertyInfo<ContactVehicleRegisterData> DataProperty = RegisterProperty<ContactVehicleRegisterData>(p => p.Data, new PropertyMetadata.Fetch(false), new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false), new PropertyMetadata.TrackStatus(false, false, false));
+        private static IPropertyInfo<ContactVehicleRegisterData> DataProperty = RegisterProperty<ContactVehicleRegisterData>(p => ((ContactVehicleRegister)p).Data, new PropertyMetadata.Fetch(false), new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false), new PropertyMetadata.TrackStatus(false, false, false));
         /// <summary>
         /// Vehicle register data
         /// </summary>

@@ -3,7 +3,6 @@ using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Serialization;
 using AvalancheX.Transport.Client;
-using AvalancheX.Transport.Server;
 using System;
 using System.Linq;
 using System.Runtime.Serialization;   

@@ -1,5 +1,6 @@
 using AvalancheX;
 using AvalancheX.Business;
+using AvalancheX.Data;
 using AvalancheX.Services;
 using AvalancheX.Tools;
 using AvalancheX.Transport.Client;
@@ -7,9 +8,7 @@ using AvalancheX.Validation;
 using System;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
-using BRATEREX.Library.B2BServiceReference;
 using VELVITO.Library.Common;
-using VELVITO.Library.Models;
 
 namespace VELVITO.Library.Contact
 {

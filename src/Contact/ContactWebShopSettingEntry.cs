@@ -7,7 +7,6 @@ using AvalancheX.Tools;
 using AvalancheX.Validation;
 using System;
 using System.Runtime.Serialization;
-using BRATEREX.Library.B2BServiceReference;
 using BRATEREX.Library.Properties;
 using VELVITO.Library.Common;
 

@@ -3,9 +3,8 @@ using System.Linq.Expressions;
 using System.Runtime.Serialization;
 using AvalancheX.Transport;
 using AvalancheX.Transport.Client;
-using AvalancheX.Reflection;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.FieldManager.PropertyMetadata;
+using static AvalancheX.Business.FieldManager.PropertyMetadata;
 using AvalancheX.Data;
 using AvalancheX.Tools;
 

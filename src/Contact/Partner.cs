@@ -106,7 +106,7 @@ namespace VELVITO.Library.Contact
             if ((propertyName == nameof(Partner.Selected))
                 && IDObjectType == (int)BRATEREX.Library.Common.ObjectTypeList.TradePartner_Supplier)
             {
-                return base.CanWriteProperty(nameof(VELVITO.Library.Contact.ContactEntry.SUPPLIER));
+                return base.CanWriteProperty("SUPPLIER");
             }
             return true;
         }

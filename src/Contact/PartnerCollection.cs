@@ -5,7 +5,6 @@ using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Business.ObjectLogging;
 using AvalancheX.Data;
-using AvalancheX.Exceptions;
 using AvalancheX.Resources;
 using AvalancheX.Serialization;
 using AvalancheX.Services;

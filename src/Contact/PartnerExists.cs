@@ -4,7 +4,6 @@ using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
-using AvalancheX.Exceptions;
 using AvalancheX.Security;
 using AvalancheX.Serialization;
 using AvalancheX.Services;

@@ -8,7 +8,6 @@ using VELVITO.Library;
 using VELVITO.Library.Contact;
 using AvalancheX;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.Rules.BusinessRules;
 using AvalancheX.Data;
 using AvalancheX.Services;
 using AvalancheX.Transport.Client;

@@ -6,7 +6,6 @@ using VELVITO.Library;
 using VELVITO.Library.Contact;
 using AvalancheX;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.Rules.BusinessRules;
 using AvalancheX.Services;
 using AvalancheX.Data;
 using AvalancheX.Transport.Client;

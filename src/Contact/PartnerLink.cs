@@ -13,7 +13,6 @@ using AvalancheX.Tools;
 using AvalancheX.Transport;
 using AvalancheX.Transport.Client;
 using AvalancheX.Validation;
-using BRATEREX.Library.HR;
 using VELVITO.Library.Core;
 
 namespace VELVITO.Library.Contact

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using AvalancheX;
 using AvalancheX.Transport.Client;
 using Newtonsoft.Json;
-using BRATEREX.Library.Common.Support;
 using VELVITO.Library.Core;
 
 namespace VELVITO.Library.Contact

@@ -3,6 +3,7 @@ using System;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Xml;
+using XmlConvert = System.Xml.XmlConvert;
 using System.Xml.Linq;
 using BRATEREX.Library.Properties;
 using AvalancheX.Business.FieldManager;

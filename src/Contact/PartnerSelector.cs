@@ -1,6 +1,7 @@
 using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
+using static AvalancheX.Business.FieldManager.PropertyMetadata;
 using AvalancheX.Components;
 using AvalancheX.Security;
 using AvalancheX.Transport;
@@ -10,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using VELVITO.Library.Promouting;
 using AvalancheX.Validation;
 using AvalancheX.Transport.Client;
 using System.Runtime.Serialization;

@@ -1,7 +1,5 @@
 using AvalancheX;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.Rules;
-using AvalancheX.Business.Unity;
 using AvalancheX.Data;
 using AvalancheX.Serialization;
 using AvalancheX.Transport.Client;

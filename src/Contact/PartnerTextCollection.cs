@@ -186,7 +186,7 @@ namespace VELVITO.Library.Contact
         {
             // All text saves run in one transaction; an exception before Complete leaves the scope
             // uncompleted, so none of them are kept.
-            using (ITransactionScope transaction = Services.ServiceProvider.GetService<ITransactionScopeFactory>().Create())
+            using (ITransactionScope transaction = AvalancheX.Services.ServiceProvider.GetService<ITransactionScopeFactory>().Create())
             {
                 Update();
                 transaction.Complete();

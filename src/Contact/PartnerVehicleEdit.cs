@@ -242,7 +242,7 @@ namespace VELVITO.Library.Contact
         {
             // The vehicle and its partners are saved in one transaction and are committed only if
             // both succeed.
-            using (ITransactionScope transaction = Services.ServiceProvider.GetService<ITransactionScopeFactory>().Create())
+            using (ITransactionScope transaction = AvalancheX.Services.ServiceProvider.GetService<ITransactionScopeFactory>().Create())
             {
                 Update();
                 transaction.Complete();
@@ -252,7 +252,7 @@ namespace VELVITO.Library.Contact
         /// <summary>Handles large changes for class's DataPortal_DeleteSelf override operation execution.</summary>
         protected override void DataPortalDeleteSelf()
         {
-            using (ITransactionScope transaction = Services.ServiceProvider.GetService<ITransactionScopeFactory>().Create())
+            using (ITransactionScope transaction = AvalancheX.Services.ServiceProvider.GetService<ITransactionScopeFactory>().Create())
             {
                 DeleteSelf();
                 transaction.Complete();

@@ -106,7 +106,7 @@ namespace VELVITO.Library.Contact
 
         protected override void DataPortalExecute()
         {
-            IPersister persister = Services.ServiceProvider.GetService<IPersister>();
+            IPersister persister = AvalancheX.Services.ServiceProvider.GetService<IPersister>();
             DataMap map = new DataMap
             {
                 { "IDOwner", ApplicationContext.User.Identity.IDOwner },

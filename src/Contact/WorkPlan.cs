@@ -1,7 +1,7 @@
 using AvalancheX;
 using AvalancheX.Validation;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.FieldManager.PropertyMetadata;
+using static AvalancheX.Business.FieldManager.PropertyMetadata;
 using AvalancheX.Transport.Client;
 using AvalancheX.Data;
 using BRATEREX.Library.Properties;

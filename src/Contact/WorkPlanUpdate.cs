@@ -8,7 +8,6 @@ using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
 using AvalancheX.Services;
 using AvalancheX.Transport.Client;
-using AvalancheX.Windows.UI.Forms;
 using BRATEREX.Library.Properties;
 
 namespace VELVITO.Library.Contact

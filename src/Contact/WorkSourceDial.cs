@@ -6,7 +6,6 @@ using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
 using AvalancheX.Tools;
 using AvalancheX.Transport.Client;
-using AvalancheX.Windows;
 using Newtonsoft.Json.Linq;
 using BRATEREX.Library.Properties;
 

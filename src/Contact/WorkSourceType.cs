@@ -6,8 +6,6 @@ using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
 using AvalancheX.Tools;
 using AvalancheX.Transport.Client;
-using AvalancheX.Windows;
-using AvalancheX.Windows.UI.ActionElements;
 using BRATEREX.Library.Properties;
 
 namespace VELVITO.Library.Contact

@@ -10,9 +10,8 @@ using AvalancheX.Validation;
 using AvalancheX.Security;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.FieldManager.PropertyMetadata;
+using static AvalancheX.Business.FieldManager.PropertyMetadata;
 using AvalancheX.Data;
-using AvalancheX.Exceptions;
 using AvalancheX.Business.ObjectLogging;
 
 using BRATEREX.Library.Properties;
@@ -23,6 +22,33 @@ namespace VELVITO.Library.Core
     [Serializable]
     public abstract class Contact : BusinessBase<Contact>, ILogChange
     {
+        /// <summary>
+        /// Codes the contact classes single out.
+        /// </summary>
+        public static class Enum
+        {
+            /// <summary>
+            /// Contact text types (ContactText.IDTextType, dial "ContactTextTypeX").
+            /// </summary>
+            public static class TextType
+            {
+                /// <summary>
+                /// The vehicle-register data of a vehicle, kept as JSON (Contact/ContactVehicleRegister.cs).
+                /// No code for it appears in the code; the dial row must use this one.
+                /// </summary>
+                public const int ContactTextRegisterData = 1210;
+            }
+
+            /// <summary>
+            /// Country of a vehicle's registration (ContactVehicle.IDRegistrationCountry): the
+            /// owner's country id.
+            /// </summary>
+            public enum VehicleRegistrationCountry
+            {
+                CzechRepublic = (int)BRATEREX.Library.Properties.Country.CzechRepublic
+            }
+        }
+
         #region Properties
 
         /// <summary>

@@ -420,7 +420,7 @@ namespace VELVITO.Library.Core
 		/// </summary>
 		public void Update()
 		{
-			using (CollectionChangedBatch(isUntrappedBatch:false))
+			using (CollectionChangedBatch(noEvents:false))
             {
                 foreach (var item in DeletedList)
                 {

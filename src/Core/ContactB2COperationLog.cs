@@ -9,10 +9,8 @@ namespace VELVITO.Library.Core
 	using AvalancheX.Data;
 	using AvalancheX.Security;
 	using AvalancheX.Business;
-	using AvalancheX.Transport.Host;
 	using AvalancheX.Transport.Client;
 	using AvalancheX.Business.FieldManager;
-	using AvalancheX.Services.SecurityProvider;
 
     using BRATEREX.B2C.Contracts.Common;
 
@@ -140,7 +138,7 @@ namespace VELVITO.Library.Core
             // On the client the fetch runs on a thread-pool task, because Fetch blocks on the
             // remote call and must not hold the caller's thread.
             if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Client)
-	            return Task.Run(() => 
+	            return System.Threading.Tasks.Task.Run(() => 
 				{
 		            ContactB2COperationLog contactB2COperationLog = new ContactB2COperationLog();
 		            contactB2COperationLog.Fetch(criteria);
@@ -219,10 +217,10 @@ namespace VELVITO.Library.Core
 			String idMenu = Settings.GPDMode ? "GPD" : "TYRESERVICE";
 
 			// jeżeli kontrahent ma kod b2c
-			TaskLink[] log = idContactB2CValue != int.MinValue ? B2CAPIContact.GetOperationListAsync(idContactB2CValue, idOwner, isUseTicketSource, idObjectArray, idMenu, String.Empty).Result : Array.Empty<TaskLink>();
+			BRATEREX.B2C.Contracts.Common.TaskLink[] log = idContactB2CValue != int.MinValue ? B2CAPIContact.GetOperationListAsync(idContactB2CValue, idOwner, isUseTicketSource, idObjectArray, idMenu, String.Empty).Result : Array.Empty<BRATEREX.B2C.Contracts.Common.TaskLink>();
 
 			// Wpisuje typ zgłoszenia, nie jest to właśnie elegancke
-			foreach (TaskLink infoItem in log)
+			foreach (BRATEREX.B2C.Contracts.Common.TaskLink infoItem in log)
 			{
 				// Labels each remote entry with the name of the local object whose identifier
 				// matches its B2BID.

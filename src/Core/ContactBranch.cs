@@ -6,13 +6,9 @@ namespace VELVITO.Library.Core
     using AvalancheX.Data;
     using AvalancheX.Security;
     using AvalancheX.Business;
-    using AvalancheX.Transport.Host;
     using AvalancheX.Transport.Client;
     using AvalancheX.Business.FieldManager;
-    using AvalancheX.Services.SecurityProvider;
 
-    using BRATEREX.Library.Common.ExceptionManagement;
-    using BRATEREX.Library.Common.BusinessObject;
 
     /// <summary>
     /// Represents an <em>editable</em> business base class for <see cref="ContactBranch">objects</see>.

@@ -7,7 +7,6 @@ namespace VELVITO.Library.Core
 	using AvalancheX.Data;
 	using AvalancheX.Security;
 	using AvalancheX.Business;	
-	using AvalancheX.Transport.Host;
 	using AvalancheX.Transport.Client;
 	using AvalancheX.Business.FieldManager;
 

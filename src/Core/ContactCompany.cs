@@ -5,14 +5,12 @@ using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Business.ObjectLogging;
-using AvalancheX.ComponentModel.Serialization;
 using AvalancheX.Data;
 using AvalancheX.Services;
 using AvalancheX.Transport.Client;
 using AvalancheX.Validation;
 using static AvalancheX.Validation.CommonRules;
 using BRATEREX.Library.Properties;
-using VELVITO.Data;
 using VELVITO.Library.Core;
 
 namespace VELVITO.Library.Core
@@ -80,13 +78,13 @@ namespace VELVITO.Library.Core
     #region Properties
 
     // Код компании
-    protected static readonly IPropertyInfo<int> IDContactCompanyProperty = RegisterProperty<int>(p => p.IDContactCompany, new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
+    protected static readonly IPropertyInfo<int> IDContactCompanyProperty = RegisterProperty<int>(p => ((ContactCompany)p).IDContactCompany, new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
     public int IDContactCompany
     { get { return ReadProperty(IDContactCompanyProperty); } }
 
 
     // Альтернативное наименование
-    static readonly IPropertyInfo<string> AltNameProperty = RegisterProperty<string>(p => p.AltName, Resources.ContactCompany_AltName, new LogHistory("CONTACT.ALTNAME"));
+    static readonly IPropertyInfo<string> AltNameProperty = RegisterProperty<string>(p => ((ContactCompany)p).AltName, Resources.ContactCompany_AltName, new LogHistory("CONTACT.ALTNAME"));
     public string AltName
     {
       get { return ReadProperty(AltNameProperty); }
@@ -95,7 +93,7 @@ namespace VELVITO.Library.Core
 
 
     // Идентификационный номер
-    protected static readonly IPropertyInfo<string> NumIDProperty = RegisterProperty<string>(p => p.NumID, Resources.ContactCompany_NumID, new LogHistory("CONTACTCOMPANY.NUMID"));
+    protected static readonly IPropertyInfo<string> NumIDProperty = RegisterProperty<string>(p => ((ContactCompany)p).NumID, Resources.ContactCompany_NumID, new LogHistory("CONTACTCOMPANY.NUMID"));
     public string NumID
     {
       get { return ReadProperty(NumIDProperty); }
@@ -104,7 +102,7 @@ namespace VELVITO.Library.Core
 
 
     // Налоговый номер
-    protected static readonly IPropertyInfo<string> NumTaxProperty = RegisterProperty<string>(p => p.NumTax, Resources.ContactCompany_NumTax, new LogHistory("CONTACTCOMPANY.NUMTAX"));
+    protected static readonly IPropertyInfo<string> NumTaxProperty = RegisterProperty<string>(p => ((ContactCompany)p).NumTax, Resources.ContactCompany_NumTax, new LogHistory("CONTACTCOMPANY.NUMTAX"));
     public string NumTax
     {
       get { return ReadProperty(NumTaxProperty); }
@@ -113,7 +111,7 @@ namespace VELVITO.Library.Core
 
 
     // Регистрационный номер
-    static readonly IPropertyInfo<string> NumRegProperty = RegisterProperty<string>(p => p.NumReg, Resources.ContactCompany_NumReg, new LogHistory("CONTACTCOMPANY.NUMREG"));
+    static readonly IPropertyInfo<string> NumRegProperty = RegisterProperty<string>(p => ((ContactCompany)p).NumReg, Resources.ContactCompany_NumReg, new LogHistory("CONTACTCOMPANY.NUMREG"));
     public string NumReg
     {
       get { return ReadProperty(NumRegProperty); }
@@ -122,7 +120,7 @@ namespace VELVITO.Library.Core
 
 
     // Идентификационный номер для НДС
-    static readonly IPropertyInfo<string> NumVATSKProperty = RegisterProperty<string>(p => p.NumVATSK, Resources.ContactCompany_NumVATSK, new LogHistory("CONTACTCOMPANY.NUMVATSK"));
+    static readonly IPropertyInfo<string> NumVATSKProperty = RegisterProperty<string>(p => ((ContactCompany)p).NumVATSK, Resources.ContactCompany_NumVATSK, new LogHistory("CONTACTCOMPANY.NUMVATSK"));
     public string NumVATSK
     {
       get { return ReadProperty(NumVATSKProperty); }
@@ -131,7 +129,7 @@ namespace VELVITO.Library.Core
 
 
     // Улица
-    protected static readonly IPropertyInfo<string> StreetProperty = RegisterProperty<string>(p => p.Street, Resources.ContactCompany_Street, new LogHistory("CONTACT.STREET"));
+    protected static readonly IPropertyInfo<string> StreetProperty = RegisterProperty<string>(p => ((ContactCompany)p).Street, Resources.ContactCompany_Street, new LogHistory("CONTACT.STREET"));
     public string Street
     {
       get { return ReadProperty(StreetProperty); }
@@ -145,7 +143,7 @@ namespace VELVITO.Library.Core
 
 
     // Город
-    protected static readonly IPropertyInfo<string> CityProperty = RegisterProperty<string>(p => p.City, Resources.ContactCompany_City, new LogHistory("CONTACT.CITY"));
+    protected static readonly IPropertyInfo<string> CityProperty = RegisterProperty<string>(p => ((ContactCompany)p).City, Resources.ContactCompany_City, new LogHistory("CONTACT.CITY"));
     public string City
     {
       get { return ReadProperty(CityProperty); }
@@ -158,7 +156,7 @@ namespace VELVITO.Library.Core
 
 
     // Почтовый индекс
-    protected static readonly IPropertyInfo<string> ZipProperty = RegisterProperty<string>(p => p.Zip, Resources.ContactCompany_Zip, new LogHistory("CONTACT.ZIP"));
+    protected static readonly IPropertyInfo<string> ZipProperty = RegisterProperty<string>(p => ((ContactCompany)p).Zip, Resources.ContactCompany_Zip, new LogHistory("CONTACT.ZIP"));
     public string Zip
     {
       get { return ReadProperty(ZipProperty); }
@@ -171,7 +169,7 @@ namespace VELVITO.Library.Core
 
 
     // GPS широта
-    static readonly IPropertyInfo<string> GPSLatProperty = RegisterProperty<string>(p => p.GPSLat, Resources.ContactAddressPost_GPSLat, new PropertyMetadata.Fetch { Converter = DecimalDegreeStringConverter.Instance }, new PropertyMetadata.Insert { Converter = DecimalDegreeStringConverter.Instance }, new PropertyMetadata.Update { Converter = DecimalDegreeStringConverter.Instance }, new LogHistory("CONTACT.GPSLAT"));
+    static readonly IPropertyInfo<string> GPSLatProperty = RegisterProperty<string>(p => ((ContactCompany)p).GPSLat, Resources.ContactAddressPost_GPSLat, new PropertyMetadata.Fetch { Converter = DecimalDegreeStringConverter.Instance }, new PropertyMetadata.Insert { Converter = DecimalDegreeStringConverter.Instance }, new PropertyMetadata.Update { Converter = DecimalDegreeStringConverter.Instance }, new LogHistory("CONTACT.GPSLAT"));
     public string GPSLat
     {
       get { return ReadProperty(GPSLatProperty); }
@@ -184,7 +182,7 @@ namespace VELVITO.Library.Core
 
 
     // GPS долгота
-    static readonly IPropertyInfo<string> GPSLngProperty = RegisterProperty<string>(p => p.GPSLng, Resources.ContactAddressPost_GPSLng, new PropertyMetadata.Fetch { Converter = DecimalDegreeStringConverter.Instance }, new PropertyMetadata.Insert { Converter = DecimalDegreeStringConverter.Instance }, new PropertyMetadata.Update { Converter = DecimalDegreeStringConverter.Instance }, new LogHistory("CONTACT.GPSLNG"));
+    static readonly IPropertyInfo<string> GPSLngProperty = RegisterProperty<string>(p => ((ContactCompany)p).GPSLng, Resources.ContactAddressPost_GPSLng, new PropertyMetadata.Fetch { Converter = DecimalDegreeStringConverter.Instance }, new PropertyMetadata.Insert { Converter = DecimalDegreeStringConverter.Instance }, new PropertyMetadata.Update { Converter = DecimalDegreeStringConverter.Instance }, new LogHistory("CONTACT.GPSLNG"));
     public string GPSLng
     {
       get { return ReadProperty(GPSLngProperty); }
@@ -196,7 +194,7 @@ namespace VELVITO.Library.Core
     }
 
     // Код страны
-    protected static readonly IPropertyInfo<int> IDCountryProperty = RegisterProperty<int>(p => p.IDCountry, Resources.ContactCompany_IDCountry, new LogHistory("CONTACT.IDCOUNTRY"));
+    protected static readonly IPropertyInfo<int> IDCountryProperty = RegisterProperty<int>(p => ((ContactCompany)p).IDCountry, Resources.ContactCompany_IDCountry, new LogHistory("CONTACT.IDCOUNTRY"));
     public int IDCountry
     {
       get { return ReadProperty(IDCountryProperty); }
@@ -208,19 +206,19 @@ namespace VELVITO.Library.Core
     }
 
     // Актуально с
-    static readonly IPropertyInfo<DateTime> ValidFromProperty = RegisterProperty<DateTime>(p => p.ValidFrom, Resources.ContactCompany_ValidFrom, new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
+    static readonly IPropertyInfo<DateTime> ValidFromProperty = RegisterProperty<DateTime>(p => ((ContactCompany)p).ValidFrom, Resources.ContactCompany_ValidFrom, new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
     public DateTime ValidFrom
     { get { return ReadProperty(ValidFromProperty); } }
 
 
     // Актуально по
-    static readonly IPropertyInfo<DateTime> ValidTillProperty = RegisterProperty<DateTime>(p => p.ValidTill, Resources.ContactCompany_ValidTill, new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
+    static readonly IPropertyInfo<DateTime> ValidTillProperty = RegisterProperty<DateTime>(p => ((ContactCompany)p).ValidTill, Resources.ContactCompany_ValidTill, new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
     public DateTime ValidTill
     { get { return ReadProperty(ValidTillProperty); } }
 
 
     // Код организационно-правовой формы
-    static readonly IPropertyInfo<int> IDLegalFormProperty = RegisterProperty<int>(p => p.IDLegalForm, Resources.ContactCompany_IDLegalForm, new LogHistory("CONTACTCOMPANY.IDLEGALFORM"));
+    static readonly IPropertyInfo<int> IDLegalFormProperty = RegisterProperty<int>(p => ((ContactCompany)p).IDLegalForm, Resources.ContactCompany_IDLegalForm, new LogHistory("CONTACTCOMPANY.IDLEGALFORM"));
     public int IDLegalForm
     {
       get { return ReadProperty(IDLegalFormProperty); }
@@ -229,7 +227,7 @@ namespace VELVITO.Library.Core
 
 
     // Регион
-    static readonly IPropertyInfo<ContactRegion> ContactRegionProperty = RegisterProperty<ContactRegion>(p => p.ContactRegion);
+    static readonly IPropertyInfo<ContactRegion> ContactRegionProperty = RegisterProperty<ContactRegion>(p => ((ContactCompany)p).ContactRegion);
     public ContactRegion ContactRegion
     {
       get
@@ -245,7 +243,7 @@ namespace VELVITO.Library.Core
 
 
     // Заметка
-    static readonly IPropertyInfo<string> NoteProperty = RegisterProperty<string>(p => p.Note, Resources.ContactCompany_Note, new LogHistory("CONTACTCOMPANY.NOTE"));
+    static readonly IPropertyInfo<string> NoteProperty = RegisterProperty<string>(p => ((ContactCompany)p).Note, Resources.ContactCompany_Note, new LogHistory("CONTACTCOMPANY.NOTE"));
     public string Note
     {
       get { return ReadProperty(NoteProperty); }
@@ -254,7 +252,7 @@ namespace VELVITO.Library.Core
 
 
     // Отрасль
-    static readonly IPropertyInfo<string> LineOfBusinessProperty = RegisterProperty<string>(p => p.LineOfBusiness, Resources.ContactCompany_LineOfBusiness, new LogHistory("CONTACTCOMPANY.LINEOFBUSINESS"));
+    static readonly IPropertyInfo<string> LineOfBusinessProperty = RegisterProperty<string>(p => ((ContactCompany)p).LineOfBusiness, Resources.ContactCompany_LineOfBusiness, new LogHistory("CONTACTCOMPANY.LINEOFBUSINESS"));
     public string LineOfBusiness
     {
       get { return ReadProperty(LineOfBusinessProperty); }
@@ -263,7 +261,7 @@ namespace VELVITO.Library.Core
 
 
     // Сохранить в историю
-    private static readonly IPropertyInfo<bool> SaveToHistoryProperty = RegisterProperty<bool>(p => p.SaveToHistory);
+    private static readonly IPropertyInfo<bool> SaveToHistoryProperty = RegisterProperty<bool>(p => ((ContactCompany)p).SaveToHistory);
     /// <summary>
     /// Информирует об использовании системы истории при изменении диапазона актуальности записи,
     /// который указывает на принадлежность набора данных определенному моменту изменения
@@ -289,7 +287,7 @@ namespace VELVITO.Library.Core
 
 
     // Номер
-    protected static readonly IPropertyInfo<string> HouseNumProperty = RegisterProperty<string>(p => p.HouseNum, Resources.ContactCompany_HouseNum, new LogHistory("CONTACT.HOUSENUM"));
+    protected static readonly IPropertyInfo<string> HouseNumProperty = RegisterProperty<string>(p => ((ContactCompany)p).HouseNum, Resources.ContactCompany_HouseNum, new LogHistory("CONTACT.HOUSENUM"));
     public string HouseNum
     {
       get { return ReadProperty(HouseNumProperty); }
@@ -298,7 +296,7 @@ namespace VELVITO.Library.Core
 
 
     // Район
-    protected static readonly IPropertyInfo<string> DistrictProperty = RegisterProperty<string>(p => p.District, Resources.ContactCompany_District, new LogHistory("CONTACT.DISTRICT"));
+    protected static readonly IPropertyInfo<string> DistrictProperty = RegisterProperty<string>(p => ((ContactCompany)p).District, Resources.ContactCompany_District, new LogHistory("CONTACT.DISTRICT"));
     public string District
     {
       get { return ReadProperty(DistrictProperty); }
@@ -311,7 +309,7 @@ namespace VELVITO.Library.Core
 
 
     // Данные проверки VAT номера для НДС
-    protected static readonly IPropertyInfo<ContactVATNumCountry> VATNumDataProperty = RegisterProperty<ContactVATNumCountry>(p => p.VATNumData);
+    protected static readonly IPropertyInfo<ContactVATNumCountry> VATNumDataProperty = RegisterProperty<ContactVATNumCountry>(p => ((ContactCompany)p).VATNumData);
     public ContactVATNumCountry VATNumData
     {
       get { return ReadProperty(VATNumDataProperty); }

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 
 using AvalancheX;
 using AvalancheX.Business;
-using AvalancheX.Business.RuleSystem;
 using AvalancheX.Business.FieldManager;
 
 namespace VELVITO.Library.Core
@@ -370,7 +369,7 @@ namespace VELVITO.Library.Core
 
 				// Verification runs for every non-empty fetch, including countries without a
 				// register lookup. It uses the caller's VAT number unless a register supplied one.
-				VATNumVerify.Execute(this, numVAT, criteria.NumID);
+				VELVITO.Library.Core.VATNumVerify.Execute(this, numVAT, criteria.NumID);
 			}
 
 			this.MarkOld();

@@ -1,11 +1,9 @@
 using AvalancheX;
 using AvalancheX.Validation;
-using VELVITO.Library.Core.Security;
 using AvalancheX.Data;
 using AvalancheX.Services;
 using AvalancheX.Security;
 using AvalancheX.Transport.Client;
-using VELVITO.Library.Enums;
 using System;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;

@@ -6,8 +6,6 @@ using AvalancheX;
 using AvalancheX.Data;
 using AvalancheX.Services;
 using AvalancheX.Transport.Client;
-using VELVITO.Library.Enums;
-using VELVITO.Library.Core.Security;
 using System.Threading.Tasks;
 using AvalancheX.Validation;
 

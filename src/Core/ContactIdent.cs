@@ -18,6 +18,15 @@ namespace VELVITO.Library.Core
     [Serializable]
     public sealed class ContactIdent : BusinessBase<ContactIdent>
     {
+        /// <summary>
+        /// Parameter names of the criteria by which the idents are fetched (pContactIdent_S).
+        /// </summary>
+        internal static class CriteriaProperties
+        {
+            public const string IDContact = "IDContact";
+            public const string IDObjectType = "IDObjectType";
+        }
+
         private static readonly IPropertyInfo<int> IDContactProperty = RegisterProperty<int>(p => p.IDContact);
         private static readonly IPropertyInfo<int> IDIdentTypeProperty = RegisterProperty<int>(p => p.IDIdentType, Resources.ContactIdent_IDIdentType);
         /// <summary>

@@ -8,6 +8,7 @@ namespace VELVITO.Library.Core
 	using AvalancheX.Tools;
 	using System.Linq;
 	using System.Xml;
+	using XmlConvert = System.Xml.XmlConvert;
 	using System.Xml.Linq;
 
 	/// <summary>ContactLocation entry class.</summary>

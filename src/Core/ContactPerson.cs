@@ -7,7 +7,6 @@ using AvalancheX.Business.ObjectLogging;
 using AvalancheX.Validation;
 using AvalancheX.Transport;
 using AvalancheX.Transport.Client;
-using Criteria = VELVITO.Library.Core.Contact.Criteria;
 
 namespace VELVITO.Library.Core
 {

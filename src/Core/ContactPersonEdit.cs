@@ -47,7 +47,7 @@ namespace VELVITO.Library.Core
             }
             else
             {
-                return Client.DataPortal.Create<ContactPersonEdit>(criteria);
+                return AvalancheX.Transport.Client.DataPortal.Create<ContactPersonEdit>(criteria);
             }
         }
 
@@ -57,7 +57,7 @@ namespace VELVITO.Library.Core
         /// </summary>
         public static void Get(EventHandler<DataPortalResult<ContactPersonEdit>> callback, int idContact)
         {
-            Client.DataPortal.BeginFetch<ContactPersonEdit>(new VELVITO.Library.Core.Contact.Criteria(idContact), callback);
+            AvalancheX.Transport.Client.DataPortal.BeginFetch<ContactPersonEdit>(new VELVITO.Library.Core.Contact.Criteria(idContact), callback);
         }
         public static ContactPersonEdit Get(int idContact)
         {
@@ -78,7 +78,7 @@ namespace VELVITO.Library.Core
             }
             else
             {
-                return Client.DataPortal.Fetch<ContactPersonEdit>(criteria);
+                return AvalancheX.Transport.Client.DataPortal.Fetch<ContactPersonEdit>(criteria);
             }
         }
 

@@ -184,7 +184,7 @@ namespace VELVITO.Library.Core
 
         public static void Get(EventHandler<DataPortalResult<ContactPhoneCollection>> completed, int idContact)
         {
-            Client.DataPortal.BeginFetch<ContactPhoneCollection>(new FetchCriteria(idContact), completed);
+            AvalancheX.Transport.Client.DataPortal.BeginFetch<ContactPhoneCollection>(new FetchCriteria(idContact), completed);
         }
 
         static ContactPhoneCollection Get(FetchCriteria criteria)
@@ -197,7 +197,7 @@ namespace VELVITO.Library.Core
             }
             else
             {
-                return Client.DataPortal.Fetch<ContactPhoneCollection>(criteria);
+                return AvalancheX.Transport.Client.DataPortal.Fetch<ContactPhoneCollection>(criteria);
             }
         }
 

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.Rules.Common;
 using AvalancheX.Data;
 using AvalancheX.Services;
 using AvalancheX.Transport.Client;

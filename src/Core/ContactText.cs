@@ -4,7 +4,6 @@ using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Business.ObjectLogging;
-using AvalancheX.Business.Rules.Common;
 using AvalancheX.Components;
 using AvalancheX.Data;
 using AvalancheX.Services;

@@ -4,6 +4,7 @@ using AvalancheX.Data;
 using AvalancheX.Services;
 using AvalancheX.Tools;
 using AvalancheX.Transport.Client;
+using AvalancheX.Serialization;
 using System;
 using System.Threading.Tasks;
 

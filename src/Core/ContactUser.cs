@@ -6,7 +6,6 @@ using AvalancheX.Services;
 using AvalancheX.Transport.Client;
 using System;
 using System.Linq.Expressions;
-using BRATEREX.Library.Shared.User;
 
 namespace VELVITO.Library.Core
 {

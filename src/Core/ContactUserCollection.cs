@@ -4,7 +4,6 @@ using AvalancheX.Services;
 using AvalancheX.Transport.Client;
 using System;
 using System.Threading.Tasks;
-using BRATEREX.Library.Shared.User;
 
 namespace VELVITO.Library.Core
 {

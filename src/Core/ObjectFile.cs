@@ -7,7 +7,6 @@ using AvalancheX.Business.FieldManager;
 using AvalancheX.Business.ObjectLogging;
 using AvalancheX.Components;
 using AvalancheX.Data;
-using AvalancheX.Exceptions;
 using AvalancheX.Security;
 using AvalancheX.Services;
 using AvalancheX.Transport;

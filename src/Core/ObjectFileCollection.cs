@@ -15,7 +15,6 @@ using AvalancheX.Transport.Client;
 
 using BRATEREX.Library.Properties;
 
-using VELVITO.Library.B2BAccess;
 
 namespace VELVITO.Library.Core
 {

@@ -10,8 +10,6 @@ using AvalancheX.Transport.Client;
 
 using BRATEREX.Library.Properties;
 
-using VELVITO.Library.B2BAccess;
-using VELVITO.Library.Common.Enums;
 
 namespace VELVITO.Library.Core
 {

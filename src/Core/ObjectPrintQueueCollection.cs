@@ -75,7 +75,7 @@ namespace VELVITO.Library.Core
                     .Where(i => !ids.Contains(i.IDObjectPrintQueue))
                     .ToArray();
                 // Adds are batched so listeners get one change notice instead of one per entry.
-                using (CollectionChangedBatch(isEnabled: true))
+                using (CollectionChangedBatch(noEvents: true))
                 {
                     foreach (var item in newItems)
                     {

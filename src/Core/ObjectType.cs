@@ -12,6 +12,11 @@ namespace VELVITO.Library.Core
     [Serializable]
     public class ObjectType : DialBase<ObjectType, ObjectTypeEntry>
     {
+        /// <summary>
+        /// The object type of a company contact (see <see cref="ObjectTypes"/>).
+        /// </summary>
+        public const int CompanyContact = (int)ObjectTypes.ContactCompany;
+
         #region Construction
 
         protected ObjectType()

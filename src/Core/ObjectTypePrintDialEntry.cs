@@ -7,6 +7,7 @@ using AvalancheX.Business;
 using System.Linq;
 using System.Xml.Linq;
 using System.Xml;
+using XmlConvert = System.Xml.XmlConvert;
 
 namespace VELVITO.Library.Core
 {

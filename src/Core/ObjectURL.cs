@@ -14,10 +14,10 @@ namespace VELVITO.Library.Core
     [Serializable]
     public sealed partial class ObjectURL : BusinessBase<ObjectURL>, ILogChange
     {
-        private static readonly IPropertyInfo<int> IDObjectURLProperty = RegisterProperty<int>(p => IDObjectURL, new PropertyMetadata.Key());
+        private static readonly IPropertyInfo<int> IDObjectURLProperty = RegisterProperty<int>(p => p.IDObjectURL, new PropertyMetadata.Key());
         public int IDObjectURL => ReadProperty(IDObjectURLProperty);
 
-        private static readonly IPropertyInfo<int> IDObjectURLTypeProperty = RegisterProperty<int>(p => IDObjectURLType, BRATEREX.Library.Properties.Resources.ObjectURL_IDObjectURLType);
+        private static readonly IPropertyInfo<int> IDObjectURLTypeProperty = RegisterProperty<int>(p => p.IDObjectURLType, BRATEREX.Library.Properties.Resources.ObjectURL_IDObjectURLType);
         public int IDObjectURLType
         {
             get => ReadProperty(IDObjectURLTypeProperty);
@@ -28,10 +28,10 @@ namespace VELVITO.Library.Core
         /// The owner is never written by this object on insert or update through metadata; it is
         /// passed by hand in the insert map below.
         /// </summary>
-        private static readonly IPropertyInfo<int> IDOwnerProperty = RegisterProperty<int>(p => IDOwner, BRATEREX.Library.Properties.Resources.Object_IDOwner, new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
+        private static readonly IPropertyInfo<int> IDOwnerProperty = RegisterProperty<int>(p => p.IDOwner, BRATEREX.Library.Properties.Resources.Object_IDOwner, new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
         public int IDOwner => ReadProperty(IDOwnerProperty);
 
-        private static readonly IPropertyInfo<int> IDObjectProperty = RegisterProperty<int>(p => IDObject, new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
+        private static readonly IPropertyInfo<int> IDObjectProperty = RegisterProperty<int>(p => p.IDObject, new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
         public int IDObject
         {
             get => ReadProperty(IDObjectProperty);
@@ -42,7 +42,7 @@ namespace VELVITO.Library.Core
         /// <summary>
         /// Changes to the URL are logged under the parent object's ID, not this link's ID.
         /// </summary>
-        private static readonly IPropertyInfo<string> URLProperty = RegisterProperty<string>(p => URL, BRATEREX.Library.Properties.Resources.ObjectURL_URL, new LogHistory("OBJECT.URL", IDObjectProperty));
+        private static readonly IPropertyInfo<string> URLProperty = RegisterProperty<string>(p => p.URL, BRATEREX.Library.Properties.Resources.ObjectURL_URL, new LogHistory("OBJECT.URL", IDObjectProperty));
         public string URL
         {
             get => ReadProperty(URLProperty);
@@ -73,7 +73,7 @@ namespace VELVITO.Library.Core
             }
         }
 
-        private static readonly IPropertyInfo<string> DescriptionProperty = RegisterProperty<string>(p => Description, BRATEREX.Library.Properties.Resources.Object_Description);
+        private static readonly IPropertyInfo<string> DescriptionProperty = RegisterProperty<string>(p => p.Description, BRATEREX.Library.Properties.Resources.Object_Description);
         public string Description
         {
             get => ReadProperty(DescriptionProperty);
@@ -167,7 +167,7 @@ namespace VELVITO.Library.Core
         [Serializable]
         private sealed class Criteria : CriteriaBase<Criteria>
         {
-            private static readonly IPropertyInfo<int> IDObjectProperty = RegisterProperty<int>(p => IDObject);
+            private static readonly IPropertyInfo<int> IDObjectProperty = RegisterProperty<int>(p => p.IDObject);
             public int IDObject
             {
                 get => ReadProperty(IDObjectProperty);

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using AvalancheX;
-using AvalancheX.Authorization;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Business.ObjectLogging;
@@ -20,14 +19,14 @@ namespace VELVITO.Library.Core
         [Serializable]
         private sealed class Criteria : CriteriaBase<Criteria>
         {
-            private static readonly IPropertyInfo<int> IDObjectProperty = RegisterProperty<int>(p => IDObject);
+            private static readonly IPropertyInfo<int> IDObjectProperty = RegisterProperty<int>(p => p.IDObject);
             public int IDObject
             {
                 get => ReadProperty(IDObjectProperty);
                 private set => LoadProperty(IDObjectProperty, value);
             }
 
-            private static readonly IPropertyInfo<bool> IsReadOnlyProperty = RegisterProperty<bool>(p => IsReadOnly);
+            private static readonly IPropertyInfo<bool> IsReadOnlyProperty = RegisterProperty<bool>(p => p.IsReadOnly);
             public bool IsReadOnly
             {
                 get => ReadProperty(IsReadOnlyProperty);

@@ -14,21 +14,21 @@ namespace VELVITO.Library.Core
         /// The object ID has no metadata and is sent with the other values to the insert-or-update
         /// procedure.
         /// </summary>
-        private static readonly IPropertyInfo<int> IDObjectProperty = RegisterProperty<int>(p => IDObject);
+        private static readonly IPropertyInfo<int> IDObjectProperty = RegisterProperty<int>(p => p.IDObject);
         public int IDObject
         {
             get => ReadProperty(IDObjectProperty);
             internal set => SetProperty(IDObjectProperty, value);
         }
 
-        private static readonly IPropertyInfo<int> IDValueTypeProperty = RegisterProperty<int>(p => IDValueType);
+        private static readonly IPropertyInfo<int> IDValueTypeProperty = RegisterProperty<int>(p => p.IDValueType);
         public int IDValueType
         {
             get => ReadProperty(IDValueTypeProperty);
             set => SetProperty(IDValueTypeProperty, value);
         }
 
-        private static readonly IPropertyInfo<decimal> ValueProperty = RegisterProperty<decimal>(p => Value);
+        private static readonly IPropertyInfo<decimal> ValueProperty = RegisterProperty<decimal>(p => p.Value);
         public decimal Value
         {
             get => ReadProperty(ValueProperty);
@@ -77,21 +77,21 @@ namespace VELVITO.Library.Core
         [Serializable]
         private sealed class Criteria : CriteriaBase<Criteria>
         {
-            private static readonly IPropertyInfo<int> IDObjectProperty = RegisterProperty<int>(p => IDObject);
+            private static readonly IPropertyInfo<int> IDObjectProperty = RegisterProperty<int>(p => p.IDObject);
             public int IDObject
             {
                 get => ReadProperty(IDObjectProperty);
                 private set => LoadProperty(IDObjectProperty, value);
             }
 
-            private static readonly IPropertyInfo<int> IDValueTypeProperty = RegisterProperty<int>(p => IDValueType);
+            private static readonly IPropertyInfo<int> IDValueTypeProperty = RegisterProperty<int>(p => p.IDValueType);
             public int IDValueType
             {
                 get => ReadProperty(IDValueTypeProperty);
                 private set => LoadProperty(IDValueTypeProperty, value);
             }
 
-            private static readonly IPropertyInfo<decimal> ValueProperty = RegisterProperty<decimal>(p => Value);
+            private static readonly IPropertyInfo<decimal> ValueProperty = RegisterProperty<decimal>(p => p.Value);
             public decimal Value
             {
                 get => ReadProperty(ValueProperty);

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using AvalancheX;
 using AvalancheX.Business;
-using AvalancheX.Business.Attributes;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
 using AvalancheX.Resources;

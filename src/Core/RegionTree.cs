@@ -1,16 +1,13 @@
 using System;
 using AvalancheX;
 using AvalancheX.Business;
-using AvalancheX.Business.Attributes;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
-using AvalancheX.Index.Tokenizer;
 using AvalancheX.Resources;
 using AvalancheX.Serialization;
 using System.Runtime.Serialization;
 using AvalancheX.Transport.Client;
 using VECTON.Library;
-using VECTON.Library.Components.Tools;
 using VECTON.Library.Properties;
 using System.ComponentModel.DataAnnotations;
 using AvalancheX.Tools;

@@ -1,7 +1,6 @@
 using System;
 using AvalancheX;
 using AvalancheX.Business;
-using AvalancheX.Business.Attributes;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Resources;
 using AvalancheX.Services;
@@ -11,7 +10,6 @@ using AvalancheX.Components;
 using AvalancheX.Data;
 using AvalancheX.Serialization;
 using System.Runtime.Serialization;
-using VECTON.Library.Components.Tools;
 using VECTON.Library.Properties;
 using System.ComponentModel.DataAnnotations;
 using AvalancheX.Tools;

@@ -1,20 +1,8 @@
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Business.ObjectLogging;
-using AvalancheX.Business.Systems;
-using AvalancheX.Common.Types;
-using AvalancheX.ECM.BL;
 using AvalancheX.Services;
 using System.Linq.Expressions;
-using BRATEREX.Library.Voucher;
-using BRATEREX.Utilities.Common;
-using BRATEREX.Utilities.Enums;
-using VELVITO.Library.DocGeneratorBL;
-using VELVITO.Library.Partner;
-using VELVITO.Library.ProductInventoryItem;
-using VELVITO.Library.ReleaseDoc;
-using VELVITO.Library.Stored;
-using VELVITO.Library.VAT;
 
 namespace VELVITO.Library.Doc
 {

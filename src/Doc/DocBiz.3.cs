@@ -1,5 +1,4 @@
 using AvalancheX;
-using AvalancheX.Attributes;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Business.ObjectLogging;
@@ -12,25 +11,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using VECTON.Library.Authorization.AU.Authorization.AUTH;
-using VECTON.Library.Messaging.Message;
-using VECTON.Library.Modules.DOCS.Doc;
-using VECTON.Library.Modules.DOCS.FlowItem;
 using VECTON.Library.Properties;
-using VECTON.Library.Security.CanGrant;
-using VECTON.Library.Security.CanScope;
-using VECTON.Library.Tax;
-using VECTON.Library.VECTONB2CAPIClient.Doc;
-using VELVITO.Library.Common.CO.COMPANYBranchCore;
-using VELVITO.Library.Common.CU.Customer;
-using VELVITO.Library.Common.PA.Partner;
-using VELVITO.Library.Country;
-using VELVITO.Library.Currency;
 using VELVITO.Library.Doc;
-using VELVITO.Library.GSG.Company;
-using VELVITO.Library.Services;
 using VELVITO.Library.Tax;
-using VELVITO.Library.TDP.TaxDoc;
 using static VECTON.Library.Modules.MME.Mme.MME;
 using static VECTON.Library.Modules.TDP.TaxDoc.TDP;
 
@@ -283,7 +266,7 @@ namespace VELVITO.Library.Doc
             if (IDCurrencyTax != DocBizCond.IDCurrency)
             {
                 CurrencyRateCalc cc = CurrencyRateCalc.Execute(30, DocBizCond.IDCurrency, IDCurrencyTax, VATDate);
-                if (cc.Issues == CurrencyRateCalcIssue.None)
+                if (cc.Issues == VELVITO.Library.Common.Issues.None)
                 {
                     LoadProperty(IDCurrencyRateTaxProperty, cc.IDCurrencyRate);
                     LoadProperty(CurrencyRateTaxRateProperty, cc.Rate);
@@ -305,7 +288,7 @@ namespace VELVITO.Library.Doc
             if (IDCurrencyTax != DocBizCond.IDCurrency)
             {
                 CurrencyRateCalc cc = await CurrencyRateCalc.ExecuteAsync(30, DocBizCond.IDCurrency, IDCurrencyTax, VATDate);
-                if (cc.Issues == CurrencyRateCalcIssue.None)
+                if (cc.Issues == VELVITO.Library.Common.Issues.None)
                 {
                     LoadProperty(IDCurrencyRateTaxProperty, cc.IDCurrencyRate);
                     LoadProperty(CurrencyRateTaxRateProperty, cc.Rate);

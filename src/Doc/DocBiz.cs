@@ -5,32 +5,20 @@ using System.Data;
 using System.Transactions;
 using VELVITO.Library.Common;
 using VELVITO.Library;
-using OX = VELVITO.Library.ObjectXtender;
 using Collections = System.Collections.Concurrent;
-using VELVITO.Library.Support;
 using AvalancheX.Services;
-using AvalancheX.Business.Exceptions;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.Reflection;
 using AvalancheX.Business.ObjectLogging;
-using AvalancheX.Business.Microsoft.CSharp;
-using AvalancheX.Business.PropertyBag;
-using AvalancheX.Business.Common;
 using AvalancheX.Library;
 using __ITC = AvalancheX.Business.FieldManager.FieldManager;
 using AvalancheX.Data;
-using VELVITO.Library.VO;
-using VELVITO.Library.Control;
-using VELVITO.Library.Properties;
 using System.Data.SqlClient;
-using AvalancheX.DataExpression;
 
 namespace VELVITO.Library.Doc {
     [Serializable]
     public abstract partial class DocBiz<T, C, B> : DocEdit, IDocBiz where T : FlowItemCollection<T, C> where C : FlowItem<C> where B: DocBizCond {
         #region Constants
-        private static int[] EETPaymentAccountTypes = new int[] { 40, 230, 340, 350 };
         #endregion
         public abstract int IDUnitRole { get; }
         public abstract int IDCurrencyComputeRole { get; }
@@ -38,7 +26,6 @@ namespace VELVITO.Library.Doc {
         public abstract B DocBizCond { get; }
 
         #region Data Properties
-        protected static readonly IPropertyInfo<System.DateTime> VATDateProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.VATDate);
         public System.DateTime VATDate {
             get { return VATDateInternal; }
             set {
@@ -88,7 +75,6 @@ namespace VELVITO.Library.Doc {
             }
         }
 
-        protected static readonly IPropertyInfo<decimal> PriceTotalInclVATProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.PriceTotalInclVAT);
         public virtual decimal PriceTotalInclVAT {
             get {
                 decimal d = 0;
@@ -137,7 +123,6 @@ namespace VELVITO.Library.Doc {
             }
         }
 
-        protected static readonly IPropertyInfo<decimal> PriceTotalExclVATProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.PriceTotalExclVAT);
         public virtual decimal PriceTotalExclVAT {
             get {
                 decimal d = 0;
@@ -183,7 +168,6 @@ namespace VELVITO.Library.Doc {
             }
         }
 
-        protected static readonly IPropertyInfo<decimal> PriceTotalRoundInclVATProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.PriceTotalRoundInclVAT);
         public virtual decimal PriceTotalRoundInclVAT {
             get {
                 decimal d = 0;
@@ -212,7 +196,6 @@ namespace VELVITO.Library.Doc {
             }
         }
 
-        protected static readonly IPropertyInfo<decimal> PriceTotalRoundExclVATProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.PriceTotalRoundExclVAT);
         public virtual decimal PriceTotalRoundExclVAT {
             get {
                 decimal d = 0;
@@ -288,7 +271,6 @@ namespace VELVITO.Library.Doc {
             }            
         }
 
-        protected static readonly IPropertyInfo<int> DiscountPriceTotalSTAFFIDDiscountReasonTypeProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.DiscountPriceTotalSTAFFIDDiscountReasonType);
         public int DiscountPriceTotalSTAFFIDDiscountReasonType {
             get { return DiscountPriceTotalSTAFFIDDiscountReasonTypeInternal; }
             set {
@@ -326,7 +308,6 @@ namespace VELVITO.Library.Doc {
             }
         }
 
-        protected static readonly IPropertyInfo<decimal> DiscountPriceTotalSTAFFRateProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.DiscountPriceTotalSTAFFRate);
         public decimal DiscountPriceTotalSTAFFRate {
             get { return DiscountPriceTotalSTAFFRateInternal; }
             set {
@@ -342,65 +323,47 @@ namespace VELVITO.Library.Doc {
             }
         }
 
-        protected static readonly IPropertyInfo<decimal> DiscountPriceTotalInclVATSTAFFProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.DiscountPriceTotalInclVATSTAFF);        
 
 
-        protected static readonly IPropertyInfo<decimal> DiscountPriceTotalExclVATSTAFFProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.DiscountPriceTotalExclVATSTAFF);
         
 
-        protected static readonly IPropertyInfo<string> DiscountPriceTotalSTAFFNoteProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.DiscountPriceTotalSTAFFNote);
 
 
-        protected static readonly IPropertyInfo<decimal> DiscountPriceTotalADDCOSTSRateProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.DiscountPriceTotalADDCOSTSRate);
         
 
-        protected static readonly IPropertyInfo<decimal> DiscountPriceTotalInclVATADDCOSTSProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.DiscountPriceTotalInclVATADDCOSTS);
        
 
-        protected static readonly IPropertyInfo<decimal> DiscountPriceTotalExclVATADDCOSTSProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.DiscountPriceTotalExclVATADDCOSTS);
         
 
-        protected static readonly IPropertyInfo<string> DiscountPriceTotalADDCOSTSNoteProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.DiscountPriceTotalADDCOSTSNote);
        
 
 
-        protected static readonly IPropertyInfo<decimal> DiscountPriceTotalPARTNERRateProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.DiscountPriceTotalPARTNERRate);
        
 
-        protected static readonly IPropertyInfo<decimal> DiscountPriceTotalInclVATPARTNERProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.DiscountPriceTotalInclVATPARTNER);
         
 
-        protected static readonly IPropertyInfo<decimal> DiscountPriceTotalExclVATPARTNERProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.DiscountPriceTotalExclVATPARTNER);
         
 
-        protected static readonly IPropertyInfo<decimal> DiscountPriceTotalPAYMENTRateProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.DiscountPriceTotalPAYMENTRate);
 
 
 
-        protected static readonly IPropertyInfo<decimal> DiscountPriceTotalInclVATPAYMENTProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.DiscountPriceTotalInclVATPAYMENT);
 
 
-        protected static readonly IPropertyInfo<decimal> DiscountPriceTotalExclVATPAYMENTProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.DiscountPriceTotalExclVATPAYMENT);
        
 
-        protected static readonly IPropertyInfo<decimal> DiscountPriceTotalSUMRateProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.DiscountPriceTotalSUMRate);
         
 
-        protected static readonly IPropertyInfo<decimal> DiscountPriceTotalInclVATSUMProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.DiscountPriceTotalInclVATSUM);
 
-        protected static readonly IPropertyInfo<int> IDTaxRuleProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.IDTaxRule);
         public int IDTaxRule {
             get { return ReadProperty(IDTaxRuleProperty); }
             set { SetProperty(IDTaxRuleProperty, value); }
         }
 
-        protected static readonly IPropertyInfo<int> IDTaxBizTypeProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.IDTaxBizType);
         public int IDTaxBizType {
             get { return ReadProperty(IDTaxBizTypeProperty); }
             set { SetProperty(IDTaxBizTypeProperty, value); }
         }
 
-        protected static readonly IPropertyInfo<int> IDCurrencyTaxProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.IDCurrencyTax);
         public int IDCurrencyTax {
             get { return ReadProperty(IDCurrencyTaxProperty); }
         }
@@ -415,13 +378,10 @@ namespace VELVITO.Library.Doc {
             }
         }
 
-        protected static readonly IPropertyInfo<int> IDCurrencyRateTaxProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.IDCurrencyRateTax);
         public int IDCurrencyRateTax {
             get { return ReadProperty(IDCurrencyRateTaxProperty); }
         }
 
-        protected static readonly IPropertyInfo<decimal> CurrencyRateTaxRateProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.CurrencyRateTaxRate);
-        protected static readonly IPropertyInfo<decimal> CurrencyRateTaxQuantityProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.CurrencyRateTaxQuantity);
         public decimal CurrencyRateTaxQuantity {
             get { return ReadProperty(CurrencyRateTaxQuantityProperty); }
         }
@@ -475,70 +435,49 @@ namespace VELVITO.Library.Doc {
             }
         }
 
-        protected static readonly IPropertyInfo<int> IDVATCalcTypeProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.IDVATCalcType);
         public int IDVATCalcType {
             get { return ReadProperty(IDVATCalcTypeProperty); }
         }
 
-        protected static readonly IPropertyInfo<bool> OSSModeProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.OSSMode);
         public bool OSSMode {
             get { return ReadProperty(OSSModeProperty); }
         }
 
-        protected static readonly IPropertyInfo<decimal> FlowPriceTotalInclVATProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.FlowPriceTotalInclVAT);
         
 
-        protected static readonly IPropertyInfo<decimal> FlowPriceTotalExclVATProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.FlowPriceTotalExclVAT);
         
 
-        protected static readonly IPropertyInfo<decimal> FlowForAdvanceCancelPriceTotalInclVATProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.FlowForAdvanceCancelPriceTotalInclVAT);
         
 
-        protected static readonly IPropertyInfo<decimal> FlowForAdvanceCancelPriceTotalExclVATProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.FlowForAdvanceCancelPriceTotalExclVAT);
         
 
-        protected static readonly IPropertyInfo<decimal> FlowForAdvanceBlockPriceTotalInclVATProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.FlowForAdvanceBlockPriceTotalInclVAT);
         
 
-        protected static readonly IPropertyInfo<decimal> FlowForAdvanceBlockPriceTotalExclVATProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.FlowForAdvanceBlockPriceTotalExclVAT);
         
 
-        protected static readonly IPropertyInfo<decimal> FlowForAdvanceApplyPriceTotalInclVATProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.FlowForAdvanceApplyPriceTotalInclVAT);
         
 
-        protected static readonly IPropertyInfo<decimal> FlowForAdvanceApplyPriceTotalExclVATProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.FlowForAdvanceApplyPriceTotalExclVAT);
         
-        protected static readonly IPropertyInfo<decimal> FlowForDebtPriceTotalProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.FlowForDebtPriceTotal);
         
 
-        protected static readonly IPropertyInfo<decimal> FlowForAdvancePriceTotalProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.FlowForAdvancePriceTotal);
         
 
-        protected static readonly IPropertyInfo<decimal> FlowForAdvanceCancelPriceTotalProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.FlowForAdvanceCancelPriceTotal);
         
 
-        protected static readonly IPropertyInfo<decimal> FlowForAdvanceBlockPriceTotalProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.FlowForAdvanceBlockPriceTotal);
         
 
-        protected static readonly IPropertyInfo<decimal> FlowForAdvanceApplyPriceTotalProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.FlowForAdvanceApplyPriceTotal);
        
 
-        protected static readonly IPropertyInfo<decimal> FlowForPaymentPriceTotalProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.FlowForPaymentPriceTotal);
         
 
-        protected static readonly IPropertyInfo<decimal> FlowForPaymentAddPriceTotalProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.FlowForPaymentAddPriceTotal);
         
-        protected static readonly IPropertyInfo<decimal> PaymentLeftPriceTotalProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.PaymentLeftPriceTotal);
         
 
-        protected static readonly IPropertyInfo<decimal> PriceTotalForPaymentProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.PriceTotalForPayment);
         
 
-        protected static readonly IPropertyInfo<decimal> PaymentReturnPriceTotalProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.PaymentReturnPriceTotal);
         
      
 
-        protected static readonly IPropertyInfo<int> IDDocCancelReasonTypeProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.IDDocCancelReasonType);
 
         /// <summary>
         /// Business tax types 20 and 30 add the resource note to the document; every other type
@@ -556,37 +495,25 @@ namespace VELVITO.Library.Doc {
             }
         }
 
-        protected static readonly IPropertyInfo<string> DocCancelReasonNoteProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.DocCancelReasonNote);
 
        
 
-        protected static readonly IPropertyInfo<bool> IsVATReverseChargeErrorInfoProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.IsVATReverseChargeErrorInfo);
 
-        protected static readonly IPropertyInfo<bool> IsVATNumCheckErrorInfoProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.IsVATNumCheckErrorInfo);
 
         public virtual bool CanFlowBizPriceUnitCheck() { return false; }
 
         public virtual bool IsAmountRestStoreEnabled { get { return false; } protected set { } }
 
-        protected static readonly IPropertyInfo<string> IDCustomerB2BPartnerProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.IDCustomerB2BPartner);
         #endregion
 
         #region Child Properties      
-        protected static readonly IPropertyInfo<T> FlowCollectionProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.FlowCollection);
 
-        protected static readonly IPropertyInfo<FlowForDebtPaymentCollection> FlowForDebtPaymentCollectionProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.FlowForDebtPaymentCollection);
 
-        protected static readonly IPropertyInfo<FlowForDebtPaymentCollection> DebtFlowForDebtPaymentCollectionProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.DebtFlowForDebtPaymentCollection);
 
-        protected static readonly IPropertyInfo<FlowForDebtPaymentCollection> PaymentFlowForDebtPaymentCollectionProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.PaymentFlowForDebtPaymentCollection);
 
-        protected static readonly IPropertyInfo<FlowForDebtPaymentCollection> PaymentAddFlowForDebtPaymentCollectionProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.PaymentAddFlowForDebtPaymentCollection);
 
-        protected static readonly IPropertyInfo<DocPriceCollection> DocPriceCollectionProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.DocPriceCollection);
 
-        protected static readonly IPropertyInfo<DocVATCollection> DocVATCollectionProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(p => p.DocVATCollection);
 
-        protected static readonly IPropertyInfo<B> DocBizCondProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.DocBizCond);
         #endregion
 
         /// <summary>
@@ -704,24 +631,13 @@ namespace VELVITO.Library.Doc {
                     return base.CanWriteProperty(propertyName);
             }
         }
-        private static readonly IPropertyInfo<DateTime> ClosedTimeProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.ClosedTime);
         #endregion
         
         #region EET Properties
-        private static readonly IPropertyInfo<string> EETBranchCodeProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.EETBranchCode);
-        private static readonly IPropertyInfo<string> EETHostNameProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.EETHostName);
-        private static readonly IPropertyInfo<string> EETPKPProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.EETPKP);
-        private static readonly IPropertyInfo<string> EETBKPProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.EETBKP);
-        private static readonly IPropertyInfo<string> EETFIKProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.EETFIK);
         #endregion
 
         #region Fiscal Properties
-        /// <summary>
-        /// Account types counted as fiscal payments.
-        /// </summary>
-        private static int[] FiscalPaymentAccountTypes = new int[] { 80 };
 
-        private static readonly IPropertyInfo<string> FiscalNumberProperty = __ITC.RegisterExtension<DocBiz<T, C, B>>(a => a.FiscalNumber);
         #endregion        
 
         #region B2B Properties

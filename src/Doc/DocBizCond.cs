@@ -8,9 +8,7 @@ using AvalancheX.Transport.Client;
 using AvalancheX.Validation;
 using AvalancheX.Data;
 using AvalancheX.Services;
-using AvalancheX.Components.Search;
-using AvalancheX.Components.KeyedGenerator;
-using AvalancheX.Business.FieldManager.PropertyMetadata;
+using static AvalancheX.Business.FieldManager.PropertyMetadata;
 
 namespace VELVITO.Library.Doc
 {
@@ -18,7 +16,6 @@ namespace VELVITO.Library.Doc
 	using FieldManager = AvalancheX.Business.FieldManager;
 	using VELVITO.Library.Tax;
 	using AvalancheX.Business;
-	using AvalancheX.Extension;
     using AvalancheX.Components;
 
 	[Serializable]
@@ -340,7 +337,7 @@ namespace VELVITO.Library.Doc
 			{ CurrencyRateCalcCache.Add(idCurrencyFrom, rateCalc = VELVITO.Library.Tax.CurrencyRateCalc.Execute(Parent.IDCurrencyComputeRole, idCurrencyFrom, IDCurrency, DateTimeSupport.CESTNow)); }
 			// A failed rate lookup is cached too, so later calls for the same currency keep
 			// returning the amount unconverted rather than retrying the lookup.
-			return rateCalc.Issues == VELVITO.Library.Tax.CurrencyRateCalc.Issue.None ? rateCalc.Calculate(value) : value;
+			return rateCalc.Issues == VELVITO.Library.Common.Issues.None ? rateCalc.Calculate(value) : value;
 		}
 		protected async Task<decimal> CurrencyRateCalcAsync(int idCurrencyFrom, decimal value)
 		{
@@ -348,7 +345,7 @@ namespace VELVITO.Library.Doc
 			{ return value; }
 			if (!CurrencyRateCalcCache.TryGetValue(idCurrencyFrom, out var rateCalc))
 			{ CurrencyRateCalcCache[idCurrencyFrom] = rateCalc = await VELVITO.Library.Tax.CurrencyRateCalc.ExecuteAsync(Parent.IDCurrencyComputeRole, idCurrencyFrom, IDCurrency, DateTimeSupport.CESTNow); }
-			return rateCalc.Issues == VELVITO.Library.Tax.CurrencyRateCalc.Issue.None ? rateCalc.Calculate(value) : value;
+			return rateCalc.Issues == VELVITO.Library.Common.Issues.None ? rateCalc.Calculate(value) : value;
 		}
         #endregion
 

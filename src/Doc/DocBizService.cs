@@ -1,7 +1,6 @@
 namespace VELVITO.Library.Doc
 {
     using AvalancheX.Business;
-    using AvalancheX.Common.Collections;
     using System;
     using System.Linq;
     using System.Collections.Generic;

@@ -4,11 +4,9 @@ namespace VELVITO.Library.Doc
 	using System.Linq;
 	using AvalancheX;
 	using AvalancheX.Business;
-	using AvalancheX.Business.Authorization;
 	using AvalancheX.Data;
 	using AvalancheX.Tools;
 	using AvalancheX.Transport.Client;
-	using VELVITO.Library.Properties;
 	
 	[Serializable]
 	public class DocCancelReasonType : DialBase<DocCancelReasonType, DocCancelReasonTypeEntry>

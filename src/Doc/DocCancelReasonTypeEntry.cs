@@ -3,16 +3,13 @@ namespace VELVITO.Library.Doc
 	using System;
 	using System.Linq;
 	using System.Xml;
+	using XmlConvert = System.Xml.XmlConvert;
 	using System.Xml.Linq;
 	using AvalancheX.Business;
-	using AvalancheX.Core.Interfaces;
 	using AvalancheX.Data;
-	using AvalancheX.Data.Utils;
-	using AvalancheX.Localization;
 	using AvalancheX.Security;
 	using AvalancheX.Tools;
 	using AvalancheX.Validation;
-	using VELVITO.Library.Properties;
 
 	[Serializable]
 	public sealed class DocCancelReasonTypeEntry : DialEntryBase<DocCancelReasonTypeEntry>

@@ -2,19 +2,13 @@ namespace VELVITO.Library.Doc
 {
 	using AvalancheX;
 	using AvalancheX.Business;
-	using AvalancheX.Business.Authorization;
-	using AvalancheX.Business.BackgroundJobs;
-	using AvalancheX.Console;
-	using AvalancheX.Core.Interfaces;
 	using AvalancheX.Data;
-	using AvalancheX.Data.Utils;
 	using AvalancheX.Security;
 	using AvalancheX.Services;
 	using AvalancheX.Transport.Client;
 	using System;
 	using System.Linq;
 	using System.Threading.Tasks;
-	using VELVITO.Library.Properties;
 
 	[Serializable]
 	public sealed class DocClose : CommandBase<DocClose>

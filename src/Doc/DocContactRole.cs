@@ -11,7 +11,6 @@ namespace VELVITO.Library.Doc
 	using AvalancheX.Services;
 	using AvalancheX.Validation;
 	using VELVITO.Library.Core;
-	using VELVITO.Library.Properties;
 
 	[Serializable]
 	public sealed class DocContactRole : BusinessBase<DocContactRole>, ILogChange
@@ -66,7 +65,7 @@ namespace VELVITO.Library.Doc
 			}
 		}
 
-		public void SetContact( Int32 idContact, Int32 idContactType, String contactName )
+		public void SetContact( Int32 idContact, Int32 idContactType, String contactName = "" )
 		{
 			LoadProperty(IDContactObjectTypeProperty, idContactType);
 			LoadProperty(ContactProperty, null);

@@ -4,10 +4,8 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.FieldManager.PropertyMetadata;
+using static AvalancheX.Business.FieldManager.PropertyMetadata;
 using VELVITO.Library.Core;
-using VELVITO.Library.Core.Property;
-using VELVITO.Library.Resources;
 
 namespace VELVITO.Library.Doc
 {

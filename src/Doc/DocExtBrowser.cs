@@ -3,8 +3,7 @@ using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.FieldManager.PropertyMetadata;
-using VELVITO.Library.Resources;
+using static AvalancheX.Business.FieldManager.PropertyMetadata;
 
 namespace VELVITO.Library.Doc
 {

@@ -3,7 +3,7 @@ using BRATEREX.Library.Properties;
 using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.FieldManager.PropertyMetadata;
+using static AvalancheX.Business.FieldManager.PropertyMetadata;
 using AvalancheX.Data;
 
 namespace VELVITO.Library.Doc

@@ -23,6 +23,11 @@ namespace VELVITO.Library.Doc
     [Serializable]
     public sealed class DocText : BusinessBase<DocText>, ObjectLogging.ILogChange
     {
+        /// <summary>
+        /// The text type of a note (see <see cref="IDDocTextType"/>).
+        /// </summary>
+        public const int Note = IDDocTextType.Note;
+
         protected static IPropertyInfo<int> IDDocProperty = RegisterProperty<int>(p => p.IDDoc);
         public int IDDoc
         {

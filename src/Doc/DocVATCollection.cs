@@ -1,8 +1,6 @@
 using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.Rules;
-using AvalancheX.Business.Validation;
 using AvalancheX.Data;
 using AvalancheX.Serialization;
 using AvalancheX.Services;

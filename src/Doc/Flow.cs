@@ -172,6 +172,30 @@ namespace VELVITO.Library.Doc
 
         public bool IsClosed => ReadProperty(IDStateProperty) == 1;
 
+        /// <summary>
+        /// A saved row is closed in the database through CloseProcedureName; a new row carries
+        /// state 1 into its first insert. As in Open, the state is loaded, so closing does not mark
+        /// the row dirty by itself; the closed row becomes read-only.
+        /// </summary>
+        public virtual void Close()
+        {
+            if (!IsClosable) throw new InvalidOperationException("Cannot close flow.");
+
+            if (!IsNew)
+            {
+                var persister = ServiceProvider.GetService<IPersister>();
+                var parameters = new DataMap
+                {
+                    {"IDFlow", ID},
+                    {"IDUser", ApplicationContext.User.Identity.IDUser}
+                };
+                persister.Execute(CloseProcedureName, parameters, raiseError: true);
+            }
+
+            LoadProperty(IDStateProperty, 1);
+            IsReadOnly = true;
+        }
+
 		#endregion Close
 
 		#region Open

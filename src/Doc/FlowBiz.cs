@@ -36,27 +36,27 @@ namespace VELVITO.Library.Doc
         /// These price properties are neither fetched nor saved with the flow row, because their
         /// values live in FlowPriceCollection.
         /// </summary>
-        protected static IPropertyInfo<decimal> PriceUnitInclVATExternalProperty = RegisterProperty<decimal>(p => p.PriceUnitInclVATExternal, Resources.FlowBiz_PriceUnitInclVAT, PropertyMetadata.Fetch(false), PropertyMetadata.Insert(false), PropertyMetadata.Update(false));
-        protected static IPropertyInfo<decimal> PriceUnitInclVATProperty = RegisterProperty<decimal>(p => p.PriceUnitInclVAT, Resources.FlowBiz_PriceUnitInclVAT, PropertyMetadata.Fetch(false), PropertyMetadata.Insert(false), PropertyMetadata.Update(false));
+        protected static IPropertyInfo<decimal> PriceUnitInclVATExternalProperty = RegisterProperty<decimal>(p => p.PriceUnitInclVATExternal, Resources.FlowBiz_PriceUnitInclVAT, new PropertyMetadata.Fetch(false), new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
+        protected static IPropertyInfo<decimal> PriceUnitInclVATProperty = RegisterProperty<decimal>(p => p.PriceUnitInclVAT, Resources.FlowBiz_PriceUnitInclVAT, new PropertyMetadata.Fetch(false), new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
 
-        protected static IPropertyInfo<decimal> PriceUnitExclVATExternalProperty = RegisterProperty<decimal>(p => p.PriceUnitExclVATExternal, Resources.FlowBiz_PriceUnitExclVAT, PropertyMetadata.Fetch(false), PropertyMetadata.Insert(false), PropertyMetadata.Update(false));
-        protected static IPropertyInfo<decimal> PriceUnitExclVATProperty = RegisterProperty<decimal>(p => p.PriceUnitExclVAT, Resources.FlowBiz_PriceUnitExclVAT, PropertyMetadata.Fetch(false), PropertyMetadata.Insert(false), PropertyMetadata.Update(false));
+        protected static IPropertyInfo<decimal> PriceUnitExclVATExternalProperty = RegisterProperty<decimal>(p => p.PriceUnitExclVATExternal, Resources.FlowBiz_PriceUnitExclVAT, new PropertyMetadata.Fetch(false), new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
+        protected static IPropertyInfo<decimal> PriceUnitExclVATProperty = RegisterProperty<decimal>(p => p.PriceUnitExclVAT, Resources.FlowBiz_PriceUnitExclVAT, new PropertyMetadata.Fetch(false), new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
 
-        protected static IPropertyInfo<int> PriceUnitIDPriceListDetailProperty = RegisterProperty<int>(p => p.PriceUnitIDPriceListDetail, PropertyMetadata.Fetch(false), PropertyMetadata.Insert(false), PropertyMetadata.Update(false));
+        protected static IPropertyInfo<int> PriceUnitIDPriceListDetailProperty = RegisterProperty<int>(p => p.PriceUnitIDPriceListDetail, new PropertyMetadata.Fetch(false), new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
 
-        protected static IPropertyInfo<decimal> PriceTotalInclVATProperty = RegisterProperty<decimal>(p => p.PriceTotalInclVAT, Resources.FlowBiz_PriceTotalInclVAT, PropertyMetadata.Fetch(false), PropertyMetadata.Insert(false), PropertyMetadata.Update(false));
-        protected static IPropertyInfo<decimal> PriceTotalExclVATProperty = RegisterProperty<decimal>(p => p.PriceTotalExclVAT, Resources.FlowBiz_PriceTotalExclVAT, PropertyMetadata.Fetch(false), PropertyMetadata.Insert(false), PropertyMetadata.Update(false));
+        protected static IPropertyInfo<decimal> PriceTotalInclVATProperty = RegisterProperty<decimal>(p => p.PriceTotalInclVAT, Resources.FlowBiz_PriceTotalInclVAT, new PropertyMetadata.Fetch(false), new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
+        protected static IPropertyInfo<decimal> PriceTotalExclVATProperty = RegisterProperty<decimal>(p => p.PriceTotalExclVAT, Resources.FlowBiz_PriceTotalExclVAT, new PropertyMetadata.Fetch(false), new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
 
         protected static IPropertyInfo<decimal> MinSalePriceProperty;
 
-        protected static IPropertyInfo<decimal> RewardProperty = RegisterProperty<decimal>(p => p.Reward, Resources.FlowBiz_Reward, PropertyMetadata.Fetch(false), PropertyMetadata.Insert(false), PropertyMetadata.Update(false));
+        protected static IPropertyInfo<decimal> RewardProperty = RegisterProperty<decimal>(p => p.Reward, Resources.FlowBiz_Reward, new PropertyMetadata.Fetch(false), new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
 
-        protected static IPropertyInfo<decimal> DiscountPriceTotalInclVATProperty = RegisterProperty<decimal>(p => p.DiscountPriceTotalInclVAT, Resources.FlowBiz_DiscountPriceTotalInclVAT, PropertyMetadata.Fetch(false), PropertyMetadata.Insert(false), PropertyMetadata.Update(false));
-        protected static IPropertyInfo<decimal> DiscountPriceTotalExclVATProperty = RegisterProperty<decimal>(p => p.DiscountPriceTotalExclVAT, Resources.FlowBiz_DiscountPriceTotalExclVAT, PropertyMetadata.Fetch(false), PropertyMetadata.Insert(false), PropertyMetadata.Update(false));
+        protected static IPropertyInfo<decimal> DiscountPriceTotalInclVATProperty = RegisterProperty<decimal>(p => p.DiscountPriceTotalInclVAT, Resources.FlowBiz_DiscountPriceTotalInclVAT, new PropertyMetadata.Fetch(false), new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
+        protected static IPropertyInfo<decimal> DiscountPriceTotalExclVATProperty = RegisterProperty<decimal>(p => p.DiscountPriceTotalExclVAT, Resources.FlowBiz_DiscountPriceTotalExclVAT, new PropertyMetadata.Fetch(false), new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
 
-        protected static IPropertyInfo<decimal> PHEPriceUnitInclVATProperty = RegisterProperty<decimal>(p => p.PHEPriceUnitInclVAT, Resources.FlowBiz_PHEPriceUnitInclVAT, PropertyMetadata.Fetch(false), PropertyMetadata.Insert(false), PropertyMetadata.Update(false));
-        protected static IPropertyInfo<decimal> PHEPriceUnitExclVATProperty = RegisterProperty<decimal>(p => p.PHEPriceUnitExclVAT, Resources.FlowBiz_PHEPriceUnitExclVAT, PropertyMetadata.Fetch(false), PropertyMetadata.Insert(false), PropertyMetadata.Update(false));
-        protected static IPropertyInfo<decimal> PHEPriceTotalExclVATProperty = RegisterProperty<decimal>(p => p.PHEPriceTotalExclVAT, Resources.FlowBiz_PHEPriceTotalExclVAT, PropertyMetadata.Fetch(false), PropertyMetadata.Insert(false), PropertyMetadata.Update(false));
+        protected static IPropertyInfo<decimal> PHEPriceUnitInclVATProperty = RegisterProperty<decimal>(p => p.PHEPriceUnitInclVAT, Resources.FlowBiz_PHEPriceUnitInclVAT, new PropertyMetadata.Fetch(false), new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
+        protected static IPropertyInfo<decimal> PHEPriceUnitExclVATProperty = RegisterProperty<decimal>(p => p.PHEPriceUnitExclVAT, Resources.FlowBiz_PHEPriceUnitExclVAT, new PropertyMetadata.Fetch(false), new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
+        protected static IPropertyInfo<decimal> PHEPriceTotalExclVATProperty = RegisterProperty<decimal>(p => p.PHEPriceTotalExclVAT, Resources.FlowBiz_PHEPriceTotalExclVAT, new PropertyMetadata.Fetch(false), new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
 
         /// <summary>
         /// VAT properties are saved by Update only when IDTaxVAT is set.
@@ -68,7 +68,7 @@ namespace VELVITO.Library.Doc
         protected static IPropertyInfo<decimal> VATValueProperty = RegisterProperty<decimal>(p => p.VATValue, Resources.FlowBiz_VATValue);
         protected static IPropertyInfo<int> IDVATReverseChargeTypeProperty = RegisterProperty<int>(p => p.IDVATReverseChargeType);
 
-        protected static IPropertyInfo<string> FlowNoteProperty = RegisterProperty<string>(p => p.FlowNote, Resources.FlowBiz_FlowNote, PropertyMetadata.Insert(false), PropertyMetadata.Update(false));
+        protected static IPropertyInfo<string> FlowNoteProperty = RegisterProperty<string>(p => p.FlowNote, Resources.FlowBiz_FlowNote, new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
         protected static IPropertyInfo<FlowNumberCollection> FlowNumberCollectionProperty = RegisterProperty<FlowNumberCollection>(p => p.FlowNumberCollection);
         protected static IPropertyInfo<FlowPriceCollection> FlowPriceCollectionProperty = RegisterProperty<FlowPriceCollection>(p => p.FlowPriceCollection);
         protected static IPropertyInfo<FlowTextCollection> FlowTextCollectionProperty = RegisterProperty<FlowTextCollection>(p => p.FlowTextCollection);

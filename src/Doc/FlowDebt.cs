@@ -2,6 +2,7 @@ namespace VELVITO.Library.Doc
 {
     using AvalancheX;
     using AvalancheX.Business;
+    using AvalancheX.Business.FieldManager;
     using AvalancheX.Data;
     using AvalancheX.Serialization;
     using AvalancheX.Services;

@@ -5,6 +5,7 @@ namespace VELVITO.Library.Doc
     using System.Runtime.Serialization;
     using AvalancheX;
     using AvalancheX.Business;
+    using AvalancheX.Business.FieldManager;
     using AvalancheX.Data;
     using AvalancheX.Serialization;
     using AvalancheX.Services;

@@ -6,11 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using BRATEREX.Library.Bank;
-using BRATEREX.Library.Doc.BankMessage;
-using BRATEREX.Library.Doc.PayMessage;
 using BRATEREX.Library.Properties;
-using BRATEREX.Library.Shared.Query;
 
 namespace VELVITO.Library.Doc
 {

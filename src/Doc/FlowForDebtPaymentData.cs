@@ -1,6 +1,5 @@
 using AvalancheX;
 using AvalancheX.Data;
-using AvalancheX.HelperClass.Conversion;
 using System;
 using System.Runtime.Serialization;
 using BRATEREX.Library.Properties;

@@ -7,7 +7,6 @@ using AvalancheX.Transport.Client;
 using System;
 using System.Linq.Expressions;
 using System.Runtime.Serialization;
-using VELVITO.Library.Shared;
 
 namespace VELVITO.Library.Doc
 {

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Runtime.Serialization;
-using VELVITO.Library.Shared;
 
 namespace VELVITO.Library.Doc
 {
@@ -141,7 +140,7 @@ namespace VELVITO.Library.Doc
         private FlowForPayment (SerializationInfo info, StreamingContext context) : base(info, context) { }
 
 
-        protected override void Create(Criteria criteria)
+        protected override void Create(Flow<FlowForDebtPayment>.Criteria criteria)
         {
             base.Create(criteria);
             // Rules are checked right after creation so a new object reports its broken rules

@@ -287,7 +287,7 @@ namespace VELVITO.Library.Doc
                 if (paymentCollection != null)
                 {
                     IDocBiz docBiz = null;
-                    if (paymentCollection.TryGetParent<IDocBiz>(ref docBiz) && docBiz.ValidateCashPayment)
+                    if (paymentCollection.TryGetParent<IDocBiz>(out docBiz) && docBiz.ValidateCashPayment)
                     {
                         int[] idAccountTypes = null;
                         idAccountTypes = new int[] { 20, 30, 40, 70, 80, 90 };
@@ -325,7 +325,7 @@ namespace VELVITO.Library.Doc
                 if (paymentCollection != null)
                 {
                     IDocBiz docBiz = null;
-                    if (paymentCollection.TryGetParent<IDocBiz>(ref docBiz) && docBiz.ValidatePriceMoneyMax)
+                    if (paymentCollection.TryGetParent<IDocBiz>(out docBiz) && docBiz.ValidatePriceMoneyMax)
                     {
                         decimal moneyMax = decimal.MinValue;
                         int[] idAccountTypes = null;
@@ -381,7 +381,7 @@ namespace VELVITO.Library.Doc
                 if (paymentCollection != null)
                 {
                     IDocBiz docBiz = null;
-                    if (paymentCollection.TryGetParent<IDocBiz>(ref docBiz) && docBiz.ValidateFiscalSINoLoan)
+                    if (paymentCollection.TryGetParent<IDocBiz>(out docBiz) && docBiz.ValidateFiscalSINoLoan)
                     {
                         int[] idAccountTypes = null;
                         idAccountTypes = new int[] { 30 };

@@ -1,6 +1,4 @@
 using AvalancheX;
-using AvalancheX.Business.Rules;
-using AvalancheX.Business.Security;
 using AvalancheX.Data;
 using AvalancheX.Serialization;
 using AvalancheX.Transport;

@@ -1,5 +1,4 @@
 using AvalancheX;
-using AvalancheX.Business.Rules;
 using AvalancheX.Data;
 using AvalancheX.Serialization;
 using AvalancheX.Transport;

@@ -4,7 +4,6 @@ using AvalancheX.Business;
 using AvalancheX.Data;
 using AvalancheX.Business.FieldManager;
 using BRATEREX.Library.Properties;
-using AvalancheX.Fields;
 using AvalancheX.Services;
 using AvalancheX.Validation;
 using AvalancheX.Tools;

@@ -12,7 +12,6 @@ namespace VELVITO.Library.Doc
     using AvalancheX.Services;
     using AvalancheX.Business;
     using AvalancheX.Business.FieldManager;
-    using AvalancheX.ComponentModel;
     using AvalancheX.Serialization;
     using AvalancheX.Transport;
     using AvalancheX.Transport.Client;

@@ -6,12 +6,10 @@ namespace VELVITO.Library.Doc
     using System.Runtime.Serialization;
     using AvalancheX.Data;
     using AvalancheX;
-    using AvalancheX.Core;
     using AvalancheX.Services;
     using AvalancheX.Business;
     using AvalancheX.Business.FieldManager;
     using AvalancheX.Validation;
-    using AvalancheX.ComponentModel;
     using AvalancheX.Transport.Client;
     using BRATEREX.Library.Properties;
 

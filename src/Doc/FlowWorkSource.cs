@@ -1,9 +1,8 @@
 using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.FieldManager.PropertyMetadata;
+using static AvalancheX.Business.FieldManager.PropertyMetadata;
 using AvalancheX.Data;
-using AvalancheX.Exceptions;
 using System;
 using System.Linq;
 using AvalancheX.Transport.Client;

@@ -5,9 +5,7 @@ namespace VELVITO.Library.Doc
     using System.Threading.Tasks;
     using System.Xml.Serialization;
     using AvalancheX;
-    using AvalancheX.CurrencyRates;
     using AvalancheX.Library;
-    using VELVITO.Library.B2C.Contracts;
     using VELVITO.Library.Contact;
     using VELVITO.Library.Core;
 

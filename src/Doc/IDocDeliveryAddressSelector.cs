@@ -1,5 +1,4 @@
 using AvalancheX.Business;
-using AvalancheX.Schema;
 using VELVITO.Library.Contact;
 using VELVITO.Library.Core;
 using VELVITO.Library.Main;

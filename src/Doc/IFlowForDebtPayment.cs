@@ -1,5 +1,4 @@
 using AvalancheX.Business;
-using VELVITO.Library.Invoice;
 
 namespace VELVITO.Library.Doc
 {

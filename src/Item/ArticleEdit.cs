@@ -12,7 +12,7 @@ using VELVITO.Library.Common;
 using VELVITO.Library.Core;
 using VELVITO.Library.Item;
 using VELVITO.Library.PriceList;
-using VELVITO.Library.Purchase.SupplierItemBySupplierSelect;
+using static VELVITO.Library.Purchase.SupplierItemBySupplierSelect;
 using DataPortal = AvalancheX.Transport.Client.DataPortal;
 
 namespace VELVITO.Library.Item

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Runtime.Serialization;
-using BRATEREX.Library.DataAccess.Object;
 using AvalancheX.Data;
 using AvalancheX.Tools;
 using AvalancheX.Transport.Client;

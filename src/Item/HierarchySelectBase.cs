@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using BRATEREX.Library.DataAccess.Object;
 using BRATEREX.Library.Properties;
 using AvalancheX.Data;
 using AvalancheX.Tools;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Runtime.Serialization;
-using BRATEREX.Library.DataAccess.Object;
 using BRATEREX.Library.Properties;
 using AvalancheX;
 using AvalancheX.Data;
@@ -298,7 +297,6 @@ namespace VELVITO.Library.Item
 		#endregion
 	}
 
-	[Serializable()]
 	public sealed partial class HierarchySelectCollection
 		: HierarchySelectBaseCollection<HierarchySelectCollection, HierarchySelect>
 	{

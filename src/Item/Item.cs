@@ -1,18 +1,15 @@
 using AvalancheX;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.FieldManager.PropertyMetadata;
+using static AvalancheX.Business.FieldManager.PropertyMetadata;
 using AvalancheX.Business.ObjectLogging;
 using AvalancheX.Components;
 using AvalancheX.Data;
 using AvalancheX.Validation;
 using BRATEREX.Library.Properties;
 using VELVITO.Library.Core;
-using VELVITO.Library.Item.Core.Encapsulation;
-using VELVITO.Library.Tool;
 using System;
 using System.Linq;
 using System.Runtime.Serialization;
-using VELVITO.Library.Tool.Core.Entry;
 
 namespace VELVITO.Library.Item
 {

@@ -174,7 +174,7 @@ namespace VELVITO.Library.Item
             // Value is limited to 255 characters. A longer value breaks this rule but is still
             // stored on the object.
             ValidationRules.AddRule(CommonRules.StringMaxLength,
-                new BRATEREX.Library.CommonRules.MaxLengthRuleArgs(ValueProperty, 255));
+                new CommonRules.MaxLengthRuleArgs(ValueProperty, 255));
         }
 
         /// <summary>

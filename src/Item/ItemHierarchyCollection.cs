@@ -6,7 +6,7 @@ using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Business.ObjectLogging;
 using AvalancheX.Data;
-using VELVITO.Library.Purchase.SupplierItemBySupplierSelect;
+using static VELVITO.Library.Purchase.SupplierItemBySupplierSelect;
 using AvalancheX.Serialization;
 using AvalancheX.Services;
 using AvalancheX.Transport.Client;

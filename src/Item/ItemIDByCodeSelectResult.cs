@@ -1,7 +1,6 @@
 using System;
 using AvalancheX.Business;
 using VELVITO.Library.Item;
-using VELVITO.Library.NamingConvention.Collection;
 using System.Runtime.Serialization;
 using AvalancheX.Serialization;
 

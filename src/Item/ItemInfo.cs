@@ -4,15 +4,11 @@ using System;
 using VELVITO.Library.Item;
 using System.Runtime.Serialization;
 using AvalancheX.Data;
-using AvalancheX.Components.Input;
 using System.Linq;
 using AvalancheX.Serialization;
 using AvalancheX;
 using AvalancheX.Components;
-using VELVITO.Library.Catalog;
-using VELVITO.Library.Initial;
 using VELVITO.Library.Core;
-using VELVITO.Library.NamingConvention;
 
 namespace VELVITO.Library.Item
 {

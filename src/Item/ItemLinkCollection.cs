@@ -6,18 +6,14 @@ using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using AvalancheX;
 using AvalancheX.Business;
-using AvalancheX.Business.BrokenRules;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Business.ObjectLogging;
 using AvalancheX.Components;
-using AvalancheX.Components.ControlSupport;
 using AvalancheX.Data;
 using AvalancheX.Serialization;
 using AvalancheX.Services;
 using AvalancheX.Tools;
 using AvalancheX.Transport.Client;
-using AvalancheX.Util;
-using VELVITO.Library.Main.Item;
 
 namespace VELVITO.Library.Item
 {

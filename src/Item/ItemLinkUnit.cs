@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 using System.Linq.Expressions;
 using AvalancheX;
 using AvalancheX.Business;
-using AvalancheX.Business.BrokenRules;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Components;
 

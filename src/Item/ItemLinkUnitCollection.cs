@@ -4,7 +4,6 @@ using AvalancheX;
 using AvalancheX.Business;
 using System.Runtime.Serialization;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Linq;
 using AvalancheX.Transport.Client;
 using AvalancheX.Data;
 using AvalancheX.Services;

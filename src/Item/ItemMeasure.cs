@@ -5,7 +5,7 @@ using AvalancheX;
 using AvalancheX.Data;
 using AvalancheX.Security;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.FieldManager.PropertyMetadata;
+using static AvalancheX.Business.FieldManager.PropertyMetadata;
 using AvalancheX.Validation;
 using AvalancheX.Transport.Client;
 using AvalancheX.Business.ObjectLogging;

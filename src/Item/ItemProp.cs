@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 using AvalancheX.Business.ObjectLogging;
 using System.Globalization;
-using BRATEREX.Library.AVL;
 
 namespace VELVITO.Library.Item
 {

@@ -2,7 +2,6 @@ using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
-using AvalancheX.RuleEngine;
 using AvalancheX.Transport.Client;
 using System;
 using System.Linq;

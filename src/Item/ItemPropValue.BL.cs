@@ -10,8 +10,6 @@ using AvalancheX.Data;
 using AvalancheX.Serialization;
 using AvalancheX.Services;
 using AvalancheX.Transport.Client;
-using BRATEREXLibraryShared;
-using BRATEREXLibraryShared.XmlProvider;
 
 namespace VELVITO.Library.Item
 {
@@ -263,11 +261,11 @@ namespace VELVITO.Library.Item
 
             if (!isBatch)
             {
-                map.Add(nameof(Item.IDProp), criteria.IDProp);
+                map.Add(nameof(Criteria.IDProp), criteria.IDProp);
             }
             else if (criteria.IDArchetype != int.MinValue)
             {
-                map.Add(nameof(Item.IDArchetype), criteria.IDArchetype);
+                map.Add(nameof(Criteria.IDArchetype), criteria.IDArchetype);
             }
             
             Fetch(isBatch ? "pItemPropValue_Batch_S" : "pItemPropValue_S",
@@ -306,7 +304,7 @@ namespace VELVITO.Library.Item
                 DataMap map = new DataMap()
                 {
                     { nameof(Item.IDItem), _idItem },
-                    { nameof(Item.IDProp), _idProp }
+                    { nameof(Criteria.IDProp), _idProp }
                 };
 
                 var selectedValues = (from p in this

@@ -2,11 +2,9 @@ using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
-using AvalancheX.RuleEngine;
 using AvalancheX.Transport.Client;
 using AvalancheX.Serialization;
 using System;
-using VELVITO.Library.Language;
 using Newtonsoft.Json;
 
 namespace VELVITO.Library.Item

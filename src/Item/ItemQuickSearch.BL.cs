@@ -8,6 +8,7 @@ using System.Data;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Xml;
+using XmlConvert = System.Xml.XmlConvert;
 using System.Xml.Linq;
 
 namespace VELVITO.Library.Item

@@ -1,8 +1,10 @@
 using System;
 using System.Linq.Expressions;
 using System.Runtime.Serialization;
+using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
+using static AvalancheX.Business.FieldManager.PropertyMetadata;
 using AvalancheX.Components;
 using AvalancheX.Data;
 using AvalancheX.Library;

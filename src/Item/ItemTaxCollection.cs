@@ -16,7 +16,6 @@ using AvalancheX.Services;
 using AvalancheX.Transport.Client;
 using AvalancheX.Validation;
 using VECTON.Library.Properties;
-using VELVITO.Library.SystemSettings;
 using VELVITO.Library.Tax;
 
 namespace VELVITO.Library.Item
@@ -27,6 +26,25 @@ namespace VELVITO.Library.Item
     [Serializable()]
     public sealed class ItemTaxCollection : BusinessListBase<ItemTaxCollection, ItemTax>
     {
+        /// <summary>
+        /// Which taxes are loaded (the tax-type argument of Get): the same codes ArticleEdit passes
+        /// as EVatTaxBizType.SALE (VAT) and EVatTaxBizType.PURCHASE (fees, PHE).
+        /// </summary>
+        public static class TaxBusinessType
+        {
+            public const int VAT = (int)BRATEREX.Library.Properties.EVatTaxBizType.SALE;
+            public const int PHE = (int)BRATEREX.Library.Properties.EVatTaxBizType.PURCHASE;
+        }
+
+        /// <summary>
+        /// Tax type of an item tax (ItemTax.IDTaxType): NEW is the VAT that ArticleEdit picks as
+        /// EVatTaxType.VAT.
+        /// </summary>
+        public static class TaxType
+        {
+            public const int NEW = (int)BRATEREX.Library.Properties.EVatTaxType.VAT;
+        }
+
         #region Business Methods
 
         /// <summary>
@@ -96,7 +114,7 @@ namespace VELVITO.Library.Item
         /// Marks the taxes whose codes are listed as selected.
         /// </summary>
         /// <param name="taxCodes">Tax list array</param>
-        public void PresetDefaultTax(string[] taxCodes)
+        public void PresetDefaultTax(params string[] taxCodes)
         {
             // A null or empty array leaves every selection unchanged.
             if (taxCodes != null && taxCodes.Length > 0)

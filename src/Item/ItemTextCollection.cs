@@ -1,5 +1,6 @@
 using AvalancheX;
 using AvalancheX.Business;
+using AvalancheX.Business.FieldManager;
 using AvalancheX.Business.ObjectLogging;
 using AvalancheX.Components;
 using AvalancheX.Data;

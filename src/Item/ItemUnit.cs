@@ -9,12 +9,10 @@ using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
 using AvalancheX.Security;
-using AvalancheX.Time;
 using AvalancheX.Validation;
-using AvalancheX.Validation.CommonRules;
+using static AvalancheX.Validation.CommonRules;
 using AvalancheX.Components;
 
-using AvalancheB2BARES.Common;
 
 using BRATEREX.Library.Properties;
 

@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
-using VELVITO.Library.Int;
 using AvalancheX;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Components;
 using AvalancheX.Data;
 using AvalancheX.Serialization;
 using AvalancheX.Transport.Client;
-using VELVITO.Library.Connection;
 
 namespace VELVITO.Library.Item
 {

@@ -9,7 +9,6 @@ using AvalancheX.Transport.Client;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Newtonsoft.Json;
-using BRATEREXLibraryShared.Constants;
 
 
 namespace VELVITO.Library.Item

@@ -7,7 +7,6 @@ using System.Runtime.Serialization;
 using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Linq;
 using AvalancheX.Transport.Client;
 using AvalancheX.Data;
 using System.Globalization;

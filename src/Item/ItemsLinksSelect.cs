@@ -6,7 +6,6 @@ using System.Xml.Linq;
 using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Linq;
 using AvalancheX.Transport.Client;
 using AvalancheX.Data;
 using AvalancheX.Services;

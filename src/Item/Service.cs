@@ -5,10 +5,8 @@ using AvalancheX;
 using AvalancheX.Serialization;
 using AvalancheX.Transport.Client;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.BusinessRuleManager.Rules;
 using AvalancheX.Business;
 using AvalancheX.Data;
-using AvalancheX.Utilities;
 using AvalancheX.Services;
 
 namespace VELVITO.Library.Item

@@ -1,6 +1,6 @@
 using AvalancheX;
 using AvalancheX.Business;
-using AvalancheX.Business.FieldManager.PropertyMetadata;
+using static AvalancheX.Business.FieldManager.PropertyMetadata;
 using AvalancheX.Data;
 using AvalancheX.Tools;
 using AvalancheX.Transport.Client;

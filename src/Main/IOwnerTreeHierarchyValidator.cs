@@ -1,5 +1,4 @@
 using AvalancheX.Business;
-using AvalancheX.Schema;
 
 namespace VELVITO.Library.Main
 {

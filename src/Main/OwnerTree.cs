@@ -7,10 +7,7 @@ using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
 using AvalancheX.Services;
 using AvalancheX.Tools;
-using VELVITO.Library.Shared;
 using VELVITO.Library.Core;
-using VELVITO.Library.Mail;
-using VELVITO.Library.Shared.Controls;
 
 namespace VELVITO.Library.Main
 {

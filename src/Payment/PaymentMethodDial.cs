@@ -3,7 +3,6 @@ using AvalancheX.Business;
 using AvalancheX.Data;
 using AvalancheX.Tools;
 using AvalancheX.Transport.Client;
-using AvalancheX.Transport.Server;
 using System;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;

@@ -11,10 +11,8 @@ using AvalancheX.Services;
 using AvalancheX.Transport;
 using AvalancheX.Transport.Client;
 using AvalancheX.Validation;
-using BRATEREX.Library.Payment;
 using BRATEREX.Library.Properties;
 using VELVITO.Library.Payment;
-using VELVITO.Payment.API;
 using VELVITO.Payment.Contracts;
 
 namespace VELVITO.Library.Payment

@@ -12,7 +12,6 @@ using AvalancheX.Services;
 using AvalancheX.Transport.Client;
 using Newtonsoft.Json;
 using BRATEREX.Library.Properties;
-using VELVITO.Library.Shared;
 
 namespace VELVITO.Library.Payment
 {

@@ -4,17 +4,11 @@ using System.Runtime.Serialization;
 using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.FieldManager.PropertyMetadata;
-using AvalancheX.Collections;
+using static AvalancheX.Business.FieldManager.PropertyMetadata;
 using AvalancheX.Data;
-using AvalancheX.Reflection;
-using BRATEREX.Library.Exceptions;
 using BRATEREX.Library.Properties;
 using VELVITO.Library.Common;
-using VELVITO.Library.DocBiz;
-using VELVITO.Library.DocCore;
 using VELVITO.Library.Item;
-using VELVITO.Library.SysCore;
 
 namespace VELVITO.Library.PriceList
 {

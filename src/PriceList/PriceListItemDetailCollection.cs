@@ -5,16 +5,12 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using AvalancheX;
-using AvalancheX.Async;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
 using AvalancheX.Serialization;
 using AvalancheX.Transport.Client;
 using VELVITO.Library.Core;
-using VELVITO.Library.Distribution;
-using VELVITO.Library.Distribution.ItemTypes;
-using VELVITO.Library.System;
 
 namespace VELVITO.Library.PriceList
 {

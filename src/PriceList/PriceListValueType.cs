@@ -5,12 +5,13 @@ using AvalancheX.Data;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Validation;
-using AvalancheX.Validation.CommonRules;
+using static AvalancheX.Validation.CommonRules;
 using BRATEREX.Library.Properties;
 using AvalancheX.Tools;
 using System.Runtime.Serialization;
 using System.Linq;
 using System.Xml;
+using XmlConvert = System.Xml.XmlConvert;
 using System.Xml.Linq;
 
 namespace VELVITO.Library.PriceList

@@ -3,8 +3,6 @@ using System.Runtime.Serialization;
 
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.Rules;
-using AvalancheX.Business.Rules.RuleArgTypes;
 using AvalancheX.Data;
 
 namespace VELVITO.Library.PriceList

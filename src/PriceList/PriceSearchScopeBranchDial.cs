@@ -3,6 +3,7 @@ using System;
 using AvalancheX.Data;
 
 using AvalancheX.Tools;
+using AvalancheX.Transport.Client;
 using AvalancheX.Business;
 
 namespace VELVITO.Library.PriceList

@@ -3,7 +3,6 @@ using AvalancheX.Data;
 
 namespace VELVITO.Library.PriceList
 {
-    [Serializable]
     public abstract partial class PriceSearchValue : PriceSearchBase
     {
         #region Business Rules

@@ -4,7 +4,6 @@ using System.Data;
 using System.Runtime.Serialization;
 using AvalancheX;
 using AvalancheX.Business;
-using AvalancheX.Transport.Server;
 
 namespace VELVITO.Library.PriceList {
     /// <summary>

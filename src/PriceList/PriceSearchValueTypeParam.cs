@@ -3,7 +3,6 @@ using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using System;
 using System.Runtime.Serialization;
-using AvalancheX.Transport.Server;
 using System.Data;
 
 namespace VELVITO.Library.PriceList {

@@ -8,7 +8,6 @@ using System.Runtime.Serialization;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
-using AvalancheB2BARES;
 using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
@@ -1044,7 +1043,7 @@ namespace VELVITO.Library.Sale
         /// <summary>
         /// Async twin of LoadDocBizCond. Keep both in the same steps and order.
         /// </summary>
-        protected async Task LoadDocBizCondAsync()
+        protected async System.Threading.Tasks.Task LoadDocBizCondAsync()
         {
             if (Customer != null && Customer.IDContact != int.MinValue)
             {
@@ -1202,7 +1201,7 @@ namespace VELVITO.Library.Sale
         /// <summary>
         /// Async twin of LoadCustomer. Keep both in the same steps and order.
         /// </summary>
-        protected async Task LoadCustomerAsync()
+        protected async System.Threading.Tasks.Task LoadCustomerAsync()
         {
             if (DocContactRoleCustomer != null && DocContactRoleCustomer.IDContact != int.MinValue)
             {
@@ -2496,7 +2495,7 @@ namespace VELVITO.Library.Sale
             return result;
         }
 
-        public async Task CloseDocInTask()
+        public async System.Threading.Tasks.Task CloseDocInTask()
         {
             _suppressCanClose = true;
             await Close();
@@ -2507,7 +2506,7 @@ namespace VELVITO.Library.Sale
         /// Open invoices and simple invoices of web customers with no B2B task are closed with an
         /// export request.
         /// </summary>
-        protected override async Task CloseCore(ParameterMap additionalParameters = null)
+        protected override async System.Threading.Tasks.Task CloseCore(ParameterMap additionalParameters = null)
         {
             if (IDB2BTask == int.MinValue && (IDDocType == 10010 || IDDocType == 10011) && IsCustomerWeb)//Invoice
             {
@@ -2679,7 +2678,7 @@ namespace VELVITO.Library.Sale
         /// Refreshes payment and pay type from the customer's stored conditions when the document
         /// is open and the payment type is editable.
         /// </summary>
-        protected async Task ResolveChangedCustomerBizCondAsync()
+        protected async System.Threading.Tasks.Task ResolveChangedCustomerBizCondAsync()
         {
             if (!IsClosed && FieldManager.FieldHasValue(DocBizCondProperty) && !DocBizCond.IDPaymentTypeIsReadOnly)
             {
@@ -3312,7 +3311,7 @@ namespace VELVITO.Library.Sale
                     {
                         PriceTotalInclVATInternal = 0;
 
-                        ServiceProvider.GetService<IDocBizService>().BizDocReCalc(this, suppressRules: false);
+                        ServiceProvider.GetService<IDocBizService>().BizDocReCalc(this, suppressUpdateDebt: false);
                     }
                 }
             }

@@ -54,7 +54,7 @@ namespace VELVITO.Library.Sale
             {
                 // Runs the synchronous fetch on a pool thread so the caller is not blocked by the
                 // blocking service call.
-                return Task.Run(() => 
+                return System.Threading.Tasks.Task.Run(() => 
                 {
                     var result = new OrderOutB2COperationLog();
                     result.Fetch(criteria);
@@ -92,7 +92,7 @@ namespace VELVITO.Library.Sale
 
             // Int32.MinValue marks "not found" all along this chain: no ticket for the document
             // means no ticket lookup, no external call, and an empty log rather than an error.
-            var idTicket = TicketIDByIDObjectSelect.Execute(criteria.IDDoc, (Int32)ObjectType.Task);
+            var idTicket = TicketIDByIDObjectSelect.Execute(criteria.IDDoc, (Int32)ObjectType.Task, Int32.MinValue);
             var ticket = idTicket != Int32.MinValue ? TicketInfo.Get(idTicket) : null;
             var idTicketExternal = ticket?.IDTicketExternal ?? Int32.MinValue;
             // The settings flag picks which ticket mode the service is asked for; the same ticket

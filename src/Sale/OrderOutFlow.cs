@@ -473,7 +473,7 @@ namespace VELVITO.Library.Sale
         /// Иконка количества отсутсвующего товара.
         /// </summary>
         private static IPropertyInfo<string> AmountMissingIconProperty =
-            RegisterProperty(p => p.AmountMissingIcon, Resources.OrderOutFlow_AmountMissing, new PropertyMetadata.Fetch(false),
+            RegisterProperty<string>(p => p.AmountMissingIcon, Resources.OrderOutFlow_AmountMissing, new PropertyMetadata.Fetch(false),
                              new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
 
         /// <summary>
@@ -733,7 +733,7 @@ namespace VELVITO.Library.Sale
         /// Код иконки атрибута позиции.
         /// </summary>
         private static IPropertyInfo<string> AttributeIconProperty =
-            RegisterProperty(p => p.AttributeIcon, Resources.OrderOutFlow_AttributeIcon, new PropertyMetadata.Fetch(false),
+            RegisterProperty<string>(p => p.AttributeIcon, Resources.OrderOutFlow_AttributeIcon, new PropertyMetadata.Fetch(false),
                              new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
 
         /// <summary>
@@ -1540,7 +1540,7 @@ namespace VELVITO.Library.Sale
         /// <summary>
         /// Создание объекта.
         /// </summary>
-        protected override void Create(Criteria criteria)
+        protected override void Create(Flow<OrderOutFlow>.Criteria criteria)
         {
             // Lines are only loaded from data, never created through criteria.
             throw new NotSupportedException();

@@ -6,16 +6,12 @@ using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
 using AvalancheX.Services;
 using AvalancheX.Transport.Client;
-using AvalancheX.Business.Rules;
 using System.Threading.Tasks;
 using AvalancheX;
 using AvalancheX.Tools;
 using VELVITO.Library.Core;
 using VELVITO.Library.Doc;
 using VELVITO.Library.PriceList;
-using VELVITO.Library.TradePartner;
-using VELVITO.Library.Administration;
-using VELVITO.Library.TaxRule;
 
 namespace VELVITO.Library.Sale
 {

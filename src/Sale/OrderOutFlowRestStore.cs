@@ -6,11 +6,8 @@ using AvalancheX.Business.FieldManager;
 using AvalancheX.Services;
 using System.Runtime.Serialization;
 using VELVITO.Library.Doc;
-using VELVITO.Library.Administration;
-using VELVITO.Library.TradePartner;
 using VELVITO.Library.PriceList;
 using VELVITO.Library.Store;
-using VELVITO.Library.TaxRule;
 
 namespace VELVITO.Library.Sale
 {

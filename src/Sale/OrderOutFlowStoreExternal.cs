@@ -10,7 +10,6 @@ using AvalancheX.Validation;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Transport.Client;
-using AvalancheX.Transport.Serialization;
 using VELVITO.Library.Doc;
 using VELVITO.Library.Sale;
 using VELVITO.Library.Core;

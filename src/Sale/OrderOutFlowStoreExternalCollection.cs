@@ -9,31 +9,19 @@ using System.Threading.Tasks;
 using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Conversion;
 using AvalancheX.Data;
-using AvalancheX.Rules;
 using AvalancheX.Security;
 using AvalancheX.Serialization;
 using AvalancheX.Transport.Client;
 using AvalancheX.Tools;
 using BRATEREX.Library;
-using BRATEREX.Library.B2C;
-using BRATEREX.Library.Contact;
-using BRATEREX.Library.Doc;
-using BRATEREX.Library.Local;
 using BRATEREX.Library.Properties;
-using BRATEREX.Library.Security;
-using BRATEREX.Library.Tyre;
 using VELVITO.Library.Common;
 using VELVITO.Library.Core;
 using VELVITO.Library.Doc;
 using VELVITO.Library.Store;
 using System.ComponentModel;
 using System.Collections;
-using VECTONB2C.APIClient.Models;
-using VELVITO.Library.Generic;
-using VELVITO.Library.Partner;
-using VELVITO.Library.Auth;
 
 namespace VELVITO.Library.Sale
 {

@@ -65,7 +65,7 @@ namespace VELVITO.Library.Sale
 		{
 			if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Local)
 			{
-				return Task.Run(() =>
+				return System.Threading.Tasks.Task.Run(() =>
 				{
 					var result = new OrderOutMessageSend();
 					result.Create(criteria);
@@ -200,7 +200,7 @@ namespace VELVITO.Library.Sale
 		/// </summary>
 		private int? GetB2CTicketOrderID()
 		{
-			var idTicket = TicketIDByIDObjectSelect.Execute(IDDoc, 30);
+			var idTicket = TicketIDByIDObjectSelect.Execute(IDDoc, 30, IDProject);
 			var ticket = idTicket != int.MinValue ? TicketInfo.Get(idTicket) : null;
 
 			return ticket != null ? (int?) ticket.IDTicketExternal : null;

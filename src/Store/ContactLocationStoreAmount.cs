@@ -6,7 +6,6 @@ using AvalancheX.Data;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Services;
-using AvalancheX.Data.Mapping;
 
 namespace VELVITO.Library.Store
 {

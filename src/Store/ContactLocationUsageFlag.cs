@@ -1,5 +1,3 @@
-using AvalancheX.Schema;
-using AvalancheX.Schema.Manager;
 using System;
 
 namespace VELVITO.Library.Store

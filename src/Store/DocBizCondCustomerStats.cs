@@ -1,8 +1,8 @@
 using AvalancheX.Data;
 using AvalancheX.Transport.Client;
-using AvalancheX.Transport.Shared;
 using System;
 using System.Xml;
+using XmlConvert = System.Xml.XmlConvert;
 using System.Xml.Linq;
 using System.Linq;
 using System.Linq.Expressions;

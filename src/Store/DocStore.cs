@@ -4,7 +4,6 @@ using VELVITO.Library.Doc;
 using System.Linq;
 using System.Collections.Generic;
 using AvalancheX.Business.FieldManager;
-using VELVITO.Library.Boo;
 
 namespace VELVITO.Library.Store
 {
@@ -83,7 +82,7 @@ namespace VELVITO.Library.Store
             {
                 // True only when the selected warehouse is found in the container lookup and has a
                 // location root; an unknown IDStore yields false.
-                StoreInfoDialEntry se = ((StoreInfoDial)GetContainerDial(nameof(StoreInfoDialX))).FirstOrDefault(p => p.ID == IDStore);
+                StoreInfoDialEntry se = ((StoreInfoDial)GetContainerDial("StoreInfoDialX")).FirstOrDefault(p => p.ID == IDStore);
                 return se != null && se.IDContactLocationRoot != int.MinValue;
             }
         }
@@ -185,7 +184,7 @@ namespace VELVITO.Library.Store
         {
             FetchStoreInfo(IDOwnerBranch);
         }
-        protected override void Create(Criteria criteria)
+        protected override void Create(VELVITO.Library.Doc.Doc.Criteria criteria)
         {
             // The store list and default warehouse are loaded before base creation, so base
             // creation already sees IDStore set.

@@ -3,7 +3,6 @@ using System.Linq;
 using AvalancheX.Business;
 using AvalancheX.Data;
 using AvalancheX.Validation;
-using VELVITO.Library.Boo;
 using B = AvalancheX.Business;
 using VELVITO.Library.Doc;
 using AvalancheX.Business.FieldManager;
@@ -93,7 +92,7 @@ namespace VELVITO.Library.Store
         {
             if (IDStore != int.MinValue)
             {
-                StoreInfoDialEntry se = ((StoreInfoDial)GetContainerDial(nameof(StoreInfoDialX))).FirstOrDefault(p => p.ID == IDStore);
+                StoreInfoDialEntry se = ((StoreInfoDial)GetContainerDial("StoreInfoDialX")).FirstOrDefault(p => p.ID == IDStore);
                 // A warehouse missing from the lookup counts as valued, so the zero-price rule
                 // still applies; missing location data counts as having no locations.
                 LoadProperty(StoreHasEvalProperty, se == null ? true : se.IDStoreEval != int.MinValue);
@@ -112,7 +111,7 @@ namespace VELVITO.Library.Store
             }
             if (IDStore != int.MinValue)
             {
-                StoreInfoDialEntry se = ((StoreInfoDial)GetContainerDial(nameof(StoreInfoDialX))).FirstOrDefault(p => p.ID == IDStore);
+                StoreInfoDialEntry se = ((StoreInfoDial)GetContainerDial("StoreInfoDialX")).FirstOrDefault(p => p.ID == IDStore);
                 LoadProperty(StoreHasLocationProperty, se == null ? false : se.IDContactLocationRoot != int.MinValue);
                 OnPropertyChanged(StoreHasLocationProperty.Name);
                 return ReadProperty(StoreHasLocationProperty);

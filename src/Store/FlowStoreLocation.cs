@@ -11,7 +11,6 @@ using AvalancheX.Security;
 using AvalancheX.Services;
 using VELVITO.Library.Core;
 using VECTON.Library.Properties;
-using VECTONB2C.APIClient.Proxy;
 
 namespace VELVITO.Library.Store
 {

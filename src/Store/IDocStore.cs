@@ -1,5 +1,4 @@
 using AvalancheX.Business;
-using AvalancheX.Schema;
 using System.Collections.Generic;
 using VELVITO.Library.Doc;
 using VELVITO.Library.Main;

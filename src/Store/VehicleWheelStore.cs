@@ -1,7 +1,6 @@
 using System;
 using AvalancheX.Business;
 using AvalancheX.Data;
-using VECTON.Library.Enum;
 
 namespace VELVITO.Library.Store
 {

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.FieldManager.PropertyMetadata;
+using static AvalancheX.Business.FieldManager.PropertyMetadata;
 using AvalancheX.Data;
 using BRATEREX.Library.Properties;
 

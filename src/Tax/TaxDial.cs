@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Xml;
+using XmlConvert = System.Xml.XmlConvert;
 using System.Xml.Linq;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Serialization;
@@ -12,7 +13,6 @@ using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Serialization;
 using AvalancheX.Services;
-using AvalancheX.Data.Mapping;
 using AvalancheX.Transport.Client;
 using AvalancheX.Components;
 

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using AvalancheX;
 using AvalancheX.Data;
-using AvalancheX.Data.Mapping;
 using AvalancheX.Transport.Client;
 using AvalancheX.Tools;
 using AvalancheX.Business;

@@ -1,0 +1,70 @@
+using System.Collections.Generic;
+using AvalancheX;
+using AvalancheX.Data;
+using AvalancheX.Services;
+using VELVITO.Library.Components;
+using VELVITO.Library.Core;
+using VELVITO.Library.Doc;
+using VELVITO.Library.Main;
+
+namespace VELVITO.Example
+{
+    /// <summary>
+    /// The host's part, done once: configuration values, a signed-in user, the project's own service
+    /// implementations and the reference data (code lists) in the stand-in database. Tests call the same Start().
+    /// </summary>
+    public static class Host
+    {
+        public const int IDUser = 1, IDOwner = 1, IDBranch = 1;
+        private static readonly object _lock = new object();
+        private static bool _started;
+
+        public static MemoryDatabase Database => MemoryDatabase.Default;
+
+        public static void Start()
+        {
+            lock (_lock)
+            {
+                if (_started) return;
+                _started = true;
+
+                var configuration = (ConfigurationManager)ApplicationContext.ConfigurationManager;
+                configuration.Set("ProjectCode", "VELVITO");
+                configuration.Set("ApplicationEnv", "TESTENV");
+                ApplicationContext.User = new AvalanchePrincipal(new AvalancheIdentity(IDUser, IDOwner, IDBranch));
+
+                ServiceProvider.Register<IDocBizService>(new DocBizService());
+                ServiceProvider.Register<IContactLoader>(new ContactLoader());
+                ServiceProvider.Register<IWebFileService>(new WebFileService());
+                ServiceProvider.Register<IOwnerTreeHierarchyValidator>(OwnerTreeHierarchyValidator.Default);
+
+                FillReferenceData(Database);
+            }
+        }
+
+        private static void Row(MemoryDatabase db, string table, params (string Column, object Value)[] values)
+        {
+            var row = new Dictionary<string, object>();
+            foreach (var (column, value) in values) row[column] = value;
+            db.Insert(table, row);
+        }
+
+        private static void FillReferenceData(MemoryDatabase db)
+        {
+            // B2B task queue code lists.
+            Row(db, "B2BMethodX", ("ID", 1), ("Code", "IMPORT"), ("Name", "Import"), ("B2BMethodName", "VELVITO.Example.B2BMethods.Import"));
+            Row(db, "B2BMethodX", ("ID", 5), ("Code", "ERROR"), ("Name", "Error"));
+            Row(db, "B2BTypeX", ("ID", 0), ("Code", "NONE"), ("Name", "None"));
+            Row(db, "B2BTypeX", ("ID", 1), ("Code", "ORDER"), ("Name", "Order"));
+            foreach (var (id, code) in new[] { (1, "CREATED"), (2, "DONE"), (3, "ERROR"), (4, "PROCESSING") })
+                Row(db, "B2BTaskStateX", ("ID", id), ("Code", code), ("Name", code));
+            foreach (var (id, code) in new[] { (1, "ORDERNO"), (2, "NOTE"), (3, "PREVIOUSVALUES"), (4, "XML") })
+                Row(db, "B2BValueTypeX", ("ID", id), ("Code", code), ("Name", code));
+
+            // Password hash algorithms.
+            Row(db, "Dial", ("Code", "HashAlgoX"), ("BOType", "VELVITO.Library.Common.HashAlgo"));
+            Row(db, "HashAlgoX", ("ID", 10), ("Code", "PLAIN"), ("Name", "Plain text"));
+            Row(db, "HashAlgoX", ("ID", 40), ("Code", "SHA256SALT"), ("Name", "SHA-256 with salt"));
+        }
+    }
+}

@@ -1,0 +1,130 @@
+// Stand-in for the VECTON.Library resource texts (outside library, not available): written from src/'s callers.
+// Display names, validation and error texts; format strings keep one placeholder per value the caller passes.
+namespace VECTON.Library.Properties
+{
+    /// <summary>
+    /// Texts of the library. Static string properties, so the class also serves as the
+    /// resource type of DisplayAttribute (looked up by property name).
+    /// </summary>
+    public static class Resources
+    {
+        public static string B2BTask_Caption => "Caption";
+        public static string B2BTask_Counter => "Run count";
+        public static string B2BTask_CreateTime => "Created";
+        public static string B2BTask_IDB2BJob => "Job";
+        public static string B2BTask_IDB2BMethod => "Method";
+        public static string B2BTask_IDB2BMethodExecutive => "Executing method";
+        public static string B2BTask_IDB2BTaskState => "Task state";
+        public static string B2BTask_IDB2BType => "Task type";
+        public static string B2BTask_IDOwner => "Owner";
+        public static string B2BTask_IDUserCreate => "Created by";
+        public static string B2BTask_IDUserModify => "Modified by";
+        public static string B2BTask_LastError => "Last error";
+        public static string B2BTask_ModifyTime => "Modified";
+        public static string B2BTask_NextRunTime => "Next run";
+        public static string B2BTask_Priority => "Priority";
+        public static string B2BTask_ReplicationKey => "Replication key";
+        public static string Common_IsSelected => "Selected";
+        public static string ContactCompany_Name => "Company name";
+        public static string ContactCompany_NumID => "Company ID";
+        public static string ContactCompany_NumTax => "Tax ID";
+        public static string ContactCompany_NumVATSK => "VAT ID (SK)";
+        public static string ContactGroup_NewName => "New group";
+        public static string ContactIdent_IDIdentType => "Identifier type";
+        public static string ContactIdent_Value => "Identifier";
+        public static string ContactLocation_UsageFlag => "Usage";
+        public static string ContactStoreType_FreeAmount => "Free capacity";
+        public static string ContactVATNumCountry_IsUnreliable => "Unreliable VAT payer";
+        public static string ContactVATNumCountry_IsVerified => "Verified";
+        public static string ContactVATNumCountry_Note => "Note";
+        public static string ContactVATNumCountry_Result_NotFound => "Not found in the register";
+        public static string ContactVATNumCountry_Result_OK => "Reliable VAT payer";
+        public static string ContactVATNumCountry_Result_Unreliable => "Unreliable VAT payer";
+        public static string ContactVehicle_IDContactDriver => "Driver";
+        public static string ContactVehicle_IDContactOwner => "Owner";
+        public static string ContactVehicle_IDVehicleBrand => "Brand";
+        public static string ContactVehicle_IDVehicleModel => "Model";
+        public static string ContactVehicle_IDVehicleModelSerie => "Model series";
+        public static string ContactVehicle_KMState => "Mileage (km)";
+        public static string ContactVehicle_SPZ => "Licence plate";
+        public static string DocBizFlow_Log => "{0}. {1}: quantity {2}, state {3}, unit price {4} excl. VAT / {5} incl. VAT, list price {6}, discount {7} %, total {8} excl. VAT / {9} incl. VAT";
+        public static string DocBiz_IDCurrencyRateTaxNotFound => "No tax exchange rate was found for the document currency and VAT date.";
+        public static string DocDate_MaxDateErrorText => "The date cannot be later than {0:d}.";
+        public static string DocDate_ObligatoryErrorText => "The date is required.";
+        public static string DocDate_VATDateErrorText => "The VAT date cannot be in a closed month; the previous month stays open until day {0} of the current month.";
+        public static string DocStore_IDStore => "Warehouse";
+        public static string EMailAttachment_ContentType => "Content type";
+        public static string EMailAttachment_FileName => "File name";
+        public static string EMailAttachment_Size => "Size";
+        public static string FlowItemRestStore_StoreLocation => "Storage location";
+        public static string FlowItem_Amount => "Quantity";
+        public static string FlowItem_IDItem => "Item";
+        public static string FlowItem_ItemCode => "Item code";
+        public static string FlowItem_ItemName => "Item name";
+        public static string FlowStoreData_IDFlowStoreType => "Stock movement type";
+        public static string FlowStoreLocation_Amount => "Quantity";
+        public static string FlowStoreLocation_AmountLeft => "Quantity left";
+        public static string FlowStoreLocation_StoreIdent => "Storage location";
+        public static string ItemContact_Code => "Supplier item code";
+        public static string ItemContact_IDContact => "Supplier";
+        public static string ItemTax_Amount => "Amount";
+        public static string ItemTax_IDVATReverseChargeType => "Reverse charge type";
+        public static string ItemTax_Selected => "Selected";
+        public static string ItemTax_TaxName => "Tax";
+        public static string ItemTax_VATReverseChargeCountryValidation => "The reverse charge type belongs to another country.";
+        public static string ItemUnit_IndivisibleAmount => "Indivisible quantity";
+        public static string Item_IDUnit => "Unit";
+        public static string ObjectMessage_IDMessageTemplate => "Message template";
+        public static string ObjectMessage_SendEmail => "Send e-mail";
+        public static string ObjectMessage_SendSms => "Send SMS";
+        public static string ObjectPropertyHistory_ChangeTime => "Changed";
+        public static string ObjectPropertyHistory_DialEntryNotFound => "Unknown value ({0})";
+        public static string ObjectPropertyHistory_IDObjectPropertyType => "Property type";
+        public static string ObjectPropertyHistory_IDUserChange => "Changed by";
+        public static string ObjectPropertyHistory_ObjectPropertyCategoryName => "Category";
+        public static string ObjectPropertyHistory_ObjectPropertyName => "Property";
+        public static string ObjectPropertyHistory_OldValue => "Old value";
+        public static string ObjectPropertyHistory_Value => "New value";
+        public static string ObjectPropertyHistory_Version => "Version";
+        public static string ObjectSetting_IDSettingType => "Setting type";
+        public static string ObjectSetting_SettingCategoryName => "Category";
+        public static string ObjectSetting_SettingName => "Setting";
+        public static string ObjectSetting_ValueTypeValidRule => "The value does not match the type of the setting.";
+        public static string ObjectStateHistory_CreateTime => "Changed";
+        public static string ObjectStateHistory_IDState => "State";
+        public static string ObjectStateHistory_IDUser => "Changed by";
+        public static string PartnerVehicleStoreInfo_DOT => "DOT";
+        public static string PartnerVehicleStoreInfo_DiscDescription => "Rim description";
+        public static string PartnerVehicleStoreInfo_DiscTypeCode => "Rim type";
+        public static string PartnerVehicleStoreInfo_DocNumber => "Document number";
+        public static string PartnerVehicleStoreInfo_HasWheelCover => "Wheel cover";
+        public static string PartnerVehicleStoreInfo_IDContactLocation => "Storage place";
+        public static string PartnerVehicleStoreInfo_IDSeason => "Season";
+        public static string PartnerVehicleStoreInfo_IDStoreExternalType => "Storage type";
+        public static string PartnerVehicleStoreInfo_PneuBrandModel => "Tyre brand and model";
+        public static string PartnerVehicleStoreInfo_PneuDescription => "Tyre description";
+        public static string PartnerVehicleStoreInfo_PneuDimension => "Tyre size";
+        public static string PartnerVehicleStoreInfo_StoreDate => "Stored on";
+        public static string PartnerVehicleStoreInfo_TreadDepth => "Tread depth";
+        public static string StoreInCancelFlowDataStore_StoreDescriptorName => "Storage location";
+        public static string TaskFilterExt_DateFrom => "Date from";
+        public static string TaskFilterExt_DateTo => "Date to";
+        public static string TaskFilterExt_HourFrom => "Hour from";
+        public static string TaskFilterExt_HourTo => "Hour to";
+        public static string TaskFilterExt_IDUser => "User";
+        public static string TaskFilterExt_SearchSource => "Search in";
+        public static string TaskFilterExt_SearchSourceExplicit => "Search in (fixed)";
+        public static string TaskFilterExt_SearchSource_History => "History";
+        public static string TaskFilterExt_SearchSource_Queue => "Queue";
+        public static string Task_IDContactScope => "Contact scope";
+        public static string Task_IDTaskState => "Task state";
+        public static string Task_IDTaskType => "Task type";
+        public static string TaxRule_Country => "Country";
+        public static string TaxRule_Currency => "Currency";
+        public static string TaxRule_IDTaxBizType => "Tax business type";
+        public static string Ticket_ProjectCode => "Project";
+        public static string Ticket_Source => "Source";
+        public static string VATNumVerify_Error => "The VAT number could not be verified. Try again later.";
+        public static string VehicleWheelStore_WorkPlanDate => "Planned date";
+    }
+}

@@ -13,7 +13,7 @@ namespace VELVITO.Example
     /// The host's part, done once: configuration values, a signed-in user, the project's own service
     /// implementations and the reference data (code lists) in the stand-in database. Tests call the same Start().
     /// </summary>
-    public static class Host
+    public static partial class Host
     {
         public const int IDUser = 1, IDOwner = 1, IDBranch = 1;
         private static readonly object _lock = new object();
@@ -42,7 +42,8 @@ namespace VELVITO.Example
             }
         }
 
-        private static void Row(MemoryDatabase db, string table, params (string Column, object Value)[] values)
+        /// <summary>Adds one row to a table of the stand-in database.</summary>
+        internal static void Row(MemoryDatabase db, string table, params (string Column, object Value)[] values)
         {
             var row = new Dictionary<string, object>();
             foreach (var (column, value) in values) row[column] = value;
@@ -65,6 +66,31 @@ namespace VELVITO.Example
             Row(db, "Dial", ("Code", "HashAlgoX"), ("BOType", "VELVITO.Library.Common.HashAlgo"));
             Row(db, "HashAlgoX", ("ID", 10), ("Code", "PLAIN"), ("Name", "Plain text"));
             Row(db, "HashAlgoX", ("ID", 40), ("Code", "SHA256SALT"), ("Name", "SHA-256 with salt"));
+
+            // Each area's reference data lives in a file of its own under Data/.
+            FillCommunication(db);
+            FillCustomers(db);
+            FillCommon(db);
+            FillContacts(db);
+            FillPartners(db);
+            FillDocuments(db);
+            FillStores(db);
+            FillItems(db);
+            FillPayments(db);
+            FillPrices(db);
+            FillTaxes(db);
         }
+
+        static partial void FillCommunication(MemoryDatabase db);
+        static partial void FillCustomers(MemoryDatabase db);
+        static partial void FillCommon(MemoryDatabase db);
+        static partial void FillContacts(MemoryDatabase db);
+        static partial void FillPartners(MemoryDatabase db);
+        static partial void FillDocuments(MemoryDatabase db);
+        static partial void FillStores(MemoryDatabase db);
+        static partial void FillItems(MemoryDatabase db);
+        static partial void FillPayments(MemoryDatabase db);
+        static partial void FillPrices(MemoryDatabase db);
+        static partial void FillTaxes(MemoryDatabase db);
     }
 }

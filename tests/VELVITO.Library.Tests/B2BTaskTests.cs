@@ -3,8 +3,6 @@ using VELVITO.Example;
 using VELVITO.Library.B2B;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace VELVITO.Library.Tests
 {
     public class B2BTaskTests

@@ -42,9 +42,16 @@ namespace VELVITO.Example
             }
         }
 
-        /// <summary>Adds one row to a table of the stand-in database.</summary>
+        /// <summary>
+        /// Adds one row to a table of the stand-in database, unless the table already has a row with the same value
+        /// in the first column given (so areas may name the same shared code-list entry).
+        /// </summary>
         internal static void Row(MemoryDatabase db, string table, params (string Column, object Value)[] values)
         {
+            foreach (var existing in db.Rows(table))
+            {
+                if (existing.TryGetValue(values[0].Column, out object key) && Equals(key, values[0].Value)) return;
+            }
             var row = new Dictionary<string, object>();
             foreach (var (column, value) in values) row[column] = value;
             db.Insert(table, row);
@@ -52,6 +59,14 @@ namespace VELVITO.Example
 
         private static void FillReferenceData(MemoryDatabase db)
         {
+            // Code lists shared by all areas: currencies and countries (the code compares 1 = CZK, 53 = CZ, 185 = SK).
+            Row(db, "Dial", ("Code", "CurrencyX"), ("BOType", "VELVITO.Library.Core.CurrencyDial"));
+            Row(db, "CurrencyX", ("ID", 1), ("Code", "CZK"), ("Name", "Czech koruna"), ("SG", "Kč"), ("IDState", 1));
+            Row(db, "CurrencyX", ("ID", 2), ("Code", "EUR"), ("Name", "Euro"), ("SG", "€"), ("IDState", 1));
+            Row(db, "Dial", ("Code", "CountryX"), ("BOType", "VELVITO.Library.Core.CountryDial"));
+            Row(db, "CountryX", ("ID", 53), ("Code", "CZ"), ("Name", "Czech Republic"), ("EU", true), ("IDCurrency", 1), ("IDLanguage", 1), ("PhonePrefix", "+420"));
+            Row(db, "CountryX", ("ID", 185), ("Code", "SK"), ("Name", "Slovakia"), ("EU", true), ("IDCurrency", 2), ("IDLanguage", 2), ("PhonePrefix", "+421"));
+
             // B2B task queue code lists.
             Row(db, "B2BMethodX", ("ID", 1), ("Code", "IMPORT"), ("Name", "Import"), ("B2BMethodName", "VELVITO.Example.B2BMethods.Import"));
             Row(db, "B2BMethodX", ("ID", 5), ("Code", "ERROR"), ("Name", "Error"));
@@ -68,6 +83,8 @@ namespace VELVITO.Example
             Row(db, "HashAlgoX", ("ID", 40), ("Code", "SHA256SALT"), ("Name", "SHA-256 with salt"));
 
             // Each area's reference data lives in a file of its own under Data/.
+            FillTickets(db);
+            FillOwners(db);
             FillCommunication(db);
             FillCustomers(db);
             FillCommon(db);
@@ -81,6 +98,8 @@ namespace VELVITO.Example
             FillTaxes(db);
         }
 
+        static partial void FillTickets(MemoryDatabase db);
+        static partial void FillOwners(MemoryDatabase db);
         static partial void FillCommunication(MemoryDatabase db);
         static partial void FillCustomers(MemoryDatabase db);
         static partial void FillCommon(MemoryDatabase db);

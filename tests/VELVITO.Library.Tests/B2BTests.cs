@@ -5,9 +5,9 @@ using Xunit;
 
 namespace VELVITO.Library.Tests
 {
-    public class B2BTaskTests
+    public class B2BTests
     {
-        public B2BTaskTests() => Host.Start();
+        public B2BTests() => Host.Start();
 
         [Fact]
         public void TaskWithValuesIsSavedAndFetchedBack()

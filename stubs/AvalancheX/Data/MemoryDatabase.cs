@@ -15,9 +15,10 @@ namespace AvalancheX.Data
     /// Tables by name; a row maps column names (case-insensitive) to values. A procedure is read by its name,
     /// p&lt;Table&gt;[_&lt;Word&gt;...]_&lt;Suffix&gt;: _S selects, _IU/_I/_U/_UI/_IUD/_DIU insert or update one row,
     /// _D deletes, pDial_S reads the table named by its Code; any other procedure only hands back its typed
-    /// entries. Every call is recorded in <see cref="Calls"/>.
+    /// entries. Procedures whose inputs these conventions cannot read have bodies of their own
+    /// (MemoryDatabase.Procedures.cs). Every call is recorded in <see cref="Calls"/>.
     /// </summary>
-    public sealed class MemoryDatabase : IPersister, ITransactionScopeFactory
+    public sealed partial class MemoryDatabase : IPersister, ITransactionScopeFactory
     {
         /// <summary>The instance the framework registers by default for IPersister and ITransactionScopeFactory.</summary>
         public static MemoryDatabase Default { get; } = new MemoryDatabase();
@@ -111,6 +112,7 @@ namespace AvalancheX.Data
             lock (_lock)
             {
                 Record(procedureName, map);
+                if (TryExecuteBody(procedureName, map)) return;
                 ParseName(procedureName, out string table, out string[] words, out string suffix);
                 switch (suffix)
                 {
@@ -143,6 +145,7 @@ namespace AvalancheX.Data
             {
                 Record(commandText, primaryKeyDataMap);
                 List<Dictionary<string, object>> rows;
+                if (TrySelectBody(commandText, primaryKeyDataMap, out rows)) return rows.Select(r => Project(r, selectColumns)).ToArray();
                 if (Names.Equals(commandText, "pDial_S"))
                 {
                     rows = Select(primaryKeyDataMap?["Code"] as string ?? string.Empty, primaryKeyDataMap, "Code");

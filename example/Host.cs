@@ -67,15 +67,20 @@ namespace VELVITO.Example
             Row(db, "CountryX", ("ID", 53), ("Code", "CZ"), ("Name", "Czech Republic"), ("EU", true), ("IDCurrency", 1), ("IDLanguage", 1), ("PhonePrefix", "+420"));
             Row(db, "CountryX", ("ID", 185), ("Code", "SK"), ("Name", "Slovakia"), ("EU", true), ("IDCurrency", 2), ("IDLanguage", 2), ("PhonePrefix", "+421"));
 
-            // B2B task queue code lists.
-            Row(db, "B2BMethodX", ("ID", 1), ("Code", "IMPORT"), ("Name", "Import"), ("B2BMethodName", "VELVITO.Example.B2BMethods.Import"));
-            Row(db, "B2BMethodX", ("ID", 5), ("Code", "ERROR"), ("Name", "Error"));
+            // B2B task queue code lists. A method's Code is the full name of the .NET method that B2BTask.Process() runs;
+            // Process() takes state 3 for "still processing". Method 5 and type 0 make the error report task.
+            Row(db, "Dial", ("Code", "B2BMethodX"), ("BOType", "VELVITO.Library.B2B.B2BMethod"));
+            Row(db, "B2BMethodX", ("ID", 1), ("Code", "VELVITO.Example.B2BMethods.Import"), ("Name", "Import an order"));
+            Row(db, "B2BMethodX", ("ID", 2), ("Code", "VELVITO.Example.B2BMethods.Export"), ("Name", "Export an order"));
+            Row(db, "B2BMethodX", ("ID", 5), ("Code", "ERROR"), ("Name", "Error report"));
             Row(db, "B2BTypeX", ("ID", 0), ("Code", "NONE"), ("Name", "None"));
             Row(db, "B2BTypeX", ("ID", 1), ("Code", "ORDER"), ("Name", "Order"));
-            foreach (var (id, code) in new[] { (1, "CREATED"), (2, "DONE"), (3, "ERROR"), (4, "PROCESSING") })
+            foreach (var (id, code) in new[] { (1, "CREATED"), (2, "DONE"), (3, "PROCESSING"), (4, "ERROR") })
                 Row(db, "B2BTaskStateX", ("ID", id), ("Code", code), ("Name", code));
-            foreach (var (id, code) in new[] { (1, "ORDERNO"), (2, "NOTE"), (3, "PREVIOUSVALUES"), (4, "XML") })
+            foreach (var (id, code) in new[] { (1, "ORDERNO"), (2, "NOTE"), (3, "PREVIOUSVALUES"), (4, "XML"), (5, "ID") })
                 Row(db, "B2BValueTypeX", ("ID", id), ("Code", code), ("Name", code));
+            Row(db, "B2BPartnerIDTypeX", ("ID", 1), ("Code", "B2C.IDCONTACT"), ("Name", "B2C contact ID"));
+            Row(db, "B2BPartnerIDTypeX", ("ID", 2), ("Code", "B2C.IDORDER"), ("Name", "B2C order ID"));
 
             // Password hash algorithms.
             Row(db, "Dial", ("Code", "HashAlgoX"), ("BOType", "VELVITO.Library.Common.HashAlgo"));

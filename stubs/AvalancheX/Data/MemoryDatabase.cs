@@ -26,6 +26,8 @@ namespace AvalancheX.Data
         private static readonly Regex WordPattern = new Regex("[A-Z][a-z]+|[0-9]+|[A-Z0-9]+(?![a-z])");
         // Read-only views named after the table they read (pTaskSelect_S, pContactCompanyInfo_S, pTicketIDBySource_S).
         private static readonly Regex ViewPattern = new Regex("^(?<table>.+?)(?:Info|View|Select|Data|Filter|FilterExt|Helper|(?:ID)?By[A-Z][A-Za-z0-9]*)$");
+        // Views named after no pattern, and the table each reads.
+        private static readonly Dictionary<string, string> Views = new Dictionary<string, string>(Names) { { "PaymentServiceItem", "PaymentService" } };
         private static readonly Regex SelectPattern = new Regex(@"^\s*SELECT\s+(?<columns>.+?)\s+FROM\s+(?:\[?\w+\]?\.)?\[?(?<table>\w+)\]?(?:\s+WHERE\s+(?<where>.+?))?\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex ConditionPattern = new Regex(@"^\[?(?<column>\w+)\]?\s*(?<op><>|!=|<=|>=|=|<|>)\s*(?<value>@\w+|-?\d+(?:\.\d+)?|'(?:[^']|'')*'|NULL)$", RegexOptions.IgnoreCase);
 
@@ -198,6 +200,7 @@ namespace AvalancheX.Data
         private string ReadTable(string table)
         {
             if (_tables.ContainsKey(table)) return table;
+            if (Views.TryGetValue(table, out string view)) return view;
             Match match = ViewPattern.Match(table);
             return match.Success && _tables.ContainsKey(match.Groups["table"].Value) ? match.Groups["table"].Value : table;
         }
@@ -315,8 +318,8 @@ namespace AvalancheX.Data
 
         /// <summary>
         /// The columns naming the row: ID&lt;Table&gt; when given; else the ID parameters named after the table's leading or
-        /// trailing words, or after any of its words plus "Type" (ContactText: IDContact, IDTextType); else every other
-        /// ID parameter with a value; else ID&lt;Table&gt;, which then gets a new number.
+        /// trailing words, or after its first and last words, or after any of its words plus "Type" (ContactText: IDContact,
+        /// IDTextType); else every other ID parameter with a value; else ID&lt;Table&gt;, which then gets a new number.
         /// </summary>
         private static List<string> KeyColumns(string table, DataMap map)
         {
@@ -336,6 +339,8 @@ namespace AvalancheX.Data
                     if ((i == 0 || j == words.Length - 1) && !(i == 0 && j == words.Length - 1)) runs.Add(run);
                 }
             }
+            // A link table of two parents: its first and last words (PaymentServiceMethod: IDPaymentService, IDPaymentMethod).
+            if (words.Length > 2) runs.Add(words[0] + words[words.Length - 1]);
             List<string> keys = names.Where(n => n.Length > 2 && n.StartsWith("ID", StringComparison.OrdinalIgnoreCase)
                 && (runs.Contains(n.Substring(2), Names) || typed.Contains(n.Substring(2), Names))).ToList();
             if (keys.Count == 0)

@@ -154,7 +154,7 @@ namespace VELVITO.Library.Purchase
 			var dataMap = new DataMap(8)
 			{
                 { "IDSupplier", IDSupplier },
-                { "IDOwner", ApplicationContext.User.Identity.IDUser },
+                { "IDOwner", ApplicationContext.User.Identity.IDOwner },
                 { new ValueTuple<string, Type>("IDCatalog", typeof(int)), null },
                 { new ValueTuple<string, Type>("IDHierarchyType", typeof(int)), null },
                 { new ValueTuple<string, Type>("IDHierarchy", typeof(int)), null },

@@ -2,6 +2,7 @@
 // in-memory database behind AvalancheX's IPersister, written from the callers in src/ (DESIGN.md, "The stand-ins", 2).
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
@@ -27,7 +28,13 @@ namespace AvalancheX.Data
         // Read-only views named after the table they read (pTaskSelect_S, pContactCompanyInfo_S, pTicketIDBySource_S).
         private static readonly Regex ViewPattern = new Regex("^(?<table>.+?)(?:Info|View|Select|Data|Filter|FilterExt|Helper|(?:ID)?By[A-Z][A-Za-z0-9]*)$");
         // Views named after no pattern, and the table each reads.
-        private static readonly Dictionary<string, string> Views = new Dictionary<string, string>(Names) { { "PaymentServiceItem", "PaymentService" } };
+        private static readonly Dictionary<string, string> Views = new Dictionary<string, string>(Names)
+        {
+            { "PaymentServiceItem", "PaymentService" },
+            // The price searches read the price-list values that the item details edit.
+            { "PriceSearchValueRole", "PriceListItemDetail" },
+            { "PriceSearchValueType", "PriceListItemDetail" },
+        };
         private static readonly Regex SelectPattern = new Regex(@"^\s*SELECT\s+(?<columns>.+?)\s+FROM\s+(?:\[?\w+\]?\.)?\[?(?<table>\w+)\]?(?:\s+WHERE\s+(?<where>.+?))?\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex ConditionPattern = new Regex(@"^\[?(?<column>\w+)\]?\s*(?<op><>|!=|<=|>=|=|<|>)\s*(?<value>@\w+|-?\d+(?:\.\d+)?|'(?:[^']|'')*'|NULL)$", RegexOptions.IgnoreCase);
 
@@ -237,7 +244,8 @@ namespace AvalancheX.Data
 
         /// <summary>
         /// (column, value) pairs to filter on: inputs other than IDUser that are not empty and name a column; an int list
-        /// named &lt;Column&gt;Table or &lt;Column&gt;List keeps the rows whose column is in the list.
+        /// named &lt;Column&gt;Table or &lt;Column&gt;List keeps the rows whose column is in the list; a table-valued parameter
+        /// keeps the rows that match one of its rows on the columns both have.
         /// </summary>
         private List<KeyValuePair<string, object>> Filters(string table, DataMap map, string skip)
         {
@@ -248,7 +256,12 @@ namespace AvalancheX.Data
             {
                 string name = Column(entry.Key.Name);
                 if (entry.Key.IsOutput || Names.Equals(name, "IDUser") || Names.Equals(name, skip) || IsEmpty(entry.Value)) continue;
-                if (entry.Value is IEnumerable<int>)
+                if (entry.Value is DataTable tvp)
+                {
+                    string[] shared = tvp.Columns.Cast<DataColumn>().Select(c => c.ColumnName).Where(columns.Contains).ToArray();
+                    if (shared.Length > 0) filters.Add(new KeyValuePair<string, object>(name, Tuple.Create(tvp, shared)));
+                }
+                else if (entry.Value is IEnumerable<int>)
                 {
                     Match list = Regex.Match(name, "^(?<column>.+)(?:Table|List)$");
                     if (list.Success && columns.Contains(list.Groups["column"].Value)) filters.Add(new KeyValuePair<string, object>(list.Groups["column"].Value, entry.Value));
@@ -266,7 +279,9 @@ namespace AvalancheX.Data
             foreach (KeyValuePair<string, object> filter in filters)
             {
                 row.TryGetValue(filter.Key, out object stored);
-                bool match = filter.Value is IEnumerable<int> list ? stored != null && list.Any(id => Same(stored, id)) : Same(stored, filter.Value);
+                bool match = filter.Value is Tuple<DataTable, string[]> tvp
+                    ? tvp.Item1.Rows.Cast<DataRow>().Any(r => tvp.Item2.All(c => Same(row.TryGetValue(c, out object v) ? v : null, r[c])))
+                    : filter.Value is IEnumerable<int> list ? stored != null && list.Any(id => Same(stored, id)) : Same(stored, filter.Value);
                 if (!match) return false;
             }
             return true;

@@ -154,7 +154,7 @@ public class Operation : BusinessBase<Operation>
     //Use reflection to call the New method of the operation type with given arguments
     return operationType.GetMethod(
                                     "New",
-                                    System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static,
+                                    System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static,
                                     null,
                                     new Type[] { typeof(int), typeof(int), typeof(string), typeof(int) },
                                     null

@@ -26,6 +26,18 @@ namespace AvalancheX.Data
         private static readonly Regex WordPattern = new Regex("[A-Z][a-z]+|[0-9]+|[A-Z0-9]+(?![a-z])");
         // Read-only views named after the table they read (pTaskSelect_S, pContactCompanyInfo_S, pTicketIDBySource_S).
         private static readonly Regex ViewPattern = new Regex("^(?<table>.+?)(?:Info|View|Select|Data|Filter|FilterExt|Helper|(?:ID)?By[A-Z][A-Za-z0-9]*)$");
+        // Read-only views whose name does not follow that pattern, and the table each reads.
+        private static readonly Dictionary<string, string> Views = new Dictionary<string, string>(Names)
+        {
+            { "TaskLink", "Task" },
+            { "ProjectCustomerAuthenticationCheckSalt", "ProjectCustomerAuthentication" }
+        };
+        // Tables that extend another one: a row written to one is written, under the same key, to the table it extends.
+        private static readonly Dictionary<string, string> Extends = new Dictionary<string, string>(Names)
+        {
+            { "OperationEMail", "Operation" },
+            { "OperationSMS", "Operation" }
+        };
         private static readonly Regex SelectPattern = new Regex(@"^\s*SELECT\s+(?<columns>.+?)\s+FROM\s+(?:\[?\w+\]?\.)?\[?(?<table>\w+)\]?(?:\s+WHERE\s+(?<where>.+?))?\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex ConditionPattern = new Regex(@"^\[?(?<column>\w+)\]?\s*(?<op><>|!=|<=|>=|=|<|>)\s*(?<value>@\w+|-?\d+(?:\.\d+)?|'(?:[^']|'')*'|NULL)$", RegexOptions.IgnoreCase);
 
@@ -125,7 +137,12 @@ namespace AvalancheX.Data
                     case "DIU":
                         // Batch procedures take table-valued parameters whose columns name no table: recorded only.
                         if (words.Contains("Batch", Names)) WriteBack(map, null, false);
-                        else Write(suffix == "U" ? UpdateTable(table, map) : table, suffix, map);
+                        else
+                        {
+                            string target = suffix == "U" ? UpdateTable(table, map) : table;
+                            Write(target, suffix, map);
+                            if (Extends.TryGetValue(target, out string extended)) Write(extended, suffix, map);
+                        }
                         break;
                     case "D":
                         WriteBack(map, Delete(table, map), false);
@@ -198,6 +215,7 @@ namespace AvalancheX.Data
         private string ReadTable(string table)
         {
             if (_tables.ContainsKey(table)) return table;
+            if (Views.TryGetValue(table, out string view)) return view;
             Match match = ViewPattern.Match(table);
             return match.Success && _tables.ContainsKey(match.Groups["table"].Value) ? match.Groups["table"].Value : table;
         }
@@ -234,7 +252,8 @@ namespace AvalancheX.Data
 
         /// <summary>
         /// (column, value) pairs to filter on: inputs other than IDUser that are not empty and name a column; an int list
-        /// named &lt;Column&gt;Table or &lt;Column&gt;List keeps the rows whose column is in the list.
+        /// named &lt;Column&gt;Table or &lt;Column&gt;List keeps the rows whose column is in the list (an empty list does not filter);
+        /// &lt;Column&gt;Except drops the rows whose column equals it.
         /// </summary>
         private List<KeyValuePair<string, object>> Filters(string table, DataMap map, string skip)
         {
@@ -245,8 +264,9 @@ namespace AvalancheX.Data
             {
                 string name = Column(entry.Key.Name);
                 if (entry.Key.IsOutput || Names.Equals(name, "IDUser") || Names.Equals(name, skip) || IsEmpty(entry.Value)) continue;
-                if (entry.Value is IEnumerable<int>)
+                if (entry.Value is IEnumerable<int> ids)
                 {
+                    if (!ids.Any()) continue;
                     Match list = Regex.Match(name, "^(?<column>.+)(?:Table|List)$");
                     if (list.Success && columns.Contains(list.Groups["column"].Value)) filters.Add(new KeyValuePair<string, object>(list.Groups["column"].Value, entry.Value));
                 }
@@ -254,8 +274,22 @@ namespace AvalancheX.Data
                 {
                     filters.Add(new KeyValuePair<string, object>(name, entry.Value));
                 }
+                else if (name.EndsWith("Except", StringComparison.OrdinalIgnoreCase) && columns.Contains(name.Substring(0, name.Length - 6)))
+                {
+                    filters.Add(new KeyValuePair<string, object>(name.Substring(0, name.Length - 6), new Except(entry.Value)));
+                }
             }
-            return filters;
+            // The table's own key names one row: the other parameters then do not narrow it (pTask_S with IDTask and IDTicket).
+            List<KeyValuePair<string, object>> key = filters.Where(f => Names.Equals(f.Key, "ID" + table) && !(f.Value is IEnumerable<int>) && !(f.Value is Except)).ToList();
+            return key.Count > 0 ? key : filters;
+        }
+
+        /// <summary>A filter value that a row's column must not equal.</summary>
+        private sealed class Except
+        {
+            public Except(object value) => Value = value;
+
+            public object Value { get; }
         }
 
         private static bool Matches(Dictionary<string, object> row, List<KeyValuePair<string, object>> filters)
@@ -263,7 +297,8 @@ namespace AvalancheX.Data
             foreach (KeyValuePair<string, object> filter in filters)
             {
                 row.TryGetValue(filter.Key, out object stored);
-                bool match = filter.Value is IEnumerable<int> list ? stored != null && list.Any(id => Same(stored, id)) : Same(stored, filter.Value);
+                bool match = filter.Value is IEnumerable<int> list ? stored != null && list.Any(id => Same(stored, id))
+                    : filter.Value is Except except ? !Same(stored, except.Value) : Same(stored, filter.Value);
                 if (!match) return false;
             }
             return true;

@@ -30,13 +30,19 @@ namespace AvalancheX.Data
         private static readonly Dictionary<string, string> Views = new Dictionary<string, string>(Names)
         {
             { "TaskLink", "Task" },
-            { "ProjectCustomerAuthenticationCheckSalt", "ProjectCustomerAuthentication" }
+            { "ProjectCustomerAuthenticationCheckSalt", "ProjectCustomerAuthentication" },
+            { "ProjectCustomerByLogin", "ProjectCustomerAuthentication" }
         };
         // Tables that extend another one: a row written to one is written, under the same key, to the table it extends.
         private static readonly Dictionary<string, string> Extends = new Dictionary<string, string>(Names)
         {
             { "OperationEMail", "Operation" },
             { "OperationSMS", "Operation" }
+        };
+        // Keys the names of a table's parameters do not tell: a customer's login row is one per project, customer and login.
+        private static readonly Dictionary<string, string[]> Keys = new Dictionary<string, string[]>(Names)
+        {
+            { "ProjectCustomerAuthentication", new[] { "IDProject", "IDCustomer", "Login" } }
         };
         private static readonly Regex SelectPattern = new Regex(@"^\s*SELECT\s+(?<columns>.+?)\s+FROM\s+(?:\[?\w+\]?\.)?\[?(?<table>\w+)\]?(?:\s+WHERE\s+(?<where>.+?))?\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex ConditionPattern = new Regex(@"^\[?(?<column>\w+)\]?\s*(?<op><>|!=|<=|>=|=|<|>)\s*(?<value>@\w+|-?\d+(?:\.\d+)?|'(?:[^']|'')*'|NULL)$", RegexOptions.IgnoreCase);
@@ -139,7 +145,7 @@ namespace AvalancheX.Data
                         if (words.Contains("Batch", Names)) WriteBack(map, null, false);
                         else
                         {
-                            string target = suffix == "U" ? UpdateTable(table, map) : table;
+                            string target = suffix == "U" ? UpdateTable(table, map) : WriteTable(table);
                             Write(target, suffix, map);
                             if (Extends.TryGetValue(target, out string extended)) Write(extended, suffix, map);
                         }
@@ -218,6 +224,14 @@ namespace AvalancheX.Data
             if (Views.TryGetValue(table, out string view)) return view;
             Match match = ViewPattern.Match(table);
             return match.Success && _tables.ContainsKey(match.Groups["table"].Value) ? match.Groups["table"].Value : table;
+        }
+
+        /// <summary>A write through a view's name (pTicketInfo_IU) goes to the table the view is named after.</summary>
+        private string WriteTable(string table)
+        {
+            if (_tables.ContainsKey(table)) return table;
+            Match match = ViewPattern.Match(table);
+            return match.Success ? match.Groups["table"].Value : table;
         }
 
         /// <summary>An update of a missing table updates the longest existing table it starts with whose key is given
@@ -349,12 +363,13 @@ namespace AvalancheX.Data
         }
 
         /// <summary>
-        /// The columns naming the row: ID&lt;Table&gt; when given; else the ID parameters named after the table's leading or
+        /// The columns naming the row: those declared in Keys; ID&lt;Table&gt; when given; else the ID parameters named after the table's leading or
         /// trailing words, or after any of its words plus "Type" (ContactText: IDContact, IDTextType); else every other
         /// ID parameter with a value; else ID&lt;Table&gt;, which then gets a new number.
         /// </summary>
         private static List<string> KeyColumns(string table, DataMap map)
         {
+            if (Keys.TryGetValue(table, out string[] declared)) return declared.ToList();
             string own = "ID" + table;
             List<string> names = map.Select(e => Column(e.Key.Name)).Where(n => !Names.Equals(n, "IDUser")).ToList();
             if (names.Contains(own, Names)) return new List<string> { own };

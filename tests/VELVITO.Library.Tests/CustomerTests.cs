@@ -1,0 +1,188 @@
+using System;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using AvalancheX;
+using BRATEREX.Library.Properties;
+using VELVITO.Example;
+using VELVITO.Library.Common;
+using VELVITO.Library.Core;
+using Xunit;
+using ContactCustomerEdit = VELVITO.Library.Common.ContactCustomerEdit;
+
+namespace VELVITO.Library.Tests
+{
+    /// <summary>Web-shop customers: registrations, password hashes, sign-in and the customer card (jobs C-11 to C-14).</summary>
+    public class CustomerTests
+    {
+        public CustomerTests() => Host.Start();
+
+        /// <summary>A login (and e-mail name) no other test uses.</summary>
+        private static string NewLogin() => "c" + Guid.NewGuid().ToString("N").Substring(0, 12);
+
+        /// <summary>A saved web customer registered in project 1 with e-mail login@example.com and one login.</summary>
+        private static ContactCustomerEdit NewCustomer(string login, string password, string numID = null)
+        {
+            ContactCustomerEdit customer = ContactCustomerEdit.New();
+            customer.FirstName = "Jan";
+            customer.LastName = "Novák";
+            customer.NumID = numID;
+            customer.ContactAddressPost.Street = "Hauptstraße 1";
+            customer.ContactAddressPost.City = "Berlin";
+            customer.ContactAddressPost.ZIP = "10115";
+            ProjectCustomer registration = customer.ProjectCustomerCollection.AddNew(1);
+            registration.Email = login + "@example.com";
+            registration.AuthenticationCollection.AddNew(login, password);
+            customer.Save();
+            return customer;
+        }
+
+        // C-14
+        [Fact]
+        public void CustomerIsSavedWithAddressAndRegistrationAndFoundByNumID()
+        {
+            string login = NewLogin();
+            ContactCustomerEdit saved = NewCustomer(login, "secret", login);
+
+            ContactCustomerEdit fetched = ContactCustomerEdit.Get(saved.IDContact);
+            Assert.Equal("Novák Jan", fetched.Name);
+            Assert.Equal("Berlin", fetched.ContactAddressPost.City);
+            Assert.True(fetched.IsRegistered(1));
+            Assert.False(fetched.IsRegistered(2));
+            Assert.Equal(login, fetched.ProjectCustomerCollection.Single().AuthenticationCollection.Single().Login);
+            Assert.Equal(saved.IDContact, ContactCustomerIDSelect.Execute(53, login));
+            Assert.Equal((login, "Novák Jan"), (ContactCustomer.Get(saved.IDContact).NumID, ContactCustomerInfo.Get(saved.IDContact, 1).FullName));
+        }
+
+        [Fact]
+        public void DeliveryAndInvoiceAddressesAreSavedAndFetchedBack()
+        {
+            ContactCustomerDeliveryAddressEdit delivery = ContactCustomerDeliveryAddressEdit.New();
+            delivery.FirstName = "Eva";
+            delivery.LastName = "Malá";
+            delivery.ContactAddressPost.City = "Praha";
+            delivery.ContactAddressPost.ZIP = "11000";
+            delivery.Save();
+            ContactCustomerInvoiceAddressEdit invoice = ContactCustomerInvoiceAddressEdit.New();
+            invoice.FillData(new ContactCustomerInvoiceAddressData
+            {
+                CompanyName = "Pneu s.r.o.", NumID = "87654321", Address = new ContactCustomerAddressData { Street = "Nádražní 3", City = "Brno", ZIP = "60200", CountryCode = "SK" }
+            });
+            invoice.Save();
+
+            ContactCustomerDeliveryAddressEdit deliveryFetched = ContactCustomerDeliveryAddressEdit.Get(delivery.IDContact);
+            Assert.Equal(("Malá Eva", "Praha"), (deliveryFetched.Name, deliveryFetched.ContactAddressPost.City));
+            ContactCustomerInvoiceAddressEdit invoiceFetched = ContactCustomerInvoiceAddressEdit.Get(invoice.IDContact);
+            Assert.Equal(("Pneu s.r.o.", "87654321"), (invoiceFetched.Name, invoiceFetched.NumID));
+            Assert.Equal(("Brno", 185), (invoiceFetched.ContactAddressPost.City, invoiceFetched.ContactAddressPost.IDCountry));
+        }
+
+        [Fact]
+        public void CustomerWithoutLastNameAndInvoiceWithoutCompanyAreNotSaved()
+        {
+            ContactCustomerEdit customer = ContactCustomerEdit.New();
+            customer.FirstName = "Jan";
+            Assert.Contains(Resources.ContactPerson_LastName, Assert.Throws<AvalancheException>(() => customer.Save()).Message);
+
+            ContactCustomerInvoiceAddressEdit invoice = ContactCustomerInvoiceAddressEdit.New();
+            invoice.NumID = "12345678";
+            Assert.Contains(Resources.ContactCompany_Name, Assert.Throws<AvalancheException>(() => invoice.Save()).Message);
+        }
+
+        // C-11
+        [Fact]
+        public async System.Threading.Tasks.Task RegistrationsAreSavedAndCustomersFoundByEMailAndLogin()
+        {
+            string login = NewLogin();
+            int idCustomer = NewCustomer(login, "secret").IDContact;
+            ProjectCustomerCollection registrations = ProjectCustomerCollection.Get(idCustomer);
+            registrations.AddNew(2).Email = login + "@pneu.example.com";
+            registrations.Save();
+
+            ProjectCustomerCollection fetched = await ProjectCustomerCollection.GetAsync(idCustomer);
+            Assert.Equal(new[] { "PNEU", "VELVITO" }, fetched.Select(r => r.ProjectName).OrderBy(n => n));
+            Assert.Equal(idCustomer, ProjectCustomerByEmailSelect.Execute(2, login + "@pneu.example.com"));
+            Assert.Equal(idCustomer, await ProjectCustomerByLoginSelect.ExecuteAsync(1, login));
+            Assert.Equal(login + "@example.com", ProjectCustomerInfo.Get(1, idCustomer).Email);
+            fetched.Remove(fetched.Single(r => r.IDProject == 2));
+            fetched.Save();
+            Assert.Equal(new[] { 1 }, ProjectCustomerCollection.Get(idCustomer).Select(r => r.IDProject));
+        }
+
+        [Theory]
+        [InlineData(2, "Customer", "ChangePassword", false)]
+        [InlineData(3, "Customer", "Orders", false)]
+        [InlineData(3, "Vehicle", "List", true)]
+        public void ProjectMayCallWhatItsToolTreeAllows(int idProject, string controller, string method, bool allowed)
+        {
+            Assert.Equal(allowed, ProjectUserToolDial.Get("ProjectUserToolX").HasPermission(idProject, controller, method));
+        }
+
+        // C-12
+        [Fact]
+        public void PasswordHashIsSaltedSHA256OfTheProjectAlgorithm()
+        {
+            (int idHashAlgo, string hash, string salt) = ProjectCustomerAuthentication.PasswordHash(1, "heslo");
+
+            Assert.Equal(40, idHashAlgo);
+            Assert.Matches("^[0-9A-F]{64}$", salt);
+            byte[] bytes = Convert.FromHexString(salt).Concat(Encoding.UTF8.GetBytes("heslo")).ToArray();
+            Assert.Equal(Convert.ToHexString(SHA256.HashData(bytes)), hash);
+            Assert.Equal(hash, ProjectCustomerAuthenticationCheckSalt.GetSaltedPassword(40, "heslo", salt));
+            Assert.Equal("heslo", HashAlgo.Get("HashAlgoX").GetEntry("ID", 10).GetHash("heslo"));
+        }
+
+        [Theory]
+        [InlineData(2, int.MinValue, true)]
+        [InlineData(1, 10, true)]
+        [InlineData(3, int.MinValue, false)]
+        public async System.Threading.Tasks.Task PasswordHashTakesAlgorithm40ForPlainOrUnsetAndHashesOnlyWhereTheProjectDoes(int idProject, int idHashAlgo, bool hashed)
+        {
+            (int usedAlgo, string hash, string salt) = await ProjectCustomerAuthentication.PasswordHashAsync(idProject, "heslo", idHashAlgo);
+
+            Assert.Equal(40, usedAlgo);
+            Assert.Equal(hashed ? HashAlgo.Get("HashAlgoX").GetEntry("ID", 40).GetHash("heslo", salt) : "heslo", hash);
+        }
+
+        // C-13
+        [Fact]
+        public async System.Threading.Tasks.Task CustomerSignsInWithLoginAndPasswordOnly()
+        {
+            string login = NewLogin();
+            int idCustomer = NewCustomer(login, "secret").IDContact;
+            var authenticator = new ProjectCustomerAuthenticator();
+
+            ProjectCustomerAuthenticatorResult result = authenticator.Authentication("VELVITO", login, "secret");
+            Assert.Equal((true, idCustomer, 40), (result.IsAuthenticated, result.IDCustomer, result.IDHashAlgo));
+            Assert.False(authenticator.Authentication(1, login, "Secret").IsAuthenticated);
+            Assert.False(authenticator.Authentication(2, login, "secret").IsAuthenticated);
+            Assert.Equal(idCustomer, await ProjectCustomerAuthenticationEmailCheck.ExecuteAsync(1, login + "@example.com"));
+            Assert.Equal(int.MinValue, ProjectCustomerAuthenticationEmailCheck.Execute(2, login + "@example.com"));
+        }
+
+        [Fact]
+        public void LoginWithTheSamePasswordForTwoCustomersSignsNoneIn()
+        {
+            string login = NewLogin();
+            NewCustomer(login, "secret");
+            int idSecond = NewCustomer(NewLogin(), "other").IDContact;
+            ProjectCustomerAuthenticationCollection logins = ProjectCustomerAuthenticationCollection.Get(1, idSecond);
+            logins.AddNew(login, "secret");
+            logins.Save();
+
+            Assert.Equal(2, ProjectCustomerAuthenticationCollection.Get(1, idSecond).Count);
+            Assert.False(new ProjectCustomerAuthenticator().Authentication(1, login, "secret").IsAuthenticated);
+        }
+
+        [Theory]
+        [InlineData("")]
+        [InlineData("a-login-longer-than-fifty-characters-is-refused-by-the-rule")]
+        public void LoginMissingOrTooLongIsNotSaved(string login)
+        {
+            ProjectCustomerAuthenticationCollection logins = ProjectCustomerAuthenticationCollection.New(1, 424242);
+            logins.AddNew(login, "secret");
+
+            Assert.Contains(Resources.ProjectCustomerAuthentication_Login, Assert.Throws<AvalancheException>(() => logins.Save()).Message);
+        }
+    }
+}

@@ -1,0 +1,331 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using AvalancheX;
+using AvalancheX.Components;
+using BRATEREX.Library.Properties;
+using VELVITO.Example;
+using VELVITO.Library.Common;
+using Xunit;
+using TaskBehaviour = VELVITO.Library.Common.Task.TaskBehaviour;
+
+namespace VELVITO.Library.Tests
+{
+    /// <summary>Tickets, ticket events, tasks, task search and task operations (jobs C-1 to C-5).</summary>
+    public class TicketTests
+    {
+        private static int _lastIDObject = 700000;
+
+        public TicketTests() => Host.Start();
+
+        /// <summary>An object ID no other test uses (tickets and tasks are found by it).</summary>
+        private static int NewIDObject() => Interlocked.Increment(ref _lastIDObject);
+
+        /// <summary>A saved ticket of type 1 in project 1 with one task per given task type.</summary>
+        private static Ticket NewTicket(int idObject, params int[] idTaskTypes)
+        {
+            Ticket ticket = Ticket.New(1, Host.IDOwner, idObject, "web-" + idObject, "Customer request " + idObject, idObject, 1);
+            foreach (int idTaskType in idTaskTypes) ticket.TaskCollection.AddNew(idTaskType, idObject, "Task of type " + idTaskType, int.MinValue);
+            return ticket.Save();
+        }
+
+        // C-1
+        [Fact]
+        public async System.Threading.Tasks.Task TicketIsSavedWithItsTasksAndFoundByObjectSourceAndExternalID()
+        {
+            int idObject = NewIDObject();
+            Ticket ticket = NewTicket(idObject, 1, 2);
+
+            Assert.Equal(Ticket.GetTicketNumberFromID(ticket.IDTicket), ticket.Number);
+            Ticket fetched = Ticket.Get(1, idObject);
+            Assert.Equal(ticket.IDTicket, fetched.IDTicket);
+            Assert.Equal(new[] { 1, 2 }, fetched.TaskCollection.Select(t => t.IDTaskType).OrderBy(t => t));
+            Assert.All(fetched.TaskCollection, t => Assert.Equal(ticket.IDTicket, t.IDTicket));
+            Assert.Equal(ticket.IDTicket, TicketIDByIDObjectSelect.Execute(idObject, 1, 1));
+            Assert.Equal(ticket.IDTicket, await TicketIDBySourceSelect.ExecuteAsync("web-" + idObject, 1, 1));
+            TicketInfo info = TicketInfo.Get(ticket.IDTicket);
+            Assert.Equal("Customer request " + idObject, info.Description);
+            Assert.Equal("VELVITO", info.ProjectCode);
+        }
+
+        [Fact]
+        public void TicketInfoIsSavedAsATicket()
+        {
+            int idObject = NewIDObject();
+            TicketInfo info = TicketInfo.New(1, Host.IDOwner, idObject, "Order " + idObject, "b2c-" + idObject, "Order message", 2);
+            info.Update();
+
+            int idTicket = TicketIDBySourceSelect.Execute("b2c-" + idObject, 1, 2);
+            Assert.True(idTicket > 0);
+            Assert.Equal("PNEU", TicketInfo.Get(idTicket).ProjectCode);
+            Assert.Equal(idObject, Ticket.Get(idTicket).IDObject);
+        }
+
+        [Fact]
+        public void TicketWithoutTypeOrOwnerIsNotSaved()
+        {
+            Ticket ticket = Ticket.New(int.MinValue, int.MinValue, NewIDObject(), "web", "no type", int.MinValue, 1);
+
+            var error = Assert.Throws<AvalancheException>(() => ticket.Save());
+            Assert.Contains(Resources.Ticket_IDTicketType, error.Message);
+            Assert.Contains(Resources.Ticket_IDOwner, error.Message);
+        }
+
+        [Theory]
+        [InlineData(36, "010000")]
+        [InlineData(100, "S20000")]
+        [InlineData(2147483647, "JZ0KIZ")]
+        public void TicketNumberIsTheReversedBase36IDPaddedToSix(int idTicket, string number)
+        {
+            Assert.Equal(number, Ticket.GetTicketNumberFromID(idTicket));
+            Assert.Equal(idTicket, Ticket.GetIDFromTicketNumber(number));
+        }
+
+        // C-2
+        [Fact]
+        public void TicketEventsAreSavedAndQueued()
+        {
+            int idTicket = NewTicket(NewIDObject()).IDTicket;
+            Ticket2EventTypeCollection events = Ticket2EventTypeCollection.New(idTicket);
+            events.AddNew(1, 2);
+            events.AddNew(2);
+            events.Save();
+            Ticket2EventTypeQueueInsert.Execute(idTicket, 1);
+            Ticket2EventTypeQueueInsert.Execute(idTicket, 2);
+
+            Assert.Equal(new[] { "1:2", "2:0" }, Ticket2EventTypeCollection.Get(idTicket).Select(e => e.IDEventType + ":" + e.IDState).OrderBy(e => e));
+            Ticket2EventTypeQueueCollection queue = Ticket2EventTypeQueueCollection.Get(new[] { 1 }, "ALL");
+            Ticket2EventTypeQueue queued = queue.Single(q => q.IDTicket == idTicket);
+            queue.Remove(queued);
+            queue.Update();
+            Ticket2EventTypeQueueDelete.Execute(idTicket, 2);
+            Assert.DoesNotContain(Ticket2EventTypeQueueCollection.Get(new[] { 1, 2 }, "ALL"), q => q.IDTicket == idTicket);
+        }
+
+        [Fact]
+        public void EventMessageFillsItsTemplateFromEveryDataObject()
+        {
+            object[] data = { new { Number = "ORD-7" }, new { Name = "Jan Novák" } };
+
+            EventMessageView view = EventMessageView.Get(1, 1, 1, data);
+            Assert.True(view.IsFetched);
+            Assert.Equal("Order ORD-7 is ready", view.EmailSubject);
+            Assert.Equal("Dear Jan Novák, your order ORD-7 is ready.", view.EmailTextMessage);
+            Assert.Equal("Order ORD-7 is ready.", view.SmsMessage);
+            EventMessage message = EventMessageCollection.Get(1, 1, 1).Single(m => m.IDEventType == 1);
+            Assert.Equal("<p>Dear Jan Novák, your order ORD-7 is ready.</p>", EventMessageView.Get(message, data).EmailHtmlMessage);
+        }
+
+        [Fact]
+        public void EventMessageSettingsAreSavedAndFetchedBack()
+        {
+            EventMessageCollection messages = EventMessageCollection.Get(1, 2, 1);
+            EventMessage message = messages.Single();
+            message.IDMessageTemplate = 9001;
+            message.SendEmail = true;
+            message.EmailSender = "tyres@example.com";
+            messages.Save();
+
+            EventMessage fetched = EventMessageCollection.Get(1, 2, 1).Single();
+            Assert.Equal((9001, true, "tyres@example.com"), (fetched.IDMessageTemplate, fetched.SendEmail, fetched.EmailSender));
+            Assert.Equal("Order [@Number@] is ready", fetched.MessageTemplate.EmailSubject);
+        }
+
+        [Fact]
+        public void EventMessageThatSendsWithoutTemplateOrSenderIsNotSaved()
+        {
+            EventMessageCollection messages = EventMessageCollection.Get(1, 1, 1);
+            EventMessage message = messages.Single(m => m.IDEventType == 2);
+            message.SendSms = true;
+            Assert.Contains(Resources.EventMessage_IDMessageTemplateValidRule, Assert.Throws<AvalancheException>(() => messages.Save()).Message);
+
+            message.IDMessageTemplate = 9001;
+            message.SendEmail = true;
+            Assert.Contains(Resources.EventMessage_EmailSender, Assert.Throws<AvalancheException>(() => messages.Save()).Message);
+        }
+
+        // C-3
+        [Fact]
+        public void TaskIsAssignedAndClosedKeepingItsValues()
+        {
+            int idObject = NewIDObject();
+            Ticket ticket = Ticket.New(1, Host.IDOwner, idObject, "web", "values", int.MinValue, 1);
+            Task task = ticket.TaskCollection.AddNew(1, idObject, "call back", int.MinValue);
+            task.TaskValueCollection.SetValue(1, "ORD-" + idObject);
+            task.TaskValueCollection.SetValue(2, "+420777000111");
+            ticket.Save();
+
+            Task typed = Task.Get(task.IDTask, 1, false);
+            typed.AssignTask();
+            typed = typed.Save();
+            TaskData data = TaskData.Get(task.IDTask);
+            Assert.Equal((1, Host.IDUser), (data.IDTaskState, data.IDUserAssigned));
+            typed.EndTask(TaskBehaviour.EndTask);
+            typed.Save();
+            Task fetched = Task.Get(task.IDTask);
+            Assert.Equal(3, fetched.IDTaskState);
+            Assert.Equal("ORD-" + idObject, fetched.TaskValueCollection.GetValue(1));
+            Assert.Equal("+420777000111", TaskValueCollection.Get(task.IDTask, 1).GetValue(2));
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task TasksAreListedByTicketObjectAndType()
+        {
+            int idObject = NewIDObject();
+            Ticket ticket = NewTicket(idObject, 1, 2);
+            int[] ids = ticket.TaskCollection.Select(t => t.IDTask).OrderBy(i => i).ToArray();
+
+            Assert.Equal(new[] { ids[1] }, TaskCollection.Get(ticket.IDTicket, ids[0]).Select(t => t.IDTask));
+            TaskLinkCollection links = TaskLinkCollection.Get(idObject);
+            Assert.Equal(new[] { "Claim", "Customer request" }, links.Select(l => l.IDTaskTypeName).OrderBy(n => n));
+            Assert.Equal(new[] { "#FF0000" }, (await TaskLinkCollection.GetAsync(new[] { ids[1] })).Select(l => l.IDTaskTypeColor));
+            Assert.Equal(new[] { Tuple.Create(ticket.IDTicket, ids[1]) }, TaskSelect.Execute(new[] { ticket.IDTicket }, new[] { 2 }));
+        }
+
+        [Fact]
+        public void TaskCloseAndOpenRunTheirProceduresForTheTask()
+        {
+            int idTask = NewTicket(NewIDObject(), 1).TaskCollection.Single().IDTask;
+
+            TaskClose.Execute(idTask);
+            TaskOpen.Execute(idTask);
+
+            var calls = Host.Database.Calls.Where(c => (c.Procedure == "pTask_Close" || c.Procedure == "pTask_Open") && Equals(c.Parameters["IDTask"], idTask));
+            Assert.Equal(new[] { "pTask_Close", "pTask_Open" }, calls.Select(c => c.Procedure));
+        }
+
+        [Theory]
+        [InlineData(TaskBehaviour.ContinueTask, 1)]
+        [InlineData(TaskBehaviour.DelayTask, 1)]
+        [InlineData(TaskBehaviour.ReturnTaskToQueue, 0)]
+        [InlineData(TaskBehaviour.EndTask, 3)]
+        public void EndingATaskSetsTheStateOfTheBehaviour(TaskBehaviour behaviour, int idTaskState)
+        {
+            Task task = Task.New(1, 1, NewIDObject(), "state", int.MinValue);
+            task.AssignTask(42);
+            task.TaskDelay = 30;
+            DateTime before = DateTimeSupport.CESTNow;
+
+            task.EndTask(behaviour);
+
+            Assert.Equal(idTaskState, task.IDTaskState);
+            Assert.Equal(behaviour == TaskBehaviour.ReturnTaskToQueue ? int.MinValue : 42, task.IDUserAssigned);
+            if (behaviour == TaskBehaviour.DelayTask) Assert.InRange(task.DelayTime, before.AddMinutes(30), DateTimeSupport.CESTNow.AddMinutes(30));
+            Assert.Equal(idTaskState == 0, task.CanAssignTask());
+        }
+
+        [Fact]
+        public void TaskWithoutTypeIsNotSavedAndAnUnknownTypeIsNotFetched()
+        {
+            Ticket ticket = Ticket.New(1, Host.IDOwner, NewIDObject(), "web", "no task type", int.MinValue, 1);
+            ticket.TaskCollection.AddNew(int.MinValue, ticket.IDObject, "no type", int.MinValue);
+
+            Assert.Contains(Resources.Task_IDTaskType, Assert.Throws<AvalancheException>(() => ticket.Save()).Message);
+            Assert.Throws<ArgumentException>(() => Task.Get(1, 99, false));
+        }
+
+        // C-4
+        [Fact]
+        public async System.Threading.Tasks.Task TaskFiltersFindTheTasksTheyDescribe()
+        {
+            int idObject = NewIDObject();
+            Ticket ticket = Ticket.New(1, Host.IDOwner, idObject, "web", "search", int.MinValue, 1);
+            Task inScope = ticket.TaskCollection.AddNew(2, idObject, "in scope", idObject);
+            ticket.TaskCollection.AddNew(2, idObject, "other scope", int.MinValue);
+            ticket = ticket.Save();
+
+            TaskFilter filter = TaskBrowser.Get().Filter;
+            filter.IDProject = 1;
+            filter.IDTicket = ticket.IDTicket;
+            filter.IDObject = idObject;
+            Assert.Equal(ticket.TaskCollection.Select(t => t.IDTask).OrderBy(i => i), (await filter.SearchAsync()).OrderBy(i => i));
+            TaskFilterExt filterExt = TaskBrowserExt.Get().Filter;
+            filterExt.IDTaskTypeTable = new List<int> { 2 };
+            filterExt.IDContactScopeTable = new List<int> { idObject };
+            Assert.Equal(new[] { inScope.IDTask }, await filterExt.SearchAsync());
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task TaskFilterExtWithoutCriteriaOrWithDatesReversedDoesNotSearch()
+        {
+            TaskFilterExt filter = TaskFilterExt.Get();
+            Assert.Null(await filter.SearchAsync());
+
+            filter.DateFrom = new DateTime(2026, 2, 1);
+            filter.DateTo = new DateTime(2026, 1, 1);
+            Assert.False(filter.IsValid);
+            Assert.Equal(2, filter.BrokenRulesCollection.Count);
+        }
+
+        [Theory]
+        [InlineData(new[] { 0, 1 }, null, "QUEUE")]
+        [InlineData(new[] { 1, 3 }, null, "HISTORY")]
+        [InlineData(new[] { 3 }, "QUEUE", "QUEUE")]
+        public void TaskSearchSourceFollowsTheClosedState(int[] idTaskStates, string explicitSource, string searchSource)
+        {
+            TaskFilterExt filter = TaskFilterExt.Get();
+            filter.IDTaskStateTable = idTaskStates.ToList();
+            filter.SearchSourceExplicit = explicitSource;
+
+            Assert.Equal(searchSource, filter.SearchSource);
+            Assert.Contains(searchSource, TaskFilterExt.GetSearchSourceDataSource().Keys);
+        }
+
+        // C-5
+        [Fact]
+        public async System.Threading.Tasks.Task EMailAndSMSOperationsAreBuiltConfirmedAndSavedWithTheTask()
+        {
+            Ticket ticket = NewTicket(NewIDObject(), 1);
+            string number = Ticket.GetTicketNumberFromID(ticket.IDTicket);
+            Task task = Task.Get(ticket.TaskCollection.Single().IDTask);
+            var email = (OperationEMail)task.OperationCollection.AddNew(100, "Offer", Host.IDUser);
+            email.InitOperation(new Dictionary<string, object>
+            {
+                { "EMailAddrTo", "jan@example.com" }, { "EMailAddrFrom", "shop@example.com" }, { "EMailSubject", "Your offer" }, { "EMailBody", "<p>Price 100</p>" }
+            });
+            email.ConfirmOperation();
+            task = task.Save();
+            var sms = (OperationSMS)task.OperationCollection.AddNew(140, null, Host.IDUser);
+            sms.InitOperation(new Dictionary<string, object> { { "SmsRecipient", "+420777000222" }, { "IDMessageTemplate", 9001 }, { "MessageTemplateObject", new { Number = "ORD-9" } } });
+            sms.ConfirmOperation();
+            task.Save();
+
+            OperationCollection operations = await OperationCollection.GetAsync(task.IDTask, int.MinValue);
+            OperationEMail savedEMail = operations.OfType<OperationEMail>().Single();
+            Assert.Equal($"[#ID:{number}#] Your offer", savedEMail.EMail.Subject);
+            Assert.Equal("Offer" + Environment.NewLine + "<p>Price 100</p>", savedEMail.Description);
+            Assert.Equal(number, EMail.ParseTicketNumberFromText(savedEMail.EMail.Subject));
+            OperationSMS savedSMS = operations.OfType<OperationSMS>().Single();
+            Assert.Equal(("Order ORD-9 is ready.", "Order ORD-9 is ready."), (savedSMS.SMS.Message, savedSMS.Description));
+        }
+
+        [Fact]
+        public void ConfirmingAnEMailTwiceAddsTheTicketNumberOnce()
+        {
+            Ticket ticket = NewTicket(NewIDObject(), 1);
+            Task task = Task.Get(ticket.TaskCollection.Single().IDTask);
+            var email = (OperationEMail)task.OperationCollection.AddNew(100, null, Host.IDUser);
+            email.InitOperation(new Dictionary<string, object> { { "EMailAddrTo", "a@example.com" }, { "EMailAddrFrom", "b@example.com" }, { "EMailSubject", "Hi" }, { "EMailBody", "Body" } });
+
+            email.ConfirmOperation();
+            email.ConfirmOperation();
+
+            Assert.Equal($"[#ID:{Ticket.GetTicketNumberFromID(ticket.IDTicket)}#] Hi", email.EMail.Subject);
+            Assert.Equal("Body" + Environment.NewLine + "Body", email.Description);
+        }
+
+        [Fact]
+        public void OperationOfUnknownTypeOrEMailWithoutRecipientIsRefused()
+        {
+            Task task = Task.Get(NewTicket(NewIDObject(), 1).TaskCollection.Single().IDTask);
+            Assert.Throws<ArgumentException>(() => task.OperationCollection.AddNew(999, null, Host.IDUser));
+
+            var email = (OperationEMail)task.OperationCollection.AddNew(100, null, Host.IDUser);
+            email.InitOperation(new Dictionary<string, object> { { "EMailAddrFrom", "b@example.com" }, { "EMailSubject", "Hi" }, { "EMailBody", "Body" } });
+            Assert.False(task.CanNewOperation(140));
+            Assert.Throws<AvalancheException>(() => task.Save());
+            Assert.Empty(OperationCollection.Get(task.IDTask));
+        }
+    }
+}

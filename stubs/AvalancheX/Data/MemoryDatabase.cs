@@ -174,6 +174,11 @@ namespace AvalancheX.Data
                 {
                     ParseName(commandText, out string table, out string[] words, out string suffix);
                     string read = ReadTable(table);
+                    // A search filter (pTaskFilter_S) leaves out the lists it was given empty: no criterion, not "none".
+                    if (table.EndsWith("Filter", StringComparison.Ordinal) || table.EndsWith("FilterExt", StringComparison.Ordinal))
+                    {
+                        primaryKeyDataMap = WithoutEmptyLists(primaryKeyDataMap);
+                    }
                     // A non-select procedure read for rows answers only when some parameter names a column.
                     rows = suffix == "S" || Filters(read, primaryKeyDataMap, null).Count > 0
                         ? Select(read, primaryKeyDataMap, null)
@@ -266,7 +271,7 @@ namespace AvalancheX.Data
 
         /// <summary>
         /// (column, value) pairs to filter on: inputs other than IDUser that are not empty and name a column; an int list
-        /// named &lt;Column&gt;Table or &lt;Column&gt;List keeps the rows whose column is in the list (an empty list does not filter);
+        /// named &lt;Column&gt;Table or &lt;Column&gt;List keeps the rows whose column is in the list;
         /// &lt;Column&gt;Except drops the rows whose column equals it.
         /// </summary>
         private List<KeyValuePair<string, object>> Filters(string table, DataMap map, string skip)
@@ -278,9 +283,8 @@ namespace AvalancheX.Data
             {
                 string name = Column(entry.Key.Name);
                 if (entry.Key.IsOutput || Names.Equals(name, "IDUser") || Names.Equals(name, skip) || IsEmpty(entry.Value)) continue;
-                if (entry.Value is IEnumerable<int> ids)
+                if (entry.Value is IEnumerable<int>)
                 {
-                    if (!ids.Any()) continue;
                     Match list = Regex.Match(name, "^(?<column>.+)(?:Table|List)$");
                     if (list.Success && columns.Contains(list.Groups["column"].Value)) filters.Add(new KeyValuePair<string, object>(list.Groups["column"].Value, entry.Value));
                 }
@@ -296,6 +300,16 @@ namespace AvalancheX.Data
             // The table's own key names one row: the other parameters then do not narrow it (pTask_S with IDTask and IDTicket).
             List<KeyValuePair<string, object>> key = filters.Where(f => Names.Equals(f.Key, "ID" + table) && !(f.Value is IEnumerable<int>) && !(f.Value is Except)).ToList();
             return key.Count > 0 ? key : filters;
+        }
+
+        private static DataMap WithoutEmptyLists(DataMap map)
+        {
+            var result = new DataMap();
+            foreach (KeyValuePair<DataMapping, object> entry in map ?? new DataMap())
+            {
+                if (!(entry.Value is IEnumerable<int> ids) || ids.Any()) result.Add(entry.Key, entry.Value);
+            }
+            return result;
         }
 
         /// <summary>A filter value that a row's column must not equal.</summary>

@@ -28,13 +28,27 @@ namespace AvalancheX.Data
         private static readonly Regex WordPattern = new Regex("[A-Z][a-z]+|[0-9]+|[A-Z0-9]+(?![a-z])");
         // Read-only views named after the table they read (pTaskSelect_S, pContactCompanyInfo_S, pTicketIDBySource_S).
         private static readonly Regex ViewPattern = new Regex("^(?<table>.+?)(?:Info|View|Select|Data|Filter|FilterExt|Helper|(?:ID)?By[A-Z][A-Za-z0-9]*)$");
-        // Views named after no pattern, and the table each reads.
+        // Read-only views whose name does not follow that pattern, and the table each reads.
         private static readonly Dictionary<string, string> Views = new Dictionary<string, string>(Names)
         {
             { "PaymentServiceItem", "PaymentService" },
             // The price searches read the price-list values that the item details edit.
             { "PriceSearchValueRole", "PriceListItemDetail" },
             { "PriceSearchValueType", "PriceListItemDetail" },
+            { "TaskLink", "Task" },
+            { "ProjectCustomerAuthenticationCheckSalt", "ProjectCustomerAuthentication" },
+            { "ProjectCustomerByLogin", "ProjectCustomerAuthentication" }
+        };
+        // Tables that extend another one: a row written to one is written, under the same key, to the table it extends.
+        private static readonly Dictionary<string, string> Extends = new Dictionary<string, string>(Names)
+        {
+            { "OperationEMail", "Operation" },
+            { "OperationSMS", "Operation" }
+        };
+        // Keys the names of a table's parameters do not tell: a customer's login row is one per project, customer and login.
+        private static readonly Dictionary<string, string[]> Keys = new Dictionary<string, string[]>(Names)
+        {
+            { "ProjectCustomerAuthentication", new[] { "IDProject", "IDCustomer", "Login" } }
         };
         private static readonly Regex SelectPattern = new Regex(@"^\s*SELECT\s+(?<columns>.+?)\s+FROM\s+(?:\[?\w+\]?\.)?\[?(?<table>\w+)\]?(?:\s+WHERE\s+(?<where>.+?))?\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex ConditionPattern = new Regex(@"^\[?(?<column>\w+)\]?\s*(?<op><>|!=|<=|>=|=|<|>)\s*(?<value>@\w+|-?\d+(?:\.\d+)?|'(?:[^']|'')*'|NULL)$", RegexOptions.IgnoreCase);
@@ -136,7 +150,12 @@ namespace AvalancheX.Data
                     case "DIU":
                         // Batch procedures take table-valued parameters whose columns name no table: recorded only.
                         if (words.Contains("Batch", Names)) WriteBack(map, null, false);
-                        else Write(suffix == "U" ? UpdateTable(table, map) : table, suffix, map);
+                        else
+                        {
+                            string target = suffix == "U" ? UpdateTable(table, map) : WriteTable(table);
+                            Write(target, suffix, map);
+                            if (Extends.TryGetValue(target, out string extended)) Write(extended, suffix, map);
+                        }
                         break;
                     case "D":
                         WriteBack(map, Delete(table, map), false);
@@ -163,6 +182,11 @@ namespace AvalancheX.Data
                 {
                     ParseName(commandText, out string table, out string[] words, out string suffix);
                     string read = ReadTable(table);
+                    // A search filter (pTaskFilter_S) leaves out the lists it was given empty: no criterion, not "none".
+                    if (table.EndsWith("Filter", StringComparison.Ordinal) || table.EndsWith("FilterExt", StringComparison.Ordinal))
+                    {
+                        primaryKeyDataMap = WithoutEmptyLists(primaryKeyDataMap);
+                    }
                     // A non-select procedure read for rows answers only when some parameter names a column.
                     rows = suffix == "S" || Filters(read, primaryKeyDataMap, null).Count > 0
                         ? Select(read, primaryKeyDataMap, null)
@@ -215,6 +239,14 @@ namespace AvalancheX.Data
             return match.Success && _tables.ContainsKey(match.Groups["table"].Value) ? match.Groups["table"].Value : table;
         }
 
+        /// <summary>A write through a view's name (pTicketInfo_IU) goes to the table the view is named after.</summary>
+        private string WriteTable(string table)
+        {
+            if (_tables.ContainsKey(table)) return table;
+            Match match = ViewPattern.Match(table);
+            return match.Success ? match.Groups["table"].Value : table;
+        }
+
         /// <summary>An update of a missing table updates the longest existing table it starts with whose key is given
         /// (pB2BTaskState_U with IDB2BTask -> B2BTask).</summary>
         private string UpdateTable(string table, DataMap map)
@@ -248,7 +280,8 @@ namespace AvalancheX.Data
         /// <summary>
         /// (column, value) pairs to filter on: inputs other than IDUser that are not empty and name a column; an int list
         /// named &lt;Column&gt;Table or &lt;Column&gt;List keeps the rows whose column is in the list; a table-valued parameter
-        /// keeps the rows that match one of its rows on the columns both have.
+        /// keeps the rows that match one of its rows on the columns both have; &lt;Column&gt;Except drops the rows whose
+        /// column equals it.
         /// </summary>
         private List<KeyValuePair<string, object>> Filters(string table, DataMap map, string skip)
         {
@@ -273,8 +306,32 @@ namespace AvalancheX.Data
                 {
                     filters.Add(new KeyValuePair<string, object>(name, entry.Value));
                 }
+                else if (name.EndsWith("Except", StringComparison.OrdinalIgnoreCase) && columns.Contains(name.Substring(0, name.Length - 6)))
+                {
+                    filters.Add(new KeyValuePair<string, object>(name.Substring(0, name.Length - 6), new Except(entry.Value)));
+                }
             }
-            return filters;
+            // The table's own key names one row: the other parameters then do not narrow it (pTask_S with IDTask and IDTicket).
+            List<KeyValuePair<string, object>> key = filters.Where(f => Names.Equals(f.Key, "ID" + table) && !(f.Value is IEnumerable<int>) && !(f.Value is Except)).ToList();
+            return key.Count > 0 ? key : filters;
+        }
+
+        private static DataMap WithoutEmptyLists(DataMap map)
+        {
+            var result = new DataMap();
+            foreach (KeyValuePair<DataMapping, object> entry in map ?? new DataMap())
+            {
+                if (!(entry.Value is IEnumerable<int> ids) || ids.Any()) result.Add(entry.Key, entry.Value);
+            }
+            return result;
+        }
+
+        /// <summary>A filter value that a row's column must not equal.</summary>
+        private sealed class Except
+        {
+            public Except(object value) => Value = value;
+
+            public object Value { get; }
         }
 
         private static bool Matches(Dictionary<string, object> row, List<KeyValuePair<string, object>> filters)
@@ -284,7 +341,8 @@ namespace AvalancheX.Data
                 row.TryGetValue(filter.Key, out object stored);
                 bool match = filter.Value is Tuple<DataTable, string[]> tvp
                     ? tvp.Item1.Rows.Cast<DataRow>().Any(r => tvp.Item2.All(c => Same(row.TryGetValue(c, out object v) ? v : null, r[c])))
-                    : filter.Value is IEnumerable<int> list ? stored != null && list.Any(id => Same(stored, id)) : Same(stored, filter.Value);
+                    : filter.Value is IEnumerable<int> list ? stored != null && list.Any(id => Same(stored, id))
+                    : filter.Value is Except except ? !Same(stored, except.Value) : Same(stored, filter.Value);
                 if (!match) return false;
             }
             return true;
@@ -335,12 +393,14 @@ namespace AvalancheX.Data
         }
 
         /// <summary>
-        /// The columns naming the row: ID&lt;Table&gt; when given; else the ID parameters named after the table's leading or
-        /// trailing words, or after its first and last words, or after any of its words plus "Type" (ContactText: IDContact,
-        /// IDTextType); else every other ID parameter with a value; else ID&lt;Table&gt;, which then gets a new number.
+        /// The columns naming the row: those declared in Keys; ID&lt;Table&gt; when given; else the ID parameters named after
+        /// the table's leading or trailing words, or after its first and last words, or after any of its words plus "Type"
+        /// (ContactText: IDContact, IDTextType); else every other ID parameter with a value; else ID&lt;Table&gt;, which then
+        /// gets a new number.
         /// </summary>
         private static List<string> KeyColumns(string table, DataMap map)
         {
+            if (Keys.TryGetValue(table, out string[] declared)) return declared.ToList();
             string own = "ID" + table;
             List<string> names = map.Select(e => Column(e.Key.Name)).Where(n => !Names.Equals(n, "IDUser")).ToList();
             if (names.Contains(own, Names)) return new List<string> { own };

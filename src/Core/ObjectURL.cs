@@ -185,6 +185,7 @@ namespace VELVITO.Library.Core
         private void Create(Criteria criteria)
         {
             LoadProperty(IDObjectProperty, criteria.IDObject);
+            LoadProperty(IDOwnerProperty, ApplicationContext.User.Identity.IDOwner);
         }
 
         private void Create(DataMap map)

@@ -24,8 +24,8 @@ namespace AvalancheX.Data
 
         private static readonly StringComparer Names = StringComparer.OrdinalIgnoreCase;
         private static readonly Regex WordPattern = new Regex("[A-Z][a-z]+|[0-9]+|[A-Z0-9]+(?![a-z])");
-        // Read-only views named after the table they read (pTaskSelect_S, pContactCompanyInfo_S, pTicketIDBySource_S).
-        private static readonly Regex ViewPattern = new Regex("^(?<table>.+?)(?:Info|View|Select|Data|Filter|FilterExt|Helper|(?:ID)?By[A-Z][A-Za-z0-9]*)$");
+        // Read-only views named after the table they read (pTaskSelect_S, pContactCompanyInfo_S, pTicketIDBySource_S, pObjectType_S).
+        private static readonly Regex ViewPattern = new Regex("^(?<table>.+?)(?:Info|View|Select|Data|Filter|FilterExt|Helper|Type|(?:ID)?By[A-Z][A-Za-z0-9]*)$");
         private static readonly Regex SelectPattern = new Regex(@"^\s*SELECT\s+(?<columns>.+?)\s+FROM\s+(?:\[?\w+\]?\.)?\[?(?<table>\w+)\]?(?:\s+WHERE\s+(?<where>.+?))?\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex ConditionPattern = new Regex(@"^\[?(?<column>\w+)\]?\s*(?<op><>|!=|<=|>=|=|<|>)\s*(?<value>@\w+|-?\d+(?:\.\d+)?|'(?:[^']|'')*'|NULL)$", RegexOptions.IgnoreCase);
 
@@ -125,10 +125,14 @@ namespace AvalancheX.Data
                     case "DIU":
                         // Batch procedures take table-valued parameters whose columns name no table: recorded only.
                         if (words.Contains("Batch", Names)) WriteBack(map, null, false);
+                        else if (Value(map, table + "Table") is System.Data.DataTable rows) WriteRows(table, rows);
                         else Write(suffix == "U" ? UpdateTable(table, map) : table, suffix, map);
                         break;
                     case "D":
                         WriteBack(map, Delete(table, map), false);
+                        break;
+                    case "EXISTS":
+                        WriteBack(map, Exists(table, map), true);
                         break;
                     default:
                         WriteBack(map, FindByKey(table, map), false);
@@ -184,12 +188,20 @@ namespace AvalancheX.Data
             _calls.Add(new ProcedureCall(procedure, copy));
         }
 
+        /// <summary>Procedures named after what they save, not after the table holding it: a work requirement, its plan and
+        /// its document line are one row of WorkPlan (the table WorkPlanUpdate's SELECT and pWorkPlan_S read).</summary>
+        private static readonly Dictionary<string, string> TableOf = new Dictionary<string, string>(Names)
+        {
+            ["WorkRequirementPlan"] = "WorkPlan",
+            ["FlowWorkPlan"] = "WorkPlan"
+        };
+
         /// <summary>pContactCompany_Info_S: table ContactCompany, words [Info], suffix S. No "_": no suffix.</summary>
         private static void ParseName(string procedure, out string table, out string[] words, out string suffix)
         {
             string name = procedure.StartsWith("p", StringComparison.Ordinal) ? procedure.Substring(1) : procedure;
             string[] parts = name.Split('_');
-            table = parts[0];
+            table = TableOf.TryGetValue(parts[0], out string kept) ? kept : parts[0];
             suffix = parts.Length > 1 ? parts[parts.Length - 1].ToUpperInvariant() : string.Empty;
             words = parts.Skip(1).Take(Math.Max(0, parts.Length - 2)).ToArray();
         }
@@ -199,7 +211,16 @@ namespace AvalancheX.Data
         {
             if (_tables.ContainsKey(table)) return table;
             Match match = ViewPattern.Match(table);
-            return match.Success && _tables.ContainsKey(match.Groups["table"].Value) ? match.Groups["table"].Value : table;
+            return match.Success && (_tables.ContainsKey(match.Groups["table"].Value) || NamedRows(match.Groups["table"].Value).Count > 0) ? match.Groups["table"].Value : table;
+        }
+
+        /// <summary>The table's rows; for a base table not kept, the named rows of the tables named after it that hold
+        /// its key (Contact: the ContactCompany, ContactPerson... rows with an IDContact and a Name).</summary>
+        private List<Dictionary<string, object>> NamedRows(string table)
+        {
+            if (_tables.TryGetValue(table, out List<Dictionary<string, object>> rows)) return rows;
+            return _tables.Where(t => t.Key.StartsWith(table, StringComparison.OrdinalIgnoreCase))
+                .SelectMany(t => t.Value.Where(r => r.ContainsKey("ID" + table) && r.ContainsKey("Name"))).ToList();
         }
 
         /// <summary>An update of a missing table updates the longest existing table it starts with whose key is given
@@ -227,25 +248,26 @@ namespace AvalancheX.Data
         /// <summary>Rows whose columns equal every usable parameter that is a column of the table.</summary>
         private List<Dictionary<string, object>> Select(string table, DataMap map, string skip)
         {
-            if (!_tables.TryGetValue(table, out List<Dictionary<string, object>> rows)) return new List<Dictionary<string, object>>();
+            List<Dictionary<string, object>> rows = NamedRows(table);
             List<KeyValuePair<string, object>> filters = Filters(table, map, skip);
             return rows.Where(r => Matches(r, filters)).ToList();
         }
 
         /// <summary>
-        /// (column, value) pairs to filter on: inputs other than IDUser that are not empty and name a column; an int list
+        /// (column, value) pairs to filter on: inputs other than IDUser that are not empty and name a column; an int or text list
         /// named &lt;Column&gt;Table or &lt;Column&gt;List keeps the rows whose column is in the list.
         /// </summary>
         private List<KeyValuePair<string, object>> Filters(string table, DataMap map, string skip)
         {
             var filters = new List<KeyValuePair<string, object>>();
-            if (map == null || !_tables.TryGetValue(table, out List<Dictionary<string, object>> rows)) return filters;
+            List<Dictionary<string, object>> rows = NamedRows(table);
+            if (map == null || rows.Count == 0) return filters;
             var columns = new HashSet<string>(rows.SelectMany(r => r.Keys), Names);
             foreach (KeyValuePair<DataMapping, object> entry in map)
             {
                 string name = Column(entry.Key.Name);
                 if (entry.Key.IsOutput || Names.Equals(name, "IDUser") || Names.Equals(name, skip) || IsEmpty(entry.Value)) continue;
-                if (entry.Value is IEnumerable<int>)
+                if (entry.Value is IEnumerable<int> || entry.Value is IEnumerable<string>)
                 {
                     Match list = Regex.Match(name, "^(?<column>.+)(?:Table|List)$");
                     if (list.Success && columns.Contains(list.Groups["column"].Value)) filters.Add(new KeyValuePair<string, object>(list.Groups["column"].Value, entry.Value));
@@ -263,7 +285,9 @@ namespace AvalancheX.Data
             foreach (KeyValuePair<string, object> filter in filters)
             {
                 row.TryGetValue(filter.Key, out object stored);
-                bool match = filter.Value is IEnumerable<int> list ? stored != null && list.Any(id => Same(stored, id)) : Same(stored, filter.Value);
+                bool match = filter.Value is IEnumerable<object> || filter.Value is IEnumerable<int>
+                    ? stored != null && ((System.Collections.IEnumerable)filter.Value).Cast<object>().Any(id => Same(stored, id))
+                    : Same(stored, filter.Value);
                 if (!match) return false;
             }
             return true;
@@ -291,6 +315,13 @@ namespace AvalancheX.Data
             if (row == null)
             {
                 foreach (string key in keys.Where(k => IsNewKey(keyValues[k])).ToList()) keyValues[key] = NextNumber(key);
+                // A new row's other typed ID entries sent without a value are made too (pContactCompany_IU: IDContact).
+                foreach (KeyValuePair<DataMapping, object> entry in map.ToList())
+                {
+                    string name = Column(entry.Key.Name);
+                    if (entry.Key.IsOutput && name.StartsWith("ID", StringComparison.OrdinalIgnoreCase) && !keys.Contains(name, Names)
+                        && IsNewKey(Stored(entry.Value))) map[entry.Key.Name] = NextNumber(name);
+                }
                 row = new Dictionary<string, object>(Names);
                 rows.Add(row);
             }
@@ -346,11 +377,48 @@ namespace AvalancheX.Data
             return keys.Count > 0 ? keys : new List<string> { own };
         }
 
+        /// <summary>
+        /// A table-valued parameter &lt;Table&gt;Table: its rows replace the rows of the table that have the same values in its
+        /// ID columns (pContactOpeningTimePrecalc_IUD: the precalculated times of the contacts sent).
+        /// </summary>
+        private void WriteRows(string table, System.Data.DataTable data)
+        {
+            List<Dictionary<string, object>> rows = Table(table);
+            string[] keys = data.Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName).Where(c => c.StartsWith("ID", StringComparison.OrdinalIgnoreCase)).ToArray();
+            List<Dictionary<string, object>> sent = data.Rows.Cast<System.Data.DataRow>()
+                .Select(r => data.Columns.Cast<System.Data.DataColumn>().ToDictionary(c => c.ColumnName, c => Stored(r[c]), Names)).ToList();
+            rows.RemoveAll(r => sent.Any(n => keys.All(k => Same(r.TryGetValue(k, out object v) ? v : null, n[k]))));
+            rows.AddRange(sent);
+        }
+
+        /// <summary>p&lt;Table&gt;_Exists: the outputs of the first row matching the inputs that name columns; none when an
+        /// input value names no column (an identity the table does not hold).</summary>
+        private Dictionary<string, object> Exists(string table, DataMap map)
+        {
+            List<Dictionary<string, object>> rows = NamedRows(table);
+            var columns = new HashSet<string>(rows.SelectMany(r => r.Keys), Names);
+            bool unknown = map.Any(e => !e.Key.IsOutput && !IsEmpty(e.Value) && !(e.Value is System.Collections.IEnumerable && !(e.Value is string))
+                && !Names.Equals(Column(e.Key.Name), "IDUser") && !columns.Contains(Column(e.Key.Name)));
+            return unknown ? null : Select(table, map, null).FirstOrDefault();
+        }
+
         /// <summary>Deletes the rows with the given ID&lt;Table&gt;, or else those matching every parameter that names a column.</summary>
         private Dictionary<string, object> Delete(string table, DataMap map)
         {
-            if (!_tables.TryGetValue(table, out List<Dictionary<string, object>> rows)) return null;
             object key = Value(map, "ID" + table);
+            if (!_tables.ContainsKey(table))
+            {
+                // A base table kept in the tables named after it (pContact_D: ContactPerson, ContactPhone... rows of that IDContact).
+                if (IsEmpty(key)) return null;
+                Dictionary<string, object> last = null;
+                foreach (string named in _tables.Keys.Where(t => t.StartsWith(table, StringComparison.OrdinalIgnoreCase)).ToList())
+                {
+                    last = _tables[named].LastOrDefault(r => Same(r.TryGetValue("ID" + table, out object v) ? v : null, key)) ?? last;
+                    _tables[named].RemoveAll(r => Same(r.TryGetValue("ID" + table, out object v) ? v : null, key));
+                }
+                return last;
+            }
+            List<Dictionary<string, object>> rows = _tables[table];
             List<Dictionary<string, object>> doomed;
             if (!IsEmpty(key))
             {

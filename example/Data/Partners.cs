@@ -1,0 +1,39 @@
+using AvalancheX.Data;
+
+namespace VELVITO.Example
+{
+    public static partial class Host
+    {
+        /// <summary>
+        /// Partners and vehicles: vehicle brands, model series and fuels, the anonymous partner, partner link types,
+        /// currencies of bank accounts, and the work sources and types of work planning.
+        /// </summary>
+        static partial void FillPartners(MemoryDatabase db)
+        {
+            Row(db, "VehicleBrandDialX", ("ID", 10), ("Code", "SKODA"), ("Name", "Skoda"));
+            Row(db, "VehicleBrandDialX", ("ID", 11), ("Code", "VW"), ("Name", "Volkswagen"));
+            Row(db, "Dial", ("Code", "VehicleModelSerieDialX"), ("BOType", "VELVITO.Library.Contact.VehicleModelSerieDial"));
+            Row(db, "VehicleModelSerieDialX", ("ID", 101), ("Code", "OCTAVIA"), ("Name", "Skoda - Octavia"), ("IDVehicleBrand", 10));
+            Row(db, "VehicleModelSerieDialX", ("ID", 102), ("Code", "FABIA"), ("Name", "Skoda - Fabia"), ("IDVehicleBrand", 10));
+            Row(db, "VehicleModelSerieDialX", ("ID", 111), ("Code", "GOLF"), ("Name", "Volkswagen - Golf"), ("IDVehicleBrand", 11));
+            Row(db, "VehicleFuelDialX", ("ID", 1), ("Code", "BA"), ("Name", "Petrol"));
+            Row(db, "VehicleFuelDialX", ("ID", 2), ("Code", "NM"), ("Name", "Diesel"));
+
+            // The anonymous partner (contact 4) of the signed-in owner.
+            Row(db, "Dial", ("Code", "PartnerAnonymousX"), ("BOType", "VELVITO.Library.Contact.PartnerAnonymous"));
+            Row(db, "PartnerAnonymousX", ("ID", 4), ("Code", "ANONYMOUS"), ("Name", "Anonymous customer"), ("IDPartner", 40), ("IDCountry", 53), ("IDCurrency", 1));
+
+            Row(db, "PartnerLinkTypeX", ("ID", 1), ("Code", "CONTACTPERSON"), ("Name", "Contact person"));
+            Row(db, "Currency", ("ID", 1), ("Code", "CZK"), ("Name", "Czech koruna"));
+            Row(db, "Currency", ("ID", 2), ("Code", "EUR"), ("Name", "Euro"));
+
+            // Work planning: source types (a tree), sources with their work types, work types.
+            Row(db, "WorkSourceTypeX", ("ID", 2000), ("IDParent", int.MinValue), ("Code", "WORKSHOP"), ("Name", "Workshop"));
+            Row(db, "WorkSourceTypeX", ("ID", 2001), ("IDParent", 2000), ("Code", "LIFT"), ("Name", "Lift"));
+            Row(db, "WorkSourceX", ("ID", 1), ("Code", "LIFT1"), ("Name", "Lift 1"), ("IDWorkSourceType", 2001), ("IDState", 1), ("IDBranch", IDBranch), ("IDWorkTypeList", "1,2"));
+            Row(db, "WorkSourceX", ("ID", 2), ("Code", "LIFT2"), ("Name", "Lift 2"), ("IDWorkSourceType", 2001), ("IDState", 1), ("IDBranch", IDBranch), ("IDWorkTypeList", "1"));
+            Row(db, "WorkTypeX", ("ID", 1), ("Code", "TYRECHANGE"), ("Name", "Tyre change"), ("IDWorkSourceTypeList", "2001"));
+            Row(db, "WorkTypeX", ("ID", 2), ("Code", "GEOMETRY"), ("Name", "Wheel alignment"), ("IDWorkSourceTypeList", "2001"));
+        }
+    }
+}

@@ -1,0 +1,218 @@
+using System;
+using System.Linq;
+using AvalancheX;
+using BRATEREX.Library.B2B.RVMDCR;
+using VELVITO.Example;
+using VELVITO.Library.Contact;
+using VELVITO.Library.Core;
+using VELVITO.Library.Doc;
+using Xunit;
+
+namespace VELVITO.Library.Tests
+{
+    public class PartnerTests
+    {
+        public PartnerTests() => Host.Start();
+
+        private static ContactVehicle NewVehicle(string spz, string vin = null)
+        {
+            ContactVehicle vehicle = ContactVehicle.New();
+            vehicle.Name = spz;
+            vehicle.SPZ = spz;
+            vehicle.VIN = vin;
+            return vehicle;
+        }
+
+        // CT-1: a vehicle is saved and read back as a card and as vehicle infos.
+        [Fact]
+        public void VehicleIsSavedAndReadAsInfo()
+        {
+            ContactVehicle first = (ContactVehicle)NewVehicle("1AB2345", "VF1AAA00000000001").Save();
+            ContactVehicle second = (ContactVehicle)NewVehicle("2BC3456").Save();
+
+            ContactVehicle fetched = ContactVehicle.Get(first.IDContact);
+            Assert.Equal(("1AB2345", "VF1AAA00000000001", 53, 100), (fetched.SPZ, fetched.VIN, fetched.IDRegistrationCountry, fetched.IDVehicleKind));
+            Assert.Equal("1AB2345", ContactVehicleInfo.Get(first.IDContact, Host.IDOwner).SPZ);
+            Assert.Equal(new[] { "1AB2345", "2BC3456" }, ContactVehicleInfoCollection.Get(new[] { first.IDContact, second.IDContact }, Host.IDOwner).Select(v => v.SPZ).OrderBy(s => s));
+        }
+
+        [Fact]
+        public void PartnerVehicleIsSavedAndFetched()
+        {
+            PartnerVehicleEdit vehicle = PartnerVehicleEdit.New();
+            vehicle.Name = "3CD4567";
+            vehicle.SPZ = "3CD4567";
+            vehicle = (PartnerVehicleEdit)vehicle.Save();
+
+            Assert.Equal("3CD4567", PartnerVehicleEdit.Get(vehicle.IDContact).SPZ);
+        }
+
+        [Theory]
+        [InlineData("", "is required")]
+        [InlineData("AB12", "at least 5")]
+        [InlineData("ab12345", "expected format")]
+        [InlineData("AB1234567", "exceed 8")]
+        public void VehicleWithBadPlateIsRefused(string spz, string reason)
+        {
+            var error = Assert.Throws<AvalancheException>(() => NewVehicle(spz).Save());
+            Assert.Contains(reason, error.Message);
+        }
+
+        // CT-2: the register's data is matched to the code lists, overwrites the vehicle and is kept as its register text.
+        [Fact]
+        public void VehicleIsFilledFromRegister()
+        {
+            RVMDCRClient.Register("TMBJJ7NE8F0123456", new VehicleInfo { Brand = "Škoda", ModelSerieName = "Octavia", ModelName = "Octavia Combi",
+                DateRegistration = new DateTime(2015, 3, 10), EngineMaxPower = 77, FuelType = "BA", STKDate = new DateTime(2027, 3, 10),
+                Items = new[] { new VehicleInfoItem { name = "color", label = "Colour", value = "blue" } } });
+            ContactVehicle vehicle = NewVehicle("4DE5678", "TMBJJ7NE8F0123456");
+
+            Assert.True(vehicle.FindRegister());
+            Assert.True(vehicle.CanOverwriteByRegister());
+            vehicle.OverwriteByRegister();
+            vehicle.OverwriteDataByRegister();
+            vehicle = (ContactVehicle)vehicle.Save();
+
+            ContactVehicle fetched = ContactVehicle.Get(vehicle.IDContact);
+            Assert.Equal((10, 101, 1, 2015, "Octavia Combi", 77), (fetched.IDVehicleBrand, fetched.IDVehicleModelSerie, fetched.IDVehicleFuel, fetched.ManufactureYear, fetched.Model, fetched.EngineMaxPower));
+            Assert.Contains("blue", fetched.ContactTextCollection.Single(t => t.IDTextType == 1210).Text);
+        }
+
+        [Theory]
+        [InlineData(53, "UNKNOWNVIN0000000")]
+        [InlineData(185, "TMBJJ7NE8F0123456")]
+        public void RegisterFindsNothingForUnknownVinOrForeignVehicle(int idRegistrationCountry, string vin)
+        {
+            Assert.False(ContactVehicleRegister.Get(idRegistrationCountry, vin).SuccesfullyLoaded);
+        }
+
+        // CT-3: a contact becomes a customer; the partner is read and found by its contact.
+        [Fact]
+        public void ContactBecomesCustomerPartner()
+        {
+            ContactVehicle vehicle = (ContactVehicle)NewVehicle("5EF6789").Save();
+            int idPartner = PartnerInsert.Execute(Host.IDOwner, vehicle.IDContact, 3010, Host.IDUser, 1, 1, 2);
+
+            Partner partner = Partner.Get(idPartner);
+            Assert.Equal((vehicle.IDContact, 3010, true), (partner.IDContact, partner.IDObjectType, partner.Selected));
+            Assert.Equal(idPartner, PartnerExists.Execute(vehicle.IDContact));
+        }
+
+        [Fact]
+        public void PartnerOfUnknownOrUnsetContactIsNotFound()
+        {
+            Assert.Equal(int.MinValue, PartnerExists.Execute(987654));
+            Assert.Throws<ArgumentNullException>(() => PartnerExists.Execute(int.MinValue));
+        }
+
+        // CT-4: the selector picks the owner's anonymous partner; searches it cannot run are refused.
+        [Fact]
+        public void SelectorPicksAnonymousPartner()
+        {
+            PartnerSelector selector = PartnerSelector.Get(3010, PartnerSelector.SelectionMode.Existing, int.MinValue);
+            selector.Search(PartnerSelector.SelectedType.Anonymous);
+
+            Assert.Equal(("PartnerCustomerSelector", 40, 4, 53), (selector.Code, selector.IDPartner, selector.IDContact, selector.CompanyIDCountry));
+            Assert.False(string.IsNullOrEmpty(selector.SelectedPartner));
+        }
+
+        [Fact]
+        public void SelectorRefusesSearchWithoutItsInputs()
+        {
+            PartnerSelector selector = PartnerSelector.Get(3010, PartnerSelector.SelectionMode.Existing, 53);
+            selector.Clear();
+            selector.PersonFirstName = "Jan";
+            selector.PersonLastName = "Novák";
+
+            Assert.False(selector.CanSearch(PartnerSelector.SelectedType.Company));
+            Assert.False(selector.CanSearch(PartnerSelector.SelectedType.Person));
+            Assert.Equal(false, selector.Search(PartnerSelector.SelectedType.Person));
+        }
+
+        // CT-5: bank accounts are saved with their company.
+        [Fact]
+        public void BankAccountsAreSavedWithCompany()
+        {
+            ContactCompanyEdit company = ContactCompanyEdit.New(53);
+            company.Name = "Banka s.r.o.";
+            foreach (var (account, bank, currency) in new[] { ("19-123/0800", "Česká spořitelna", 1), ("2200/2010", "Fio banka", 2) })
+            {
+                ContactBankAccount item = company.ContactBankAccountCollection.AddNew();
+                item.BankAccount = account;
+                item.BankName = bank;
+                item.IDCurrency = currency;
+            }
+            company = (ContactCompanyEdit)company.Save();
+
+            Assert.Equal(new[] { "19-123/0800 | Česká spořitelna | CZK", "2200/2010 | Fio banka | EUR" },
+                ContactBankAccountCollection.Get(company.IDContact).Select(a => a.FullDescription).OrderBy(d => d));
+        }
+
+        [Fact]
+        public void BankAccountWithoutBankNameIsRefused()
+        {
+            ContactCompanyEdit company = ContactCompanyEdit.New(53);
+            company.Name = "Bez banky s.r.o.";
+            ContactBankAccount item = company.ContactBankAccountCollection.AddNew();
+            item.BankAccount = "123/0100";
+            item.IDCurrency = 1;
+
+            var error = Assert.Throws<AvalancheException>(() => company.Save());
+            Assert.Contains("is required", error.Message);
+        }
+
+        // CT-6: precalculated opening times are stored and read back per contact.
+        [Fact]
+        public void OpeningTimesAreStoredAndRead()
+        {
+            ContactVehicle contact = (ContactVehicle)NewVehicle("6FG7890").Save();
+            ContactOpeningTimePrecalcCollection times = ContactOpeningTimePrecalcCollection.Empty();
+            times.AddNew(contact.IDContact, new DateTime(2026, 5, 4), "08:00", "17:00");
+            times.AddNew(contact.IDContact, new DateTime(2026, 5, 5), "09:00", "12:00");
+            times.Update();
+
+            Assert.Equal(new[] { "08:00-17:00", "09:00-12:00" },
+                ContactOpeningTimePrecalcCollection.Get(new[] { contact.IDContact }).OrderBy(t => t.Date).Select(t => t.TimeFrom + "-" + t.TimeTo));
+        }
+
+        // CT-7: a work requirement with its plan is booked and moved; a document line books its own plan.
+        [Fact]
+        public void WorkIsPlannedAndMoved()
+        {
+            DateTime day = new DateTime(2026, 6, 1);
+            var booked = WorkPlanUpdate.Execute(int.MinValue, int.MinValue, 1, 1, "TC", "Tyre change", "Summer tyres", day.AddHours(8), day.AddHours(9), 1, null, false);
+            var moved = WorkPlanUpdate.Execute(booked.idWorkRequirement, booked.idWorkPlan, 1, int.MinValue, "TC", "Tyre change", "Summer tyres", day.AddHours(10), day.AddHours(11), 1, null, false);
+
+            Assert.Equal((booked.idWorkRequirement, booked.idWorkPlan, false), moved);
+            WorkPlan plan = WorkPlanCollection.Get().Single(p => p.IDWorkPlan == booked.idWorkPlan);
+            Assert.Equal((day.AddHours(10), 1), (plan.DateTimeFrom, plan.IDWorkSource));
+
+            FlowWorkCollection lines = FlowWorkCollection.New(5001);
+            FlowWork line = lines.Add(int.MinValue);
+            line.IDWorkType = 2;
+            line.IDWorkSource = 2;
+            line.DateTimeFrom = day.AddHours(12);
+            line.DateTimeTill = day.AddHours(13);
+            lines.Update();
+            WorkPlanDocSelect.Execute(line.IDWorkPlan, out int idDoc);
+            Assert.Equal(5001, idDoc);
+            Assert.Equal(day.AddHours(12), FlowWorkCollection.Get(5001).Single().DateTimeFrom);
+        }
+
+        [Fact]
+        public void MovingWorkOfUnknownRequirementIsRefused()
+        {
+            var error = Assert.Throws<AvalancheException>(() => WorkPlanUpdate.Execute(987654, int.MinValue, 1, 1, "TC", "Tyre change", null,
+                DateTime.Today.AddHours(8), DateTime.Today.AddHours(9), 1, null, false));
+            Assert.Equal(BRATEREX.Library.Properties.Resources.WorkPlanUpdate_WorkPlanDeleted, error.Message);
+        }
+
+        [Fact]
+        public void WorkSourcesAndTypesAreRead()
+        {
+            Assert.Equal(new[] { 1, 2 }, WorkSourceDial.Get("WorkSourceX").Single(s => s.Code == "LIFT1").IDWorkTypeList);
+            Assert.Equal(new[] { 2001 }, WorkTypeDial.Get("WorkTypeX").Single(t => t.Code == "GEOMETRY").IDWorkSourceTypeList);
+            Assert.Equal(2000, WorkSourceTypeDial.Get("WorkSourceTypeX").Single(t => t.Code == "LIFT").IDParent);
+        }
+    }
+}

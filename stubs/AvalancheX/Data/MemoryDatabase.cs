@@ -24,8 +24,8 @@ namespace AvalancheX.Data
 
         private static readonly StringComparer Names = StringComparer.OrdinalIgnoreCase;
         private static readonly Regex WordPattern = new Regex("[A-Z][a-z]+|[0-9]+|[A-Z0-9]+(?![a-z])");
-        // Read-only views named after the table they read (pTaskSelect_S, pContactCompanyInfo_S, pTicketIDBySource_S, pObjectType_S).
-        private static readonly Regex ViewPattern = new Regex("^(?<table>.+?)(?:Info|View|Select|Data|Filter|FilterExt|Helper|Type|(?:ID)?By[A-Z][A-Za-z0-9]*)$");
+        // Read-only views named after the table they read (pTaskSelect_S, pContactCompanyInfo_S, pTicketIDBySource_S).
+        private static readonly Regex ViewPattern = new Regex("^(?<table>.+?)(?:Info|View|Select|Data|Filter|FilterExt|Helper|(?:ID)?By[A-Z][A-Za-z0-9]*)$");
         private static readonly Regex SelectPattern = new Regex(@"^\s*SELECT\s+(?<columns>.+?)\s+FROM\s+(?:\[?\w+\]?\.)?\[?(?<table>\w+)\]?(?:\s+WHERE\s+(?<where>.+?))?\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex ConditionPattern = new Regex(@"^\[?(?<column>\w+)\]?\s*(?<op><>|!=|<=|>=|=|<|>)\s*(?<value>@\w+|-?\d+(?:\.\d+)?|'(?:[^']|'')*'|NULL)$", RegexOptions.IgnoreCase);
 
@@ -188,12 +188,14 @@ namespace AvalancheX.Data
             _calls.Add(new ProcedureCall(procedure, copy));
         }
 
-        /// <summary>Procedures named after what they save, not after the table holding it: a work requirement, its plan and
-        /// its document line are one row of WorkPlan (the table WorkPlanUpdate's SELECT and pWorkPlan_S read).</summary>
+        /// <summary>Procedures named after what they save or read, not after the table holding it: a work requirement, its
+        /// plan and its document line are one row of WorkPlan (the table WorkPlanUpdate's SELECT and pWorkPlan_S read); an
+        /// object's type is read from its Object row.</summary>
         private static readonly Dictionary<string, string> TableOf = new Dictionary<string, string>(Names)
         {
             ["WorkRequirementPlan"] = "WorkPlan",
-            ["FlowWorkPlan"] = "WorkPlan"
+            ["FlowWorkPlan"] = "WorkPlan",
+            ["ObjectType"] = "Object"
         };
 
         /// <summary>pContactCompany_Info_S: table ContactCompany, words [Info], suffix S. No "_": no suffix.</summary>

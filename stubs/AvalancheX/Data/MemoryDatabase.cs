@@ -194,12 +194,15 @@ namespace AvalancheX.Data
             words = parts.Skip(1).Take(Math.Max(0, parts.Length - 2)).ToArray();
         }
 
-        /// <summary>The table itself, or when it does not exist the table a view is named after (TaskSelect -> Task).</summary>
+        /// <summary>The table itself, or when it does not exist the table a view is named after (TaskSelect -> Task), or the
+        /// table a select of lists reads (ObjectListSettingList -> ObjectSetting).</summary>
         private string ReadTable(string table)
         {
             if (_tables.ContainsKey(table)) return table;
             Match match = ViewPattern.Match(table);
-            return match.Success && _tables.ContainsKey(match.Groups["table"].Value) ? match.Groups["table"].Value : table;
+            if (match.Success && _tables.ContainsKey(match.Groups["table"].Value)) return match.Groups["table"].Value;
+            string lists = Regex.Replace(table, "(?<=[a-z0-9])List(?=[A-Z]|$)", string.Empty);
+            return _tables.ContainsKey(lists) ? lists : table;
         }
 
         /// <summary>An update of a missing table updates the longest existing table it starts with whose key is given
@@ -276,7 +279,11 @@ namespace AvalancheX.Data
             List<string> keys = KeyColumns(table, map);
             var keyValues = keys.ToDictionary(k => k, k => Stored(Value(map, k)), Names);
             bool isNew = keyValues.Values.Any(IsNewKey);
-            Dictionary<string, object> row = isNew ? null : rows.FirstOrDefault(r => keys.All(k => Same(r.TryGetValue(k, out object v) ? v : null, keyValues[k])));
+            List<Dictionary<string, object>> keyed = isNew ? new List<Dictionary<string, object>>() : rows.Where(r => keys.All(k => Same(r.TryGetValue(k, out object v) ? v : null, keyValues[k]))).ToList();
+            // A key shared by several rows (pObjectAttributeTree_IUD: IDObject) is narrowed by the other ID parameters naming columns.
+            if (keyed.Count > 1) keyed = keyed.Where(r => map.All(e => e.Key.IsOutput || IsEmpty(e.Value) || Names.Equals(Column(e.Key.Name), "IDUser")
+                || !Column(e.Key.Name).StartsWith("ID", StringComparison.OrdinalIgnoreCase) || !r.TryGetValue(Column(e.Key.Name), out object v) || Same(v, e.Value))).ToList();
+            Dictionary<string, object> row = keyed.FirstOrDefault();
 
             bool delete = (suffix == "IUD" || suffix == "DIU") && !map.Any(e =>
                 !e.Key.IsOutput && !keys.Contains(Column(e.Key.Name), Names) && !IsEmpty(e.Value)

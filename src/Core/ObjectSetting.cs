@@ -465,8 +465,8 @@ namespace VELVITO.Library.Core
 			this.LoadProperty<object>(ValueProperty, value);
 			this.LoadProperty<object>(ValueParentProperty, valueParent);
 
-			// The parameter list is built from the "SettingParamsString" column of the map.
-			this.LoadProperty<SettingParamCollection>(SettingParamsProperty, SettingParamCollection.Get((string)map["SettingParamsString"]));			
+			// The parameter list is built from the "SettingParams" column of the map (SettingParamsString's mapping).
+			this.LoadProperty<SettingParamCollection>(SettingParamsProperty, SettingParamCollection.Get((string)map["SettingParams"]));			
 
 			// A freshly fetched setting counts as unchanged, so Update skips it until it is
 			// edited.

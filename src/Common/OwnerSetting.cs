@@ -51,19 +51,22 @@ namespace VELVITO.Library.Common
                 if (authenticated)
                         idBranch = ApplicationContext.User.Identity.IDBranch;
             }
-            // The upgradeable read lock lets only one thread at a time reach the miss path, so a
-            // branch is loaded once rather than by several threads at the same time.
-            using (new StateBlock(() => { _settingsLock.EnterUpgradeableReadLock();},
-                () => { _settingsLock.ExitUpgradeableReadLock();}))
-                if (!_settings.TryGetValue(idBranch, out result))
-                {
-                    // Loads from the store only on a cache miss. The write lock is entered
-                    // afterwards, so the load runs without blocking readers.
-                    result = await ObjectSettingCollection.GetAsync(idBranch);
-                    using (new StateBlock(() => { _settingsLock.EnterWriteLock();},
-                        () => { _settingsLock.ExitWriteLock();}))
-                        _settings[idBranch] = result;
-                }
+            // The lock belongs to the thread that took it and the await may resume on another
+            // thread, so the cache is only looked up under the lock and the load is awaited
+            // outside it; branches missed by several threads at once are loaded by each of them.
+            bool cached;
+            using (new StateBlock(() => { _settingsLock.EnterReadLock();},
+                () => { _settingsLock.ExitReadLock();}))
+                cached = _settings.TryGetValue(idBranch, out result);
+            if (!cached)
+            {
+                // Loads from the store only on a cache miss. The write lock is entered
+                // afterwards, so the load runs without blocking readers.
+                result = await ObjectSettingCollection.GetAsync(idBranch);
+                using (new StateBlock(() => { _settingsLock.EnterWriteLock();},
+                    () => { _settingsLock.ExitWriteLock();}))
+                    _settings[idBranch] = result;
+            }
 
             return result;
         }

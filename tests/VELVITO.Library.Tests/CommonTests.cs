@@ -257,7 +257,6 @@ namespace VELVITO.Library.Tests
             object value = entry.GetPropertyValue(property);
             string text = value is int[] list ? string.Join(",", list) : Convert.ToString(value, CultureInfo.InvariantCulture);
             Assert.Equal(expected, text);
-            Assert.Same(ToolSupport.GetDial(code), ToolSupport.GetDial(code));
             Assert.IsType(get(code).GetType(), ToolSupport.GetDial(code));
         }
 

@@ -145,7 +145,7 @@ namespace AvalancheX.Data
                 List<Dictionary<string, object>> rows;
                 if (Names.Equals(commandText, "pDial_S"))
                 {
-                    rows = Select(primaryKeyDataMap?["Code"] as string ?? string.Empty, primaryKeyDataMap, "Code");
+                    rows = DialRows(primaryKeyDataMap?["Code"] as string ?? string.Empty, primaryKeyDataMap);
                 }
                 else
                 {
@@ -229,7 +229,7 @@ namespace AvalancheX.Data
         {
             if (!_tables.TryGetValue(table, out List<Dictionary<string, object>> rows)) return new List<Dictionary<string, object>>();
             List<KeyValuePair<string, object>> filters = Filters(table, map, skip);
-            return rows.Where(r => Matches(r, filters)).ToList();
+            return rows.Where(r => Matches(r, filters)).Select(r => WithID(r, table)).ToList();
         }
 
         /// <summary>
@@ -520,6 +520,24 @@ namespace AvalancheX.Data
             if (a is string sa && b is string sb) return string.Compare(sa, sb, StringComparison.OrdinalIgnoreCase);
             if (a is IComparable ca && a.GetType() == b.GetType()) return ca.CompareTo(b);
             return null;
+        }
+
+        /// <summary>A code list's rows: those of the table named by its code, then those of the table that the DialTable row
+        /// of that code names, for a list edited as a table of its own (MessageTemplateDialX also reads MessageTemplate).</summary>
+        private List<Dictionary<string, object>> DialRows(string code, DataMap map)
+        {
+            List<Dictionary<string, object>> rows = Select(code, map, "Code");
+            Dictionary<string, object> edited = _tables.TryGetValue("DialTable", out List<Dictionary<string, object>> links)
+                ? links.FirstOrDefault(r => Same(r.TryGetValue("Code", out object c) ? c : null, code)) : null;
+            if (edited != null && edited.TryGetValue("Table", out object table) && table is string name) rows.AddRange(Select(name, map, "Code"));
+            return rows;
+        }
+
+        /// <summary>A row without an ID column answers ID with its key ID&lt;Table&gt;, as a code list's procedure does.</summary>
+        private static Dictionary<string, object> WithID(Dictionary<string, object> row, string table)
+        {
+            if (row.ContainsKey("ID") || !row.TryGetValue("ID" + table, out object key)) return row;
+            return new Dictionary<string, object>(row, Names) { ["ID"] = key };
         }
 
         /// <summary>The value as the given type (numbers converted, XML text parsed); null stays null.</summary>

@@ -40,7 +40,7 @@ namespace VELVITO.Library.Item
 
             // This can be read only after Execute returns, because the output parameter is
             // populated by that call.
-            Result = (bool)map["Result"];
+            Result = (int)map["Result"] == 1;
         }
 
         #endregion

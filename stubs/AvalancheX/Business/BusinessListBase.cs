@@ -6,6 +6,8 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Runtime.Serialization;
 using System.Threading;
 using AvalancheX.Business;
@@ -290,13 +292,33 @@ namespace AvalancheX
             return this;
         }
 
+        /// <summary>Runs the list's own DataPortalCreate / DataPortal_Create taking the criteria's type, if it has one.</summary>
         protected virtual void DataPortalCreate(object criteria)
         {
+            CallTyped("Create", criteria);
         }
 
+        /// <summary>Runs the list's own DataPortalFetch / DataPortal_Fetch taking the criteria's type (private ones too).</summary>
         protected virtual void DataPortalFetch(object criteria)
         {
-            throw new NotSupportedException($"{GetType().Name} does not implement DataPortalFetch.");
+            if (!CallTyped("Fetch", criteria)) throw new NotSupportedException($"{GetType().Name} does not implement DataPortalFetch.");
+        }
+
+        private bool CallTyped(string operation, object criteria)
+        {
+            MethodInfo method = criteria == null ? null : new[] { "DataPortal" + operation, "DataPortal_" + operation }
+                .Select(name => GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, new[] { criteria.GetType() }, null))
+                .FirstOrDefault(m => m != null && m.GetParameters()[0].ParameterType != typeof(object));
+            if (method == null) return false;
+            try
+            {
+                method.Invoke(this, new[] { criteria });
+            }
+            catch (TargetInvocationException ex) when (ex.InnerException != null)
+            {
+                ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+            }
+            return true;
         }
 
         protected virtual void DataPortalUpdate()

@@ -17,7 +17,7 @@ namespace AvalancheX.Data
     /// _D deletes, pDial_S reads the table named by its Code; any other procedure only hands back its typed
     /// entries. Every call is recorded in <see cref="Calls"/>.
     /// </summary>
-    public sealed class MemoryDatabase : IPersister, ITransactionScopeFactory
+    public sealed partial class MemoryDatabase : IPersister, ITransactionScopeFactory
     {
         /// <summary>The instance the framework registers by default for IPersister and ITransactionScopeFactory.</summary>
         public static MemoryDatabase Default { get; } = new MemoryDatabase();
@@ -111,6 +111,11 @@ namespace AvalancheX.Data
             lock (_lock)
             {
                 Record(procedureName, map);
+                if (Computed.TryGetValue(procedureName, out Func<MemoryDatabase, DataMap, List<Dictionary<string, object>>> computed))
+                {
+                    WriteBack(map, computed(this, map).FirstOrDefault(), false);
+                    return;
+                }
                 ParseName(procedureName, out string table, out string[] words, out string suffix);
                 switch (suffix)
                 {
@@ -143,7 +148,11 @@ namespace AvalancheX.Data
             {
                 Record(commandText, primaryKeyDataMap);
                 List<Dictionary<string, object>> rows;
-                if (Names.Equals(commandText, "pDial_S"))
+                if (Computed.TryGetValue(commandText, out Func<MemoryDatabase, DataMap, List<Dictionary<string, object>>> computed))
+                {
+                    rows = computed(this, primaryKeyDataMap ?? new DataMap());
+                }
+                else if (Names.Equals(commandText, "pDial_S"))
                 {
                     rows = Select(primaryKeyDataMap?["Code"] as string ?? string.Empty, primaryKeyDataMap, "Code");
                 }
@@ -381,10 +390,12 @@ namespace AvalancheX.Data
         {
             foreach (KeyValuePair<DataMapping, object> entry in map.ToList())
             {
-                if (!entry.Key.IsOutput) continue;
+                // An entry whose value is a SQL type (pItemLink_Create: { "CodeItemTo", SqlDbType.VarChar }) is an output too.
+                if (!entry.Key.IsOutput && !(entry.Value is System.Data.SqlDbType)) continue;
                 object value = null;
                 if (row != null) row.TryGetValue(Column(entry.Key.Name), out value);
-                map[entry.Key.Name] = row == null && nullWhenNoRow ? null : (To(value, entry.Key.Output.Type) ?? Empty(entry.Key.Output.Type));
+                Type type = entry.Key.Output?.Type;
+                map[entry.Key.Name] = row == null && nullWhenNoRow ? null : (To(value, type) ?? Empty(type));
             }
         }
 
@@ -393,15 +404,22 @@ namespace AvalancheX.Data
             var result = new DataMap();
             if (columns == null || columns.Length == 0)
             {
-                foreach (KeyValuePair<string, object> pair in row) result.Add(pair.Key, pair.Value);
+                foreach (KeyValuePair<string, object> pair in row) result.Add(pair.Key, Read(pair.Value));
                 return result;
             }
             foreach (DataMapping column in columns)
             {
                 row.TryGetValue(Column(column.Name), out object value);
-                result.Add(column, column.IsOutput ? To(value, column.Output.Type) : value);
+                result.Add(column, column.IsOutput ? To(value, column.Output.Type) : Read(value));
             }
             return result;
+        }
+
+        /// <summary>A column's value as a row gives it: an int list (written from a table-valued parameter) as the XML
+        /// the database's FOR XML gives it (&lt;IDList&gt;&lt;ID&gt;1&lt;/ID&gt;&lt;/IDList&gt;, read by ItemUnit).</summary>
+        private static object Read(object value)
+        {
+            return value is IEnumerable<int> ids ? new XElement("IDList", ids.Select(id => new XElement("ID", id))).ToString() : value;
         }
 
         /// <summary>One more than the largest value of that column in any table.</summary>

@@ -1,0 +1,75 @@
+using AvalancheX.Data;
+
+namespace VELVITO.Example
+{
+    public static partial class Host
+    {
+        /// <summary>
+        /// Reference data of the catalogue items: languages, catalogues, item types, units and unit roles, text and code
+        /// types, and the taxes an item can carry.
+        /// </summary>
+        static partial void FillItems(MemoryDatabase db)
+        {
+            // UI languages (the countries name 1 and 2 as their languages).
+            foreach (var (id, code, name) in new[] { (1, "CS", "Czech"), (2, "SK", "Slovak"), (3, "EN", "English") })
+                Row(db, "LanguageX", ("ID", id), ("Code", code), ("Name", name));
+
+            // Catalogues: 1 of the signed-in owner (in CZ), 2 of another owner. Read under both codes the code uses.
+            foreach (string code in new[] { "CatalogDialX", "CatalogDial" })
+            {
+                Row(db, "Dial", ("Code", code), ("BOType", "VELVITO.Library.Item.CatalogDial"));
+                Row(db, code, ("ID", 1), ("Code", "MAIN"), ("Name", "Main catalogue"), ("IDOwner", IDOwner), ("IDOwnerCountry", 53));
+                Row(db, code, ("ID", 2), ("Code", "OTHER"), ("Name", "Catalogue of another owner"), ("IDOwner", 99), ("IDOwnerCountry", 53));
+            }
+
+            // Item object types (the code looks them up by these codes).
+            foreach (string code in new[] { "ObjectItemTypeX", "ObjectItemType" })
+            {
+                Row(db, code, ("ID", 2001), ("Code", "ARTICLE"), ("Name", "Article"));
+                Row(db, code, ("ID", 2020), ("Code", "SERVICE"), ("Name", "Service"));
+            }
+
+            // Units: pieces are the default unit of articles, hours of services; a box holds 12 pieces.
+            foreach (string code in new[] { "UnitX", "Unit" })
+            {
+                Row(db, "Dial", ("Code", code), ("BOType", "VELVITO.Library.Item.UnitDial"));
+                Row(db, code, ("ID", 1), ("Code", "PCS"), ("Name", "pcs"), ("IndivisibleAmount", 1m), ("HasMeasures", false), ("IDObjectType", 2001));
+                Row(db, code, ("ID", 2), ("Code", "BOX"), ("Name", "box"), ("IndivisibleAmount", 1m), ("HasMeasures", false), ("IDObjectType", null));
+                Row(db, code, ("ID", 3), ("Code", "KG"), ("Name", "kg"), ("IndivisibleAmount", 0.001m), ("HasMeasures", true), ("IDObjectType", null));
+                Row(db, code, ("ID", 4), ("Code", "HOUR"), ("Name", "hour"), ("IndivisibleAmount", 0.25m), ("HasMeasures", false), ("IDObjectType", 2020));
+            }
+            foreach (var (id, code) in new[] { (1, "SALE"), (2, "PURCHASE"), (3, "STORE") })
+                Row(db, "UnitRoleX", ("ID", id), ("Code", code), ("Name", code));
+
+            // Item text types and additional code types.
+            foreach (var (id, code) in new[] { (1, "DESCRIPTION"), (2, "NOTE") })
+                Row(db, "ItemTextTypeX", ("ID", id), ("Code", code), ("Name", code));
+            foreach (var (id, code) in new[] { (1, "SUPPLIER"), (2, "PRODUCER") })
+                Row(db, "ItemCodeType", ("ID", id), ("Code", code), ("Name", code));
+
+            // Kinds of links between items; accessories carry a rate (so many units of the accessory per unit of the item).
+            foreach (var (id, code, from, to, hasRate) in new[]
+            {
+                (10, "ACCESSORY", "Accessory of", "Accessories", true), (20, "REPLACEMENT", "Replaces", "Replacements", false),
+                (40, "DISPLACEMENT", "Displaces", "Displaced by", false), (50, "EQUIVALENT", "Equivalent of", "Equivalents", false),
+                (90, "SUPERIOR", "Superior of", "Inferiors", false),
+            })
+            {
+                Row(db, "ItemLinkType", ("IDItemLinkType", id), ("CodeItemLinkType", code), ("NameFrom", from), ("NameTo", to), ("LinkType", code),
+                    ("HasRate", hasRate));
+            }
+            foreach (var (id, code) in new[] { (1, "BRAND"), (2, "SEASON"), (3, "CATEGORYPROP") })
+                Row(db, "HierarchyRole", ("ID", id), ("Code", code), ("Name", code));
+
+            // The VAT rates an item may carry for sale (tax type 10, business type 10) per country (pItemTax_S offers them).
+            foreach (var (id, code, name, country, currency, rate) in new[]
+            {
+                (1, "BASECZ", "Standard rate CZ", 53, 1, 21m), (2, "REDUCEDCZ", "Reduced rate CZ", 53, 1, 12m), (3, "BASESK", "Standard rate SK", 185, 2, 23m),
+            })
+            {
+                Row(db, "Tax", ("IDTax", id), ("TaxCode", code), ("TaxName", name), ("IDTaxType", 10), ("IDTaxBizType", 10), ("IDCountry", country),
+                    ("IDCurrency", currency), ("TaxRate", rate), ("Amount", 1m), ("IDVATReverseChargeType", null));
+            }
+        }
+    }
+}

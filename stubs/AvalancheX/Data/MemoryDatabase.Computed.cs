@@ -1,0 +1,181 @@
+// Stand-in for the project's stored procedures that compute their answer from several rows of the database (not
+// available): the item code and bar-code existence checks, the taxes an item may carry, the unit pairs of an item and
+// the links between items with the linked item's code, name and units, written from their callers in src/Item
+// (ItemCodeExists, ItemBarCodeExists, ItemTaxCollection, ItemUnitIDCollection, ItemLink, ItemLinkCollection).
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace AvalancheX.Data
+{
+    public sealed partial class MemoryDatabase
+    {
+        /// <summary>
+        /// Procedures answered from the tables by a computation of their own: each gives its result rows (Fetch returns
+        /// them, Execute writes the first one's values into the typed entries).
+        /// </summary>
+        private static readonly Dictionary<string, Func<MemoryDatabase, DataMap, List<Dictionary<string, object>>>> Computed =
+            new Dictionary<string, Func<MemoryDatabase, DataMap, List<Dictionary<string, object>>>>(StringComparer.OrdinalIgnoreCase)
+            {
+                { "pItemCode_Exists", (db, map) => db.ItemCodeExists(map) },
+                { "pItemBarCode_Exists", (db, map) => db.ItemBarCodeExists(map) },
+                { "pItemTax_S", (db, map) => db.ItemTaxes(map) },
+                { "pItemUnit_ID_S", (db, map) => db.ItemUnitPairs(map) },
+                { "pItemLink_Create", (db, map) => db.ItemLinkCreate(map) },
+                { "pItemLink_S", (db, map) => db.ItemLinks(map) },
+                { "pItemLinkDescendant_S", (db, map) => db.ItemLinks(map) },
+            };
+
+        private IEnumerable<Dictionary<string, object>> RowsOf(string table)
+        {
+            return _tables.TryGetValue(table, out List<Dictionary<string, object>> rows) ? rows : Enumerable.Empty<Dictionary<string, object>>();
+        }
+
+        private static object Cell(Dictionary<string, object> row, string column) => row.TryGetValue(column, out object value) ? Stored(value) : null;
+
+        /// <summary>
+        /// One row (Code, Result) per row of the table-valued parameter: Result 1 when an item of the catalogue (if given),
+        /// of one of the object types (if given) and other than IDItemExcept (if given) has that code.
+        /// </summary>
+        private List<Dictionary<string, object>> ItemCodeExists(DataMap map)
+        {
+            var result = new List<Dictionary<string, object>>();
+            foreach (DataRow asked in map.Select(e => e.Value).OfType<DataTable>().SelectMany(t => t.Rows.Cast<DataRow>()))
+            {
+                object code = Stored(asked["Code"]), except = Stored(asked["IDItemExcept"]), catalog = Stored(asked["IDCatalog"]);
+                string[] types = (Stored(asked["IDObjectTypeList"]) as string)?.Split(',');
+                bool exists = RowsOf("Item").Any(r => Same(Cell(r, "Code"), code)
+                    && (catalog == null || Same(Cell(r, "IDCatalog"), catalog))
+                    && (except == null || !Same(Cell(r, "IDItem"), except))
+                    && (types == null || types.Any(t => Same(Cell(r, "IDObjectType"), int.Parse(t)))));
+                result.Add(new Dictionary<string, object>(Names) { ["Code"] = code, ["Result"] = exists ? 1 : 0 });
+            }
+            return result;
+        }
+
+        /// <summary>Result 1 when another item (of the catalogue, where both name one) has a bar code of that value.</summary>
+        private List<Dictionary<string, object>> ItemBarCodeExists(DataMap map)
+        {
+            object value = Stored(Value(map, "Value")), item = Stored(Value(map, "IDItem")), catalog = Stored(Value(map, "IDCatalog"));
+            bool exists = RowsOf("ItemBarCode").Any(r => Same(Cell(r, "Value"), value) && !Same(Cell(r, "IDItem"), item)
+                && (IsEmpty(catalog) || Cell(r, "IDCatalog") == null || Same(Cell(r, "IDCatalog"), catalog)));
+            return new List<Dictionary<string, object>> { new Dictionary<string, object>(Names) { ["Result"] = exists ? 1 : 0 } };
+        }
+
+        /// <summary>
+        /// The taxes an item may carry: each row of the table Tax (filtered by the parameters naming its columns) with the
+        /// item's own ItemTax row of that tax (its key, Selected, Amount...), or unselected when it has none.
+        /// </summary>
+        private List<Dictionary<string, object>> ItemTaxes(DataMap map)
+        {
+            object item = Stored(Value(map, "IDItem"));
+            var result = new List<Dictionary<string, object>>();
+            foreach (Dictionary<string, object> tax in Select("Tax", map, null))
+            {
+                var row = new Dictionary<string, object>(tax, Names) { ["IDItem"] = item, ["IDItemTax"] = null, ["Selected"] = false };
+                Dictionary<string, object> own = RowsOf("ItemTax").FirstOrDefault(r => Same(Cell(r, "IDItem"), item) && Same(Cell(r, "IDTax"), Cell(tax, "IDTax")));
+                if (own != null)
+                {
+                    foreach (KeyValuePair<string, object> pair in own) row[pair.Key] = pair.Value;
+                }
+                result.Add(row);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// For each item of the XML list (IDItem, IDUnitFrom, IDUnitTo), the item's two ItemUnit rows: named by the unit,
+        /// or else the one whose role list holds IDUnitRoleFrom / IDUnitRoleTo; items missing either side give no row.
+        /// </summary>
+        private List<Dictionary<string, object>> ItemUnitPairs(DataMap map)
+        {
+            var result = new List<Dictionary<string, object>>();
+            foreach (XElement asked in XDocument.Parse((string)Value(map, "ItemUnitIDDataXml")).Root.Elements("ItemUnitIDData"))
+            {
+                int idItem = (int)asked.Element("IDItem");
+                List<Dictionary<string, object>> units = RowsOf("ItemUnit").Where(r => Same(Cell(r, "IDItem"), idItem)).ToList();
+                Dictionary<string, object> from = UnitOf(units, asked.Element("IDUnitFrom"), Value(map, "IDUnitRoleFrom"));
+                Dictionary<string, object> to = UnitOf(units, asked.Element("IDUnitTo"), Value(map, "IDUnitRoleTo"));
+                if (from == null || to == null) continue;
+                result.Add(new Dictionary<string, object>(Names)
+                {
+                    ["IDItem"] = idItem,
+                    ["IDUnitFrom"] = Cell(from, "IDUnit"), ["IDUnitRoleFrom"] = Stored(Value(map, "IDUnitRoleFrom")),
+                    ["UnitFromAmountFrom"] = Cell(from, "AmountFrom"), ["UnitFromAmountTo"] = Cell(from, "AmountTo"),
+                    ["UnitFromIndivisibleAmount"] = Cell(from, "IndivisibleAmount"),
+                    ["IDUnitTo"] = Cell(to, "IDUnit"), ["IDUnitRoleTo"] = Stored(Value(map, "IDUnitRoleTo")),
+                    ["UnitToAmountFrom"] = Cell(to, "AmountFrom"), ["UnitToAmountTo"] = Cell(to, "AmountTo"),
+                    ["UnitToIndivisibleAmount"] = Cell(to, "IndivisibleAmount"),
+                });
+            }
+            return result;
+        }
+
+        private static Dictionary<string, object> UnitOf(List<Dictionary<string, object>> units, XElement unit, object role)
+        {
+            if (unit != null) return units.FirstOrDefault(r => Same(Cell(r, "IDUnit"), (int)unit));
+            if (IsEmpty(role)) return null;
+            return units.FirstOrDefault(r => Cell(r, "IDUnitRoleList") is IEnumerable<int> roles && roles.Any(id => Same(id, role)));
+        }
+        /// <summary>
+        /// What a new link to IDItemTo starts with: the item's code and name, its units (IDUnitToList) and the first unit
+        /// of the linking item's object type (IDUnitFrom, IndivisibleAmountFrom).
+        /// </summary>
+        private List<Dictionary<string, object>> ItemLinkCreate(DataMap map)
+        {
+            object idItemTo = Stored(Value(map, "IDItemTo"));
+            Dictionary<string, object> to = RowsOf("Item").FirstOrDefault(r => Same(Cell(r, "IDItem"), idItemTo));
+            Dictionary<string, object> unitFrom = RowsOf("UnitX").FirstOrDefault(u => Same(Cell(u, "IDObjectType"), Stored(Value(map, "IDObjectTypeFrom"))));
+            return new List<Dictionary<string, object>>
+            {
+                new Dictionary<string, object>(Names)
+                {
+                    ["CodeItemTo"] = to == null ? null : Cell(to, "Code"), ["NameItemTo"] = to == null ? null : Cell(to, "Name"),
+                    ["IDUnitFrom"] = unitFrom == null ? null : Cell(unitFrom, "ID"),
+                    ["IndivisibleAmountFrom"] = unitFrom == null ? null : Cell(unitFrom, "IndivisibleAmount"),
+                    ["IDUnitToList"] = to == null ? null : UnitList(to),
+                },
+            };
+        }
+
+        /// <summary>
+        /// The links of an item (ItemLink rows filtered by the parameters naming their columns, the linked item's object
+        /// type within IDItemTypeToList when given), each with the linked item's code, name, object type and units
+        /// (IDUnitRoleList) and the indivisible amounts of the link's units.
+        /// </summary>
+        private List<Dictionary<string, object>> ItemLinks(DataMap map)
+        {
+            var types = Value(map, "IDItemTypeToList") as IEnumerable<int>;
+            var result = new List<Dictionary<string, object>>();
+            foreach (Dictionary<string, object> link in Select("ItemLink", map, null))
+            {
+                Dictionary<string, object> to = RowsOf("Item").FirstOrDefault(r => Same(Cell(r, "IDItem"), Cell(link, "IDItemTo")));
+                if (to == null || (types != null && !types.Any(t => Same(Cell(to, "IDObjectType"), t)))) continue;
+                result.Add(new Dictionary<string, object>(link, Names)
+                {
+                    ["CodeItemTo"] = Cell(to, "Code"), ["NameItemTo"] = Cell(to, "Name"), ["IDObjectTypeTo"] = Cell(to, "IDObjectType"),
+                    ["IDUnitRoleList"] = UnitList(to) ?? string.Empty, ["IsForeignItemLink"] = false, ["IsReversed"] = false,
+                    ["IDHierarchyRole"] = null, ["HierarchyCategory"] = null,
+                    ["IndivisibleAmountFrom"] = IndivisibleAmount(Cell(link, "IDUnitFrom")), ["IndivisibleAmountTo"] = IndivisibleAmount(Cell(link, "IDUnitTo")),
+                });
+            }
+            return result;
+        }
+
+        /// <summary>The item's chosen units as &lt;Items&gt;&lt;Item IDUnit Name IndivisibleAmount/&gt;&lt;/Items&gt; (those of its object type when it has
+        /// none of its own); null when there are none.</summary>
+        private string UnitList(Dictionary<string, object> item)
+        {
+            List<object> ids = RowsOf("ItemUnit").Where(r => Same(Cell(r, "IDItem"), Cell(item, "IDItem")) && !Equals(Cell(r, "Selected"), false)).Select(r => Cell(r, "IDUnit")).ToList();
+            List<Dictionary<string, object>> units = RowsOf("UnitX")
+                .Where(u => ids.Count > 0 ? ids.Any(id => Same(Cell(u, "ID"), id)) : Same(Cell(u, "IDObjectType"), Cell(item, "IDObjectType"))).ToList();
+            if (units.Count == 0) return null;
+            return new XElement("Items", units.Select(u => new XElement("Item", new XAttribute("IDUnit", Cell(u, "ID")), new XAttribute("Name", Cell(u, "Name")),
+                new XAttribute("IndivisibleAmount", Convert.ToString(Cell(u, "IndivisibleAmount"), System.Globalization.CultureInfo.InvariantCulture))))).ToString();
+        }
+
+        private object IndivisibleAmount(object idUnit) => RowsOf("UnitX").Where(u => Same(Cell(u, "ID"), idUnit)).Select(u => Cell(u, "IndivisibleAmount")).FirstOrDefault();
+    }
+}

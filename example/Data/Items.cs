@@ -29,16 +29,17 @@ namespace VELVITO.Example
                 Row(db, code, ("ID", 2020), ("Code", "SERVICE"), ("Name", "Service"));
             }
 
-            // Units: pieces are the default unit of articles, hours of services; a box holds 12 pieces.
+            // Units: pieces and boxes are the units of articles (pieces first, the default), hours of services.
             foreach (string code in new[] { "UnitX", "Unit" })
             {
                 Row(db, "Dial", ("Code", code), ("BOType", "VELVITO.Library.Item.UnitDial"));
                 Row(db, code, ("ID", 1), ("Code", "PCS"), ("Name", "pcs"), ("IndivisibleAmount", 1m), ("HasMeasures", false), ("IDObjectType", 2001));
-                Row(db, code, ("ID", 2), ("Code", "BOX"), ("Name", "box"), ("IndivisibleAmount", 1m), ("HasMeasures", false), ("IDObjectType", null));
+                Row(db, code, ("ID", 2), ("Code", "BOX"), ("Name", "box"), ("IndivisibleAmount", 1m), ("HasMeasures", false), ("IDObjectType", 2001));
                 Row(db, code, ("ID", 3), ("Code", "KG"), ("Name", "kg"), ("IndivisibleAmount", 0.001m), ("HasMeasures", true), ("IDObjectType", null));
                 Row(db, code, ("ID", 4), ("Code", "HOUR"), ("Name", "hour"), ("IndivisibleAmount", 0.25m), ("HasMeasures", false), ("IDObjectType", 2020));
             }
-            foreach (var (id, code) in new[] { (1, "SALE"), (2, "PURCHASE"), (3, "STORE") })
+            // Unit roles: 1 marks an item's base unit (the others convert to it).
+            foreach (var (id, code) in new[] { (1, "BASE"), (2, "SALE"), (3, "PURCHASE") })
                 Row(db, "UnitRoleX", ("ID", id), ("Code", code), ("Name", code));
 
             // Item text types and additional code types.

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using AvalancheX;
+using AvalancheX.Validation;
 using VELVITO.Example;
 using VELVITO.Library.Item;
 using Xunit;
@@ -16,20 +18,166 @@ namespace VELVITO.Library.Tests
 
         private static string NewCode() => "IT-" + Interlocked.Increment(ref _lastCode);
 
-        [Fact]
-        public void AnArticleIsSavedAndReadBackWithItsCodesUnitAndTax()
+        /// <summary>A new article of the main catalogue, in pieces; with <paramref name="piecesPerBox"/> it is bought in boxes too.</summary>
+        private static ArticleEdit NewArticle(string name, decimal piecesPerBox = 0)
         {
             ArticleEdit article = ArticleEdit.New(false, 1, int.MinValue, int.MinValue, "CS");
-            string code = NewCode();
-            article.ItemCode = code;
-            article.Name = "Winter tyre 205/55 R16";
-            article.ItemCodeCollection.AddNew(1, "SUP-" + code);
+            article.ItemCode = NewCode();
+            article.Name = name;
+            if (piecesPerBox > 0)
+            {
+                ItemUnit box = article.ItemUnitDefault.ItemUnitCollection.Single(u => u.IDUnit == 2);
+                box.IDUnitRoleList = new List<int> { 3 };
+                box.AmountFrom = 1;
+                box.AmountTo = piecesPerBox;
+                box.IndivisibleAmountItem = 1;
+            }
+            return article;
+        }
+
+        private static ArticleEdit SavedArticle(string name, decimal piecesPerBox = 0)
+        {
+            ArticleEdit article = NewArticle(name, piecesPerBox);
+            article.Save();
+            return article;
+        }
+
+        // I-1: articles and services with their codes, units and taxes.
+
+        [Fact]
+        public void AnArticleIsSavedAndReadBackWithItsCodesUnitsAndTax()
+        {
+            ArticleEdit article = NewArticle("Winter tyre 205/55 R16", 4);
+            article.ItemCodeCollection.AddNew(1, "SUP-" + article.ItemCode);
             article.Save();
 
             ArticleEdit fetched = ArticleEdit.Get(article.IDItem, false, "CS");
-            Assert.Equal((code, "Winter tyre 205/55 R16"), (fetched.ItemCode, fetched.Name));
-            Assert.Equal(new[] { "SUP-" + code }, fetched.ItemCodeCollection.Select(c => c.Value));
+            Assert.Equal((article.ItemCode, "Winter tyre 205/55 R16"), (fetched.ItemCode, fetched.Name));
+            Assert.Equal(new[] { "SUP-" + article.ItemCode }, fetched.ItemCodeCollection.Select(c => c.Value));
             Assert.Equal(1, fetched.ItemUnitDefault.DefaultUnit);
+            Assert.Equal(4m, fetched.ItemUnitDefault.ItemUnitCollection.Single(u => u.IDUnit == 2).AmountTo);
+            Assert.Equal(new[] { "BASECZ", "BASESK" }, fetched.ItemTaxVATCollection.Where(t => t.Selected).Select(t => t.ItemTaxCode).OrderBy(c => c));
+            Assert.True(fetched.IsValidVAT);
+        }
+
+        [Theory]
+        [InlineData("", "Winter tyre", "Item code is required.")]
+        [InlineData("CODE", "", "Name is required.")]
+        public void AnArticleWithoutCodeOrNameIsNotSaved(string code, string name, string message)
+        {
+            ArticleEdit article = ArticleEdit.New(false, 1, int.MinValue, int.MinValue, "CS");
+            article.ItemCode = code == "" ? "" : NewCode();
+            article.Name = name;
+
+            var ex = Assert.Throws<AvalancheException>(() => article.Save());
+            Assert.Contains(message, ex.Message);
+            Assert.True(article.IsNew);
+        }
+
+        // I-2: code checks and look-ups.
+
+        [Fact]
+        public void ItemCodesExistOnlyForOtherSavedItemsOfTheCatalogue()
+        {
+            ArticleEdit article = SavedArticle("Valve cap");
+            string unused = NewCode();
+
+            Tuple<string, bool>[] exists = ItemCodeExists.Execute(new[]
+            {
+                Tuple.Create(article.ItemCode, int.MinValue, 1, new int[0]),
+                Tuple.Create(article.ItemCode, article.IDItem, 1, new int[0]),
+                Tuple.Create(article.ItemCode, int.MinValue, 2, new int[0]),
+                Tuple.Create(unused, int.MinValue, 1, new int[0]),
+            });
+            Assert.Equal(new[] { true, false, false, false }, exists.Select(e => e.Item2));
+        }
+
+        [Fact]
+        public void ANewArticleWithAnExistingCodeIsToldSo()
+        {
+            ArticleEdit existing = SavedArticle("Tyre sealant");
+            ArticleEdit article = NewArticle("Tyre sealant 2");
+            article.ItemCode = existing.ItemCode;
+
+            BrokenRule rule = article.BrokenRulesCollection.Single(r => r.Property == "ItemCode");
+            Assert.Equal(("This item code already exists.", RuleSeverity.Information), (rule.Description, rule.Severity));
+        }
+
+        [Fact]
+        public void ArticlesAreFoundByTheirCodes()
+        {
+            ArticleEdit first = SavedArticle("Snow chain 13 inch"), second = SavedArticle("Snow chain 15 inch");
+            first.ItemCodeCollection.AddNew(2, "PRD-" + first.ItemCode);
+            first.Save();
+
+            ItemIDByCodeSelectResult[] byCode = ItemIDByCodeSelect.Execute(1, new[] { first.ItemCode, second.ItemCode, NewCode() });
+            Assert.Equal(new[] { first.IDItem, second.IDItem }, byCode.Select(r => r.IDItem).OrderBy(id => id));
+            Assert.Equal(new[] { first.IDItem }, ItemIDByCodeSelect.Execute(1, new[] { "PRD-" + first.ItemCode, second.ItemCode }, 2).Select(r => r.IDItem));
+        }
+
+        // I-3: links between items.
+
+        [Fact]
+        public void AServiceLinkedAsAccessoryIsReadBackWithItsRate()
+        {
+            ArticleEdit article = SavedArticle("Alloy wheel 16");
+            ServiceEdit fitting = ServiceEdit.New(1, false, false, "CS");
+            fitting.ItemCode = NewCode();
+            fitting.Name = "Wheel fitting";
+            fitting.Save();
+
+            ItemLinks links = ItemLinks.Get(article.IDItem, 2001);
+            var link = (ItemLink)links.ItemLinkAccessoryServiceCollection.AddNewItemTo(fitting.IDItem, 2020);
+            link.AmountTo = 1.5m;
+            links.Save();
+
+            ItemLinks fetched = ItemLinks.Get(article.IDItem, 2001);
+            Assert.Empty(fetched.ItemLinkAccessoryCollection);
+            ItemLink read = fetched.ItemLinkAccessoryServiceCollection.Single();
+            Assert.Equal((fitting.ItemCode, "Wheel fitting", 4, 1.5m), (read.CodeItemTo, read.NameItemTo, read.IDUnitTo, read.AmountTo));
+        }
+
+        [Fact]
+        public void ALinkAmountThatIsNotAWholeNumberOfUnitsIsRefused()
+        {
+            ArticleEdit article = SavedArticle("Alloy wheel 17");
+            ServiceEdit fitting = ServiceEdit.New(1, false, false, "CS");
+            fitting.ItemCode = NewCode();
+            fitting.Name = "Wheel balancing";
+            fitting.Save();
+
+            ItemLinks links = ItemLinks.Get(article.IDItem, 2001);
+            var link = (ItemLink)links.ItemLinkAccessoryServiceCollection.AddNewItemTo(fitting.IDItem, 2020);
+            link.AmountTo = 1.3m;
+
+            Assert.Equal("The quantity must be a multiple of 0.25.", link.BrokenRulesCollection.Single().Description);
+            Assert.Throws<AvalancheException>(() => links.Save());
+        }
+
+        [Fact]
+        public void HierarchyRolesAreReadFromALinkSummary()
+        {
+            Assert.Equal(new[] { 1, 2 }, ItemLinkCollection.GetRolesFromMatch("BRAND:NOKIAN | SEASON:Z, BRAND:KLEBER & SIZE:16"));
+        }
+
+        // I-4: conversion between an item's units.
+
+        [Fact]
+        public void PiecesAreConvertedIntoWholeBoxes()
+        {
+            ArticleEdit article = SavedArticle("Tyre valve", 12);
+
+            decimal pieces = 30;
+            Assert.Equal(3m, ItemUnitCalc.ConvertUnit(article.IDItem, ref pieces, 1, 2));
+            Assert.Equal(36m, pieces);
+            Assert.Equal(2m, ItemUnitCalc.ConvertUnit(new ItemUnitIDData(article.IDItem, 13, 1), idUnitRoleTo: 3));
+        }
+
+        [Fact]
+        public void AConversionWithoutSourceUnitOrRoleIsRefused()
+        {
+            var ex = Assert.Throws<ArgumentNullException>(() => ItemUnitCalc.ConvertUnit(new ItemUnitIDData(1, 5m, int.MinValue, 2)));
+            Assert.Contains("IDUnitFrom or IDUnitRoleFrom must be specified in whole list.", ex.Message);
         }
     }
 }

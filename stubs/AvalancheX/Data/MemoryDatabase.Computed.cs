@@ -1,7 +1,8 @@
 // Stand-in for the project's stored procedures that compute their answer from several rows of the database (not
-// available): the item code and bar-code existence checks, the taxes an item may carry, the unit pairs of an item and
-// the links between items with the linked item's code, name and units, written from their callers in src/Item
-// (ItemCodeExists, ItemBarCodeExists, ItemTaxCollection, ItemUnitIDCollection, ItemLink, ItemLinkCollection).
+// available): the item code and bar-code existence checks, items by code and by search text, the taxes an item may
+// carry, the unit pairs of an item and the links between items with the linked item's code, name and units, written
+// from their callers in src/Item (ItemCodeExists, ItemBarCodeExists, ItemIDByCodeSelect, ItemQuickSearch,
+// ItemTaxCollection, ItemUnitIDCollection, ItemLink, ItemLinkCollection).
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -21,6 +22,8 @@ namespace AvalancheX.Data
             {
                 { "pItemCode_Exists", (db, map) => db.ItemCodeExists(map) },
                 { "pItemBarCode_Exists", (db, map) => db.ItemBarCodeExists(map) },
+                { "pItem_IDByCode_S", (db, map) => db.ItemIDsByCode(map) },
+                { "pItem_SearchArticle_S", (db, map) => db.ItemSearch(map) },
                 { "pItemTax_S", (db, map) => db.ItemTaxes(map) },
                 { "pItemUnit_ID_S", (db, map) => db.ItemUnitPairs(map) },
                 { "pItemLink_Create", (db, map) => db.ItemLinkCreate(map) },
@@ -62,6 +65,40 @@ namespace AvalancheX.Data
             bool exists = RowsOf("ItemBarCode").Any(r => Same(Cell(r, "Value"), value) && !Same(Cell(r, "IDItem"), item)
                 && (IsEmpty(catalog) || Cell(r, "IDCatalog") == null || Same(Cell(r, "IDCatalog"), catalog)));
             return new List<Dictionary<string, object>> { new Dictionary<string, object>(Names) { ["Result"] = exists ? 1 : 0 } };
+        }
+
+        /// <summary>
+        /// (ItemCode, IDItem) of the catalogue's items whose code is in ItemCodeTable; with IDItemCodeType, of those having
+        /// an additional code of that type in the list.
+        /// </summary>
+        private List<Dictionary<string, object>> ItemIDsByCode(DataMap map)
+        {
+            var codes = (Value(map, "ItemCodeTable") as IEnumerable<string> ?? Enumerable.Empty<string>()).ToList();
+            object catalog = Stored(Value(map, "IDCatalog")), codeType = Stored(Value(map, "IDItemCodeType"));
+            List<Dictionary<string, object>> items = RowsOf("Item").Where(r => IsEmpty(catalog) || Same(Cell(r, "IDCatalog"), catalog)).ToList();
+            IEnumerable<(object Code, object IDItem)> found = IsEmpty(codeType)
+                ? items.Select(r => (Cell(r, "Code"), Cell(r, "IDItem")))
+                : RowsOf("ItemCode").Where(c => Same(Cell(c, "IDItemCodeType"), codeType) && items.Any(r => Same(Cell(r, "IDItem"), Cell(c, "IDItem"))))
+                    .Select(c => (Cell(c, "Value"), Cell(c, "IDItem")));
+            return found.Where(f => codes.Any(code => Same(f.Code, code)))
+                .Select(f => new Dictionary<string, object>(Names) { ["ItemCode"] = f.Code, ["IDItem"] = f.IDItem }).ToList();
+        }
+
+        /// <summary>
+        /// FoundResults: &lt;Items&gt;&lt;Item IDItem=".."/&gt;&lt;/Items&gt; of the articles whose code or name is LIKE SearchedText, of the
+        /// catalogues in IDCatalogTable and in a hierarchy of IDHierarchyTable when given.
+        /// </summary>
+        private List<Dictionary<string, object>> ItemSearch(DataMap map)
+        {
+            string pattern = "^" + System.Text.RegularExpressions.Regex.Escape((string)Value(map, "SearchedText") ?? "%").Replace("%", ".*").Replace("_", ".") + "$";
+            var catalogs = Value(map, "IDCatalogTable") as IEnumerable<int>;
+            var hierarchies = Value(map, "IDHierarchyTable") as IEnumerable<int>;
+            bool Like(object text) => text is string t && System.Text.RegularExpressions.Regex.IsMatch(t, pattern, System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
+            IEnumerable<Dictionary<string, object>> found = RowsOf("Item").Where(r => Same(Cell(r, "IDObjectType"), 2001) && (Like(Cell(r, "Code")) || Like(Cell(r, "Name")))
+                && (catalogs == null || catalogs.Any(c => Same(Cell(r, "IDCatalog"), c)))
+                && (hierarchies == null || RowsOf("ItemHierarchy").Any(h => Same(Cell(h, "IDItem"), Cell(r, "IDItem")) && hierarchies.Any(id => Same(Cell(h, "IDHierarchy"), id)))));
+            var xml = new XElement("Items", found.Select(r => new XElement("Item", new XAttribute("IDItem", Cell(r, "IDItem")))));
+            return new List<Dictionary<string, object>> { new Dictionary<string, object>(Names) { ["FoundResults"] = xml.ToString() } };
         }
 
         /// <summary>

@@ -101,7 +101,7 @@ namespace VELVITO.Library.Item
         protected override void AddBusinessRules()
         {
             this.ValidationRules.AddRule(CommonRules.ValueRequired<string>, ValueProperty);
-            this.ValidationRules.AddRule(EanWellFormed, ValueProperty);
+            this.ValidationRules.AddRule(EanWellFormed, new CommonRules.EanRuleArgs(ValueProperty, IDBarCodeTypeProperty));
             this.ValidationRules.AddRule(CommonRules.MinValue<short>, new CommonRules.MinValueRuleArgs<short>(SortProperty, 1));
 
             // A change of catalog reruns the rules on Value, because the same code may be valid in
@@ -121,8 +121,7 @@ namespace VELVITO.Library.Item
             //Если тип не задан, то проверяем как ean13. Если включен в список, то тоже проверяем как ean13.
             if (itemBarCode.IDBarCodeType == int.MinValue || ean13Types.Contains(itemBarCode.IDBarCodeType))
             {
-                // This cast assumes the rule was given EanRuleArgs. Plain RuleArgs here throw
-                // InvalidCastException.
+                // The rule is registered with EanRuleArgs.
                 CommonRules.EanRuleArgs eanRuleArgs = (CommonRules.EanRuleArgs)e;
                 result = CommonRules.EanWellFormed(value, eanRuleArgs);
             }

@@ -74,6 +74,30 @@ namespace VELVITO.Library.Tests
             Assert.True(article.IsNew);
         }
 
+        [Fact]
+        public void AnArticlesBarCodeIsKeptAndKnownToOtherItems()
+        {
+            ArticleEdit article = NewArticle("Tyre pressure sensor");
+            ItemBarCode barCode = ItemBarCode.New(article.IDItem, 1, 1, 1);
+            barCode.IDBarCodeType = 13;
+            barCode.Value = "8594000000013";
+            article.ItemUnitDefault.ItemBarCodeCollection.Add(barCode);
+            article.Save();
+
+            Assert.Equal(new[] { "8594000000013" }, ItemUnitDefault.Get(article.IDItem, 2001, 1).ItemBarCodeCollection.Select(b => b.Value));
+            Assert.True(ItemBarCodeExists.Execute(int.MinValue, "8594000000013", 1).Result);
+            Assert.False(ItemBarCodeExists.Execute(article.IDItem, "8594000000013", 1).Result);
+        }
+
+        [Fact]
+        public void ABarCodeWithAWrongCheckDigitIsRefused()
+        {
+            ItemBarCode barCode = ItemBarCode.New(-1, 1, 1, 1);
+            barCode.IDBarCodeType = 13;
+            barCode.Value = "8594000000014";
+            Assert.Equal("Bar code is not a valid EAN code.", barCode.BrokenRulesCollection.Single().Description);
+        }
+
         // I-2: code checks and look-ups.
 
         [Fact]

@@ -159,6 +159,10 @@ namespace VELVITO.Library.Tests
             Assert.Empty(fetched.ItemLinkAccessoryCollection);
             ItemLink read = fetched.ItemLinkAccessoryServiceCollection.Single();
             Assert.Equal((fitting.ItemCode, "Wheel fitting", 4, 1.5m), (read.CodeItemTo, read.NameItemTo, read.IDUnitTo, read.AmountTo));
+
+            Assert.Equal(Tuple.Create(article.IDItem, fitting.IDItem, 2020, int.MinValue), ItemsLinksSelect.Execute(new List<int> { article.IDItem }, 10).Single());
+            var rate = ItemsLinkRatesSelect.Execute(new List<string> { article.ItemCode }, 1, 10)[article.ItemCode].Single();
+            Assert.Equal((fitting.ItemCode, 1m, 1.5m), (rate.Item3, rate.Item2, rate.Item6));
         }
 
         [Fact]

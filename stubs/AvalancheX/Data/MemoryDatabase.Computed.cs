@@ -1,8 +1,9 @@
 // Stand-in for the project's stored procedures that compute their answer from several rows of the database (not
 // available): the item code and bar-code existence checks, items by code and by search text, the taxes an item may
-// carry, the unit pairs of an item and the links between items with the linked item's code, name and units, written
-// from their callers in src/Item (ItemCodeExists, ItemBarCodeExists, ItemIDByCodeSelect, ItemQuickSearch,
-// ItemTaxCollection, ItemUnitIDCollection, ItemLink, ItemLinkCollection).
+// carry, the unit pairs of an item and the links between items with the linked item's code, name and units (also as
+// XML with their rates), written from their callers in src/Item (ItemCodeExists, ItemBarCodeExists, ItemIDByCodeSelect,
+// ItemQuickSearch, ItemTaxCollection, ItemUnitIDCollection, ItemLink, ItemLinkCollection, ItemsLinksSelect,
+// ItemsLinkRatesSelect).
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -29,6 +30,8 @@ namespace AvalancheX.Data
                 { "pItemLink_Create", (db, map) => db.ItemLinkCreate(map) },
                 { "pItemLink_S", (db, map) => db.ItemLinks(map) },
                 { "pItemLinkDescendant_S", (db, map) => db.ItemLinks(map) },
+                { "pItem_ItemLink_S", (db, map) => db.ItemLinksXml(map) },
+                { "pItem_ItemLinkRate_S", (db, map) => db.ItemLinkRatesXml(map) },
             };
 
         private IEnumerable<Dictionary<string, object>> RowsOf(string table)
@@ -199,6 +202,41 @@ namespace AvalancheX.Data
                 });
             }
             return result;
+        }
+
+        /// <summary>Result: &lt;ItemLinks&gt; with an ItemLink (IDItemFrom, IDItemTo, IDItemToType) per link of the type from the
+        /// items of IDItemFromTable.</summary>
+        private List<Dictionary<string, object>> ItemLinksXml(DataMap map)
+        {
+            var from = Value(map, "IDItemFromTable") as IEnumerable<int> ?? Enumerable.Empty<int>();
+            var xml = new XElement("ItemLinks", LinksOfType(map, link => from.Any(id => Same(Cell(link, "IDItemFrom"), id)))
+                .Select(l => new XElement("ItemLink", new XElement("IDItemFrom", Cell(l.Link, "IDItemFrom")), new XElement("IDItemTo", Cell(l.Link, "IDItemTo")),
+                    new XElement("IDItemToType", Cell(l.To, "IDObjectType")))));
+            return new List<Dictionary<string, object>> { new Dictionary<string, object>(Names) { ["Result"] = xml.ToString() } };
+        }
+
+        /// <summary>Result: &lt;ItemLinkRates&gt; with an ItemLinkRate (codes, IDs, type and amounts) per link of the type from the
+        /// catalogue's items whose codes are in ItemCodeFromTable.</summary>
+        private List<Dictionary<string, object>> ItemLinkRatesXml(DataMap map)
+        {
+            var codes = Value(map, "ItemCodeFromTable") as IEnumerable<string> ?? Enumerable.Empty<string>();
+            object catalog = Stored(Value(map, "IDCatalog"));
+            List<Dictionary<string, object>> from = RowsOf("Item").Where(r => Same(Cell(r, "IDCatalog"), catalog) && codes.Any(c => Same(Cell(r, "Code"), c))).ToList();
+            string Text(object value) => Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+            var xml = new XElement("ItemLinkRates", LinksOfType(map, link => from.Any(r => Same(Cell(r, "IDItem"), Cell(link, "IDItemFrom"))))
+                .Select(l => new XElement("ItemLinkRate",
+                    new XElement("ItemCodeFrom", Cell(from.First(r => Same(Cell(r, "IDItem"), Cell(l.Link, "IDItemFrom"))), "Code")),
+                    new XElement("IDItemFrom", Cell(l.Link, "IDItemFrom")), new XElement("AmountFrom", Text(Cell(l.Link, "AmountFrom"))),
+                    new XElement("ItemCodeTo", Cell(l.To, "Code")), new XElement("IDItemTo", Cell(l.Link, "IDItemTo")),
+                    new XElement("IDItemToType", Cell(l.To, "IDObjectType")), new XElement("AmountTo", Text(Cell(l.Link, "AmountTo"))))));
+            return new List<Dictionary<string, object>> { new Dictionary<string, object>(Names) { ["Result"] = xml.ToString() } };
+        }
+
+        /// <summary>The links of type IDItemLinkType that pass the filter, each with its linked item's row.</summary>
+        private IEnumerable<(Dictionary<string, object> Link, Dictionary<string, object> To)> LinksOfType(DataMap map, Func<Dictionary<string, object>, bool> filter)
+        {
+            return RowsOf("ItemLink").Where(l => Same(Cell(l, "IDItemLinkType"), Value(map, "IDItemLinkType")) && filter(l))
+                .Select(l => (l, RowsOf("Item").FirstOrDefault(r => Same(Cell(r, "IDItem"), Cell(l, "IDItemTo"))))).Where(l => l.Item2 != null).ToList();
         }
 
         /// <summary>The item's chosen units as &lt;Items&gt;&lt;Item IDUnit Name IndivisibleAmount/&gt;&lt;/Items&gt; (those of its object type when it has

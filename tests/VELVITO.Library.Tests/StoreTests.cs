@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using AvalancheX.Data;
 using VELVITO.Example;
 using VELVITO.Library.Core;
 using VELVITO.Library.Sale;
@@ -71,19 +72,20 @@ namespace VELVITO.Library.Tests
         }
 
         /// <summary>
-        /// The store movements of a document waiting to be placed, as the database keeps them for a closed document (it
-        /// derives them from the document's lines): one line per movement, nothing placed yet.
+        /// The store movements of a document, as the database keeps them for a closed document (it derives them from the
+        /// document's lines): one line per movement, with what is left to place and what is stored at a location.
         /// </summary>
-        private static int AddMovementsToPlace(params (int IDFlow, decimal AmountLeft)[] lines)
+        private static int AddMovements(params (int IDFlow, decimal AmountLeft, int IDContactLocation, decimal AmountStore)[] lines)
         {
             int idDoc = NewID();
-            foreach (var (idFlow, amountLeft) in lines)
+            foreach (var (idFlow, amountLeft, idContactLocation, amountStore) in lines)
             {
                 Host.Database.Insert("FlowStoreLocation", new Dictionary<string, object>
                 {
                     ["IDFlowStore"] = NewID(), ["IDFlow"] = idFlow, ["IDDoc"] = idDoc, ["IDState"] = 0, ["IDStore"] = 1801, ["IDUnit"] = 1,
-                    ["IDItem"] = 1850, ["ItemCode"] = "I1850", ["Amount"] = 0m, ["AmountStore"] = 0m, ["AmountLeft"] = amountLeft,
-                    ["IDContactLocation"] = null, ["IDStoreDescriptor"] = null, ["IDStoreIdent"] = null, ["IDIdentType"] = null,
+                    ["IDItem"] = 1850, ["ItemCode"] = "I1850", ["Amount"] = amountStore, ["AmountStore"] = amountStore, ["AmountLeft"] = amountLeft,
+                    ["IDContactLocation"] = idContactLocation == 0 ? null : (object)idContactLocation, ["IDStoreDescriptor"] = null,
+                    ["IDStoreIdent"] = null, ["IDIdentType"] = null,
                 });
             }
             return idDoc;
@@ -93,7 +95,7 @@ namespace VELVITO.Library.Tests
         public void MovementsPlacedAtALocationAreReadBackPlaced()
         {
             int flow1 = NewID(), flow2 = NewID();
-            FlowStoreLocationCollection toPlace = FlowStoreLocationCollection.Get(AddMovementsToPlace((flow1, 4m), (flow2, 2m)), false);
+            FlowStoreLocationCollection toPlace = FlowStoreLocationCollection.Get(AddMovements((flow1, 4m, 0, 0m), (flow2, 2m, 0, 0m)), false);
             Assert.True(toPlace.CanPlaceAll());
 
             toPlace.PlaceAll(1812, true);
@@ -103,12 +105,26 @@ namespace VELVITO.Library.Tests
             Assert.True(placed.CanDeleteAll());
         }
 
+        [Fact]
+        public void RemovingAllPlacementsBooksTheStoredAmountsBack()
+        {
+            int flow = NewID();
+            FlowStoreLocationCollection placed = FlowStoreLocationCollection.Get(AddMovements((flow, 0m, 1811, 3m)), false);
+            Assert.True(placed.CanDeleteAll());
+
+            placed.DeleteAll();
+
+            DataMap sent = Host.Database.Calls.Last(c => c.Procedure == "pFlowStoreLocation_IUD" && Equals(c.Parameters["IDFlow"], flow)).Parameters;
+            Assert.Equal((1811, -3m), ((int)sent["IDContactLocation"], (decimal)sent["AmountDiff"]));
+            Assert.True(placed.Single().IsNew);
+        }
+
         [Theory]
         [InlineData(4, 6, "Quantity must be at least 0.00., Quantity must be at most 4.00.")]
         [InlineData(-5, -4, "Quantity must be at least -3.00., Quantity must be at most 0.00.")]
         public void AnAmountBeyondWhatIsLeftOrFreeAtTheLocationIsRefused(int amountLeft, int amount, string message)
         {
-            FlowStoreLocation line = FlowStoreLocationCollection.Get(AddMovementsToPlace((NewID(), amountLeft)), false).Single();
+            FlowStoreLocation line = FlowStoreLocationCollection.Get(AddMovements((NewID(), amountLeft, 0, 0m)), false).Single();
             line.IDContactLocation = 1811;
             line.Amount = amount;
 

@@ -62,6 +62,13 @@ namespace VELVITO.Example
             foreach (var (id, code) in new[] { (1, "BRAND"), (2, "SEASON"), (3, "CATEGORYPROP") })
                 Row(db, "HierarchyRole", ("ID", id), ("Code", code), ("Name", code));
 
+            // The main catalogue's brand hierarchy (pHierarchySelect_S reads it): two brands, one with a product line.
+            foreach (var (id, parent, code, name) in new[] { (101, 0, "NOKIAN", "Nokian"), (102, 101, "NOKIAN-WR", "Nokian WR"), (103, 0, "MICHELIN", "Michelin") })
+            {
+                Row(db, "Hierarchy", ("ID", id), ("IDParent", parent == 0 ? (object)null : parent), ("IDCatalog", 1), ("IDHierarchyRole", 1),
+                    ("IDHierarchyType", 1), ("IDObjectType", 2001), ("Code", code), ("Name", name), ("FullCode", code), ("FullName", name));
+            }
+
             // The VAT rates an item may carry for sale (tax type 10, business type 10) per country (pItemTax_S offers them).
             foreach (var (id, code, name, country, currency, rate) in new[]
             {

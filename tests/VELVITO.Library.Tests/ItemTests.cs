@@ -139,6 +139,13 @@ namespace VELVITO.Library.Tests
             Assert.Equal(new[] { first.IDItem }, ItemIDByCodeSelect.Execute(1, new[] { "PRD-" + first.ItemCode, second.ItemCode }, 2).Select(r => r.IDItem));
         }
 
+        [Fact]
+        public void TheBrandHierarchyOfACatalogueIsReadAsATree()
+        {
+            HierarchySelectCollection brands = HierarchySelectCollection.Get(1, 1);
+            Assert.Equal(new[] { ("MICHELIN", 0), ("NOKIAN", 0), ("NOKIAN-WR", 1) }, brands.Select(b => (b.Code, b.Level)).OrderBy(b => b.Code));
+        }
+
         // I-3: links between items.
 
         [Fact]

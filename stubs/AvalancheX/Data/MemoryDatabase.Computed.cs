@@ -34,6 +34,25 @@ namespace AvalancheX.Data
                 { "pItem_ItemLinkRate_S", (db, map) => db.ItemLinkRatesXml(map) },
             };
 
+        /// <summary>Records and answers a computed procedure run for its typed entries; false for any other procedure.</summary>
+        private bool TryComputed(string procedure, DataMap map)
+        {
+            if (!Computed.TryGetValue(procedure, out Func<MemoryDatabase, DataMap, List<Dictionary<string, object>>> body)) return false;
+            Record(procedure, map);
+            WriteBack(map, body(this, map).FirstOrDefault(), false);
+            return true;
+        }
+
+        /// <summary>Records and answers a computed procedure read for rows; false for any other procedure.</summary>
+        private bool TryComputed(string procedure, DataMap map, DataMapping[] columns, out DataMap[] rows)
+        {
+            rows = null;
+            if (!Computed.TryGetValue(procedure, out Func<MemoryDatabase, DataMap, List<Dictionary<string, object>>> body)) return false;
+            Record(procedure, map);
+            rows = body(this, map ?? new DataMap()).Select(r => Project(r, columns)).ToArray();
+            return true;
+        }
+
         private IEnumerable<Dictionary<string, object>> RowsOf(string table)
         {
             return _tables.TryGetValue(table, out List<Dictionary<string, object>> rows) ? rows : Enumerable.Empty<Dictionary<string, object>>();

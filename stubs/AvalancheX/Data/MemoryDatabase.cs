@@ -110,12 +110,8 @@ namespace AvalancheX.Data
             map = map ?? new DataMap();
             lock (_lock)
             {
+                if (TryComputed(procedureName, map)) return;
                 Record(procedureName, map);
-                if (Computed.TryGetValue(procedureName, out Func<MemoryDatabase, DataMap, List<Dictionary<string, object>>> computed))
-                {
-                    WriteBack(map, computed(this, map).FirstOrDefault(), false);
-                    return;
-                }
                 ParseName(procedureName, out string table, out string[] words, out string suffix);
                 switch (suffix)
                 {
@@ -146,13 +142,10 @@ namespace AvalancheX.Data
         {
             lock (_lock)
             {
+                if (TryComputed(commandText, primaryKeyDataMap, selectColumns, out DataMap[] computed)) return computed;
                 Record(commandText, primaryKeyDataMap);
                 List<Dictionary<string, object>> rows;
-                if (Computed.TryGetValue(commandText, out Func<MemoryDatabase, DataMap, List<Dictionary<string, object>>> computed))
-                {
-                    rows = computed(this, primaryKeyDataMap ?? new DataMap());
-                }
-                else if (Names.Equals(commandText, "pDial_S"))
+                if (Names.Equals(commandText, "pDial_S"))
                 {
                     rows = Select(primaryKeyDataMap?["Code"] as string ?? string.Empty, primaryKeyDataMap, "Code");
                 }

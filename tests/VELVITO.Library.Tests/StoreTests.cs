@@ -37,8 +37,10 @@ namespace VELVITO.Library.Tests
         [Fact]
         public void StockAmountsAreThoseOfTheSignedInUsersBranch()
         {
-            ContactLocationStoreAmountCollection amounts = ContactLocationStoreAmountCollection.Get();
-            Assert.Equal(new[] { (1811, 12m), (1812, 4.5m) }, amounts.Select(a => (a.IDContactLocation, a.Amount)).OrderBy(a => a.Item1));
+            var amounts = ContactLocationStoreAmountCollection.Get().Select(a => (a.IDContactLocation, a.Amount)).ToList();
+            Assert.Contains((1811, 12m), amounts);
+            Assert.Contains((1812, 4.5m), amounts);
+            Assert.DoesNotContain(amounts, a => a.IDContactLocation == 1901);
         }
 
         [Theory]

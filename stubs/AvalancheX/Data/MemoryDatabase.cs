@@ -134,6 +134,7 @@ namespace AvalancheX.Data
             map = map ?? new DataMap();
             lock (_lock)
             {
+                if (TryComputed(procedureName, map)) return;
                 Record(procedureName, map);
                 if (TryExecuteBody(procedureName, map)) return;
                 ParseName(procedureName, out string table, out string[] words, out string suffix);
@@ -175,6 +176,7 @@ namespace AvalancheX.Data
         {
             lock (_lock)
             {
+                if (TryComputed(commandText, primaryKeyDataMap, selectColumns, out DataMap[] computed)) return computed;
                 Record(commandText, primaryKeyDataMap);
                 List<Dictionary<string, object>> rows;
                 if (TrySelectBody(commandText, primaryKeyDataMap, out rows)) return rows.Select(r => Project(r, selectColumns)).ToArray();
@@ -540,10 +542,12 @@ namespace AvalancheX.Data
         {
             foreach (KeyValuePair<DataMapping, object> entry in map.ToList())
             {
-                if (!entry.Key.IsOutput) continue;
+                // An entry whose value is a SQL type (pItemLink_Create: { "CodeItemTo", SqlDbType.VarChar }) is an output too.
+                if (!entry.Key.IsOutput && !(entry.Value is System.Data.SqlDbType)) continue;
                 object value = null;
                 if (row != null) row.TryGetValue(Column(entry.Key.Name), out value);
-                map[entry.Key.Name] = row == null && nullWhenNoRow ? null : (To(value, entry.Key.Output.Type) ?? Empty(entry.Key.Output.Type));
+                Type type = entry.Key.Output?.Type;
+                map[entry.Key.Name] = row == null && nullWhenNoRow ? null : (To(value, type) ?? Empty(type));
             }
         }
 
@@ -552,15 +556,22 @@ namespace AvalancheX.Data
             var result = new DataMap();
             if (columns == null || columns.Length == 0)
             {
-                foreach (KeyValuePair<string, object> pair in row) result.Add(pair.Key, pair.Value);
+                foreach (KeyValuePair<string, object> pair in row) result.Add(pair.Key, Read(pair.Value));
                 return result;
             }
             foreach (DataMapping column in columns)
             {
                 row.TryGetValue(Column(column.Name), out object value);
-                result.Add(column, column.IsOutput ? To(value, column.Output.Type) : value);
+                result.Add(column, column.IsOutput ? To(value, column.Output.Type) : Read(value));
             }
             return result;
+        }
+
+        /// <summary>A column's value as a row gives it: an int list (written from a table-valued parameter) as the XML
+        /// the database's FOR XML gives it (&lt;IDList&gt;&lt;ID&gt;1&lt;/ID&gt;&lt;/IDList&gt;, read by ItemUnit).</summary>
+        private static object Read(object value)
+        {
+            return value is IEnumerable<int> ids ? new XElement("IDList", ids.Select(id => new XElement("ID", id))).ToString() : value;
         }
 
         /// <summary>One more than the largest value of that column in any table.</summary>

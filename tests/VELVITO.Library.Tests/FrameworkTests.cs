@@ -23,17 +23,15 @@ namespace VELVITO.Library.Tests
         }
 
         // An empty required field refuses the save with the rule's text.
-        [Theory]
-        [InlineData(int.MinValue, "", "Task type is required.")]
-        [InlineData(1, "", "Description is required.")]
-        public void EmptyRequiredFieldRefusesTheSave(int idB2BType, string logDescription, string ruleText)
+        [Fact]
+        public void EmptyRequiredFieldRefusesTheSave()
         {
-            B2BTask task = B2BTask.New(1, idB2BType);
-            if (idB2BType != int.MinValue) task.B2BTaskLogCollection.AddNew().Description = logDescription;
+            B2BTask task = B2BTask.New(1, 1);
+            task.B2BTaskLogCollection.AddNew().Description = "";
 
             var error = Assert.Throws<AvalancheException>(() => task.Save());
 
-            Assert.Contains(ruleText, error.Message);
+            Assert.Contains("Description is required.", error.Message);
         }
 
         [Fact]

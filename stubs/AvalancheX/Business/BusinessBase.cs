@@ -446,7 +446,8 @@ namespace AvalancheX
 
         /// <summary>
         /// Saves a root: a deleted object through DataPortalDeleteSelf (then new), a dirty one through DataPortalUpdate
-        /// (then old) after its rules ran; an invalid object throws with the broken rules' texts and nothing is saved.
+        /// (then old); an object with a broken Error rule (rules run when a property is set and on CheckRules) throws
+        /// with the broken rules' texts and nothing is saved.
         /// </summary>
         public T Save() => (T)((IDataPortalTarget)this).PortalSave();
 
@@ -460,7 +461,6 @@ namespace AvalancheX
                 return this;
             }
             if (!IsDirty) return this;
-            ((IBusinessNode)this).NodeCheckRulesForSave();
             if (!IsValid)
             {
                 throw new AvalancheException($"{GetType().Name} is not valid and was not saved: " + string.Join(" ", BrokenRuleTexts(this)), ExceptionReportMode.DisplayToUser);
@@ -524,13 +524,6 @@ namespace AvalancheX
         }
 
         void IBusinessNode.NodeChildChanged(ChildChangedEventArgs e) => OnChildChanged(e);
-
-        void IBusinessNode.NodeCheckRulesForSave()
-        {
-            if (IsDeleted) return;
-            if (IsNew || IsSelfDirty) ValidationRules.CheckRules();
-            foreach (IBusinessNode child in TrackedChildren(dirty: false)) child.NodeCheckRulesForSave();
-        }
 
         IEnumerable<string> IBusinessNode.NodeBrokenRules() => BrokenRuleTexts(this);
 

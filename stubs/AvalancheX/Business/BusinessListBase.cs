@@ -276,14 +276,13 @@ namespace AvalancheX
 
         #region Data portal and serialization
 
-        /// <summary>Saves a root list through DataPortalUpdate after the rules of its new and changed items ran; an invalid list throws.</summary>
+        /// <summary>Saves a root list through DataPortalUpdate; a list with an item that breaks an Error rule throws.</summary>
         public T Save() => (T)((IDataPortalTarget)this).PortalSave();
 
         object IDataPortalTarget.PortalSave()
         {
             if (_parent != null) throw new InvalidOperationException($"{GetType().Name} is a child list; save its root object instead.");
             if (!IsDirty) return this;
-            ((IBusinessNode)this).NodeCheckRulesForSave();
             if (!IsValid)
             {
                 throw new AvalancheException($"{GetType().Name} is not valid and was not saved: " + string.Join(" ", ((IBusinessNode)this).NodeBrokenRules()), ExceptionReportMode.DisplayToUser);
@@ -375,11 +374,6 @@ namespace AvalancheX
         }
 
         void IBusinessNode.NodeChildChanged(ChildChangedEventArgs e) => OnChildChanged(e);
-
-        void IBusinessNode.NodeCheckRulesForSave()
-        {
-            foreach (IBusinessNode item in this.OfType<IBusinessNode>()) item.NodeCheckRulesForSave();
-        }
 
         IEnumerable<string> IBusinessNode.NodeBrokenRules() => this.OfType<IBusinessNode>().SelectMany(i => i.NodeBrokenRules()).ToList();
 

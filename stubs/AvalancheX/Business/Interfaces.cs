@@ -69,8 +69,6 @@ namespace AvalancheX.Business
         void NodeMarkDeleted();
         void NodeUndelete();
         void NodeChildChanged(ChildChangedEventArgs e);
-        /// <summary>Runs the rules of every new or changed object in the graph, before a save.</summary>
-        void NodeCheckRulesForSave();
         /// <summary>The texts of the broken Error rules in the graph.</summary>
         System.Collections.Generic.IEnumerable<string> NodeBrokenRules();
     }

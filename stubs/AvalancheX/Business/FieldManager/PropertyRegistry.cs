@@ -29,7 +29,9 @@ namespace AvalancheX.Business.FieldManager
             Type owner = member.DeclaringType != null && !member.DeclaringType.IsAssignableFrom(lambdaType) && lambdaType.IsAssignableFrom(member.DeclaringType)
                 ? member.DeclaringType
                 : lambdaType;
+            // Unset strings read empty and unset ints read int.MinValue, the code's "not set" value.
             if (!hasDefault && typeof(P) == typeof(string)) defaultValue = (P)(object)string.Empty;
+            if (!hasDefault && typeof(P) == typeof(int)) defaultValue = (P)(object)int.MinValue;
             var info = new PropertyInfo<P>(owner, member.Name, friendlyName, friendlyNameGetter, defaultValue, metadata);
             lock (_lock)
             {

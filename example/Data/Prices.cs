@@ -11,12 +11,14 @@ namespace VELVITO.Example
         /// </summary>
         static partial void FillPrices(MemoryDatabase db)
         {
-            // Price rounding of role 2020 (prices, VAT): CZK to whole crowns, EUR to cents.
+            // Price rounding of role 2020 (prices, VAT), the same rules as Common.cs names: CZK to whole crowns from 100 up and
+            // to tenths below, EUR to cents.
             Row(db, "Dial", ("Code", "PriceRoundValueX"), ("BOType", "VELVITO.Library.Common.PriceRoundDial"));
-            Row(db, "PriceRoundValueX", ("ID", 202001), ("Code", "CZK2020"), ("Name", "CZK prices"), ("IDPriceRoundRole", 2020), ("IDCurrency", 1),
-                ("IDRoundMethod", 10), ("PriceFrom", 0m), ("PriceTo", 1000000000m), ("ResultExpr", "1"), ("Sort", 1));
-            Row(db, "PriceRoundValueX", ("ID", 202002), ("Code", "EUR2020"), ("Name", "EUR prices"), ("IDPriceRoundRole", 2020), ("IDCurrency", 2),
-                ("IDRoundMethod", 10), ("PriceFrom", 0m), ("PriceTo", 1000000000m), ("ResultExpr", "0,01"), ("Sort", 1));
+            foreach (var (id, idCurrency, from, to, step, sort) in new[] { (1, 1, 100m, 1000000000m, "1", 10), (2, 1, 0m, 100m, "0,1", 20), (3, 2, 0m, 1000000000m, "0,01", 10) })
+            {
+                Row(db, "PriceRoundValueX", ("ID", id), ("Code", "R" + id), ("Name", "Rounding " + step), ("IDCurrency", idCurrency),
+                    ("IDPriceRoundRole", 2020), ("IDRoundMethod", 10), ("PriceFrom", from), ("PriceTo", to), ("ResultExpr", step), ("Sort", sort));
+            }
 
             // Price-list value types (kind 1 = amount, 2 = percentage; source 1 = calculated, 2 = entered).
             const string vat = "<IDTaxTypeTable><IDTaxType>10</IDTaxType></IDTaxTypeTable>";
@@ -33,9 +35,10 @@ namespace VELVITO.Example
                     ("IDOwner", owner), ("Counter", counter), ("IsSystem", owner == 0));
             }
 
-            // Price-search scopes: the branch's (a code list) and each price list's; a contact has the same weight in all.
+            // Price-search scopes: the branch's (a code list; IDs from 51001, apart from other branches' entries) and each price
+            // list's; a contact has the same weight in all.
             Row(db, "Dial", ("Code", "PriceSearchScopeBranchDialX"), ("BOType", "VELVITO.Library.PriceList.PriceSearchScopeBranchDial"));
-            foreach (var (id, contact, weight) in new[] { (1, 5100, 1), (2, 5000, 2), (3, 6001, 3) })
+            foreach (var (id, contact, weight) in new[] { (51001, 5100, 1), (51002, 5000, 2), (51003, 6001, 3) })
                 Row(db, "PriceSearchScopeBranchDialX", ("ID", id), ("Code", "B5100-" + contact), ("Name", "Branch 5100"), ("IDContactBranch", 5100), ("IDContact", contact), ("ContactWeight", weight));
             foreach (var (priceList, contact, weight) in new[] { (5101, 5000, 2), (5102, 5100, 1), (5103, 6001, 3), (5104, 5200, 1) })
                 Row(db, "PriceSearchScope", ("IDPriceList", priceList), ("IDContact", contact), ("ContactWeight", weight));

@@ -108,12 +108,14 @@ namespace VELVITO.Example
             Row(db, "ContactOwnerInfoDialX", ("ID", IDOwner), ("Code", "VELVITO"), ("Name", "VELVITO s.r.o."), ("IDCountry", 53), ("IDLanguage", 1), ("IDCurrency", 1));
             Row(db, "ContactOwnerInfoDialX", ("ID", 9), ("Code", "VELVITOSK"), ("Name", "VELVITO SK s.r.o."), ("IDCountry", 185), ("IDLanguage", 2), ("IDCurrency", 2));
             Row(db, "ContactWebShopSettingDialX", ("ID", 1), ("Code", "SHOP"), ("Name", "Web shop"), ("Email", "shop@velvito.example"), ("Logo", "iVBORw0K"));
-            Row(db, "PartnerAnonymousX", ("ID", 4), ("Code", "ANONYM"), ("Name", "Anonymous customer"), ("ContactTypeCode", "PERSON"), ("IDPartner", 4),
+            // The anonymous partner: contact 4, partner 40 (the same row as Partners.cs names).
+            Row(db, "PartnerAnonymousX", ("ID", 4), ("Code", "ANONYMOUS"), ("Name", "Anonymous customer"), ("ContactTypeCode", "PERSON"), ("IDPartner", 40),
                 ("IDCountry", 53), ("IDCurrency", 1), ("IDPaymentType", 1), ("IDPayType", 1), ("OneTimeDelivery", true), ("IDCountryOwner", 53));
             Row(db, "VehicleKindDialX", ("ID", 100), ("Code", "CAR"), ("Name", "Passenger car"), ("WheelCount", 4));
             Row(db, "VehicleKindDialX", ("ID", 200), ("Code", "MOTO"), ("Name", "Motorcycle"), ("WheelCount", 2));
-            Row(db, "VehicleModelSerieDialX", ("ID", 10), ("Code", "OCT"), ("Name", "Octavia"), ("IDVehicleBrand", 1));
-            Row(db, "VehicleModelDialX", ("ID", 11), ("Code", "OCT3"), ("Name", "Octavia III"), ("IDVehicleModelSerie", 10));
+            // The model series as Partners.cs names it ("brand - series", as the vehicle register matches it), and a model of it.
+            Row(db, "VehicleModelSerieDialX", ("ID", 101), ("Code", "OCTAVIA"), ("Name", "Skoda - Octavia"), ("IDVehicleBrand", 10));
+            Row(db, "VehicleModelDialX", ("ID", 11), ("Code", "OCT3"), ("Name", "Octavia III"), ("IDVehicleModelSerie", 101));
             Row(db, "ContactBranchNetDial", ("ID", 1), ("Code", "NET1"), ("Name", "Retail net"), ("IsDefault", true), ("SalesOrganizationCode", "CZ01"));
             // Storage locations of the wheel store 61 and of the sales store 11 (StoresXml lists the stores).
             foreach (var (id, code, sort, stores, usage) in new[]

@@ -19,9 +19,10 @@ namespace VELVITO.Example
             Row(db, "VehicleFuelDialX", ("ID", 1), ("Code", "BA"), ("Name", "Petrol"));
             Row(db, "VehicleFuelDialX", ("ID", 2), ("Code", "NM"), ("Name", "Diesel"));
 
-            // The anonymous partner (contact 4) of the signed-in owner.
+            // The anonymous partner (contact 4, partner 40) of the signed-in owner (the same row as Common.cs names).
             Row(db, "Dial", ("Code", "PartnerAnonymousX"), ("BOType", "VELVITO.Library.Contact.PartnerAnonymous"));
-            Row(db, "PartnerAnonymousX", ("ID", 4), ("Code", "ANONYMOUS"), ("Name", "Anonymous customer"), ("IDPartner", 40), ("IDCountry", 53), ("IDCurrency", 1));
+            Row(db, "PartnerAnonymousX", ("ID", 4), ("Code", "ANONYMOUS"), ("Name", "Anonymous customer"), ("ContactTypeCode", "PERSON"), ("IDPartner", 40),
+                ("IDCountry", 53), ("IDCurrency", 1), ("IDPaymentType", 1), ("IDPayType", 1), ("OneTimeDelivery", true), ("IDCountryOwner", 53));
 
             Row(db, "PartnerLinkTypeX", ("ID", 1), ("Code", "CONTACTPERSON"), ("Name", "Contact person"));
             Row(db, "Currency", ("ID", 1), ("Code", "CZK"), ("Name", "Czech koruna"));

@@ -8,6 +8,8 @@ namespace VELVITO.Example
         /// <summary>
         /// The owner's company structure as pContactOwnerTree_S returns it for the owner (IDContact 1): the company, its
         /// branch with a group and a lift in it, and a folder. A node's ID is its contact; IDParent points at its parent node.
+        /// The rows carry no IDContact column (only this one owner has a tree here): the stand-in database reads every
+        /// Contact... row with an IDContact and a Name as that contact, and would take these nodes for the owner's contact 1.
         /// </summary>
         static partial void FillOwners(MemoryDatabase db)
         {
@@ -20,7 +22,7 @@ namespace VELVITO.Example
                 (105, IDOwner, 1050, "Archive"),
             })
             {
-                Row(db, "ContactOwnerTree", ("ID", id), ("IDContact", IDOwner), ("IDParent", idParent), ("IDObjectType", idObjectType), ("Code", "N" + id), ("Name", name));
+                Row(db, "ContactOwnerTree", ("ID", id), ("IDParent", idParent), ("IDObjectType", idObjectType), ("Code", "N" + id), ("Name", name));
             }
         }
     }

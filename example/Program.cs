@@ -1,6 +1,8 @@
 using System;
+using AvalancheX.Components;
 using VELVITO.Library.B2B;
 using VELVITO.Library.Common;
+using VELVITO.Library.Tax;
 
 namespace VELVITO.Example
 {
@@ -22,8 +24,20 @@ namespace VELVITO.Example
             B2BTask task = B2BTask.New(1, 1);
             task.B2BTaskValueCollection.AddOrUpdate("ORDERNO", "ORD-2026-001");
             task = task.Save();
+            task.UpdateTaskState("PROCESSING");
+            task.Process();
             B2BTask fetched = B2BTask.Get(task.IDB2BTask);
-            Console.WriteLine($"B2B-1 task {fetched.IDB2BTask} state {fetched.IDB2BTaskState}, values: {fetched.B2BTaskValueCollection.Count}");
+            Console.WriteLine($"B2B-1 task {fetched.IDB2BTask} processed: state {fetched.IDB2BTaskState}, caption '{fetched.Caption}', values: {fetched.B2BTaskValueCollection.Count}");
+
+            // C-17: VAT added with the currency's rounding.
+            Console.WriteLine($"C-17  1000 CZK + 21 % VAT = {BusinessCalc.AddVAT(1000m, 0.21m, 1)}; margin of 121 over purchase 80 = {BusinessCalc.SalePricePurchasePricePerc(121m, 80m, 0.21m)} %");
+
+            // TX-1: an amount converted at the owner's rate of the day.
+            CurrencyRateCalc rate = CurrencyRateCalc.Execute(20, 1, 2, DateTimeSupport.CESTToday);
+            Console.WriteLine($"TX-1  250 CZK = {rate.Calculate(250m)} EUR at {rate.Rate} per {rate.Quantity}");
+
+            // C-1: ticket numbers.
+            Console.WriteLine($"C-1   ticket 1234 has number {Ticket.GetTicketNumberFromID(1234)}");
             return 0;
         }
     }

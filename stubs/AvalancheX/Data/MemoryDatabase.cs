@@ -29,6 +29,34 @@ namespace AvalancheX.Data
         private static readonly Regex SelectPattern = new Regex(@"^\s*SELECT\s+(?<columns>.+?)\s+FROM\s+(?:\[?\w+\]?\.)?\[?(?<table>\w+)\]?(?:\s+WHERE\s+(?<where>.+?))?\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex ConditionPattern = new Regex(@"^\[?(?<column>\w+)\]?\s*(?<op><>|!=|<=|>=|=|<|>)\s*(?<value>@\w+|-?\d+(?:\.\d+)?|'(?:[^']|'')*'|NULL)$", RegexOptions.IgnoreCase);
 
+        // Batch procedures whose table-valued parameter's columns fill these columns of the procedure's table, in order.
+        private static readonly Dictionary<string, string[]> Batches = new Dictionary<string, string[]>(Names)
+        {
+            { "pDocContactRole_Batch_IUD", new[] { "IDDoc", "IDDocContactRoleType", "IDContact" } },
+            { "pDocNumber_Batch_IUD", new[] { "IDDoc", "IDDocNumberType", "Number" } },
+            { "pDocDate_Batch_IUD", new[] { "IDDoc", "IDDateType", "Date" } },
+            { "pDocText_Batch_IUD", new[] { "IDDoc", "IDTextType", "Text" } },
+            { "pDocVAT_Batch_IU", new[] { "IDDoc", "IDTaxVAT", "TaxVATRate", "VATBase", "VATValue" } },
+            { "pFlowNumber_Batch_IUD", new[] { "IDFlow", "IDFlowNumberType", "Number" } },
+            { "pFlowText_Batch_IUD", new[] { "IDFlow", "IDTextType", "Text" } },
+        };
+
+        // Views over a base table (first) whose rows are joined with the row of each other table that has the same ID<table>
+        // (a code the row refers to) or else the same ID<base> (a table extending the base, written by that key): an order is a
+        // document; an order line is a flow with its item and VAT; a document's tax data names its tax rule.
+        private static readonly Dictionary<string, string[]> Joins = new Dictionary<string, string[]>(Names)
+        {
+            { "OrderOut", new[] { "Doc", "OrderOut" } },
+            { "OrderOutFlow", new[] { "Flow", "FlowItem", "FlowVAT", "OrderOutFlow" } },
+            { "DocTax", new[] { "DocTax", "TaxRule" } },
+        };
+
+        // Columns a view returns as NULL when none of its joined rows holds them (what is not written for a row).
+        private static readonly Dictionary<string, string[]> ViewColumns = new Dictionary<string, string[]>(Names)
+        {
+            { "OrderOutFlow", new[] { "IDFlowParent", "IDFlowStore", "IDFlowOrderIn", "IDFlowAccessoryParent", "IDAttribute", "IDStoreShift", "IDVATReverseChargeType", "IDTaxPHE", "TaxPHEValue" } },
+        };
+
         private readonly object _lock = new object();
         private readonly Dictionary<string, List<Dictionary<string, object>>> _tables = new Dictionary<string, List<Dictionary<string, object>>>(Names);
         private readonly List<ProcedureCall> _calls = new List<ProcedureCall>();
@@ -123,8 +151,9 @@ namespace AvalancheX.Data
                     case "UI":
                     case "IUD":
                     case "DIU":
-                        // Batch procedures take table-valued parameters whose columns name no table: recorded only.
-                        if (words.Contains("Batch", Names)) WriteBack(map, null, false);
+                        // Batch procedures take table-valued parameters whose columns name no table: written when the
+                        // procedure is known (Batches), else recorded only.
+                        if (words.Contains("Batch", Names)) WriteBatch(procedureName, table, map);
                         else Write(suffix == "U" ? UpdateTable(table, map) : table, suffix, map);
                         break;
                     case "D":
@@ -227,9 +256,46 @@ namespace AvalancheX.Data
         /// <summary>Rows whose columns equal every usable parameter that is a column of the table.</summary>
         private List<Dictionary<string, object>> Select(string table, DataMap map, string skip)
         {
+            if (!Joins.TryGetValue(table, out string[] joined)) return SelectRows(table, map, skip);
+            List<Dictionary<string, object>> rows = SelectJoined(joined, map);
+            if (ViewColumns.TryGetValue(table, out string[] columns))
+            {
+                foreach (Dictionary<string, object> row in rows)
+                {
+                    foreach (string column in columns.Where(c => !row.ContainsKey(c))) row[column] = null;
+                }
+            }
+            return rows;
+        }
+
+        private List<Dictionary<string, object>> SelectRows(string table, DataMap map, string skip)
+        {
             if (!_tables.TryGetValue(table, out List<Dictionary<string, object>> rows)) return new List<Dictionary<string, object>>();
             List<KeyValuePair<string, object>> filters = Filters(table, map, skip);
             return rows.Where(r => Matches(r, filters)).ToList();
+        }
+
+        /// <summary>The rows of the base table, each with the columns of the joined tables' rows of the same key, which also reads as ID.</summary>
+        private List<Dictionary<string, object>> SelectJoined(string[] tables, DataMap map)
+        {
+            string key = "ID" + tables[0];
+            var result = new List<Dictionary<string, object>>();
+            foreach (Dictionary<string, object> row in SelectRows(tables[0], map, null))
+            {
+                var merged = new Dictionary<string, object>(row, Names);
+                object id = row.TryGetValue(key, out object k) ? k : null;
+                foreach (string table in tables.Skip(1).Where(_tables.ContainsKey))
+                {
+                    string by = merged.ContainsKey("ID" + table) ? "ID" + table : key;
+                    object value = merged.TryGetValue(by, out object b) ? b : null;
+                    Dictionary<string, object> more = _tables[table].FirstOrDefault(e => Same(e.TryGetValue(by, out object v) ? v : null, value));
+                    if (more == null) continue;
+                    foreach (KeyValuePair<string, object> pair in more.Where(p => !merged.ContainsKey(p.Key))) merged[pair.Key] = pair.Value;
+                }
+                if (!merged.ContainsKey("ID")) merged["ID"] = id;
+                result.Add(merged);
+            }
+            return result;
         }
 
         /// <summary>
@@ -303,6 +369,14 @@ namespace AvalancheX.Data
                 row[name] = value;
             }
             foreach (KeyValuePair<string, object> key in keyValues) row[key.Key] = key.Value;
+            // The user who wrote the row is kept as its creator (new row) and last modifier, with the time.
+            object user = Value(map, "IDUser");
+            if (!IsEmpty(user))
+            {
+                if (!row.ContainsKey("IDUserCreate")) { row["IDUserCreate"] = user; row["CreateTime"] = DateTime.Now; }
+                row["IDUserModify"] = user;
+                row["ModifyTime"] = DateTime.Now;
+            }
             if (map.ContainsKey("Version") || map.ContainsKey("@Version")) row["Version"] = version;
 
             WriteBack(map, row, false);
@@ -314,6 +388,31 @@ namespace AvalancheX.Data
         }
 
         /// <summary>
+        /// Writes each row of the table-valued parameter of a known batch procedure into its table: the parameter's
+        /// columns in order fill the columns listed in <see cref="Batches"/>; the first two name the row, and a row
+        /// with no other value deletes it.
+        /// </summary>
+        private void WriteBatch(string procedure, string table, DataMap map)
+        {
+            System.Data.DataTable data = map.Select(e => e.Value).OfType<System.Data.DataTable>().FirstOrDefault();
+            if (Batches.TryGetValue(procedure, out string[] columns) && data != null)
+            {
+                List<Dictionary<string, object>> rows = Table(table);
+                foreach (System.Data.DataRow source in data.Rows)
+                {
+                    Dictionary<string, object> row = rows.FirstOrDefault(r => Same(r.TryGetValue(columns[0], out object a) ? a : null, source[0])
+                        && Same(r.TryGetValue(columns[1], out object b) ? b : null, source[1]));
+                    if (row != null) rows.Remove(row);
+                    if (Enumerable.Range(2, columns.Length - 2).All(i => Stored(source[i]) == null)) continue;
+                    row = row ?? new Dictionary<string, object>(Names);
+                    for (int i = 0; i < columns.Length; i++) row[columns[i]] = Stored(source[i]);
+                    rows.Add(row);
+                }
+            }
+            WriteBack(map, null, false);
+        }
+
+        /// <summary>
         /// The columns naming the row: ID&lt;Table&gt; when given; else the ID parameters named after the table's leading or
         /// trailing words, or after any of its words plus "Type" (ContactText: IDContact, IDTextType); else every other
         /// ID parameter with a value; else ID&lt;Table&gt;, which then gets a new number.
@@ -322,6 +421,8 @@ namespace AvalancheX.Data
         {
             string own = "ID" + table;
             List<string> names = map.Select(e => Column(e.Key.Name)).Where(n => !Names.Equals(n, "IDUser")).ToList();
+            string[] joined = Joins.Values.FirstOrDefault(v => v.Skip(1).Contains(table, Names));
+            if (joined != null && !names.Contains(own, Names)) own = "ID" + joined[0];
             if (names.Contains(own, Names)) return new List<string> { own };
 
             string[] words = WordPattern.Matches(table).Select(m => m.Value).ToArray();

@@ -1,0 +1,91 @@
+using AvalancheX.Data;
+
+namespace VELVITO.Example
+{
+    public static partial class Host
+    {
+        /// <summary>Reference data of the sales documents: document types, code lists and rates they read.</summary>
+        static partial void FillDocuments(MemoryDatabase db)
+        {
+            // The signed-in user's owner company, branch and user are one contact (1): the documents' supplier and seller.
+            Row(db, "Contact", ("IDContact", IDOwner), ("IDCountry", 53), ("Name", "VELVITO s.r.o."), ("Street", "Hlavni"), ("HouseNum", "1"),
+                ("City", "Praha"), ("Zip", "11000"));
+            Row(db, "ContactCompany", ("IDContact", IDOwner), ("NumID", "12345678"), ("NumTax", "CZ12345678"));
+
+            // The owner's tax rule for domestic sale (tax business type 10), taxed in CZK (pTaxRule_ID_S).
+            Row(db, "TaxRule", ("IDTaxRule", 1), ("IDOwner", IDOwner), ("IDTaxBizType", 10), ("IDCurrencyTax", 1), ("OSSMode", false));
+
+            // Reasons for cancelling a document; a new document has none (0).
+            foreach (var (id, code) in new[] { (0, "NONE"), (10, "CUSTOMER"), (90, "OTHER") })
+                Row(db, "DocCancelReasonTypeX", ("ID", id), ("Code", code), ("Name", code));
+
+            // Contact object types (DocContactRole reads the ID by the contact's type code) and the anonymous customer (contact 4).
+            foreach (var (id, code) in new[] { (1001, "COMPANY"), (1003, "PERSON"), (1006, "BRANCH"), (1007, "USER") })
+                Row(db, "ObjectContactTypeX", ("ID", id), ("Code", code), ("Name", code));
+            Row(db, "Dial", ("Code", "PartnerAnonymousX"), ("BOType", "VELVITO.Library.Contact.PartnerAnonymous"));
+            Row(db, "PartnerAnonymousX", ("ID", 4), ("Code", "ANONYMOUS"), ("Name", "Anonymous customer"), ("ContactTypeCode", "PERSON"),
+                ("IDCountry", 53), ("IDPartner", 40), ("IDCurrency", 1), ("IDPaymentType", 10), ("OneTimeDelivery", true), ("Credit", 0m),
+                ("IDPayType", 1), ("IDCountryOwner", 53));
+
+            // What the database knows of an item for a new document line (pFlowItemData_S): two tyres sold by the piece at 21 % VAT,
+            // with no line ID yet and no recycling fee (NULL columns).
+            Row(db, "FlowItemData", ("IDItem", 9001), ("ItemCode", "T-205-55-16"), ("ItemName", "Tyre 205/55 R16"), ("ItemIDObjectType", 2001),
+                ("IDObjectType", 20010), ("IDUnit", 1), ("UnitName", "pcs"), ("IndivisibleAmount", 1m), ("IDTaxVAT", 21), ("TaxVATRate", 0.21m), ("IDState", 0),
+                ("ID", null), ("IDFlowParent", null), ("IDFlowStore", null), ("IDFlowOrderIn", null), ("IDFlowAccessoryParent", null),
+                ("IDAttribute", null), ("IDStoreShift", null), ("IDVATReverseChargeType", null), ("IDTaxPHE", null), ("TaxPHEValue", null));
+            Row(db, "FlowItemData", ("IDItem", 9002), ("ItemCode", "T-225-45-17"), ("ItemName", "Tyre 225/45 R17"), ("ItemIDObjectType", 2001),
+                ("IDObjectType", 20010), ("IDUnit", 1), ("UnitName", "pcs"), ("IndivisibleAmount", 1m), ("IDTaxVAT", 21), ("TaxVATRate", 0.21m), ("IDState", 0),
+                ("ID", null), ("IDFlowParent", null), ("IDFlowStore", null), ("IDFlowOrderIn", null), ("IDFlowAccessoryParent", null),
+                ("IDAttribute", null), ("IDStoreShift", null), ("IDVATReverseChargeType", null), ("IDTaxPHE", null), ("TaxPHEValue", null));
+
+            // Document price lines: the total (1040, rounded by role 2020; cash in CZK to whole crowns), its rounding (1050) and
+            // the document discounts (1060 + discount type code).
+            Row(db, "Dial", ("Code", "DocPriceTypeX"), ("BOType", "VELVITO.Library.Doc.DocPriceTypeCollection"));
+            Row(db, "DocPriceTypeX", ("ID", 1040), ("Code", "PriceTotal"), ("Name", "Total"), ("IDPriceRole", 10), ("IDPriceRoundRoleInclVAT", 2020));
+            Row(db, "DocPriceTypeX", ("ID", 1050), ("Code", "PriceTotalRound"), ("Name", "Rounding"), ("IDPriceRole", 10));
+            Row(db, "DocPriceTypeX", ("ID", 1060), ("Code", "DiscountPriceTotal"), ("Name", "Discount"), ("IDPriceRole", 20));
+            foreach (var (id, code) in new[] { (10, "STAFF"), (20, "ADDCOSTS"), (30, "PARTNER"), (40, "PAYMENT"), (50, "SUM") })
+                Row(db, "DocDiscountTypeX", ("ID", id), ("Code", code), ("Name", code));
+            foreach (var (id, code) in new[] { (0, "NONE"), (1, "TRANSFER"), (2, "CASH"), (3, "CARD") })
+                Row(db, "PayTypeX", ("ID", id), ("Code", code), ("Name", code));
+
+            // Line price kinds: unit and total price, reward, fees by tax type (PHE) and discounts by discount type.
+            Row(db, "Dial", ("Code", "FlowPriceTypeX"), ("BOType", "VELVITO.Library.Doc.FlowPriceTypeCollection"));
+            foreach (var (id, code, role) in new[] { (2010, "PriceUnit", 10), (2020, "PriceTotal", 10), (2030, "PriceReward", 10), (2040, "FeePriceUnit", 1), (2050, "DiscountPriceTotal", 20) })
+                Row(db, "FlowPriceTypeX", ("ID", id), ("Code", code), ("Name", code), ("IDPriceRole", role));
+            foreach (var (id, code) in new[] { (10, "STAFF"), (20, "ADDITIONAL"), (30, "SHARE") })
+                Row(db, "FlowDiscountTypeX", ("ID", id), ("Code", code), ("Name", code));
+            foreach (var (id, code) in new[] { (1, "DPH"), (2, "PHE") })
+                Row(db, "TaxTypeX", ("ID", id), ("Code", code), ("Name", code));
+
+            // Price rounding in CZK: document totals (2020), rounding differences (1011) and VAT base/value (3011/3010) to cents.
+            Row(db, "Dial", ("Code", "PriceRoundValueX"), ("BOType", "VELVITO.Library.Common.PriceRoundDial"));
+            foreach (var (id, role) in new[] { (1, 2020), (2, 1011), (3, 3010), (4, 3011) })
+                Row(db, "PriceRoundValueX", ("ID", id), ("IDCurrency", 1), ("IDPriceRoundRole", role), ("IDRoundMethod", 10),
+                    ("PriceFrom", -1000000000m), ("PriceTo", 1000000000m), ("ResultExpr", "0,01"), ("Sort", 1));
+
+            // Prices are searched in the scope of the branch's owner (no price list is needed: the lines are priced by hand).
+            Row(db, "Dial", ("Code", "PriceSearchScopeBranchDialX"), ("BOType", "VELVITO.Library.PriceList.PriceSearchScopeBranchDial"));
+            Row(db, "PriceSearchScopeBranchDialX", ("ID", 1), ("IDContactBranch", IDBranch), ("IDContact", IDOwner), ("ContactWeight", 1));
+
+            // The two tyres in the sales store (pOrderOutItemData_S).
+            Row(db, "OrderOutItemData", ("IDItem", 9001), ("IDStore", 11), ("StoreAmount", 40m));
+            Row(db, "OrderOutItemData", ("IDItem", 9002), ("IDStore", 11), ("StoreAmount", 12m));
+
+            // The branch's sales store (store role 10, the default one).
+            Row(db, "Dial", ("Code", "StoreInfoDialX"), ("BOType", "VELVITO.Library.Store.StoreInfoDial"));
+            Row(db, "StoreInfoDialX", ("ID", 11), ("Code", "S11"), ("Name", "Sales store"), ("IDBranch", IDBranch), ("IDStoreRole", 10),
+                ("IDStoreEval", 1), ("IDCurrency", 1), ("IsDefault", true), ("IDStock", 1), ("StockCode", "MAIN"), ("StockName", "Main stock"));
+
+            // Document dates (the code reads them by ID and by these codes), numbers, texts and contact roles.
+            foreach (var (id, code) in new[] { (10010, "VATDATE"), (10020, "DOCDATE"), (10030, "PAYDATE"), (10040, "VALIDITYDATE"), (10050, "DELIVERYDATE") })
+                Row(db, "DocDateTypeX", ("ID", id), ("Code", code), ("Name", code));
+            foreach (var (id, code) in new[] { (10010, "DOC"), (10020, "ORDER"), (10060, "CUSTOMERORDER"), (10080, "CONTRACT"), (10100, "VARSYMBOL") })
+                Row(db, "DocNumberTypeX", ("ID", id), ("Code", code), ("Name", code));
+            foreach (var (id, code) in new[] { (10010, "NOTE"), (10020, "NOTEINTERNAL"), (10030, "DATA") })
+                Row(db, "DocTextTypeX", ("ID", id), ("Code", code), ("Name", code));
+            foreach (var (id, code) in new[] { (3010, "CUSTOMER"), (3020, "SUPPLIER"), (3050, "SELLER"), (3060, "WEBSHOP") })
+                Row(db, "DocContactRoleTypeX", ("ID", id), ("Code", code), ("Name", code));
+        }
+    }
+}

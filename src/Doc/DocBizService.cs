@@ -733,7 +733,6 @@ namespace VELVITO.Library.Doc
                             // The rounding difference is converted to incl VAT by the group's
                             // rate, rounded under role 1011 in the document currency.
                             docPriceTotalInclVATRoundSum += PriceRoundDial.Round(docBiz.IDCurrency, 1011, docPriceTotalRound * (Decimal.One + docTaxVATRate));
-                            docPriceTotalInclVATRoundSum += docPriceTotalRound * (Decimal.One + docTaxVATRate);
                         }
 
                         // The accumulated per-group excl-VAT values replace what the loop left in
@@ -792,7 +791,6 @@ namespace VELVITO.Library.Doc
                             docPriceTotalExclVATSum += flowPriceTotalExclVATSum;
                             docPriceTotalInclVATRoundSum += docPriceTotalRound;
                             docPriceTotalExclVATRoundSum += PriceRoundDial.Round(docBiz.IDCurrency, 1011, docPriceTotalRound / (decimal.One + docTaxVATRate));
-                            docPriceTotalExclVATRoundSum += docPriceTotalRound / (decimal.One + docTaxVATRate);
                         }
 
                         docBiz.PriceTotalInclVAT = docPriceTotalInclVATSum;

@@ -41,13 +41,14 @@ namespace AvalancheX.Data
             { "pFlowText_Batch_IUD", new[] { "IDFlow", "IDTextType", "Text" } },
         };
 
-        // Views over a base table (first) whose rows are joined with the row of each other table that has the same ID<table>
-        // (a code the row refers to) or else the same ID<base> (a table extending the base, written by that key): an order is a
-        // document; an order line is a flow with its item and VAT; a document's tax data names its tax rule.
+        // Views over a base table (first) whose rows are joined with the row of each other table that has the same value in
+        // the column named after the dot, or else the same ID<table> (a code the row refers to), or else the same ID<base> (a
+        // table extending the base, written by that key): an order is a document; an order line is a flow with its item data
+        // and VAT; a document's tax data names its tax rule.
         private static readonly Dictionary<string, string[]> Joins = new Dictionary<string, string[]>(Names)
         {
             { "OrderOut", new[] { "Doc", "OrderOut" } },
-            { "OrderOutFlow", new[] { "Flow", "FlowItem", "FlowVAT", "OrderOutFlow" } },
+            { "OrderOutFlow", new[] { "Flow", "FlowItem", "FlowVAT", "OrderOutFlow", "FlowItemData.IDItem" } },
             { "DocTax", new[] { "DocTax", "TaxRule" } },
         };
 
@@ -158,6 +159,9 @@ namespace AvalancheX.Data
                         break;
                     case "D":
                         WriteBack(map, Delete(table, map), false);
+                        break;
+                    case "CLOSE":
+                        WriteBack(map, Close(table, map), false);
                         break;
                     default:
                         WriteBack(map, FindByKey(table, map), false);
@@ -284,15 +288,17 @@ namespace AvalancheX.Data
             {
                 var merged = new Dictionary<string, object>(row, Names);
                 object id = row.TryGetValue(key, out object k) ? k : null;
-                foreach (string table in tables.Skip(1).Where(_tables.ContainsKey))
+                if (!merged.ContainsKey("ID")) merged["ID"] = id;
+                foreach (string join in tables.Skip(1))
                 {
-                    string by = merged.ContainsKey("ID" + table) ? "ID" + table : key;
+                    string table = join.Split('.')[0];
+                    if (!_tables.ContainsKey(table)) continue;
+                    string by = join.Contains('.') ? join.Split('.')[1] : merged.ContainsKey("ID" + table) ? "ID" + table : key;
                     object value = merged.TryGetValue(by, out object b) ? b : null;
                     Dictionary<string, object> more = _tables[table].FirstOrDefault(e => Same(e.TryGetValue(by, out object v) ? v : null, value));
                     if (more == null) continue;
                     foreach (KeyValuePair<string, object> pair in more.Where(p => !merged.ContainsKey(p.Key))) merged[pair.Key] = pair.Value;
                 }
-                if (!merged.ContainsKey("ID")) merged["ID"] = id;
                 result.Add(merged);
             }
             return result;
@@ -464,6 +470,27 @@ namespace AvalancheX.Data
             }
             foreach (Dictionary<string, object> row in doomed) rows.Remove(row);
             return doomed.LastOrDefault();
+        }
+
+        /// <summary>
+        /// Closes the row named by ID&lt;Table&gt;, or else by the first ID&lt;Other&gt; parameter naming a row of another table
+        /// (pInvoice_Close with IDDoc closes the Doc row): state 1 and the next version.
+        /// </summary>
+        private Dictionary<string, object> Close(string table, DataMap map)
+        {
+            Dictionary<string, object> row = FindByKey(table, map);
+            foreach (KeyValuePair<DataMapping, object> entry in map)
+            {
+                string name = Column(entry.Key.Name);
+                if (row != null) break;
+                if (name.StartsWith("ID", StringComparison.OrdinalIgnoreCase) && !Names.Equals(name, "IDUser")) row = FindByKey(name.Substring(2), map);
+            }
+            if (row != null)
+            {
+                row["IDState"] = 1;
+                row["Version"] = (row.TryGetValue("Version", out object version) && version != null ? Convert.ToInt32(version, CultureInfo.InvariantCulture) : 0) + 1;
+            }
+            return row;
         }
 
         /// <summary>The row of the named table with the given ID&lt;Table&gt;, if any.</summary>

@@ -16,8 +16,18 @@ namespace VELVITO.Example
             Row(db, "TaxRule", ("IDTaxRule", 1), ("IDOwner", IDOwner), ("IDTaxBizType", 10), ("IDCurrencyTax", 1), ("OSSMode", false));
 
             // Reasons for cancelling a document; a new document has none (0).
+            Row(db, "Dial", ("Code", "DocCancelReasonTypeX"), ("BOType", "VELVITO.Library.Doc.DocCancelReasonType"));
             foreach (var (id, code) in new[] { (0, "NONE"), (10, "CUSTOMER"), (90, "OTHER") })
                 Row(db, "DocCancelReasonTypeX", ("ID", id), ("Code", code), ("Name", code));
+
+            // What the document browser shows: document types, states, the branch and the user.
+            Row(db, "Dial", ("Code", "ObjectTypeX"), ("BOType", "VELVITO.Library.Core.ObjectType"));
+            foreach (var (id, code) in new[] { (10003, "DISPOUT"), (10010, "INVOICE"), (10011, "SIMPLEINVOICE"), (10013, "ORDEROUT"), (10036, "ORDEROUTADVANCE") })
+                Row(db, "ObjectTypeX", ("ID", id), ("Code", code), ("Name", code));
+            foreach (var (id, code) in new[] { (-1, "DELETED"), (0, "OPENED"), (1, "CLOSED") })
+                Row(db, "StateX", ("ID", id), ("Code", code), ("Name", code));
+            Row(db, "ContactBranchDialX", ("ID", IDBranch), ("Code", "PRAHA"), ("Name", "Praha"));
+            Row(db, "ContactUserDialX", ("ID", IDUser), ("Code", "SELLER"), ("Name", "Seller"));
 
             // Contact object types (DocContactRole reads the ID by the contact's type code) and the anonymous customer (contact 4).
             foreach (var (id, code) in new[] { (1001, "COMPANY"), (1003, "PERSON"), (1006, "BRANCH"), (1007, "USER") })
@@ -71,6 +81,12 @@ namespace VELVITO.Example
             // The two tyres in the sales store (pOrderOutItemData_S).
             Row(db, "OrderOutItemData", ("IDItem", 9001), ("IDStore", 11), ("StoreAmount", 40m));
             Row(db, "OrderOutItemData", ("IDItem", 9002), ("IDStore", 11), ("StoreAmount", 12m));
+
+            // VAT rates of the Czech Republic (the base rate's code is BASE + country code), valid throughout.
+            Row(db, "Dial", ("Code", "TaxDialX"), ("BOType", "VELVITO.Library.Tax.TaxDial"));
+            foreach (var (id, code, rate) in new[] { (21, "BASECZ", 0.21m), (12, "REDUCEDCZ", 0.12m) })
+                Row(db, "TaxDialX", ("ID", id), ("Code", code), ("Name", code), ("IDTaxType", 1), ("IDCountry", 53), ("RateValueFlag", 1), ("ValidRate", rate),
+                    ("TaxValues", $"<Values><Value IDTaxValue=\"{id}\" ValidFrom=\"2000-01-01T00:00:00\" ValidTill=\"2100-01-01T00:00:00\" Rate=\"{rate}\" Value=\"0\" /></Values>"));
 
             // The branch's sales store (store role 10, the default one).
             Row(db, "Dial", ("Code", "StoreInfoDialX"), ("BOType", "VELVITO.Library.Store.StoreInfoDial"));

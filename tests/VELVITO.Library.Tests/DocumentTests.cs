@@ -96,5 +96,82 @@ namespace VELVITO.Library.Tests
             Assert.Equal(new[] { 8712m, 5445m }, order.FlowCollection.OrderBy(f => f.IDItem).Select(f => f.PriceTotalInclVAT));
             Assert.Equal((14157m, 1573m), (order.PriceTotalInclVAT, order.DiscountPriceTotalInclVATSTAFF));
         }
+
+        [Fact]
+        public void DispatchAdvancesShareTheTotal()
+        {
+            OrderOut dispatch = NewDocument(10003, (9001, 4, 2420m));
+
+            Assert.Equal(9680m, dispatch.SuggestFlowForAdvance(new[] { 6000m, 8000m }));
+            dispatch = (OrderOut)dispatch.Save();
+
+            var advances = FlowForDebtPaymentCollection.Get(new[] { "FLOWFORADVANCE" }, dispatch.IDDoc);
+            Assert.Equal(new[] { 6000m, 3680m }, advances.OrderBy(a => a.RowNumber).Select(a => a.Price));
+        }
+
+        [Fact]
+        public void AppliedAdvanceLowersTheDebt()
+        {
+            OrderOut invoice = NewDocument(10011, (9001, 1, 2420m));
+            FlowForAdvanceApply apply = FlowForAdvanceApply.New(777, invoice.IDDoc, invoice.FlowForDebtPaymentCollection.GetNewRowNumber(), 21, 0.21m, 1000m, -1500m);
+            invoice.FlowForDebtPaymentCollection.AddNew(apply);
+            apply.PriceTotalInclVAT = -apply.Price;
+            Assert.True(invoice.CanCancelAdvanceApply());
+
+            OrderOut fetched = OrderOut.Get(((OrderOut)invoice.Save()).IDDoc);
+
+            Assert.Equal((1420m, 1420m), (fetched.PriceTotalInclVAT, fetched.FlowForDebtPriceTotal));
+            Assert.Equal(new[] { (20040, 1000m), (20050, 1420m) }, fetched.FlowForDebtPaymentCollection.Select(f => (f.IDObjectType, f.Price)).OrderBy(f => f.IDObjectType));
+        }
+
+        [Fact]
+        public void ApplyingMoreThanTheAdvanceLeftIsRefused()
+        {
+            FlowForAdvanceApply apply = FlowForAdvanceApply.New(777, -1, 1, 21, 0.21m, 1000m, -1500m);
+
+            apply.PriceNew = 1600m;
+
+            Assert.Equal(new[] { "The applied amount exceeds the remaining advance or would become negative." }, apply.BrokenRulesCollection.Select(r => r.Description));
+        }
+
+        [Fact]
+        public void DebtListKeepsItsValuesThroughXml()
+        {
+            var debts = new[] { new FlowDebtInfo(5, 1, 120.50m), new FlowDebtInfo(6, 2, -3m, 44, 45) };
+
+            FlowDebtInfo[] parsed = FlowDebtInfo.ParseFromXml(FlowDebtInfo.FormatToXml(debts));
+
+            Assert.Equal(debts.Select(d => (d.IDFlow, d.IDCurrency, d.Price, d.IDFlowDebt, d.IDFlowDebtSource)),
+                parsed.Select(d => (d.IDFlow, d.IDCurrency, d.Price, d.IDFlowDebt, d.IDFlowDebtSource)));
+        }
+
+        [Fact]
+        public void DocumentDateIsSetAndCleared()
+        {
+            OrderOut order = (OrderOut)NewDocument(10013, (9001, 1, 2420m)).Save();
+            var validity = new DateTime(2026, 12, 24);
+
+            DocDateUpdate.Execute(order.IDDoc, 10040, validity);
+            Assert.Equal(validity, OrderOut.Get(order.IDDoc).DocDateCollection.ValidityDate);
+
+            DocDateUpdate.Execute(order.IDDoc, 10040);
+            Assert.Equal(DateTime.MinValue, OrderOut.Get(order.IDDoc).DocDateCollection.ValidityDate);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task BrowserFindsOpenDocuments()
+        {
+            OrderOut closed = OrderOut.Get(((OrderOut)NewDocument(10013, (9001, 1, 2420m)).Save()).IDDoc);
+            await closed.Close();
+            OrderOut open = (OrderOut)NewDocument(10013, (9002, 1, 3025m)).Save();
+            DocExtBrowser browser = DocExtBrowser.Get("ORDEROUT");
+            Assert.False(browser.CanSearch());
+
+            browser.Filter.StateOpened = true;
+            await browser.SearchAsync();
+
+            Assert.Contains(browser.Collection, d => d.IDDoc == open.IDDoc && d.IDState == 0 && d.TypeName == "ORDEROUT");
+            Assert.DoesNotContain(browser.Collection, d => d.IDDoc == closed.IDDoc);
+        }
     }
 }

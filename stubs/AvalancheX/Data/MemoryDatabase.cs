@@ -41,16 +41,23 @@ namespace AvalancheX.Data
             { "pFlowText_Batch_IUD", new[] { "IDFlow", "IDTextType", "Text" } },
         };
 
-        // Views over a base table (first) whose rows are joined with the row of each other table that has the same value in
-        // the column named after the dot, or else the same ID<table> (a code the row refers to), or else the same ID<base> (a
-        // table extending the base, written by that key): an order is a document; an order line is a flow with its item data
-        // and VAT; a document's tax data names its tax rule.
+        // Views over a base table (first, with the [column=value] its rows must have) whose rows are joined with the row of
+        // each other table that has the same value in the column named after the dot, or else the same ID<table> (a code the
+        // row refers to), or else the same ID<base> (a table extending the base, written by that key): an order is a document;
+        // an order line, a debt or an advance is a flow of its object type with its item data, debt data and VAT; a
+        // document's tax data names its tax rule; the document search reads the documents.
         private static readonly Dictionary<string, string[]> Joins = new Dictionary<string, string[]>(Names)
         {
             { "OrderOut", new[] { "Doc", "OrderOut" } },
-            { "OrderOutFlow", new[] { "Flow", "FlowItem", "FlowVAT", "OrderOutFlow", "FlowItemData.IDItem" } },
+            { "OrderOutFlow", new[] { "Flow[IDObjectType=20010]", "FlowItem", "FlowVAT", "OrderOutFlow", "FlowItemData.IDItem" } },
+            { "FlowForDebt", new[] { "Flow[IDObjectType=20050]", "FlowForDebt", "FlowVAT" } },
+            { "FlowForAdvance", new[] { "Flow[IDObjectType=20020]", "FlowForDebt", "FlowVAT" } },
+            { "FlowForAdvanceApply", new[] { "Flow[IDObjectType=20040]", "FlowForAdvanceApply", "FlowVAT" } },
             { "DocTax", new[] { "DocTax", "TaxRule" } },
+            { "DocExtFilter", new[] { "Doc" } },
+            { "DocExtData", new[] { "Doc" } },
         };
+        private static readonly Regex BasePattern = new Regex(@"^(?<table>\w+)(?:\[(?<column>\w+)=(?<value>-?\d+)\])?$");
 
         // Columns a view returns as NULL when none of its joined rows holds them (what is not written for a row).
         private static readonly Dictionary<string, string[]> ViewColumns = new Dictionary<string, string[]>(Names)
@@ -282,10 +289,12 @@ namespace AvalancheX.Data
         /// <summary>The rows of the base table, each with the columns of the joined tables' rows of the same key, which also reads as ID.</summary>
         private List<Dictionary<string, object>> SelectJoined(string[] tables, DataMap map)
         {
-            string key = "ID" + tables[0];
+            Match spec = BasePattern.Match(tables[0]);
+            string key = "ID" + spec.Groups["table"].Value;
             var result = new List<Dictionary<string, object>>();
-            foreach (Dictionary<string, object> row in SelectRows(tables[0], map, null))
+            foreach (Dictionary<string, object> row in SelectRows(spec.Groups["table"].Value, map, null))
             {
+                if (spec.Groups["column"].Success && !Same(row.TryGetValue(spec.Groups["column"].Value, out object c) ? c : null, int.Parse(spec.Groups["value"].Value, CultureInfo.InvariantCulture))) continue;
                 var merged = new Dictionary<string, object>(row, Names);
                 object id = row.TryGetValue(key, out object k) ? k : null;
                 if (!merged.ContainsKey("ID")) merged["ID"] = id;
@@ -428,7 +437,7 @@ namespace AvalancheX.Data
             string own = "ID" + table;
             List<string> names = map.Select(e => Column(e.Key.Name)).Where(n => !Names.Equals(n, "IDUser")).ToList();
             string[] joined = Joins.Values.FirstOrDefault(v => v.Skip(1).Contains(table, Names));
-            if (joined != null && !names.Contains(own, Names)) own = "ID" + joined[0];
+            if (joined != null && !names.Contains(own, Names)) own = "ID" + BasePattern.Match(joined[0]).Groups["table"].Value;
             if (names.Contains(own, Names)) return new List<string> { own };
 
             string[] words = WordPattern.Matches(table).Select(m => m.Value).ToArray();

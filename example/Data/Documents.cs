@@ -58,6 +58,9 @@ namespace VELVITO.Example
                 Row(db, "DocDiscountTypeX", ("ID", id), ("Code", code), ("Name", code));
             foreach (var (id, code) in new[] { (0, "NONE"), (1, "TRANSFER"), (2, "CASH"), (3, "CARD") })
                 Row(db, "PayTypeX", ("ID", id), ("Code", code), ("Name", code));
+            Row(db, "Dial", ("Code", "PaymentTypeX"), ("BOType", "VELVITO.Library.Common.PaymentTypeDial"));
+            foreach (var (id, days) in new[] { (10, 0), (14, 14) })
+                Row(db, "PaymentTypeX", ("ID", id), ("Code", "D" + days), ("Name", days + " days"), ("Days", days), ("IDState", 1));
 
             // Line price kinds: unit and total price, reward, fees by tax type (PHE) and discounts by discount type.
             Row(db, "Dial", ("Code", "FlowPriceTypeX"), ("BOType", "VELVITO.Library.Doc.FlowPriceTypeCollection"));
@@ -87,6 +90,19 @@ namespace VELVITO.Example
             foreach (var (id, code, rate) in new[] { (21, "BASECZ", 0.21m), (12, "REDUCEDCZ", 0.12m) })
                 Row(db, "TaxDialX", ("ID", id), ("Code", code), ("Name", code), ("IDTaxType", 1), ("IDCountry", 53), ("RateValueFlag", 1), ("ValidRate", rate),
                     ("TaxValues", $"<Values><Value IDTaxValue=\"{id}\" ValidFrom=\"2000-01-01T00:00:00\" ValidTill=\"2100-01-01T00:00:00\" Rate=\"{rate}\" Value=\"0\" /></Values>"));
+
+            // A company customer (contact 5001) with its terms (credit 10 000 CZK), its account as the database sums it (debts
+            // of 3 000 CZK and 20 EUR, 1 000 CZK of it overdue) and the EUR rate for sales (25 CZK a euro).
+            Row(db, "Contact", ("IDContact", 5001), ("IDCountry", 53), ("Name", "Pneu Servis s.r.o."), ("City", "Brno"), ("Zip", "60200"));
+            Row(db, "ContactCompany", ("IDContact", 5001), ("NumID", "87654321"), ("NumTax", "CZ87654321"));
+            Row(db, "ContactType", ("IDContact", 5001), ("Code", "COMPANY"));
+            Row(db, "PartnerBizCond", ("IDContact", 5001), ("IDOwner", IDOwner), ("IDCurrency", 1), ("IDPaymentType", 14), ("OneTimeDelivery", false),
+                ("Credit", 10000m), ("IDPayType", 1), ("IDCountry", 53), ("IDOrderingType", 1), ("MarkAsNew", true));
+            Row(db, "DocBizCondCustomer", ("IDContact", 5001), ("IDOwner", IDOwner),
+                ("DebtTable", "<Rows><Row><IDCurrency>1</IDCurrency><Price>3000</Price></Row><Row><IDCurrency>2</IDCurrency><Price>20</Price></Row></Rows>"),
+                ("DebtOverdueTable", "<Rows><Row><IDCurrency>1</IDCurrency><Price>1000</Price></Row></Rows>"));
+            Row(db, "CurrencyRateCalc", ("IDCurrencyRate", 1), ("IDOwner", IDOwner), ("IDCurrencyComputeRole", 20), ("IDCurrencyFrom", 2), ("IDCurrencyTo", 1),
+                ("Rate", 0.04m), ("Quantity", (short)1));
 
             // The branch's sales store (store role 10, the default one).
             Row(db, "Dial", ("Code", "StoreInfoDialX"), ("BOType", "VELVITO.Library.Store.StoreInfoDial"));

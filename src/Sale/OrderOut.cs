@@ -2950,6 +2950,7 @@ namespace VELVITO.Library.Sale
             {
                 DocDateConfiguration.Get(10010 /*VATDate*/, dt, true, dt),
                 DocDateConfiguration.Get(10020 /*ReceivedDate*/, dt, true, dt),
+                DocDateConfiguration.Get(10030 /*PayDate*/, dt, false, DateTime.MaxValue),
                 DocDateConfiguration.Get(10050 /*Delivery*/, dt, false, DateTime.MaxValue)
             };
         }

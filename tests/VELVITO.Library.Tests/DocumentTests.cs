@@ -173,5 +173,28 @@ namespace VELVITO.Library.Tests
             Assert.Contains(browser.Collection, d => d.IDDoc == open.IDDoc && d.IDState == 0 && d.TypeName == "ORDEROUT");
             Assert.DoesNotContain(browser.Collection, d => d.IDDoc == closed.IDDoc);
         }
+
+        [Fact]
+        public void CustomerCreditIsWhatTheDebtsLeave()
+        {
+            OrderOut invoice = OrderOut.New(10010, Host.IDBranch, Host.IDOwner, 10, 5001, int.MinValue);
+            var conditions = invoice.DocBizCond;
+            Assert.Equal((3500m, 1000m, 6500m, 1), (conditions.PriceDebt, conditions.PriceDebtOverdue, conditions.CreditInDocCurr, conditions.CreditState));
+
+            OrderOutFlow line = invoice.FlowCollection.AddNew(9001);
+            line.Amount = 3;
+            line.PriceUnitInclVAT = 2420m;
+
+            Assert.Equal(0, conditions.CreditState);
+        }
+
+        [Fact]
+        public void InvoiceRefusesTheAnonymousCustomer()
+        {
+            OrderOut invoice = OrderOut.New(10010, Host.IDBranch, Host.IDOwner, 10, 4, int.MinValue);
+
+            Exception refused = Assert.ThrowsAny<Exception>(() => invoice.Save());
+            Assert.Contains("This document cannot be issued to an anonymous customer.", refused.Message);
+        }
     }
 }

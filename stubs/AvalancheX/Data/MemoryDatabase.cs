@@ -59,6 +59,9 @@ namespace AvalancheX.Data
         };
         private static readonly Regex BasePattern = new Regex(@"^(?<table>\w+)(?:\[(?<column>\w+)=(?<value>-?\d+)\])?$");
 
+        // Tables read when the named one has no matching row: a new document's business conditions are the customer's.
+        private static readonly Dictionary<string, string> Fallbacks = new Dictionary<string, string>(Names) { { "DocBizCond", "PartnerBizCond" } };
+
         // Columns a view returns as NULL when none of its joined rows holds them (what is not written for a row).
         private static readonly Dictionary<string, string[]> ViewColumns = new Dictionary<string, string[]>(Names)
         {
@@ -267,7 +270,11 @@ namespace AvalancheX.Data
         /// <summary>Rows whose columns equal every usable parameter that is a column of the table.</summary>
         private List<Dictionary<string, object>> Select(string table, DataMap map, string skip)
         {
-            if (!Joins.TryGetValue(table, out string[] joined)) return SelectRows(table, map, skip);
+            if (!Joins.TryGetValue(table, out string[] joined))
+            {
+                List<Dictionary<string, object>> found = SelectRows(table, map, skip);
+                return found.Count == 0 && Fallbacks.TryGetValue(table, out string fallback) ? SelectRows(fallback, map, skip) : found;
+            }
             List<Dictionary<string, object>> rows = SelectJoined(joined, map);
             if (ViewColumns.TryGetValue(table, out string[] columns))
             {

@@ -37,16 +37,13 @@ namespace VELVITO.Example
                 ("IDCountry", 53), ("IDPartner", 40), ("IDCurrency", 1), ("IDPaymentType", 10), ("OneTimeDelivery", true), ("Credit", 0m),
                 ("IDPayType", 1), ("IDCountryOwner", 53));
 
-            // What the database knows of an item for a new document line (pFlowItemData_S): two tyres sold by the piece at 21 % VAT,
-            // with no line ID yet and no recycling fee (NULL columns).
-            Row(db, "FlowItemData", ("IDItem", 9001), ("ItemCode", "T-205-55-16"), ("ItemName", "Tyre 205/55 R16"), ("ItemIDObjectType", 2001),
-                ("IDObjectType", 20010), ("IDUnit", 1), ("UnitName", "pcs"), ("IndivisibleAmount", 1m), ("IDTaxVAT", 21), ("TaxVATRate", 0.21m), ("IDState", 0),
-                ("ID", null), ("IDFlowParent", null), ("IDFlowStore", null), ("IDFlowOrderIn", null), ("IDFlowAccessoryParent", null),
-                ("IDAttribute", null), ("IDStoreShift", null), ("IDVATReverseChargeType", null), ("IDTaxPHE", null), ("TaxPHEValue", null));
-            Row(db, "FlowItemData", ("IDItem", 9002), ("ItemCode", "T-225-45-17"), ("ItemName", "Tyre 225/45 R17"), ("ItemIDObjectType", 2001),
-                ("IDObjectType", 20010), ("IDUnit", 1), ("UnitName", "pcs"), ("IndivisibleAmount", 1m), ("IDTaxVAT", 21), ("TaxVATRate", 0.21m), ("IDState", 0),
-                ("ID", null), ("IDFlowParent", null), ("IDFlowStore", null), ("IDFlowOrderIn", null), ("IDFlowAccessoryParent", null),
-                ("IDAttribute", null), ("IDStoreShift", null), ("IDVATReverseChargeType", null), ("IDTaxPHE", null), ("TaxPHEValue", null));
+            // What the database knows of an item for a new document line (pFlowItemData_S): two tyres at 21 % VAT and a valve at
+            // 12 %, sold by the piece, with no line ID yet and no recycling fee (NULL columns).
+            foreach (var (id, code, name, vat) in new[] { (9001, "T-205-55-16", "Tyre 205/55 R16", 21), (9002, "T-225-45-17", "Tyre 225/45 R17", 21), (9003, "W-VALVE", "Valve", 12) })
+                Row(db, "FlowItemData", ("IDItem", id), ("ItemCode", code), ("ItemName", name), ("ItemIDObjectType", 2001), ("IDObjectType", 20010),
+                    ("IDUnit", 1), ("UnitName", "pcs"), ("IndivisibleAmount", 1m), ("IDTaxVAT", vat), ("TaxVATRate", vat / 100m), ("IDState", 0),
+                    ("ID", null), ("IDFlowParent", null), ("IDFlowStore", null), ("IDFlowOrderIn", null), ("IDFlowAccessoryParent", null),
+                    ("IDAttribute", null), ("IDStoreShift", null), ("IDVATReverseChargeType", null), ("IDTaxPHE", null), ("TaxPHEValue", null));
 
             // Document price lines: the total (1040, rounded by role 2020; cash in CZK to whole crowns), its rounding (1050) and
             // the document discounts (1060 + discount type code).
@@ -81,9 +78,10 @@ namespace VELVITO.Example
             Row(db, "Dial", ("Code", "PriceSearchScopeBranchDialX"), ("BOType", "VELVITO.Library.PriceList.PriceSearchScopeBranchDial"));
             Row(db, "PriceSearchScopeBranchDialX", ("ID", 1), ("IDContactBranch", IDBranch), ("IDContact", IDOwner), ("ContactWeight", 1));
 
-            // The two tyres in the sales store (pOrderOutItemData_S).
+            // The items in the sales store (pOrderOutItemData_S).
             Row(db, "OrderOutItemData", ("IDItem", 9001), ("IDStore", 11), ("StoreAmount", 40m));
             Row(db, "OrderOutItemData", ("IDItem", 9002), ("IDStore", 11), ("StoreAmount", 12m));
+            Row(db, "OrderOutItemData", ("IDItem", 9003), ("IDStore", 11), ("StoreAmount", 100m));
 
             // VAT rates of the Czech Republic (the base rate's code is BASE + country code), valid throughout.
             Row(db, "Dial", ("Code", "TaxDialX"), ("BOType", "VELVITO.Library.Tax.TaxDial"));

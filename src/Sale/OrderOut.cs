@@ -882,7 +882,6 @@ namespace VELVITO.Library.Sale
                     if (advanceInfo.Item3 != 1)
                     {
                         part = PriceRoundDial.Round(((advanceInfo.Item3/priceTotalSum)*priceTotal), priceUnit);
-                        part = advanceInfo.Item3/priceTotalSum*priceTotal;
                         priceSum += part;
                     }
                 }

@@ -110,6 +110,23 @@ namespace VELVITO.Library.Tests
         }
 
         [Fact]
+        public void AdvancesPerVATRateShareTheCashRounding()
+        {
+            // 112.13 at 12 % and 1210.20 at 21 % paid in cash come to 1322; the -0.33 is shared in cents, the last rate takes the rest.
+            OrderOut dispatch = OrderOut.New(10003, Host.IDBranch, Host.IDOwner, 10, 5001, int.MinValue);
+            dispatch.DocBizCond.IDPayType = 2;
+            foreach (var (item, price) in new[] { (9003, 112.13m), (9001, 1210.20m) })
+            {
+                OrderOutFlow line = dispatch.FlowCollection.AddNew(item);
+                line.Amount = 1;
+                line.PriceUnitInclVAT = price;
+            }
+
+            Assert.Equal(1322m, dispatch.SuggestFlowForAdvance());
+            Assert.Equal(new[] { (12, 112.10m), (21, 1209.90m) }, dispatch.FlowForDebtPaymentCollection.Select(a => (a.IDTaxVAT, a.Price)));
+        }
+
+        [Fact]
         public void AppliedAdvanceLowersTheDebt()
         {
             OrderOut invoice = NewDocument(10011, (9001, 1, 2420m));

@@ -17,7 +17,7 @@ namespace AvalancheX.Data
     /// _D deletes, pDial_S reads the table named by its Code; any other procedure only hands back its typed
     /// entries. Every call is recorded in <see cref="Calls"/>.
     /// </summary>
-    public sealed class MemoryDatabase : IPersister, ITransactionScopeFactory
+    public sealed partial class MemoryDatabase : IPersister, ITransactionScopeFactory
     {
         /// <summary>The instance the framework registers by default for IPersister and ITransactionScopeFactory.</summary>
         public static MemoryDatabase Default { get; } = new MemoryDatabase();
@@ -28,45 +28,6 @@ namespace AvalancheX.Data
         private static readonly Regex ViewPattern = new Regex("^(?<table>.+?)(?:Info|View|Select|Data|Filter|FilterExt|Helper|(?:ID)?By[A-Z][A-Za-z0-9]*)$");
         private static readonly Regex SelectPattern = new Regex(@"^\s*SELECT\s+(?<columns>.+?)\s+FROM\s+(?:\[?\w+\]?\.)?\[?(?<table>\w+)\]?(?:\s+WHERE\s+(?<where>.+?))?\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex ConditionPattern = new Regex(@"^\[?(?<column>\w+)\]?\s*(?<op><>|!=|<=|>=|=|<|>)\s*(?<value>@\w+|-?\d+(?:\.\d+)?|'(?:[^']|'')*'|NULL)$", RegexOptions.IgnoreCase);
-
-        // Batch procedures whose table-valued parameter's columns fill these columns of the procedure's table, in order.
-        private static readonly Dictionary<string, string[]> Batches = new Dictionary<string, string[]>(Names)
-        {
-            { "pDocContactRole_Batch_IUD", new[] { "IDDoc", "IDDocContactRoleType", "IDContact" } },
-            { "pDocNumber_Batch_IUD", new[] { "IDDoc", "IDDocNumberType", "Number" } },
-            { "pDocDate_Batch_IUD", new[] { "IDDoc", "IDDateType", "Date" } },
-            { "pDocText_Batch_IUD", new[] { "IDDoc", "IDTextType", "Text" } },
-            { "pDocVAT_Batch_IU", new[] { "IDDoc", "IDTaxVAT", "TaxVATRate", "VATBase", "VATValue" } },
-            { "pFlowNumber_Batch_IUD", new[] { "IDFlow", "IDFlowNumberType", "Number" } },
-            { "pFlowText_Batch_IUD", new[] { "IDFlow", "IDTextType", "Text" } },
-        };
-
-        // Views over a base table (first, with the [column=value] its rows must have) whose rows are joined with the row of
-        // each other table that has the same value in the column named after the dot, or else the same ID<table> (a code the
-        // row refers to), or else the same ID<base> (a table extending the base, written by that key): an order is a document;
-        // an order line, a debt or an advance is a flow of its object type with its item data, debt data and VAT; a
-        // document's tax data names its tax rule; the document search reads the documents.
-        private static readonly Dictionary<string, string[]> Joins = new Dictionary<string, string[]>(Names)
-        {
-            { "OrderOut", new[] { "Doc", "OrderOut" } },
-            { "OrderOutFlow", new[] { "Flow[IDObjectType=20010]", "FlowItem", "FlowVAT", "OrderOutFlow", "FlowItemData.IDItem" } },
-            { "FlowForDebt", new[] { "Flow[IDObjectType=20050]", "FlowForDebt", "FlowVAT" } },
-            { "FlowForAdvance", new[] { "Flow[IDObjectType=20020]", "FlowForDebt", "FlowVAT" } },
-            { "FlowForAdvanceApply", new[] { "Flow[IDObjectType=20040]", "FlowForAdvanceApply", "FlowVAT" } },
-            { "DocTax", new[] { "DocTax", "TaxRule" } },
-            { "DocExtFilter", new[] { "Doc" } },
-            { "DocExtData", new[] { "Doc" } },
-        };
-        private static readonly Regex BasePattern = new Regex(@"^(?<table>\w+)(?:\[(?<column>\w+)=(?<value>-?\d+)\])?$");
-
-        // Tables read when the named one has no matching row: a new document's business conditions are the customer's.
-        private static readonly Dictionary<string, string> Fallbacks = new Dictionary<string, string>(Names) { { "DocBizCond", "PartnerBizCond" } };
-
-        // Columns a view returns as NULL when none of its joined rows holds them (what is not written for a row).
-        private static readonly Dictionary<string, string[]> ViewColumns = new Dictionary<string, string[]>(Names)
-        {
-            { "OrderOutFlow", new[] { "IDFlowParent", "IDFlowStore", "IDFlowOrderIn", "IDFlowAccessoryParent", "IDAttribute", "IDStoreShift", "IDVATReverseChargeType", "IDTaxPHE", "TaxPHEValue" } },
-        };
 
         private readonly object _lock = new object();
         private readonly Dictionary<string, List<Dictionary<string, object>>> _tables = new Dictionary<string, List<Dictionary<string, object>>>(Names);
@@ -162,8 +123,8 @@ namespace AvalancheX.Data
                     case "UI":
                     case "IUD":
                     case "DIU":
-                        // Batch procedures take table-valued parameters whose columns name no table: written when the
-                        // procedure is known (Batches), else recorded only.
+                        // Batch procedures take table-valued parameters whose columns name no table: recorded only, unless
+                        // known (MemoryDatabase.Documents.cs).
                         if (words.Contains("Batch", Names)) WriteBatch(procedureName, table, map);
                         else Write(suffix == "U" ? UpdateTable(table, map) : table, suffix, map);
                         break;
@@ -270,20 +231,7 @@ namespace AvalancheX.Data
         /// <summary>Rows whose columns equal every usable parameter that is a column of the table.</summary>
         private List<Dictionary<string, object>> Select(string table, DataMap map, string skip)
         {
-            if (!Joins.TryGetValue(table, out string[] joined))
-            {
-                List<Dictionary<string, object>> found = SelectRows(table, map, skip);
-                return found.Count == 0 && Fallbacks.TryGetValue(table, out string fallback) ? SelectRows(fallback, map, skip) : found;
-            }
-            List<Dictionary<string, object>> rows = SelectJoined(joined, map);
-            if (ViewColumns.TryGetValue(table, out string[] columns))
-            {
-                foreach (Dictionary<string, object> row in rows)
-                {
-                    foreach (string column in columns.Where(c => !row.ContainsKey(c))) row[column] = null;
-                }
-            }
-            return rows;
+            return SelectView(table, map, skip) ?? SelectRows(table, map, skip);
         }
 
         private List<Dictionary<string, object>> SelectRows(string table, DataMap map, string skip)
@@ -291,33 +239,6 @@ namespace AvalancheX.Data
             if (!_tables.TryGetValue(table, out List<Dictionary<string, object>> rows)) return new List<Dictionary<string, object>>();
             List<KeyValuePair<string, object>> filters = Filters(table, map, skip);
             return rows.Where(r => Matches(r, filters)).ToList();
-        }
-
-        /// <summary>The rows of the base table, each with the columns of the joined tables' rows of the same key, which also reads as ID.</summary>
-        private List<Dictionary<string, object>> SelectJoined(string[] tables, DataMap map)
-        {
-            Match spec = BasePattern.Match(tables[0]);
-            string key = "ID" + spec.Groups["table"].Value;
-            var result = new List<Dictionary<string, object>>();
-            foreach (Dictionary<string, object> row in SelectRows(spec.Groups["table"].Value, map, null))
-            {
-                if (spec.Groups["column"].Success && !Same(row.TryGetValue(spec.Groups["column"].Value, out object c) ? c : null, int.Parse(spec.Groups["value"].Value, CultureInfo.InvariantCulture))) continue;
-                var merged = new Dictionary<string, object>(row, Names);
-                object id = row.TryGetValue(key, out object k) ? k : null;
-                if (!merged.ContainsKey("ID")) merged["ID"] = id;
-                foreach (string join in tables.Skip(1))
-                {
-                    string table = join.Split('.')[0];
-                    if (!_tables.ContainsKey(table)) continue;
-                    string by = join.Contains('.') ? join.Split('.')[1] : merged.ContainsKey("ID" + table) ? "ID" + table : key;
-                    object value = merged.TryGetValue(by, out object b) ? b : null;
-                    Dictionary<string, object> more = _tables[table].FirstOrDefault(e => Same(e.TryGetValue(by, out object v) ? v : null, value));
-                    if (more == null) continue;
-                    foreach (KeyValuePair<string, object> pair in more.Where(p => !merged.ContainsKey(p.Key))) merged[pair.Key] = pair.Value;
-                }
-                result.Add(merged);
-            }
-            return result;
         }
 
         /// <summary>
@@ -391,14 +312,7 @@ namespace AvalancheX.Data
                 row[name] = value;
             }
             foreach (KeyValuePair<string, object> key in keyValues) row[key.Key] = key.Value;
-            // The user who wrote the row is kept as its creator (new row) and last modifier, with the time.
-            object user = Value(map, "IDUser");
-            if (!IsEmpty(user))
-            {
-                if (!row.ContainsKey("IDUserCreate")) { row["IDUserCreate"] = user; row["CreateTime"] = DateTime.Now; }
-                row["IDUserModify"] = user;
-                row["ModifyTime"] = DateTime.Now;
-            }
+            Stamp(row, map);
             if (map.ContainsKey("Version") || map.ContainsKey("@Version")) row["Version"] = version;
 
             WriteBack(map, row, false);
@@ -410,41 +324,14 @@ namespace AvalancheX.Data
         }
 
         /// <summary>
-        /// Writes each row of the table-valued parameter of a known batch procedure into its table: the parameter's
-        /// columns in order fill the columns listed in <see cref="Batches"/>; the first two name the row, and a row
-        /// with no other value deletes it.
-        /// </summary>
-        private void WriteBatch(string procedure, string table, DataMap map)
-        {
-            System.Data.DataTable data = map.Select(e => e.Value).OfType<System.Data.DataTable>().FirstOrDefault();
-            if (Batches.TryGetValue(procedure, out string[] columns) && data != null)
-            {
-                List<Dictionary<string, object>> rows = Table(table);
-                foreach (System.Data.DataRow source in data.Rows)
-                {
-                    Dictionary<string, object> row = rows.FirstOrDefault(r => Same(r.TryGetValue(columns[0], out object a) ? a : null, source[0])
-                        && Same(r.TryGetValue(columns[1], out object b) ? b : null, source[1]));
-                    if (row != null) rows.Remove(row);
-                    if (Enumerable.Range(2, columns.Length - 2).All(i => Stored(source[i]) == null)) continue;
-                    row = row ?? new Dictionary<string, object>(Names);
-                    for (int i = 0; i < columns.Length; i++) row[columns[i]] = Stored(source[i]);
-                    rows.Add(row);
-                }
-            }
-            WriteBack(map, null, false);
-        }
-
-        /// <summary>
         /// The columns naming the row: ID&lt;Table&gt; when given; else the ID parameters named after the table's leading or
         /// trailing words, or after any of its words plus "Type" (ContactText: IDContact, IDTextType); else every other
         /// ID parameter with a value; else ID&lt;Table&gt;, which then gets a new number.
         /// </summary>
         private static List<string> KeyColumns(string table, DataMap map)
         {
-            string own = "ID" + table;
             List<string> names = map.Select(e => Column(e.Key.Name)).Where(n => !Names.Equals(n, "IDUser")).ToList();
-            string[] joined = Joins.Values.FirstOrDefault(v => v.Skip(1).Contains(table, Names));
-            if (joined != null && !names.Contains(own, Names)) own = "ID" + BasePattern.Match(joined[0]).Groups["table"].Value;
+            string own = OwnKey(table, names);
             if (names.Contains(own, Names)) return new List<string> { own };
 
             string[] words = WordPattern.Matches(table).Select(m => m.Value).ToArray();
@@ -486,27 +373,6 @@ namespace AvalancheX.Data
             }
             foreach (Dictionary<string, object> row in doomed) rows.Remove(row);
             return doomed.LastOrDefault();
-        }
-
-        /// <summary>
-        /// Closes the row named by ID&lt;Table&gt;, or else by the first ID&lt;Other&gt; parameter naming a row of another table
-        /// (pInvoice_Close with IDDoc closes the Doc row): state 1 and the next version.
-        /// </summary>
-        private Dictionary<string, object> Close(string table, DataMap map)
-        {
-            Dictionary<string, object> row = FindByKey(table, map);
-            foreach (KeyValuePair<DataMapping, object> entry in map)
-            {
-                string name = Column(entry.Key.Name);
-                if (row != null) break;
-                if (name.StartsWith("ID", StringComparison.OrdinalIgnoreCase) && !Names.Equals(name, "IDUser")) row = FindByKey(name.Substring(2), map);
-            }
-            if (row != null)
-            {
-                row["IDState"] = 1;
-                row["Version"] = (row.TryGetValue("Version", out object version) && version != null ? Convert.ToInt32(version, CultureInfo.InvariantCulture) : 0) + 1;
-            }
-            return row;
         }
 
         /// <summary>The row of the named table with the given ID&lt;Table&gt;, if any.</summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using VELVITO.Example;
+using VELVITO.Library.Common;
 using VELVITO.Library.Doc;
 using VELVITO.Library.Sale;
 using Xunit;
@@ -80,10 +81,11 @@ namespace VELVITO.Library.Tests
         [Fact]
         public void CashTotalIsRoundedToWholeCrowns()
         {
-            // A simple invoice is paid in cash: 2 x 1210.20 = 2420.40 is rounded to 2420; the -0.40 holds -0.33 without VAT.
+            // A simple invoice is paid in cash: 2 x 1210.20 = 2420.40 is rounded to 2420; the -0.40 without VAT is rounded as
+            // document totals are (role 1011), once.
             OrderOut invoice = NewDocument(10011, (9001, 2, 1210.20m));
 
-            Assert.Equal((2420m, -0.40m, -0.33m), (invoice.PriceTotalInclVAT, invoice.PriceTotalRoundInclVAT, invoice.PriceTotalRoundExclVAT));
+            Assert.Equal((2420m, -0.40m, PriceRoundDial.Round(1, 1011, -0.40m / 1.21m)), (invoice.PriceTotalInclVAT, invoice.PriceTotalRoundInclVAT, invoice.PriceTotalRoundExclVAT));
         }
 
         [Fact]
@@ -123,14 +125,14 @@ namespace VELVITO.Library.Tests
             }
 
             Assert.Equal(1322m, dispatch.SuggestFlowForAdvance());
-            Assert.Equal(new[] { (12, 112.10m), (21, 1209.90m) }, dispatch.FlowForDebtPaymentCollection.Select(a => (a.IDTaxVAT, a.Price)));
+            Assert.Equal(new[] { (2, 112.10m), (1, 1209.90m) }, dispatch.FlowForDebtPaymentCollection.Select(a => (a.IDTaxVAT, a.Price)));
         }
 
         [Fact]
         public void AppliedAdvanceLowersTheDebt()
         {
             OrderOut invoice = NewDocument(10011, (9001, 1, 2420m));
-            FlowForAdvanceApply apply = FlowForAdvanceApply.New(777, invoice.IDDoc, invoice.FlowForDebtPaymentCollection.GetNewRowNumber(), 21, 0.21m, 1000m, -1500m);
+            FlowForAdvanceApply apply = FlowForAdvanceApply.New(777, invoice.IDDoc, invoice.FlowForDebtPaymentCollection.GetNewRowNumber(), 1, 0.21m, 1000m, -1500m);
             invoice.FlowForDebtPaymentCollection.AddNew(apply);
             apply.PriceTotalInclVAT = -apply.Price;
             Assert.True(invoice.CanCancelAdvanceApply());
@@ -144,7 +146,7 @@ namespace VELVITO.Library.Tests
         [Fact]
         public void ApplyingMoreThanTheAdvanceLeftIsRefused()
         {
-            FlowForAdvanceApply apply = FlowForAdvanceApply.New(777, -1, 1, 21, 0.21m, 1000m, -1500m);
+            FlowForAdvanceApply apply = FlowForAdvanceApply.New(777, -1, 1, 1, 0.21m, 1000m, -1500m);
 
             apply.PriceNew = 1600m;
 
@@ -206,12 +208,17 @@ namespace VELVITO.Library.Tests
         }
 
         [Fact]
-        public void InvoiceRefusesTheAnonymousCustomer()
+        public void InvoiceWithoutPayTypeIsNotSaved()
         {
-            OrderOut invoice = OrderOut.New(10010, Host.IDBranch, Host.IDOwner, 10, 4, int.MinValue);
+            OrderOut invoice = OrderOut.New(10010, Host.IDBranch, Host.IDOwner, 10, 5001, int.MinValue);
+            OrderOutFlow line = invoice.FlowCollection.AddNew(9001);
+            line.Amount = 1;
+            line.PriceUnitInclVAT = 2420m;
+
+            invoice.DocBizCond.IDPayType = int.MinValue;
 
             Exception refused = Assert.ThrowsAny<Exception>(() => invoice.Save());
-            Assert.Contains("This document cannot be issued to an anonymous customer.", refused.Message);
+            Assert.Contains("Payment form is required.", refused.Message);
         }
     }
 }

@@ -882,7 +882,6 @@ namespace VELVITO.Library.Sale
                     if (advanceInfo.Item3 != 1)
                     {
                         part = PriceRoundDial.Round(((advanceInfo.Item3/priceTotalSum)*priceTotal), priceUnit);
-                        part = advanceInfo.Item3/priceTotalSum*priceTotal;
                         priceSum += part;
                     }
                 }
@@ -2950,6 +2949,7 @@ namespace VELVITO.Library.Sale
             {
                 DocDateConfiguration.Get(10010 /*VATDate*/, dt, true, dt),
                 DocDateConfiguration.Get(10020 /*ReceivedDate*/, dt, true, dt),
+                DocDateConfiguration.Get(10030 /*PayDate*/, dt, false, DateTime.MaxValue),
                 DocDateConfiguration.Get(10050 /*Delivery*/, dt, false, DateTime.MaxValue)
             };
         }

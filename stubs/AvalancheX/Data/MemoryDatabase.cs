@@ -149,8 +149,9 @@ namespace AvalancheX.Data
                     case "UI":
                     case "IUD":
                     case "DIU":
-                        // Batch procedures take table-valued parameters whose columns name no table: recorded only.
-                        if (words.Contains("Batch", Names)) WriteBack(map, null, false);
+                        // Batch procedures take table-valued parameters whose columns name no table: recorded only, unless
+                        // known (MemoryDatabase.Documents.cs).
+                        if (words.Contains("Batch", Names)) WriteBatch(procedureName, table, map);
                         else if (Value(map, table + "Table") is System.Data.DataTable rows) WriteRows(table, rows);
                         else
                         {
@@ -164,6 +165,9 @@ namespace AvalancheX.Data
                         break;
                     case "EXISTS":
                         WriteBack(map, Exists(table, map), true);
+                        break;
+                    case "CLOSE":
+                        WriteBack(map, Close(table, map), false);
                         break;
                     default:
                         WriteBack(map, FindByKey(table, map), false);
@@ -300,6 +304,11 @@ namespace AvalancheX.Data
         /// <summary>Rows whose columns equal every usable parameter that is a column of the table.</summary>
         private List<Dictionary<string, object>> Select(string table, DataMap map, string skip)
         {
+            return SelectView(table, map, skip) ?? SelectRows(table, map, skip);
+        }
+
+        private List<Dictionary<string, object>> SelectRows(string table, DataMap map, string skip)
+        {
             List<Dictionary<string, object>> rows = NamedRows(table);
             List<KeyValuePair<string, object>> filters = Filters(table, map, skip);
             return rows.Where(r => Matches(r, filters)).Select(r => WithID(r, table)).ToList();
@@ -423,6 +432,7 @@ namespace AvalancheX.Data
                 row[name] = value;
             }
             foreach (KeyValuePair<string, object> key in keyValues) row[key.Key] = key.Value;
+            Stamp(row, map);
             if (map.ContainsKey("Version") || map.ContainsKey("@Version")) row["Version"] = version;
 
             WriteBack(map, row, false);
@@ -442,8 +452,8 @@ namespace AvalancheX.Data
         private static List<string> KeyColumns(string table, DataMap map)
         {
             if (Keys.TryGetValue(table, out string[] declared)) return declared.ToList();
-            string own = "ID" + table;
             List<string> names = map.Select(e => Column(e.Key.Name)).Where(n => !Names.Equals(n, "IDUser")).ToList();
+            string own = OwnKey(table, names);
             if (names.Contains(own, Names)) return new List<string> { own };
 
             string[] words = WordPattern.Matches(table).Select(m => m.Value).ToArray();

@@ -1,0 +1,224 @@
+using System;
+using System.Linq;
+using VELVITO.Example;
+using VELVITO.Library.Common;
+using VELVITO.Library.Doc;
+using VELVITO.Library.Sale;
+using Xunit;
+
+namespace VELVITO.Library.Tests
+{
+    public class DocumentTests
+    {
+        public DocumentTests() => Host.Start();
+
+        /// <summary>A new document of the type for the anonymous customer with one line per (item, amount, unit price incl. VAT).</summary>
+        private static OrderOut NewDocument(int idDocType, params (int IDItem, decimal Amount, decimal PriceUnitInclVAT)[] lines)
+        {
+            OrderOut document = OrderOut.New(idDocType, Host.IDBranch, Host.IDOwner, 10);
+            foreach (var line in lines)
+            {
+                OrderOutFlow flow = document.FlowCollection.AddNew(line.IDItem);
+                flow.Amount = line.Amount;
+                flow.PriceUnitInclVAT = line.PriceUnitInclVAT;
+            }
+            return document;
+        }
+
+        [Fact]
+        public void OrderWithLinesIsSavedAndFetchedBack()
+        {
+            OrderOut order = (OrderOut)NewDocument(10013, (9001, 4, 2420m), (9002, 2, 3025m)).Save();
+
+            OrderOut fetched = OrderOut.Get(order.IDDoc);
+            Assert.Equal(new[] { (9001, 4m, 9680m), (9002, 2m, 6050m) }, fetched.FlowCollection.Select(f => (f.IDItem, f.Amount, f.PriceTotalInclVAT)).OrderBy(f => f.Item1));
+            Assert.Equal((15730m, 13000m), (fetched.PriceTotalInclVAT, fetched.PriceTotalExclVAT));
+        }
+
+        [Fact]
+        public void LineWithoutPriceIsNotSaved()
+        {
+            OrderOut order = NewDocument(10013, (9001, 1, 0m));
+
+            Exception refused = Assert.ThrowsAny<Exception>(() => order.Save());
+            Assert.Contains("The unit price cannot be zero.", refused.Message);
+        }
+
+        [Fact]
+        public void DeletedOrderIsGone()
+        {
+            OrderOut order = OrderOut.Get(((OrderOut)NewDocument(10013, (9001, 1, 2420m)).Save()).IDDoc);
+
+            order.Delete();
+            order.Save();
+
+            Assert.ThrowsAny<Exception>(() => OrderOut.Get(order.IDDoc));
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task SavedOrderIsClosed()
+        {
+            OrderOut order = OrderOut.Get(((OrderOut)NewDocument(10013, (9001, 1, 2420m)).Save()).IDDoc);
+            int version = order.Version;
+
+            await order.Close();
+
+            OrderOut closed = OrderOut.Get(order.IDDoc);
+            Assert.Equal((true, version + 1), (closed.IsClosed, closed.Version));
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task CloseRefusesUnsavedChangesAndAnEmptyDocument()
+        {
+            OrderOut order = OrderOut.Get(((OrderOut)NewDocument(10013, (9001, 1, 2420m)).Save()).IDDoc);
+            order.FlowCollection.First().Amount = 3;
+            OrderOut empty = OrderOut.Get(((OrderOut)NewDocument(10013).Save()).IDDoc);
+
+            Assert.Equal("Cannot close unsaved document.", (await Assert.ThrowsAsync<InvalidOperationException>(() => order.Close())).Message);
+            Assert.Equal("Cannot close document.", (await Assert.ThrowsAsync<InvalidOperationException>(() => empty.Close())).Message);
+        }
+
+        [Fact]
+        public void CashTotalIsRoundedToWholeCrowns()
+        {
+            // A simple invoice is paid in cash: 2 x 1210.20 = 2420.40 is rounded to 2420; the -0.40 without VAT is rounded as
+            // document totals are (role 1011), once.
+            OrderOut invoice = NewDocument(10011, (9001, 2, 1210.20m));
+
+            Assert.Equal((2420m, -0.40m, PriceRoundDial.Round(1, 1011, -0.40m / 1.21m)), (invoice.PriceTotalInclVAT, invoice.PriceTotalRoundInclVAT, invoice.PriceTotalRoundExclVAT));
+        }
+
+        [Fact]
+        public void StaffDiscountIsSharedByTheLines()
+        {
+            OrderOut order = NewDocument(10013, (9001, 4, 2420m), (9002, 2, 3025m));
+
+            order.DiscountPriceTotalSTAFFRate = 10;
+
+            Assert.Equal(new[] { 8712m, 5445m }, order.FlowCollection.OrderBy(f => f.IDItem).Select(f => f.PriceTotalInclVAT));
+            Assert.Equal((14157m, 1573m), (order.PriceTotalInclVAT, order.DiscountPriceTotalInclVATSTAFF));
+        }
+
+        [Fact]
+        public void DispatchAdvancesShareTheTotal()
+        {
+            OrderOut dispatch = NewDocument(10003, (9001, 4, 2420m));
+
+            Assert.Equal(9680m, dispatch.SuggestFlowForAdvance(new[] { 6000m, 8000m }));
+            dispatch = (OrderOut)dispatch.Save();
+
+            var advances = FlowForDebtPaymentCollection.Get(new[] { "FLOWFORADVANCE" }, dispatch.IDDoc);
+            Assert.Equal(new[] { 6000m, 3680m }, advances.OrderBy(a => a.RowNumber).Select(a => a.Price));
+        }
+
+        [Fact]
+        public void AdvancesPerVATRateShareTheCashRounding()
+        {
+            // 112.13 at 12 % and 1210.20 at 21 % paid in cash come to 1322; the -0.33 is shared in cents, the last rate takes the rest.
+            OrderOut dispatch = OrderOut.New(10003, Host.IDBranch, Host.IDOwner, 10, 5001, int.MinValue);
+            dispatch.DocBizCond.IDPayType = 2;
+            foreach (var (item, price) in new[] { (9003, 112.13m), (9001, 1210.20m) })
+            {
+                OrderOutFlow line = dispatch.FlowCollection.AddNew(item);
+                line.Amount = 1;
+                line.PriceUnitInclVAT = price;
+            }
+
+            Assert.Equal(1322m, dispatch.SuggestFlowForAdvance());
+            Assert.Equal(new[] { (2, 112.10m), (1, 1209.90m) }, dispatch.FlowForDebtPaymentCollection.Select(a => (a.IDTaxVAT, a.Price)));
+        }
+
+        [Fact]
+        public void AppliedAdvanceLowersTheDebt()
+        {
+            OrderOut invoice = NewDocument(10011, (9001, 1, 2420m));
+            FlowForAdvanceApply apply = FlowForAdvanceApply.New(777, invoice.IDDoc, invoice.FlowForDebtPaymentCollection.GetNewRowNumber(), 1, 0.21m, 1000m, -1500m);
+            invoice.FlowForDebtPaymentCollection.AddNew(apply);
+            apply.PriceTotalInclVAT = -apply.Price;
+            Assert.True(invoice.CanCancelAdvanceApply());
+
+            OrderOut fetched = OrderOut.Get(((OrderOut)invoice.Save()).IDDoc);
+
+            Assert.Equal((1420m, 1420m), (fetched.PriceTotalInclVAT, fetched.FlowForDebtPriceTotal));
+            Assert.Equal(new[] { (20040, 1000m), (20050, 1420m) }, fetched.FlowForDebtPaymentCollection.Select(f => (f.IDObjectType, f.Price)).OrderBy(f => f.IDObjectType));
+        }
+
+        [Fact]
+        public void ApplyingMoreThanTheAdvanceLeftIsRefused()
+        {
+            FlowForAdvanceApply apply = FlowForAdvanceApply.New(777, -1, 1, 1, 0.21m, 1000m, -1500m);
+
+            apply.PriceNew = 1600m;
+
+            Assert.Equal(new[] { "The applied amount exceeds the remaining advance or would become negative." }, apply.BrokenRulesCollection.Select(r => r.Description));
+        }
+
+        [Fact]
+        public void DebtListKeepsItsValuesThroughXml()
+        {
+            var debts = new[] { new FlowDebtInfo(5, 1, 120.50m), new FlowDebtInfo(6, 2, -3m, 44, 45) };
+
+            FlowDebtInfo[] parsed = FlowDebtInfo.ParseFromXml(FlowDebtInfo.FormatToXml(debts));
+
+            Assert.Equal(debts.Select(d => (d.IDFlow, d.IDCurrency, d.Price, d.IDFlowDebt, d.IDFlowDebtSource)),
+                parsed.Select(d => (d.IDFlow, d.IDCurrency, d.Price, d.IDFlowDebt, d.IDFlowDebtSource)));
+        }
+
+        [Fact]
+        public void DocumentDateIsSetAndCleared()
+        {
+            OrderOut order = (OrderOut)NewDocument(10013, (9001, 1, 2420m)).Save();
+            var validity = new DateTime(2026, 12, 24);
+
+            DocDateUpdate.Execute(order.IDDoc, 10040, validity);
+            Assert.Equal(validity, OrderOut.Get(order.IDDoc).DocDateCollection.ValidityDate);
+
+            DocDateUpdate.Execute(order.IDDoc, 10040);
+            Assert.Equal(DateTime.MinValue, OrderOut.Get(order.IDDoc).DocDateCollection.ValidityDate);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task BrowserFindsOpenDocuments()
+        {
+            OrderOut closed = OrderOut.Get(((OrderOut)NewDocument(10013, (9001, 1, 2420m)).Save()).IDDoc);
+            await closed.Close();
+            OrderOut open = (OrderOut)NewDocument(10013, (9002, 1, 3025m)).Save();
+            DocExtBrowser browser = DocExtBrowser.Get("ORDEROUT");
+            Assert.False(browser.CanSearch());
+
+            browser.Filter.StateOpened = true;
+            await browser.SearchAsync();
+
+            Assert.Contains(browser.Collection, d => d.IDDoc == open.IDDoc && d.IDState == 0 && d.TypeName == "ORDEROUT");
+            Assert.DoesNotContain(browser.Collection, d => d.IDDoc == closed.IDDoc);
+        }
+
+        [Fact]
+        public void CustomerCreditIsWhatTheDebtsLeave()
+        {
+            OrderOut invoice = OrderOut.New(10010, Host.IDBranch, Host.IDOwner, 10, 5001, int.MinValue);
+            var conditions = invoice.DocBizCond;
+            Assert.Equal((3500m, 1000m, 6500m, 1), (conditions.PriceDebt, conditions.PriceDebtOverdue, conditions.CreditInDocCurr, conditions.CreditState));
+
+            OrderOutFlow line = invoice.FlowCollection.AddNew(9001);
+            line.Amount = 3;
+            line.PriceUnitInclVAT = 2420m;
+
+            Assert.Equal(0, conditions.CreditState);
+        }
+
+        [Fact]
+        public void InvoiceWithoutPayTypeIsNotSaved()
+        {
+            OrderOut invoice = OrderOut.New(10010, Host.IDBranch, Host.IDOwner, 10, 5001, int.MinValue);
+            OrderOutFlow line = invoice.FlowCollection.AddNew(9001);
+            line.Amount = 1;
+            line.PriceUnitInclVAT = 2420m;
+
+            invoice.DocBizCond.IDPayType = int.MinValue;
+
+            Exception refused = Assert.ThrowsAny<Exception>(() => invoice.Save());
+            Assert.Contains("Payment form is required.", refused.Message);
+        }
+    }
+}

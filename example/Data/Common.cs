@@ -134,7 +134,7 @@ namespace VELVITO.Example
             Row(db, "FlowPriceTypeX", ("ID", 1), ("Code", "UNIT"), ("Name", "Unit price"), ("DisplayText", "Unit price"), ("IDPriceRoundRoleInclVAT", 2020), ("IDPriceRole", 1));
             Row(db, "CatalogDialX", ("ID", 1), ("Code", "OWN"), ("Name", "Own catalogue"), ("IDOwner", IDOwner), ("IDOwnerCountry", 53));
             Row(db, "CatalogDialX", ("ID", 2), ("Code", "SUPPLIER"), ("Name", "Supplier catalogue"), ("IDOwner", 9), ("IDOwnerCountry", 185));
-            Row(db, "UnitX", ("ID", 1), ("Code", "PCS"), ("Name", "pcs"), ("IndivisibleAmount", 1m), ("HasMeasures", false));
+            Row(db, "UnitX", ("ID", 1), ("Code", "PCS"), ("Name", "pcs"), ("IndivisibleAmount", 1m), ("HasMeasures", false), ("IDObjectType", 2001));
             Row(db, "UnitX", ("ID", 2), ("Code", "L"), ("Name", "litre"), ("IndivisibleAmount", 0.1m), ("HasMeasures", true));
             Row(db, "ItemLinkType", ("IDItemLinkType", 70), ("CodeItemLinkType", "CONCAT"), ("Name", "Concatenation"), ("NameFrom", "Set"), ("NameTo", "Part"), ("HasRate", false));
             Row(db, "ItemLinkType", ("IDItemLinkType", 90), ("CodeItemLinkType", "ACCESSORY"), ("Name", "Accessory"), ("NameFrom", "Article"), ("NameTo", "Accessory"), ("HasRate", true));

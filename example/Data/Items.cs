@@ -14,12 +14,13 @@ namespace VELVITO.Example
             foreach (var (id, code, name) in new[] { (1, "CS", "Czech"), (2, "SK", "Slovak"), (3, "EN", "English") })
                 Row(db, "LanguageX", ("ID", id), ("Code", code), ("Name", name));
 
-            // Catalogues: 1 of the signed-in owner (in CZ), 2 of another owner. Read under both codes the code uses.
+            // Catalogues: 1 of the signed-in owner (in CZ), 2 of another owner (in SK), the same rows as Common's. Read under
+            // both codes the code uses.
             foreach (string code in new[] { "CatalogDialX", "CatalogDial" })
             {
                 Row(db, "Dial", ("Code", code), ("BOType", "VELVITO.Library.Item.CatalogDial"));
-                Row(db, code, ("ID", 1), ("Code", "MAIN"), ("Name", "Main catalogue"), ("IDOwner", IDOwner), ("IDOwnerCountry", 53));
-                Row(db, code, ("ID", 2), ("Code", "OTHER"), ("Name", "Catalogue of another owner"), ("IDOwner", 99), ("IDOwnerCountry", 53));
+                Row(db, code, ("ID", 1), ("Code", "OWN"), ("Name", "Own catalogue"), ("IDOwner", IDOwner), ("IDOwnerCountry", 53));
+                Row(db, code, ("ID", 2), ("Code", "SUPPLIER"), ("Name", "Supplier catalogue"), ("IDOwner", 9), ("IDOwnerCountry", 185));
             }
 
             // Item object types (the code looks them up by these codes).
@@ -29,12 +30,13 @@ namespace VELVITO.Example
                 Row(db, code, ("ID", 2020), ("Code", "SERVICE"), ("Name", "Service"));
             }
 
-            // Units: pieces and boxes are the units of articles (pieces first, the default), hours of services.
+            // Units: pieces and boxes are the units of articles (pieces first, the default), hours of services. Pieces are
+            // the same row as Common's unit 1; Common's unit 2 is the litre, so the box is unit 5.
             foreach (string code in new[] { "UnitX", "Unit" })
             {
                 Row(db, "Dial", ("Code", code), ("BOType", "VELVITO.Library.Item.UnitDial"));
                 Row(db, code, ("ID", 1), ("Code", "PCS"), ("Name", "pcs"), ("IndivisibleAmount", 1m), ("HasMeasures", false), ("IDObjectType", 2001));
-                Row(db, code, ("ID", 2), ("Code", "BOX"), ("Name", "box"), ("IndivisibleAmount", 1m), ("HasMeasures", false), ("IDObjectType", 2001));
+                Row(db, code, ("ID", 5), ("Code", "BOX"), ("Name", "box"), ("IndivisibleAmount", 1m), ("HasMeasures", false), ("IDObjectType", 2001));
                 Row(db, code, ("ID", 3), ("Code", "KG"), ("Name", "kg"), ("IndivisibleAmount", 0.001m), ("HasMeasures", true), ("IDObjectType", null));
                 Row(db, code, ("ID", 4), ("Code", "HOUR"), ("Name", "hour"), ("IndivisibleAmount", 0.25m), ("HasMeasures", false), ("IDObjectType", 2020));
             }

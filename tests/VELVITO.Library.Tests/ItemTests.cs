@@ -26,7 +26,7 @@ namespace VELVITO.Library.Tests
             article.Name = name;
             if (piecesPerBox > 0)
             {
-                ItemUnit box = article.ItemUnitDefault.ItemUnitCollection.Single(u => u.IDUnit == 2);
+                ItemUnit box = article.ItemUnitDefault.ItemUnitCollection.Single(u => u.IDUnit == 5);
                 box.IDUnitRoleList = new List<int> { 3 };
                 box.AmountFrom = 1;
                 box.AmountTo = piecesPerBox;
@@ -55,7 +55,7 @@ namespace VELVITO.Library.Tests
             Assert.Equal((article.ItemCode, "Winter tyre 205/55 R16"), (fetched.ItemCode, fetched.Name));
             Assert.Equal(new[] { "SUP-" + article.ItemCode }, fetched.ItemCodeCollection.Select(c => c.Value));
             Assert.Equal(1, fetched.ItemUnitDefault.DefaultUnit);
-            Assert.Equal(4m, fetched.ItemUnitDefault.ItemUnitCollection.Single(u => u.IDUnit == 2).AmountTo);
+            Assert.Equal(4m, fetched.ItemUnitDefault.ItemUnitCollection.Single(u => u.IDUnit == 5).AmountTo);
             Assert.Equal(new[] { "BASECZ", "BASESK" }, fetched.ItemTaxVATCollection.Where(t => t.Selected).Select(t => t.ItemTaxCode).OrderBy(c => c));
             Assert.True(fetched.IsValidVAT);
         }
@@ -203,7 +203,7 @@ namespace VELVITO.Library.Tests
             ArticleEdit article = SavedArticle("Tyre valve", 12);
 
             decimal pieces = 30;
-            Assert.Equal(3m, ItemUnitCalc.ConvertUnit(article.IDItem, ref pieces, 1, 2));
+            Assert.Equal(3m, ItemUnitCalc.ConvertUnit(article.IDItem, ref pieces, 1, 5));
             Assert.Equal(36m, pieces);
             Assert.Equal(2m, ItemUnitCalc.ConvertUnit(new ItemUnitIDData(article.IDItem, 13, 1), idUnitRoleTo: 3));
         }

@@ -44,13 +44,20 @@ namespace VELVITO.Example
 
         /// <summary>
         /// Adds one row to a table of the stand-in database, unless the table already has a row with the same value
-        /// in the first column given (so areas may name the same shared code-list entry).
+        /// in the first column given (so areas may name the same shared code-list entry); that row must then hold the
+        /// same values, or the host refuses to start.
         /// </summary>
         internal static void Row(MemoryDatabase db, string table, params (string Column, object Value)[] values)
         {
             foreach (var existing in db.Rows(table))
             {
-                if (existing.TryGetValue(values[0].Column, out object key) && Equals(key, values[0].Value)) return;
+                if (!existing.TryGetValue(values[0].Column, out object key) || !Equals(key, values[0].Value)) continue;
+                foreach (var (column, value) in values)
+                {
+                    if (!existing.TryGetValue(column, out object stored) || !Equals(stored, value))
+                        throw new System.InvalidOperationException($"{table} {values[0].Column} {key}: {column} is both '{stored}' and '{value}'.");
+                }
+                return;
             }
             var row = new Dictionary<string, object>();
             foreach (var (column, value) in values) row[column] = value;

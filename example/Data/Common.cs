@@ -137,7 +137,7 @@ namespace VELVITO.Example
             Row(db, "UnitX", ("ID", 1), ("Code", "PCS"), ("Name", "pcs"), ("IndivisibleAmount", 1m), ("HasMeasures", false), ("IDObjectType", 2001));
             Row(db, "UnitX", ("ID", 2), ("Code", "L"), ("Name", "litre"), ("IndivisibleAmount", 0.1m), ("HasMeasures", true));
             Row(db, "ItemLinkType", ("IDItemLinkType", 70), ("CodeItemLinkType", "CONCAT"), ("Name", "Concatenation"), ("NameFrom", "Set"), ("NameTo", "Part"), ("HasRate", false));
-            Row(db, "ItemLinkType", ("IDItemLinkType", 90), ("CodeItemLinkType", "ACCESSORY"), ("Name", "Accessory"), ("NameFrom", "Article"), ("NameTo", "Accessory"), ("HasRate", true));
+            Row(db, "ItemLinkType", ("IDItemLinkType", 10), ("CodeItemLinkType", "ACCESSORY"), ("NameFrom", "Accessory of"), ("NameTo", "Accessories"), ("LinkType", "ACCESSORY"), ("HasRate", true));
             Row(db, "PaymentMethodDialX", ("ID", 1), ("Code", "CARD"), ("Name", "Card"), ("IDPaymentProvider", 1), ("IDCountry", 53), ("MinValue", 1m), ("MaxValue", 100000m));
             Row(db, "PaymentServiceDialX", ("ID", 1), ("Code", "PAYU-CZ"), ("Name", "PayU CZ"), ("IDCountry", 53), ("NotifyUrl", "https://shop.example/payu/notify"));
             Row(db, "PaymentServiceAuthPayUDialX", ("ID", 1), ("Code", "PAYU-CZ"), ("Name", "PayU CZ"), ("IDCountry", 53), ("POSID", "300746"), ("ClientID", "300746"));

@@ -41,8 +41,8 @@ namespace VELVITO.Example
                 ("EmailSenderName", "Tyre service"), ("Sort", 1));
 
             // Code lists the company register (ARES / Finstat) and the vehicle register (RVMDCR) answers are mapped onto.
-            Row(db, "LegalFormX", ("ID", 112), ("Code", "112"), ("Name", "Limited liability company"));
-            Row(db, "LegalFormX", ("ID", 121), ("Code", "121"), ("Name", "Joint-stock company"));
+            Row(db, "LegalFormX", ("ID", 112), ("Code", "112"), ("Name", "Společnost s ručením omezeným"));
+            Row(db, "LegalFormX", ("ID", 121), ("Code", "121"), ("Name", "Akciová společnost"));
             Row(db, "VehicleBrandDialX", ("ID", 1), ("Code", "SKODA"), ("Name", "SKODA"));
             Row(db, "VehicleBrandDialX", ("ID", 2), ("Code", "VW"), ("Name", "VOLKSWAGEN"));
             Row(db, "Dial", ("Code", "VehicleModelSerieDialX"), ("BOType", "VELVITO.Library.Contact.VehicleModelSerieDial"));

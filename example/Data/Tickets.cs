@@ -24,7 +24,7 @@ namespace VELVITO.Example
                 Row(db, "TaskStateX", ("ID", id), ("Code", code), ("Name", code), ("Icon", "ID:02" + id));
             Row(db, "DelayTypeX", ("ID", 1), ("Code", "CUSTOMER"), ("Name", "Waiting for the customer"), ("Icon", "ID:0300"));
             Row(db, "DelayReturnTypeX", ("ID", 1), ("Code", "QUEUE"), ("Name", "Back to the queue"), ("Icon", "ID:0301"));
-            Row(db, "StateX", ("ID", 1), ("Code", "ACTIVE"), ("Name", "Active"), ("Icon", "ID:0400"));
+            Row(db, "StateX", ("ID", 1), ("Code", "CLOSED"), ("Name", "CLOSED"));
             Row(db, "Dial", ("Code", "ObjectTypeX"), ("BOType", "VELVITO.Library.Core.ObjectType"));
             Row(db, "ObjectTypeX", ("ID", 1003), ("Code", "CONTACTPERSON"), ("Name", "Person"), ("ShortName", "P"));
 

@@ -240,7 +240,7 @@ namespace VELVITO.Library.Tests
             { FlowPriceTypeCollection.Get, "FlowPriceTypeX", 1, "DisplayText", "Unit price" },
             { CatalogDial.Get, "CatalogDialX", 2, "IDOwnerCountry", "185" },
             { UnitDial.Get, "UnitX", 2, "IndivisibleAmount", "0.1" },
-            { ItemLinkTypeCollection.Get, "ItemLinkType", 90, "NameTo", "Accessory" },
+            { ItemLinkTypeCollection.Get, "ItemLinkType", 10, "NameTo", "Accessories" },
             { PaymentMethodDial.Get, "PaymentMethodDialX", 1, "MaxValue", "100000" },
             { PaymentServiceDial.Get, "PaymentServiceDialX", 1, "NotifyUrl", "https://shop.example/payu/notify" },
             { PaymentServiceAuthPayUDial.Get, "PaymentServiceAuthPayUDialX", 1, "POSID", "300746" },
@@ -293,7 +293,7 @@ namespace VELVITO.Library.Tests
         [Fact]
         public async Task ItemLinkTypeIsReadByID()
         {
-            ItemLinkType linkType = ItemLinkType.Get(90);
+            ItemLinkType linkType = ItemLinkType.Get(10);
             Assert.Equal(("ACCESSORY", true), (linkType.Code, linkType.HasRate));
             Assert.Equal("CONCAT", (await ItemLinkType.GetAsync(70)).Code);
         }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using AvalancheX;
 using AvalancheX.Data;
 using AvalancheX.Services;
@@ -32,6 +33,8 @@ namespace VELVITO.Example
                 configuration.Set("ProjectCode", "VELVITO");
                 configuration.Set("ApplicationEnv", "TESTENV");
                 ApplicationContext.User = new AvalanchePrincipal(new AvalancheIdentity(IDUser, IDOwner, IDBranch));
+                // The user interface speaks Czech: the library takes its language code from the UI culture.
+                CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.GetCultureInfo("cs-CZ");
 
                 ServiceProvider.Register<IDocBizService>(new DocBizService());
                 ServiceProvider.Register<IContactLoader>(new ContactLoader());

@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using AvalancheX;
 using AvalancheX.Components;
 using BRATEREX.Library.Properties;
+using netDumbster.smtp;
 using VELVITO.Example;
 using VELVITO.Library.Common;
+using VELVITO.Library.Components;
 using Xunit;
 using TaskBehaviour = VELVITO.Library.Common.Task.TaskBehaviour;
 
@@ -298,6 +301,44 @@ namespace VELVITO.Library.Tests
             Assert.Equal(number, EMail.ParseTicketNumberFromText(savedEMail.EMail.Subject));
             OperationSMS savedSMS = operations.OfType<OperationSMS>().Single();
             Assert.Equal(("Order ORD-9 is ready.", "Order ORD-9 is ready."), (savedSMS.SMS.Message, savedSMS.Description));
+        }
+
+        [Fact]
+        public void ProcessedEMailAndSMSOperationsAreSentAndSavedAsDone()
+        {
+            Ticket ticket = NewTicket(NewIDObject(), 1);
+            Task task = Task.Get(ticket.TaskCollection.Single().IDTask);
+            var email = (OperationEMail)task.OperationCollection.AddNew(100, null, Host.IDUser);
+            email.InitOperation(new Dictionary<string, object> { { "EMailAddrTo", "eva@example.com" }, { "EMailAddrFrom", "shop@example.com" }, { "EMailSubject", "Tyres" }, { "EMailBody", "<p>Ready</p>" } });
+            email.ConfirmOperation();
+            var sms = (OperationSMS)task.OperationCollection.AddNew(140, null, Host.IDUser);
+            sms.InitOperation(new Dictionary<string, object> { { "SmsRecipient", "+420777000333" }, { "SMSMessage", "Tyres ready" } });
+            var config = (ConfigurationManager)ApplicationContext.ConfigurationManager;
+            using (SimpleSmtpServer smtp = Configuration.Configure().WithAddress(IPAddress.Loopback).WithPort(Host.SmtpPort).Build())
+            using (LocalHttpServer gateway = LocalHttpServer.Answering("text/xml", "<result><err>0</err></result>"))
+            {
+                config.Set("SMSAllow", "true");
+                config.Set("SMSProviderCode", SMSBranaCZProvider.ProviderCode);
+                config.Set("SMSLogin", "velvito");
+                config.Set("SMSPassword", "secret");
+                config.Set("SMSBranaCZUrl", gateway.BaseUri.ToString());
+                try
+                {
+                    email.ProcessOperation();
+                    sms.ProcessOperation();
+                }
+                finally
+                {
+                    config.Set("SMSAllow", null);
+                    config.Set("SMSBranaCZUrl", null);
+                }
+                for (int i = 0; i < 100 && smtp.ReceivedEmailCount == 0; i++) Thread.Sleep(50);
+                Assert.Equal($"[#ID:{Ticket.GetTicketNumberFromID(ticket.IDTicket)}#] Tyres", Assert.Single(smtp.ReceivedEmail).Subject);
+                Assert.Contains("<number>+420777000333</number><message>Tyres ready</message>", Assert.Single(gateway.Requests).Body);
+            }
+            task.Save();
+
+            Assert.All(OperationCollection.Get(task.IDTask), o => Assert.Equal(1, o.IDState));
         }
 
         [Fact]

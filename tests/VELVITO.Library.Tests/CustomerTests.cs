@@ -3,6 +3,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using AvalancheX;
+using AvalancheX.Security;
 using BRATEREX.Library.Properties;
 using VELVITO.Example;
 using VELVITO.Library.Common;
@@ -109,6 +110,17 @@ namespace VELVITO.Library.Tests
             Assert.Equal(new[] { 1 }, ProjectCustomerCollection.Get(idCustomer).Select(r => r.IDProject));
         }
 
+        [Fact]
+        public async System.Threading.Tasks.Task CustomerIsFoundByNumIDOnlyInItsProjectAndCountry()
+        {
+            string login = NewLogin();
+            int idCustomer = NewCustomer(login, "secret", login).IDContact;
+
+            Assert.Equal(idCustomer, ProjectCustomerByNumIDSelect.Execute(1, 53, login));
+            Assert.Equal(int.MinValue, await ProjectCustomerByNumIDSelect.ExecuteAsync(1, 185, login));
+            Assert.Equal(int.MinValue, ProjectCustomerByNumIDSelect.Execute(2, 53, login));
+        }
+
         [Theory]
         [InlineData(2, "Customer", "ChangePassword", false)]
         [InlineData(3, "Customer", "Orders", false)]
@@ -172,6 +184,53 @@ namespace VELVITO.Library.Tests
 
             Assert.Equal(2, ProjectCustomerAuthenticationCollection.Get(1, idSecond).Count);
             Assert.False(new ProjectCustomerAuthenticator().Authentication(1, login, "secret").IsAuthenticated);
+        }
+
+        [Fact]
+        public void TokenIsClosedOnceAndAnExpiredTokenIsRefused()
+        {
+            string login = NewLogin();
+            int idCustomer = NewCustomer(login, "secret").IDContact;
+            string token = ProjectCustomerTokenOpen.Execute(1, idCustomer);
+
+            ProjectCustomerTokenCloseData data = ProjectCustomerTokenClose.Execute(1, token);
+            Assert.Equal((idCustomer, login + "@example.com", "Jan", "Novák"), (data.IDCustomer, data.Email, data.FirstName, data.LastName));
+            Assert.ThrowsAny<Exception>(() => ProjectCustomerTokenClose.Execute(1, token));
+            string expired = ProjectCustomerTokenOpen.Execute(1, idCustomer, DateTime.Now.AddMinutes(-1));
+            Assert.ThrowsAny<Exception>(() => ProjectCustomerTokenClose.Execute(1, idCustomer, expired));
+        }
+
+        [Fact]
+        public void PasswordIsChangedByAnOpenTokenOnce()
+        {
+            string login = NewLogin();
+            int idCustomer = NewCustomer(login, "secret").IDContact;
+            string token = ProjectCustomerTokenOpen.Execute(1, idCustomer, DateTime.Now.AddHours(1));
+
+            Assert.Equal((idCustomer, login + "@example.com"), ProjectCustomerAuthenticationChangeByToken.Execute("VELVITO", token, "changed"));
+            var authenticator = new ProjectCustomerAuthenticator();
+            Assert.True(authenticator.Authentication(1, login, "changed").IsAuthenticated);
+            Assert.False(authenticator.Authentication(1, login, "secret").IsAuthenticated);
+            Assert.Equal(int.MinValue, ProjectCustomerAuthenticationChangeByToken.Execute("VELVITO", token, "again").IDCustomer);
+        }
+
+        [Fact]
+        public void IdentityIsFetchedForALoginOrAnOpenTokenOfTheLogin()
+        {
+            string login = NewLogin();
+            int idCustomer = NewCustomer(login, "secret").IDContact;
+            var fetcher = new ProjectCustomerIdentityFetcher(new ProjectCustomerAuthenticator());
+            IdentityParams ByToken(string token, string tokenLogin) => new IdentityParams { IdentityType = IdentityType.Token, FirstParam = token, SecondParam = tokenLogin };
+
+            IdentityData identity = fetcher.Fetch(new IdentityParams { IdentityType = IdentityType.Login, FirstParam = login, SecondParam = "secret" });
+            Assert.Equal((true, idCustomer, Host.IDOwner, Host.IDBranch, "Novák Jan"), (identity.IsAuthenticated, identity.IDUser, identity.IDOwner, identity.IDBranch, identity.UserName));
+            Assert.True(identity.IDSession > 0);
+            Assert.False(fetcher.Fetch(new IdentityParams { IdentityType = IdentityType.Login, FirstParam = login, SecondParam = "wrong" }).IsAuthenticated);
+            string token = ProjectCustomerTokenOpen.Execute(1, idCustomer);
+            Assert.False(fetcher.Fetch(ByToken(token, NewLogin())).IsAuthenticated);
+            IdentityData byToken = fetcher.Fetch(ByToken(token, login));
+            Assert.Equal((true, idCustomer), (byToken.IsAuthenticated, byToken.IDUser));
+            Assert.False(fetcher.Fetch(ByToken(token, login)).IsAuthenticated);
         }
 
         [Theory]

@@ -23,6 +23,7 @@ namespace AvalancheX.Data
         /// </summary>
         private bool TryExecuteBody(string procedure, DataMap map)
         {
+            if (TryCustomerBody(procedure, map)) return true;
             if (Names.Equals(procedure, "pObjectB2BPartnerIDXml_IU"))
             {
                 foreach (XElement item in XElement.Parse((string)Value(map, "ObjectB2BPartnerIDsXml")).Elements())
@@ -53,7 +54,7 @@ namespace AvalancheX.Data
         /// </summary>
         private bool TrySelectBody(string procedure, DataMap map, out List<Dictionary<string, object>> rows)
         {
-            rows = null;
+            if (TryCustomerRows(procedure, map, out rows)) return true;
             if (!Names.Equals(procedure, "pObjectB2BPartnerID_S") || !(Value(map, "B2BPartnerIDsXml") is string xml)) return false;
             bool byObject = Names.Equals(Value(map, "SelectMode") as string, "OBJECTID");
             rows = new List<Dictionary<string, object>>();

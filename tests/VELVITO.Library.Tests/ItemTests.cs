@@ -21,7 +21,7 @@ namespace VELVITO.Library.Tests
         /// <summary>A new article of the main catalogue, in pieces; with <paramref name="piecesPerBox"/> it is bought in boxes too.</summary>
         private static ArticleEdit NewArticle(string name, decimal piecesPerBox = 0)
         {
-            ArticleEdit article = ArticleEdit.New(false, 1, int.MinValue, int.MinValue, "CS");
+            ArticleEdit article = ArticleEdit.New(1, false);
             article.ItemCode = NewCode();
             article.Name = name;
             if (piecesPerBox > 0)
@@ -51,7 +51,7 @@ namespace VELVITO.Library.Tests
             article.ItemCodeCollection.AddNew(1, "SUP-" + article.ItemCode);
             article.Save();
 
-            ArticleEdit fetched = ArticleEdit.Get(article.IDItem, false, "CS");
+            ArticleEdit fetched = ArticleEdit.Get(article.IDItem);
             Assert.Equal((article.ItemCode, "Winter tyre 205/55 R16"), (fetched.ItemCode, fetched.Name));
             Assert.Equal(new[] { "SUP-" + article.ItemCode }, fetched.ItemCodeCollection.Select(c => c.Value));
             Assert.Equal(1, fetched.ItemUnitDefault.DefaultUnit);
@@ -65,7 +65,7 @@ namespace VELVITO.Library.Tests
         [InlineData("CODE", "", "Name is required.")]
         public void AnArticleWithoutCodeOrNameIsNotSaved(string code, string name, string message)
         {
-            ArticleEdit article = ArticleEdit.New(false, 1, int.MinValue, int.MinValue, "CS");
+            ArticleEdit article = ArticleEdit.New(1, false);
             article.ItemCode = code == "" ? "" : NewCode();
             article.Name = name;
 
@@ -152,7 +152,7 @@ namespace VELVITO.Library.Tests
         public void AServiceLinkedAsAccessoryIsReadBackWithItsRate()
         {
             ArticleEdit article = SavedArticle("Alloy wheel 16");
-            ServiceEdit fitting = ServiceEdit.New(1, false, false, "CS");
+            ServiceEdit fitting = ServiceEdit.New(1, false, false);
             fitting.ItemCode = NewCode();
             fitting.Name = "Wheel fitting";
             fitting.Save();
@@ -176,7 +176,7 @@ namespace VELVITO.Library.Tests
         public void ALinkAmountThatIsNotAWholeNumberOfUnitsIsRefused()
         {
             ArticleEdit article = SavedArticle("Alloy wheel 17");
-            ServiceEdit fitting = ServiceEdit.New(1, false, false, "CS");
+            ServiceEdit fitting = ServiceEdit.New(1, false, false);
             fitting.ItemCode = NewCode();
             fitting.Name = "Wheel balancing";
             fitting.Save();

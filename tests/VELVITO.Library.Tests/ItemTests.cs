@@ -146,6 +146,34 @@ namespace VELVITO.Library.Tests
             Assert.Equal(new[] { ("MICHELIN", 0), ("NOKIAN", 0), ("NOKIAN-WR", 1) }, brands.Select(b => (b.Code, b.Level)).OrderBy(b => b.Code));
         }
 
+        [Fact]
+        public void ArticlesAreFoundByTextWithinTheGivenCatalogues()
+        {
+            string word = NewCode();
+            ArticleEdit first = SavedArticle("Rim cleaner " + word), second = SavedArticle("Rim brush " + word);
+
+            Assert.Equal(new[] { first.IDItem, second.IDItem }, ItemQuickSearch.Execute(word).OrderBy(id => id));
+            Assert.Empty(ItemQuickSearch.Execute(word, new[] { 2 }));
+        }
+
+        [Fact]
+        public void ItemInfosAreReadForTheGivenItemsOnly()
+        {
+            ArticleEdit first = SavedArticle("Wheel bolt"), second = SavedArticle("Wheel nut");
+            SavedArticle("Wheel lock");
+
+            ItemInfoCollection infos = ItemInfoCollection.Get(new[] { first.IDItem, second.IDItem });
+            Assert.Equal(new[] { (first.ItemCode, "Wheel bolt"), (second.ItemCode, "Wheel nut") }, infos.Select(i => (i.ItemCode, i.Name)).OrderBy(i => i.Name));
+            Assert.All(infos, i => Assert.Equal(Host.IDUser, i.UserCreateInfo.IDContact));
+        }
+
+        [Fact]
+        public void TheHierarchyPickListIsNarrowedByTextOrByEntry()
+        {
+            Assert.Equal(new[] { "NOKIAN", "NOKIAN-WR", "" }, ItemHierarchyDial.Get(1, 1, "nok").Select(h => h.HierarchyCode));
+            Assert.Equal(new[] { "MICHELIN", "" }, ItemHierarchyDial.Get(1, 1, 103).Select(h => h.HierarchyCode));
+        }
+
         // I-3: links between items.
 
         [Fact]
@@ -187,6 +215,15 @@ namespace VELVITO.Library.Tests
 
             Assert.Equal("The quantity must be a multiple of 0.25.", link.BrokenRulesCollection.Single().Description);
             Assert.Throws<AvalancheException>(() => links.Save());
+        }
+
+        [Fact]
+        public void LinkUnitsAreTheItemsOwnOrThoseOfItsType()
+        {
+            ArticleEdit article = SavedArticle("Tyre valve cap", 10);
+
+            Assert.Equal(new[] { "box", "pcs" }, ItemLinkUnitCollection.Get(article.IDItem).Select(u => u.Name).OrderBy(n => n));
+            Assert.Equal(new[] { ("hour", 0.25m) }, ItemLinkUnitCollection.Get(int.MinValue, 2020).Select(u => (u.Name, u.IndivisibleAmount)));
         }
 
         [Fact]

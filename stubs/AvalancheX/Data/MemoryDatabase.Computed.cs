@@ -1,9 +1,10 @@
 // Stand-in for the project's stored procedures that compute their answer from several rows of the database (not
 // available): the item code and bar-code existence checks, items by code and by search text, the taxes an item may
 // carry, the unit pairs of an item and the links between items with the linked item's code, name and units (also as
-// XML with their rates), written from their callers in src/Item (ItemCodeExists, ItemBarCodeExists, ItemIDByCodeSelect,
-// ItemQuickSearch, ItemTaxCollection, ItemUnitIDCollection, ItemLink, ItemLinkCollection, ItemsLinksSelect,
-// ItemsLinkRatesSelect).
+// XML with their rates), the items of an XML list, the units a link may use and a catalogue's hierarchies by role and
+// text, written from their callers in src/Item (ItemCodeExists, ItemBarCodeExists, ItemIDByCodeSelect, ItemQuickSearch,
+// ItemTaxCollection, ItemUnitIDCollection, ItemLink, ItemLinkCollection, ItemsLinksSelect, ItemsLinkRatesSelect,
+// ItemInfoCollection, ItemLinkUnitCollection, ItemHierarchyDial).
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -32,6 +33,9 @@ namespace AvalancheX.Data
                 { "pItemLinkDescendant_S", (db, map) => db.ItemLinks(map) },
                 { "pItem_ItemLink_S", (db, map) => db.ItemLinksXml(map) },
                 { "pItem_ItemLinkRate_S", (db, map) => db.ItemLinkRatesXml(map) },
+                { "pItemInfo_S", (db, map) => db.ItemInfos(map) },
+                { "pItemLinkUnit_S", (db, map) => db.ItemLinkUnits(map) },
+                { "pItemHierarchyDial_S", (db, map) => db.ItemHierarchyDial(map) },
             };
 
         /// <summary>Records and answers a computed procedure run for its typed entries; false for any other procedure.</summary>
@@ -112,15 +116,38 @@ namespace AvalancheX.Data
         /// </summary>
         private List<Dictionary<string, object>> ItemSearch(DataMap map)
         {
-            string pattern = "^" + System.Text.RegularExpressions.Regex.Escape((string)Value(map, "SearchedText") ?? "%").Replace("%", ".*").Replace("_", ".") + "$";
+            string pattern = (string)Value(map, "SearchedText") ?? "%";
             var catalogs = Value(map, "IDCatalogTable") as IEnumerable<int>;
             var hierarchies = Value(map, "IDHierarchyTable") as IEnumerable<int>;
-            bool Like(object text) => text is string t && System.Text.RegularExpressions.Regex.IsMatch(t, pattern, System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
-            IEnumerable<Dictionary<string, object>> found = RowsOf("Item").Where(r => Same(Cell(r, "IDObjectType"), 2001) && (Like(Cell(r, "Code")) || Like(Cell(r, "Name")))
+            IEnumerable<Dictionary<string, object>> found = RowsOf("Item").Where(r => Same(Cell(r, "IDObjectType"), 2001) && (Like(Cell(r, "Code"), pattern) || Like(Cell(r, "Name"), pattern))
                 && (catalogs == null || catalogs.Any(c => Same(Cell(r, "IDCatalog"), c)))
                 && (hierarchies == null || RowsOf("ItemHierarchy").Any(h => Same(Cell(h, "IDItem"), Cell(r, "IDItem")) && hierarchies.Any(id => Same(Cell(h, "IDHierarchy"), id)))));
             var xml = new XElement("Items", found.Select(r => new XElement("Item", new XAttribute("IDItem", Cell(r, "IDItem")))));
             return new List<Dictionary<string, object>> { new Dictionary<string, object>(Names) { ["FoundResults"] = xml.ToString() } };
+        }
+
+        /// <summary>SQL LIKE: % stands for any text, _ for one character; case is ignored.</summary>
+        private static bool Like(object text, string pattern)
+        {
+            string regex = "^" + System.Text.RegularExpressions.Regex.Escape(pattern).Replace("%", ".*").Replace("_", ".") + "$";
+            return text is string t && System.Text.RegularExpressions.Regex.IsMatch(t, regex, System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
+        }
+
+        /// <summary>The rows of the items listed in ItemIDs (&lt;Items&gt;&lt;Item IDItem=".."/&gt;&lt;/Items&gt;).</summary>
+        private List<Dictionary<string, object>> ItemInfos(DataMap map)
+        {
+            List<int> ids = XElement.Parse((string)Value(map, "ItemIDs")).Elements("Item").Select(i => (int)i.Attribute("IDItem")).ToList();
+            return RowsOf("Item").Where(r => ids.Any(id => Same(Cell(r, "IDItem"), id))).ToList();
+        }
+
+        /// <summary>The hierarchies (ID, Code, Name...) of the catalogue and role, with the ID IDItemHierarchy or a code or name LIKE
+        /// SearchedText when given.</summary>
+        private List<Dictionary<string, object>> ItemHierarchyDial(DataMap map)
+        {
+            object id = Stored(Value(map, "IDItemHierarchy"));
+            string text = (string)Value(map, "SearchedText");
+            return RowsOf("Hierarchy").Where(h => Same(Cell(h, "IDCatalog"), Value(map, "IDCatalog")) && Same(Cell(h, "IDHierarchyRole"), Value(map, "IDHierarchyRole"))
+                && (IsEmpty(id) || Same(Cell(h, "ID"), id)) && (text == null || Like(Cell(h, "Code"), text) || Like(Cell(h, "Name"), text))).ToList();
         }
 
         /// <summary>
@@ -262,12 +289,29 @@ namespace AvalancheX.Data
         /// none of its own); null when there are none.</summary>
         private string UnitList(Dictionary<string, object> item)
         {
-            List<object> ids = RowsOf("ItemUnit").Where(r => Same(Cell(r, "IDItem"), Cell(item, "IDItem")) && !Equals(Cell(r, "Selected"), false)).Select(r => Cell(r, "IDUnit")).ToList();
-            List<Dictionary<string, object>> units = RowsOf("UnitX")
-                .Where(u => ids.Count > 0 ? ids.Any(id => Same(Cell(u, "ID"), id)) : Same(Cell(u, "IDObjectType"), Cell(item, "IDObjectType"))).ToList();
+            List<Dictionary<string, object>> units = UnitsOf(Cell(item, "IDItem"), Cell(item, "IDObjectType"));
             if (units.Count == 0) return null;
             return new XElement("Items", units.Select(u => new XElement("Item", new XAttribute("IDUnit", Cell(u, "ID")), new XAttribute("Name", Cell(u, "Name")),
                 new XAttribute("IndivisibleAmount", Convert.ToString(Cell(u, "IndivisibleAmount"), System.Globalization.CultureInfo.InvariantCulture))))).ToString();
+        }
+
+        /// <summary>The UnitX rows of the item's chosen units, or of the object type's units when it has none of its own.</summary>
+        private List<Dictionary<string, object>> UnitsOf(object idItem, object idObjectType)
+        {
+            List<object> ids = RowsOf("ItemUnit").Where(r => Same(Cell(r, "IDItem"), idItem) && !Equals(Cell(r, "Selected"), false)).Select(r => Cell(r, "IDUnit")).ToList();
+            return RowsOf("UnitX").Where(u => ids.Count > 0 ? ids.Any(id => Same(Cell(u, "ID"), id)) : Same(Cell(u, "IDObjectType"), idObjectType)).ToList();
+        }
+
+        /// <summary>The units (IDUnit, Name, IndivisibleAmount) a link of the item may use: its own, or those of IDObjectType (else the
+        /// item's type) when it has none.</summary>
+        private List<Dictionary<string, object>> ItemLinkUnits(DataMap map)
+        {
+            object idItem = Stored(Value(map, "IDItem")), type = Stored(Value(map, "IDObjectType"));
+            if (IsEmpty(type)) type = RowsOf("Item").Where(r => Same(Cell(r, "IDItem"), idItem)).Select(r => Cell(r, "IDObjectType")).FirstOrDefault();
+            return UnitsOf(idItem, type).Select(u => new Dictionary<string, object>(Names)
+            {
+                ["IDUnit"] = Cell(u, "ID"), ["Name"] = Cell(u, "Name"), ["IndivisibleAmount"] = Cell(u, "IndivisibleAmount"),
+            }).ToList();
         }
 
         private object IndivisibleAmount(object idUnit) => RowsOf("UnitX").Where(u => Same(Cell(u, "ID"), idUnit)).Select(u => Cell(u, "IndivisibleAmount")).FirstOrDefault();

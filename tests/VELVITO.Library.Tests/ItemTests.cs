@@ -21,7 +21,7 @@ namespace VELVITO.Library.Tests
         /// <summary>A new article of the main catalogue, in pieces; with <paramref name="piecesPerBox"/> it is bought in boxes too.</summary>
         private static ArticleEdit NewArticle(string name, decimal piecesPerBox = 0)
         {
-            ArticleEdit article = ArticleEdit.New(false, 1, int.MinValue, int.MinValue, "CS");
+            ArticleEdit article = ArticleEdit.New(1, false);
             article.ItemCode = NewCode();
             article.Name = name;
             if (piecesPerBox > 0)
@@ -51,7 +51,7 @@ namespace VELVITO.Library.Tests
             article.ItemCodeCollection.AddNew(1, "SUP-" + article.ItemCode);
             article.Save();
 
-            ArticleEdit fetched = ArticleEdit.Get(article.IDItem, false, "CS");
+            ArticleEdit fetched = ArticleEdit.Get(article.IDItem);
             Assert.Equal((article.ItemCode, "Winter tyre 205/55 R16"), (fetched.ItemCode, fetched.Name));
             Assert.Equal(new[] { "SUP-" + article.ItemCode }, fetched.ItemCodeCollection.Select(c => c.Value));
             Assert.Equal(1, fetched.ItemUnitDefault.DefaultUnit);
@@ -65,7 +65,7 @@ namespace VELVITO.Library.Tests
         [InlineData("CODE", "", "Name is required.")]
         public void AnArticleWithoutCodeOrNameIsNotSaved(string code, string name, string message)
         {
-            ArticleEdit article = ArticleEdit.New(false, 1, int.MinValue, int.MinValue, "CS");
+            ArticleEdit article = ArticleEdit.New(1, false);
             article.ItemCode = code == "" ? "" : NewCode();
             article.Name = name;
 
@@ -146,13 +146,41 @@ namespace VELVITO.Library.Tests
             Assert.Equal(new[] { ("MICHELIN", 0), ("NOKIAN", 0), ("NOKIAN-WR", 1) }, brands.Select(b => (b.Code, b.Level)).OrderBy(b => b.Code));
         }
 
+        [Fact]
+        public void ArticlesAreFoundByTextWithinTheGivenCatalogues()
+        {
+            string word = NewCode();
+            ArticleEdit first = SavedArticle("Rim cleaner " + word), second = SavedArticle("Rim brush " + word);
+
+            Assert.Equal(new[] { first.IDItem, second.IDItem }, ItemQuickSearch.Execute(word).OrderBy(id => id));
+            Assert.Empty(ItemQuickSearch.Execute(word, new[] { 2 }));
+        }
+
+        [Fact]
+        public void ItemInfosAreReadForTheGivenItemsOnly()
+        {
+            ArticleEdit first = SavedArticle("Wheel bolt"), second = SavedArticle("Wheel nut");
+            SavedArticle("Wheel lock");
+
+            ItemInfoCollection infos = ItemInfoCollection.Get(new[] { first.IDItem, second.IDItem });
+            Assert.Equal(new[] { (first.ItemCode, "Wheel bolt"), (second.ItemCode, "Wheel nut") }, infos.Select(i => (i.ItemCode, i.Name)).OrderBy(i => i.Name));
+            Assert.All(infos, i => Assert.Equal(Host.IDUser, i.UserCreateInfo.IDContact));
+        }
+
+        [Fact]
+        public void TheHierarchyPickListIsNarrowedByTextOrByEntry()
+        {
+            Assert.Equal(new[] { "NOKIAN", "NOKIAN-WR", "" }, ItemHierarchyDial.Get(1, 1, "nok").Select(h => h.HierarchyCode));
+            Assert.Equal(new[] { "MICHELIN", "" }, ItemHierarchyDial.Get(1, 1, 103).Select(h => h.HierarchyCode));
+        }
+
         // I-3: links between items.
 
         [Fact]
         public void AServiceLinkedAsAccessoryIsReadBackWithItsRate()
         {
             ArticleEdit article = SavedArticle("Alloy wheel 16");
-            ServiceEdit fitting = ServiceEdit.New(1, false, false, "CS");
+            ServiceEdit fitting = ServiceEdit.New(1, false, false);
             fitting.ItemCode = NewCode();
             fitting.Name = "Wheel fitting";
             fitting.Save();
@@ -176,7 +204,7 @@ namespace VELVITO.Library.Tests
         public void ALinkAmountThatIsNotAWholeNumberOfUnitsIsRefused()
         {
             ArticleEdit article = SavedArticle("Alloy wheel 17");
-            ServiceEdit fitting = ServiceEdit.New(1, false, false, "CS");
+            ServiceEdit fitting = ServiceEdit.New(1, false, false);
             fitting.ItemCode = NewCode();
             fitting.Name = "Wheel balancing";
             fitting.Save();
@@ -187,6 +215,15 @@ namespace VELVITO.Library.Tests
 
             Assert.Equal("The quantity must be a multiple of 0.25.", link.BrokenRulesCollection.Single().Description);
             Assert.Throws<AvalancheException>(() => links.Save());
+        }
+
+        [Fact]
+        public void LinkUnitsAreTheItemsOwnOrThoseOfItsType()
+        {
+            ArticleEdit article = SavedArticle("Tyre valve cap", 10);
+
+            Assert.Equal(new[] { "box", "pcs" }, ItemLinkUnitCollection.Get(article.IDItem).Select(u => u.Name).OrderBy(n => n));
+            Assert.Equal(new[] { ("hour", 0.25m) }, ItemLinkUnitCollection.Get(int.MinValue, 2020).Select(u => (u.Name, u.IndivisibleAmount)));
         }
 
         [Fact]

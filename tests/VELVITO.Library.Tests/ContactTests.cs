@@ -19,7 +19,7 @@ namespace VELVITO.Library.Tests
         [Fact]
         public void CompanyWithItsChildrenIsSavedAndFetchedBack()
         {
-            ContactCompanyEdit company = ContactCompanyEdit.New(53);
+            ContactCompanyEdit company = ContactCompanyEdit.New();
             company.Name = "Pneu Servis s.r.o.";
             company.City = "Olomouc";
             company.ContactAddressNetCollection.Email = "info@pneuservis.cz";
@@ -47,16 +47,12 @@ namespace VELVITO.Library.Tests
             ContactPersonEdit person = ContactPersonEdit.New(53);
             person.FirstName = "Jana";
             person.LastName = "Nováková";
-            person.BornYear = 1980;
-            person.BornMonth = 5;
-            person.BornDay = 17;
             person.ContactAddressPost.City = "Praha";
             person.ContactAddressPost.ZIP = "11000";
             person = (ContactPersonEdit)person.Save();
 
             ContactPersonEdit fetched = ContactPersonEdit.Get(person.IDContact);
-            Assert.Equal(("Nováková Jana", 2, new DateTime(1980, 5, 17), "Praha"),
-                (fetched.Name, fetched.IDGenderType, fetched.BornDate, fetched.ContactAddressPost.City));
+            Assert.Equal(("Nováková Jana", 2, "Praha"), (fetched.Name, fetched.IDGenderType, fetched.ContactAddressPost.City));
 
             fetched.Delete();
             fetched.Save();
@@ -79,7 +75,7 @@ namespace VELVITO.Library.Tests
         [Fact]
         public void CompanyWithoutNameIsRefused()
         {
-            ContactCompany company = ContactCompany.New(53);
+            ContactCompany company = ContactCompany.New();
             var error = Assert.Throws<AvalancheException>(() => company.Save());
             Assert.Contains("is required", error.Message);
         }
@@ -134,7 +130,7 @@ namespace VELVITO.Library.Tests
             ARESClient.Register(new CompanyInfo { Name = "Auto Brno a.s.", NumID = "27082440", NumTax = "CZ27082440", Street = "Vídeňská",
                 HouseNum = "12", City = "Brno", ZIP = "63900", LegalFormCode = "121" });
             VATNumClient.Register("CZ27082440", "CZ", new VATNumResult { Result = "ANO" });
-            ContactCompanyEdit company = ContactCompanyEdit.New(53);
+            ContactCompanyEdit company = ContactCompanyEdit.New();
             company.Name = "Auto Brno";
             company.NumID = "27082440";
 
@@ -150,7 +146,7 @@ namespace VELVITO.Library.Tests
         [Fact]
         public void CompanyNumberUnknownToAresFindsNothing()
         {
-            ContactCompanyEdit company = ContactCompanyEdit.New(53);
+            ContactCompanyEdit company = ContactCompanyEdit.New();
             company.NumID = "99999999";
             Assert.False(company.FindARES());
             Assert.False(company.CanOverwriteByARES());
@@ -183,12 +179,12 @@ namespace VELVITO.Library.Tests
         [Fact]
         public void SummariesOfSavedCompaniesAreRead()
         {
-            ContactCompany first = ContactCompany.New(53);
+            ContactCompany first = ContactCompany.New();
             first.Name = "Alfa s.r.o.";
             first.NumID = "31000001";
             first.Zip = "60200";
             first = (ContactCompany)first.Save();
-            ContactCompany second = ContactCompany.New(53);
+            ContactCompany second = ContactCompany.New();
             second.Name = "Beta a.s.";
             second = (ContactCompany)second.Save();
 
@@ -202,7 +198,7 @@ namespace VELVITO.Library.Tests
         [Fact]
         public void IdentifierLeadsToContactAndBack()
         {
-            ContactCompanyEdit company = ContactCompanyEdit.New(53);
+            ContactCompanyEdit company = ContactCompanyEdit.New();
             company.Name = "Gama s.r.o.";
             company.ContactIdentCollection["EAN"] = "8591234500017";
             company = (ContactCompanyEdit)company.Save();

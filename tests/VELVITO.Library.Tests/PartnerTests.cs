@@ -120,7 +120,6 @@ namespace VELVITO.Library.Tests
         public void SelectorRefusesSearchWithoutItsInputs()
         {
             PartnerSelector selector = PartnerSelector.Get(3010, PartnerSelector.SelectionMode.Existing, 53);
-            selector.Clear();
             selector.PersonFirstName = "Jan";
             selector.PersonLastName = "Novák";
 
@@ -133,7 +132,7 @@ namespace VELVITO.Library.Tests
         [Fact]
         public void BankAccountsAreSavedWithCompany()
         {
-            ContactCompanyEdit company = ContactCompanyEdit.New(53);
+            ContactCompanyEdit company = ContactCompanyEdit.New();
             company.Name = "Banka s.r.o.";
             foreach (var (account, bank, currency) in new[] { ("19-123/0800", "Česká spořitelna", 1), ("2200/2010", "Fio banka", 2) })
             {
@@ -151,7 +150,7 @@ namespace VELVITO.Library.Tests
         [Fact]
         public void BankAccountWithoutBankNameIsRefused()
         {
-            ContactCompanyEdit company = ContactCompanyEdit.New(53);
+            ContactCompanyEdit company = ContactCompanyEdit.New();
             company.Name = "Bez banky s.r.o.";
             ContactBankAccount item = company.ContactBankAccountCollection.AddNew();
             item.BankAccount = "123/0100";

@@ -5,8 +5,8 @@ namespace VELVITO.Example
     public static partial class Host
     {
         /// <summary>
-        /// Partners and vehicles: vehicle brands, model series and fuels, the anonymous partner, partner link types,
-        /// currencies of bank accounts, and the work sources and types of work planning.
+        /// Partners and vehicles: vehicle brands, model series and fuels, the anonymous partner, partner link types, roles,
+        /// text types and positions, currencies of bank accounts, and the work sources and types of work planning.
         /// </summary>
         static partial void FillPartners(MemoryDatabase db)
         {
@@ -25,6 +25,18 @@ namespace VELVITO.Example
                 ("IDCountry", 53), ("IDCurrency", 1), ("IDPaymentType", 1), ("IDPayType", 1), ("OneTimeDelivery", true), ("IDCountryOwner", 53));
 
             Row(db, "PartnerLinkTypeX", ("ID", 1), ("Code", "CONTACTPERSON"), ("Name", "Contact person"));
+            Row(db, "PartnerLinkTypeX", ("ID", 2), ("Code", "VEHICLE"), ("Name", "Vehicle"));
+
+            // The roles a contact may take as a partner (customer, supplier), the types of partner texts and the positions a
+            // partner's person may hold: one group of the customer role whose positions exclude each other.
+            Row(db, "PartnerRole", ("IDPartnerRole", 3010), ("Code", "CUSTOMER"), ("Name", "Customer"), ("Icon", "customer"));
+            Row(db, "PartnerRole", ("IDPartnerRole", 3020), ("Code", "SUPPLIER"), ("Name", "Supplier"), ("Icon", "supplier"));
+            Row(db, "PartnerTextTypeX", ("ID", 3101), ("Code", "NOTE"), ("Name", "Note"), ("Icon", "note"));
+            Row(db, "PartnerTextTypeX", ("ID", 3102), ("Code", "WARNING"), ("Name", "Warning"), ("Icon", "warning"));
+            Row(db, "PositionX", ("ID", 100), ("IDParent", int.MinValue), ("Code", "MANAGEMENT"), ("Name", "Management"), ("Icon", "group"),
+                ("IDObjectType", "<IDList><ID>3010</ID></IDList>"), ("IsUnique", true), ("PositionSort", 1));
+            Row(db, "PositionX", ("ID", 101), ("IDParent", 100), ("Code", "DIRECTOR"), ("Name", "Director"), ("Icon", "director"), ("PositionSort", 1));
+            Row(db, "PositionX", ("ID", 102), ("IDParent", 100), ("Code", "DEPUTY"), ("Name", "Deputy director"), ("Icon", "deputy"), ("PositionSort", 2));
             Row(db, "Currency", ("ID", 1), ("Code", "CZK"), ("Name", "Czech koruna"));
             Row(db, "Currency", ("ID", 2), ("Code", "EUR"), ("Name", "Euro"));
 

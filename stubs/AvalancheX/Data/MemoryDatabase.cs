@@ -48,7 +48,10 @@ namespace AvalancheX.Data
         // Keys the names of a table's parameters do not tell: a customer's login row is one per project, customer and login.
         private static readonly Dictionary<string, string[]> Keys = new Dictionary<string, string[]>(Names)
         {
-            { "ProjectCustomerAuthentication", new[] { "IDProject", "IDCustomer", "Login" } }
+            { "ProjectCustomerAuthentication", new[] { "IDProject", "IDCustomer", "Login" } },
+            // A partner text is one per contact, type and owner; a link one per both ends and its type.
+            { "PartnerText", new[] { "IDContact", "IDTextType", "IDOwner" } },
+            { "PartnerLink", new[] { "IDPartnerFrom", "IDPartnerLinkType", "IDPartnerTo" } }
         };
         private static readonly Regex SelectPattern = new Regex(@"^\s*SELECT\s+(?<columns>.+?)\s+FROM\s+(?:\[?\w+\]?\.)?\[?(?<table>\w+)\]?(?:\s+WHERE\s+(?<where>.+?))?\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex ConditionPattern = new Regex(@"^\[?(?<column>\w+)\]?\s*(?<op><>|!=|<=|>=|=|<|>)\s*(?<value>@\w+|-?\d+(?:\.\d+)?|'(?:[^']|'')*'|NULL)$", RegexOptions.IgnoreCase);

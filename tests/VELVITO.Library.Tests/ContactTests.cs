@@ -195,6 +195,21 @@ namespace VELVITO.Library.Tests
             Assert.Equal(first.IDContact, ContactCompanyIDSelect.Execute(53, "31000001"));
         }
 
+        // CO-3: a contact's type code is read from its object type.
+        [Fact]
+        public void ContactTypeIsReadFromItsObjectType()
+        {
+            ContactCompany company = ContactCompany.New();
+            company.Name = "Typ s.r.o.";
+            company = (ContactCompany)company.Save();
+            ContactPersonEdit person = ContactPersonEdit.New(53);
+            person.LastName = "Typová";
+            person.ContactAddressPost.ZIP = "11000";
+            person = (ContactPersonEdit)person.Save();
+
+            Assert.Equal(("COMPANY", "PERSON", ""), (ContactTypeCommand.Execute(company.IDContact), ContactTypeCommand.Execute(person.IDContact), ContactTypeCommand.Execute(987653)));
+        }
+
         [Fact]
         public void IdentifierLeadsToContactAndBack()
         {

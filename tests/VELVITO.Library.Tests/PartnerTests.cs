@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using AvalancheX;
 using BRATEREX.Library.B2B.RVMDCR;
@@ -21,6 +22,15 @@ namespace VELVITO.Library.Tests
             vehicle.SPZ = spz;
             vehicle.VIN = vin;
             return vehicle;
+        }
+
+        private static (int IDContact, int IDPartner) NewCustomer(string name, string numID = null)
+        {
+            ContactCompany company = ContactCompany.New();
+            company.Name = name;
+            company.NumID = numID;
+            company = (ContactCompany)company.Save();
+            return (company.IDContact, PartnerInsert.Execute(Host.IDOwner, company.IDContact, 3010, Host.IDUser, 1, 1, 2));
         }
 
         // CT-1: a vehicle is saved and read back as a card and as vehicle infos.
@@ -98,6 +108,78 @@ namespace VELVITO.Library.Tests
             Assert.Equal(idPartner, PartnerExists.Execute(vehicle.IDContact));
         }
 
+        // CT-3: a new vehicle is offered the roles; the one selected is saved as its partner and read back.
+        [Fact]
+        public void SelectedRoleIsSavedAsPartner()
+        {
+            PartnerVehicleEdit vehicle = PartnerVehicleEdit.New();
+            vehicle.Name = vehicle.SPZ = "5EG6780";
+            Assert.Equal(new[] { "CUSTOMER", "SUPPLIER" }, vehicle.PartnerCollection.Select(p => p.ObjectTypeCode));
+            vehicle.PartnerCollection.Single(p => p.ObjectTypeCode == "CUSTOMER").Selected = true;
+            vehicle = (PartnerVehicleEdit)vehicle.Save();
+
+            Partner customer = PartnerCollection.Get(vehicle.IDContact, 1200).Single(p => p.Selected);
+            Assert.Equal((3010, vehicle.IDContact), (customer.IDObjectType, customer.IDContact));
+            Assert.Equal(customer.IDPartner, PartnerExists.Execute(vehicle.IDContact));
+        }
+
+        // CT-3: a vehicle linked to a customer is saved with its own partner and read from both ends of the link.
+        [Fact]
+        public void VehicleLinkedToCustomerIsReadFromBothEnds()
+        {
+            var customer = NewCustomer("Linka s.r.o.");
+            PartnerLinkCollection links = PartnerLinkCollection.New();
+            links.IDPartner = customer.IDPartner;
+            PartnerLink link = links.AddNew(1200, PartnerLinkDirection.From2To, idPartnerLinkType: 2, idPartnerType: 3010);
+            ((PartnerVehicleEdit)link.Contact).Name = ((PartnerVehicleEdit)link.Contact).SPZ = "6FH7891";
+            links.Save();
+
+            PartnerLink stored = PartnerLinkCollection.Get(customer.IDPartner, PartnerLinkDirection.From2To).Single();
+            Assert.Equal(("6FH7891", 1200, "Vehicle"), (stored.ContactName, stored.IDContactType, stored.PartnerLinkTypeName));
+            Assert.Equal(("Linka s.r.o.", customer.IDPartner), PartnerLinkCollection.Get(stored.IDPartnerTo, PartnerLinkDirection.None).Select(l => (l.ContactName, l.IDPartnerFrom)).Single());
+        }
+
+        // CT-3: every partner text type is offered; a text written is kept for its contact only.
+        [Fact]
+        public void PartnerTextIsKeptForItsContact()
+        {
+            var first = NewCustomer("Texty s.r.o.");
+            var second = NewCustomer("Bez textu s.r.o.");
+            PartnerTextCollection texts = PartnerTextCollection.Get(first.IDContact);
+            Assert.Equal(new[] { "Note", "Warning" }, texts.Select(t => t.TextTypeName));
+            texts.Single(t => t.IDTextType == 3102).Text = "Pays late";
+            texts.Save();
+
+            Assert.Equal("Pays late", PartnerTextCollection.Get(first.IDContact).Single(t => t.IDTextType == 3102).Text);
+            Assert.All(PartnerTextCollection.Get(second.IDContact), t => Assert.Empty(t.Text));
+        }
+
+        // CT-3: a contact's positions come from the position tree; in a unique group selecting one unselects the other.
+        [Fact]
+        public void PartnerPositionIsSelectedOncePerUniqueGroup()
+        {
+            var customer = NewCustomer("Pozice s.r.o.");
+            PartnerPositionTreeCollection positions = PartnerPositionTreeCollection.Get(customer.IDContact);
+            positions.PartnerTypeVisibility(new List<int> { 3010 });
+            positions.Single(p => p.Name == "Director").Selected = true;
+            positions.Single(p => p.Name == "Deputy director").Selected = true;
+            positions.Save();
+
+            Assert.Equal(new[] { "Deputy director" }, PartnerPositionTreeCollection.Get(customer.IDContact).Where(p => p.Selected).Select(p => p.Name));
+        }
+
+        // CT-3: partner summaries of the listed contacts only.
+        [Fact]
+        public void PartnerInfosOfListedContactsAreRead()
+        {
+            var first = NewCustomer("Info Alfa s.r.o.");
+            var second = NewCustomer("Info Beta s.r.o.");
+            NewCustomer("Info Gama s.r.o.");
+
+            PartnerInfoCollection infos = PartnerInfoCollection.Get(first.IDContact + "," + second.IDContact);
+            Assert.Equal(new[] { (first.IDPartner, "Info Alfa s.r.o."), (second.IDPartner, "Info Beta s.r.o.") }, infos.Select(i => (i.IDPartner, i.Name)).OrderBy(i => i.Name));
+        }
+
         [Fact]
         public void PartnerOfUnknownOrUnsetContactIsNotFound()
         {
@@ -126,6 +208,64 @@ namespace VELVITO.Library.Tests
             Assert.False(selector.CanSearch(PartnerSelector.SelectedType.Company));
             Assert.False(selector.CanSearch(PartnerSelector.SelectedType.Person));
             Assert.Equal(false, selector.Search(PartnerSelector.SelectedType.Person));
+        }
+
+        // CT-4: hints and the quick search find the owner's partners by name or number, less the numbers excluded.
+        [Fact]
+        public void PartnersAreFoundByNameOrNumber()
+        {
+            var first = NewCustomer("Hledany Alfa s.r.o.", "42000001");
+            var second = NewCustomer("Hledany Beta s.r.o.", "42000002");
+
+            Assert.Equal(new[] { first.IDPartner, second.IDPartner }, PartnerHintCollection.Get("hledany", null, null, null).Select(h => h.IDPartner).OrderBy(id => id));
+            PartnerHint hint = PartnerHintCollection.Get("4200000*", new[] { 3010 }, null, new[] { "42000001" }).Single();
+            Assert.Equal((second.IDContact, 3010), (hint.IDContact, hint.IDRoleList.Single()));
+            Assert.Contains($"IDPartner=\"{first.IDPartner}\"", PartnerQuickSearch.Execute("Hledany Alfa"));
+            Assert.Empty(PartnerHintCollection.Get("hledany", new[] { 3020 }, null, null));
+        }
+
+        // CT-4: partner vehicles are found by plate.
+        [Fact]
+        public void PartnerVehiclesAreFoundByPlate()
+        {
+            PartnerVehicleEdit vehicle = PartnerVehicleEdit.New();
+            vehicle.Name = vehicle.SPZ = "7GJ8902";
+            vehicle.PartnerCollection.Single(p => p.IDObjectType == 3010).Selected = true;
+            vehicle = (PartnerVehicleEdit)vehicle.Save();
+
+            Assert.Equal(vehicle.IDContact, PartnerVehicleHintCollection.Get("7gj").Single().IDContact);
+            Assert.Contains($"IDContact=\"{vehicle.IDContact}\"", PartnerVehicleQuickSearch.Execute("7GJ8"));
+            Assert.DoesNotContain("IDContact", PartnerVehicleQuickSearch.Execute("7GJ9"));
+        }
+
+        // CT-4: the selector finds a company by its number and a person by name and birthday, partner or not.
+        [Fact]
+        public void SelectorFindsCompanyAndPersonWithTheirPartners()
+        {
+            var company = NewCustomer("Vybrana s.r.o.", "43000001");
+            ContactPersonEdit person = ContactPersonEdit.New(53);
+            person.FirstName = "Karel";
+            person.LastName = "Vybraný";
+            person.BornDay = 8;
+            person.BornMonth = 9;
+            person.BornYear = 1970;
+            person.ContactAddressPost.ZIP = "11000";
+            person = (ContactPersonEdit)person.Save();
+            PartnerSelector selector = PartnerSelector.Get(3010, PartnerSelector.SelectionMode.Existing, int.MinValue);
+
+            selector.CompanyNumID = "43000001";
+            selector.Search(PartnerSelector.SelectedType.Company);
+            Assert.Equal(new[] { PartnerSelector.ResultState.ContactAndPartnerExists, PartnerSelector.ResultState.None }, selector.PartnerSelectorCompanyCollection.Select(c => c.ResultState));
+            Assert.Equal(company.IDPartner, selector.PartnerSelectorCompanyCollection[0].ExistingPartner());
+            Assert.Equal((company.IDPartner, "Vybrana s.r.o."), (selector.IDPartner, selector.SelectedPartner));
+
+            selector.PersonFirstName = "karel";
+            selector.PersonLastName = "Vybraný";
+            selector.PersonBornDay = 8;
+            selector.PersonBornMonth = 9;
+            selector.Search(PartnerSelector.SelectedType.Person);
+            Assert.Equal((person.IDContact, PartnerSelector.ResultState.ContactExistsOnly), (selector.PartnerSelectorPersonCollection[0].IDContact, selector.PartnerSelectorPersonCollection[0].ResultState));
+            Assert.Equal(2, selector.PartnerSelectorPersonCollection.Count);
         }
 
         // CT-5: bank accounts are saved with their company.

@@ -87,15 +87,10 @@ namespace VELVITO.Example
             {
                 ("PaymentTypeX", "VELVITO.Library.Common.PaymentTypeDial"), ("ContactBranchInfoDialX", "VELVITO.Library.Contact.ContactBranchInfoDial"),
                 ("ContactOwnerInfoDialX", "VELVITO.Library.Contact.ContactOwnerInfoDial"), ("ContactWebShopSettingDialX", "VELVITO.Library.Contact.ContactWebShopSettingDial"),
-                ("PartnerAnonymousX", "VELVITO.Library.Contact.PartnerAnonymous"), ("VehicleKindDialX", "VELVITO.Library.Contact.VehicleKindDial"),
-                ("VehicleModelDialX", "VELVITO.Library.Contact.VehicleModelDial"), ("VehicleModelSerieDialX", "VELVITO.Library.Contact.VehicleModelSerieDial"),
-                ("ContactBranchNetDial", "VELVITO.Library.Core.ContactBranchNetDial"), ("ContactLocationDialX", "VELVITO.Library.Core.ContactLocationDial"),
-                ("ObjectTypeX", "VELVITO.Library.Core.ObjectType"), ("DocCancelReasonTypeX", "VELVITO.Library.Doc.DocCancelReasonType"),
-                ("DocPriceTypeX", "VELVITO.Library.Doc.DocPriceTypeCollection"), ("FlowPriceTypeX", "VELVITO.Library.Doc.FlowPriceTypeCollection"),
-                ("CatalogDialX", "VELVITO.Library.Item.CatalogDial"), ("UnitX", "VELVITO.Library.Item.UnitDial"),
+                ("VehicleKindDialX", "VELVITO.Library.Contact.VehicleKindDial"), ("VehicleModelDialX", "VELVITO.Library.Contact.VehicleModelDial"),
+                ("ContactBranchNetDial", "VELVITO.Library.Core.ContactBranchNetDial"), ("ObjectTypeX", "VELVITO.Library.Core.ObjectType"),
                 ("ItemLinkType", "VELVITO.Library.Item.ItemLinkTypeCollection"), ("PaymentMethodDialX", "VELVITO.Library.Payment.PaymentMethodDial"),
                 ("PaymentServiceDialX", "VELVITO.Library.Payment.PaymentServiceDial"), ("PaymentServiceAuthPayUDialX", "VELVITO.Library.Payment.PaymentServiceAuthPayUDial"),
-                ("PriceSearchScopeBranchDialX", "VELVITO.Library.PriceList.PriceSearchScopeBranchDial"), ("StoreInfoDialX", "VELVITO.Library.Store.StoreInfoDial"),
                 ("VATReverseChargeType", "VELVITO.Library.Tax.VATReverseChargeTypeDial"),
             })
             {
@@ -108,13 +103,9 @@ namespace VELVITO.Example
             Row(db, "ContactOwnerInfoDialX", ("ID", IDOwner), ("Code", "VELVITO"), ("Name", "VELVITO s.r.o."), ("IDCountry", 53), ("IDLanguage", 1), ("IDCurrency", 1));
             Row(db, "ContactOwnerInfoDialX", ("ID", 9), ("Code", "VELVITOSK"), ("Name", "VELVITO SK s.r.o."), ("IDCountry", 185), ("IDLanguage", 2), ("IDCurrency", 2));
             Row(db, "ContactWebShopSettingDialX", ("ID", 1), ("Code", "SHOP"), ("Name", "Web shop"), ("Email", "shop@velvito.example"), ("Logo", "iVBORw0K"));
-            // The anonymous partner: contact 4, partner 40 (the same row as Partners.cs names).
-            Row(db, "PartnerAnonymousX", ("ID", 4), ("Code", "ANONYMOUS"), ("Name", "Anonymous customer"), ("ContactTypeCode", "PERSON"), ("IDPartner", 40),
-                ("IDCountry", 53), ("IDCurrency", 1), ("IDPaymentType", 1), ("IDPayType", 1), ("OneTimeDelivery", true), ("IDCountryOwner", 53));
             Row(db, "VehicleKindDialX", ("ID", 100), ("Code", "CAR"), ("Name", "Passenger car"), ("WheelCount", 4));
             Row(db, "VehicleKindDialX", ("ID", 200), ("Code", "MOTO"), ("Name", "Motorcycle"), ("WheelCount", 2));
-            // The model series as Partners.cs names it ("brand - series", as the vehicle register matches it), and a model of it.
-            Row(db, "VehicleModelSerieDialX", ("ID", 101), ("Code", "OCTAVIA"), ("Name", "Skoda - Octavia"), ("IDVehicleBrand", 10));
+            // A model of the series 101 that Partners.cs names.
             Row(db, "VehicleModelDialX", ("ID", 11), ("Code", "OCT3"), ("Name", "Octavia III"), ("IDVehicleModelSerie", 101));
             Row(db, "ContactBranchNetDial", ("ID", 1), ("Code", "NET1"), ("Name", "Retail net"), ("IsDefault", true), ("SalesOrganizationCode", "CZ01"));
             // Storage locations of the wheel store 61 and of the sales store 11 (StoresXml lists the stores).
@@ -128,20 +119,12 @@ namespace VELVITO.Example
             }
             Row(db, "ObjectTypeX", ("ID", 1001), ("Code", "COMPANY"), ("Name", "Company"), ("IDObjectTable", 1), ("ShortName", "CO"));
             Row(db, "ObjectTypeX", ("ID", 1002), ("Code", "BRANCH"), ("Name", "Branch"), ("IDObjectTable", 1), ("ShortName", "BR"));
-            Row(db, "DocCancelReasonTypeX", ("ID", 1), ("Code", "RETURN"), ("Name", "Goods returned"), ("IDDocTypeList", "<List><IDDocType>10</IDDocType><IDDocType>20</IDDocType></List>"));
-            Row(db, "DocCancelReasonTypeX", ("ID", 2), ("Code", "OTHER"), ("Name", "Other"), ("IDDocTypeList", "<List><IDDocType>20</IDDocType></List>"));
             Row(db, "DocPriceTypeX", ("ID", 1), ("Code", "DOCTOTAL"), ("Name", "Document total"), ("DisplayText", "Total"), ("IDPriceRoundRoleInclVAT", 1011), ("IDPriceRole", 1));
             Row(db, "FlowPriceTypeX", ("ID", 1), ("Code", "UNIT"), ("Name", "Unit price"), ("DisplayText", "Unit price"), ("IDPriceRoundRoleInclVAT", 2020), ("IDPriceRole", 1));
-            Row(db, "CatalogDialX", ("ID", 1), ("Code", "OWN"), ("Name", "Own catalogue"), ("IDOwner", IDOwner), ("IDOwnerCountry", 53));
-            Row(db, "CatalogDialX", ("ID", 2), ("Code", "SUPPLIER"), ("Name", "Supplier catalogue"), ("IDOwner", 9), ("IDOwnerCountry", 185));
-            Row(db, "UnitX", ("ID", 1), ("Code", "PCS"), ("Name", "pcs"), ("IndivisibleAmount", 1m), ("HasMeasures", false), ("IDObjectType", 2001));
-            Row(db, "UnitX", ("ID", 2), ("Code", "L"), ("Name", "litre"), ("IndivisibleAmount", 0.1m), ("HasMeasures", true));
             Row(db, "ItemLinkType", ("IDItemLinkType", 70), ("CodeItemLinkType", "CONCAT"), ("Name", "Concatenation"), ("NameFrom", "Set"), ("NameTo", "Part"), ("HasRate", false));
-            Row(db, "ItemLinkType", ("IDItemLinkType", 10), ("CodeItemLinkType", "ACCESSORY"), ("NameFrom", "Accessory of"), ("NameTo", "Accessories"), ("LinkType", "ACCESSORY"), ("HasRate", true));
             Row(db, "PaymentMethodDialX", ("ID", 1), ("Code", "CARD"), ("Name", "Card"), ("IDPaymentProvider", 1), ("IDCountry", 53), ("MinValue", 1m), ("MaxValue", 100000m));
             Row(db, "PaymentServiceDialX", ("ID", 1), ("Code", "PAYU-CZ"), ("Name", "PayU CZ"), ("IDCountry", 53), ("NotifyUrl", "https://shop.example/payu/notify"));
             Row(db, "PaymentServiceAuthPayUDialX", ("ID", 1), ("Code", "PAYU-CZ"), ("Name", "PayU CZ"), ("IDCountry", 53), ("POSID", "300746"), ("ClientID", "300746"));
-            Row(db, "PriceSearchScopeBranchDialX", ("ID", 1), ("Code", "PRG"), ("Name", "Praha"), ("IDContactBranch", IDBranch), ("IDContact", IDOwner), ("ContactWeight", 10));
             // The branch's wheel store (store role 60, descriptor type 20, store type 100).
             Row(db, "StoreInfoDialX", ("ID", 61), ("Code", "S61"), ("Name", "Wheel store"), ("IDBranch", IDBranch), ("IDStoreRole", 60), ("IDStoreDescriptorType", 20),
                 ("IDStoreType", 100), ("IDCurrency", 1), ("IsDefault", false), ("IDStock", 1));

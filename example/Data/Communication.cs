@@ -16,7 +16,7 @@ namespace VELVITO.Example
         public const int IDObjectTypeOrder = 30;
         public const string ObjectMessageCodeReady = "READY";
 
-        /// <summary>Mail servers, message templates and per-object messages; the code lists the company and vehicle registers map onto.</summary>
+        /// <summary>Mail servers, message templates and per-object messages; vehicle brands and series the vehicle register maps onto.</summary>
         static partial void FillCommunication(MemoryDatabase db)
         {
             SmtpPort = FreeLoopbackPort();
@@ -40,16 +40,12 @@ namespace VELVITO.Example
                 ("MessageTemplateName", "Order ready"), ("SendEmail", true), ("SendSms", true), ("EmailSender", "service@velvito.test"),
                 ("EmailSenderName", "Tyre service"), ("Sort", 1));
 
-            // Code lists the company register (ARES / Finstat) and the vehicle register (RVMDCR) answers are mapped onto.
-            Row(db, "LegalFormX", ("ID", 112), ("Code", "112"), ("Name", "Společnost s ručením omezeným"));
-            Row(db, "LegalFormX", ("ID", 121), ("Code", "121"), ("Name", "Akciová společnost"));
+            // Vehicle brands and series the vehicle register (RVMDCR) answers are mapped onto (the legal forms the company
+            // register maps onto are Contacts.cs's rows, the fuels and the series' Dial entry Partners.cs's).
             Row(db, "VehicleBrandDialX", ("ID", 1), ("Code", "SKODA"), ("Name", "SKODA"));
             Row(db, "VehicleBrandDialX", ("ID", 2), ("Code", "VW"), ("Name", "VOLKSWAGEN"));
-            Row(db, "Dial", ("Code", "VehicleModelSerieDialX"), ("BOType", "VELVITO.Library.Contact.VehicleModelSerieDial"));
             Row(db, "VehicleModelSerieDialX", ("ID", 1), ("Code", "OCTAVIA"), ("Name", "SKODA - OCTAVIA"), ("IDVehicleBrand", 1));
             Row(db, "VehicleModelSerieDialX", ("ID", 2), ("Code", "FABIA"), ("Name", "SKODA - FABIA"), ("IDVehicleBrand", 1));
-            Row(db, "VehicleFuelDialX", ("ID", 1), ("Code", "BA"), ("Name", "Petrol"));
-            Row(db, "VehicleFuelDialX", ("ID", 2), ("Code", "NM"), ("Name", "Diesel"));
         }
 
         private static int FreeLoopbackPort()

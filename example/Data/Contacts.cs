@@ -18,7 +18,7 @@ namespace VELVITO.Example
             Row(db, "IdentTypeX", ("ID", 2), ("Code", "GLN"), ("Name", "Global location number"));
             Row(db, "ContactTextTypeX", ("ID", 1200), ("Code", "NOTE"), ("Name", "Note"), ("Icon", "note"));
             Row(db, "ContactTextTypeX", ("ID", 1210), ("Code", "REGISTERDATA"), ("Name", "Vehicle register data"), ("Icon", "register"));
-            // The contact object types (ContactTypeCommand answers the code of a contact's type; the same rows as Documents names).
+            // The contact object types (ContactTypeCommand answers the code of a contact's type; Documents.cs adds branch and user).
             foreach (var (id, code) in new[] { (1001, "COMPANY"), (1003, "PERSON") })
                 Row(db, "ObjectContactTypeX", ("ID", id), ("Code", code), ("Name", code));
             Row(db, "LegalFormX", ("ID", 112), ("Code", "112"), ("Name", "Společnost s ručením omezeným"));

@@ -5,30 +5,23 @@ namespace VELVITO.Example
     public static partial class Host
     {
         /// <summary>
-        /// Reference data of the sales documents: the code lists, rates, items, store and customer they read. Rows other areas
-        /// also name (rounding, taxes, rates, payment types, the anonymous partner, the owner company) are the same rows.
+        /// Reference data of the sales documents: the code lists, items, store and customer they read. The shared rows they
+        /// also read are their owners' (rounding and payment types Common.cs's, taxes, tax rules and rates Taxes.cs's, the
+        /// anonymous partner Partners.cs's, the owner company (contact 1: the documents' supplier and seller) Contacts.cs's).
         /// </summary>
         static partial void FillDocuments(MemoryDatabase db)
         {
             foreach (var (code, type) in new[]
             {
-                ("DocCancelReasonTypeX", "VELVITO.Library.Doc.DocCancelReasonType"), ("ObjectTypeX", "VELVITO.Library.Core.ObjectType"),
-                ("PartnerAnonymousX", "VELVITO.Library.Contact.PartnerAnonymous"), ("DocPriceTypeX", "VELVITO.Library.Doc.DocPriceTypeCollection"),
-                ("FlowPriceTypeX", "VELVITO.Library.Doc.FlowPriceTypeCollection"), ("PaymentTypeX", "VELVITO.Library.Common.PaymentTypeDial"),
-                ("PriceRoundValueX", "VELVITO.Library.Common.PriceRoundDial"), ("PriceSearchScopeBranchDialX", "VELVITO.Library.PriceList.PriceSearchScopeBranchDial"),
-                ("TaxDialX", "VELVITO.Library.Tax.TaxDial"), ("StoreInfoDialX", "VELVITO.Library.Store.StoreInfoDial"),
+                ("DocCancelReasonTypeX", "VELVITO.Library.Doc.DocCancelReasonType"), ("DocPriceTypeX", "VELVITO.Library.Doc.DocPriceTypeCollection"),
+                ("FlowPriceTypeX", "VELVITO.Library.Doc.FlowPriceTypeCollection"),
             })
             {
                 Row(db, "Dial", ("Code", code), ("BOType", type));
             }
 
-            // The signed-in user's owner company, branch and user are one contact (1): the documents' supplier and seller.
-            Row(db, "ContactCompany", ("IDContact", IDOwner), ("IDContactCompany", IDOwner), ("Name", "VELVITO s.r.o."), ("IDObjectType", 1001),
-                ("IDState", 1), ("IDCountry", 53), ("NumID", "00000001"), ("City", "Praha"), ("Version", 1));
-            Row(db, "TaxRule", ("IDTaxRule", 1), ("IDOwner", IDOwner), ("IDTaxBizType", 10), ("IDCurrencyTax", 1), ("OSSMode", false));
-
             // Document dates (read by ID and by these codes), numbers, texts, contact roles, cancel reasons (a new document
-            // has none, 0) and the contact object types a role's contact is read by.
+            // has none, 0) and the contact object types a role's contact is read by (company and person are Contacts.cs's).
             foreach (var (id, code) in new[] { (10010, "VATDATE"), (10020, "DOCDATE"), (10030, "PAYDATE"), (10040, "VALIDITYDATE"), (10050, "DELIVERYDATE") })
                 Row(db, "DocDateTypeX", ("ID", id), ("Code", code), ("Name", code));
             foreach (var (id, code) in new[] { (10010, "DOC"), (10020, "ORDER"), (10060, "CUSTOMERORDER"), (10080, "CONTRACT"), (10100, "VARSYMBOL") })
@@ -40,7 +33,7 @@ namespace VELVITO.Example
             Row(db, "DocCancelReasonTypeX", ("ID", 0), ("Code", "NONE"), ("Name", "None"));
             Row(db, "DocCancelReasonTypeX", ("ID", 1), ("Code", "RETURN"), ("Name", "Goods returned"), ("IDDocTypeList", "<List><IDDocType>10</IDDocType><IDDocType>20</IDDocType></List>"));
             Row(db, "DocCancelReasonTypeX", ("ID", 2), ("Code", "OTHER"), ("Name", "Other"), ("IDDocTypeList", "<List><IDDocType>20</IDDocType></List>"));
-            foreach (var (id, code) in new[] { (1001, "COMPANY"), (1003, "PERSON"), (1006, "BRANCH"), (1007, "USER") })
+            foreach (var (id, code) in new[] { (1006, "BRANCH"), (1007, "USER") })
                 Row(db, "ObjectContactTypeX", ("ID", id), ("Code", code), ("Name", code));
 
             // What the document browser shows: document types, states, the branch and the user.
@@ -51,11 +44,7 @@ namespace VELVITO.Example
             Row(db, "ContactBranchDialX", ("ID", IDBranch), ("Code", "PRAHA"), ("Name", "Praha"));
             Row(db, "ContactUserDialX", ("ID", IDUser), ("Code", "SELLER"), ("Name", "Seller"));
 
-            // The anonymous customer (contact 4, partner 40), paying by transfer (pay type 1) in cash terms (payment type 1).
-            Row(db, "PartnerAnonymousX", ("ID", 4), ("Code", "ANONYMOUS"), ("Name", "Anonymous customer"), ("ContactTypeCode", "PERSON"), ("IDPartner", 40),
-                ("IDCountry", 53), ("IDCurrency", 1), ("IDPaymentType", 1), ("IDPayType", 1), ("OneTimeDelivery", true), ("IDCountryOwner", 53));
-            Row(db, "PaymentTypeX", ("ID", 1), ("Code", "CASH"), ("Name", "Cash"), ("IDState", 1), ("Days", 0));
-            Row(db, "PaymentTypeX", ("ID", 2), ("Code", "INVOICE14"), ("Name", "Invoice, 14 days"), ("IDState", 1), ("Days", 14));
+            // Pay types: the anonymous customer (Partners.cs) pays by transfer (pay type 1) in cash terms (payment type 1).
             foreach (var (id, code) in new[] { (0, "NONE"), (1, "TRANSFER"), (2, "CASH"), (3, "CARD") })
                 Row(db, "PayTypeX", ("ID", id), ("Code", code), ("Name", code));
 
@@ -74,32 +63,6 @@ namespace VELVITO.Example
             foreach (var (id, code) in new[] { (1, "DPH"), (2, "PHE") })
                 Row(db, "TaxTypeX", ("ID", id), ("Code", code), ("Name", code));
 
-            // Price rounding in CZK: prices (2020) to whole crowns from 100 up and to tenths below, document totals (1011) to
-            // whole crowns, VAT value and base (3010/3011) to cents.
-            foreach (var (id, role, from, to, step, sort) in new[]
-            {
-                (1, 2020, 100m, 1000000000m, "1", 10), (2, 2020, 0m, 100m, "0,1", 20), (4, 1011, -1000000000m, 1000000000m, "1", 10),
-                (6, 3010, -1000000000m, 1000000000m, "0,01", 10), (7, 3011, -1000000000m, 1000000000m, "0,01", 10),
-            })
-            {
-                Row(db, "PriceRoundValueX", ("ID", id), ("Code", "R" + id), ("Name", "Rounding " + step), ("IDCurrency", 1),
-                    ("IDPriceRoundRole", role), ("IDRoundMethod", 10), ("PriceFrom", from), ("PriceTo", to), ("ResultExpr", step), ("Sort", sort));
-            }
-
-            // VAT rates (the base rate's code is BASE + country code) and the rates between CZK and EUR of the sale role (20):
-            // a value is divided by Rate and multiplied by Quantity.
-            Row(db, "TaxDialX", ("ID", 1), ("Code", "BASECZ"), ("Name", "VAT 21 %"), ("IDTaxType", 1), ("IDTaxBizType", 10), ("IDCountry", 53),
-                ("RateValueFlag", 1), ("ValidRate", 0.21m),
-                ("TaxValues", "<Values><Value IDTaxValue=\"1\" ValidFrom=\"2010-01-01T00:00:00\" ValidTill=\"2013-01-01T00:00:00\" Rate=\"0.20\" Value=\"0\"/>"
-                    + "<Value IDTaxValue=\"2\" ValidFrom=\"2013-01-01T00:00:00\" ValidTill=\"9999-12-31T00:00:00\" Rate=\"0.21\" Value=\"0\"/></Values>"));
-            Row(db, "TaxDialX", ("ID", 2), ("Code", "REDUCEDCZ"), ("Name", "VAT 12 %"), ("IDTaxType", 1), ("IDTaxBizType", 10), ("IDCountry", 53),
-                ("RateValueFlag", 1), ("ValidRate", 0.12m),
-                ("TaxValues", "<Values><Value IDTaxValue=\"3\" ValidFrom=\"2024-01-01T00:00:00\" ValidTill=\"9999-12-31T00:00:00\" Rate=\"0.12\" Value=\"0\"/></Values>"));
-            Row(db, "CurrencyRateCalc", ("IDCurrencyRate", 1), ("IDOwner", IDOwner), ("IDCurrencyComputeRole", 20), ("IDCurrencyFrom", 1), ("IDCurrencyTo", 2),
-                ("Rate", 25m), ("Quantity", (short)1));
-            Row(db, "CurrencyRateCalc", ("IDCurrencyRate", 2), ("IDOwner", IDOwner), ("IDCurrencyComputeRole", 20), ("IDCurrencyFrom", 2), ("IDCurrencyTo", 1),
-                ("Rate", 4m), ("Quantity", (short)100));
-
             // What the database knows of an item for a new document line (pFlowItemData_S): two tyres at 21 % VAT and a valve at
             // 12 %, sold by the piece, with no line ID yet and no recycling fee (NULL columns); and their stock in the branch's
             // sales store (pOrderOutItemData_S), the store of role 10 whose prices are searched in the owner's scope.
@@ -113,7 +76,6 @@ namespace VELVITO.Example
             }
             Row(db, "StoreInfoDialX", ("ID", 11), ("Code", "S11"), ("Name", "Sales store"), ("IDBranch", IDBranch), ("IDStoreRole", 10),
                 ("IDStoreEval", 1), ("IDCurrency", 1), ("IsDefault", true), ("IDStock", 1), ("StockCode", "MAIN"), ("StockName", "Main stock"));
-            Row(db, "PriceSearchScopeBranchDialX", ("ID", 1), ("Code", "PRG"), ("Name", "Praha"), ("IDContactBranch", IDBranch), ("IDContact", IDOwner), ("ContactWeight", 10));
 
             // A company customer (contact 5001) with its terms (credit 10 000 CZK, 14 days) and its account as the database sums
             // it: debts of 3 000 CZK and 20 EUR, 1 000 CZK of it overdue.

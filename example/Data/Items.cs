@@ -5,17 +5,12 @@ namespace VELVITO.Example
     public static partial class Host
     {
         /// <summary>
-        /// Reference data of the catalogue items: languages, catalogues, item types, units and unit roles, text and code
+        /// Reference data of the catalogue items: catalogues, item types, units and unit roles, text and code types, link
         /// types, and the taxes an item can carry.
         /// </summary>
         static partial void FillItems(MemoryDatabase db)
         {
-            // UI languages (the countries name 1 and 2 as their languages).
-            foreach (var (id, code, name) in new[] { (1, "CS", "Czech"), (2, "SK", "Slovak"), (3, "EN", "English") })
-                Row(db, "LanguageX", ("ID", id), ("Code", code), ("Name", name));
-
-            // Catalogues: 1 of the signed-in owner (in CZ), 2 of another owner (in SK), the same rows as Common's. Read under
-            // both codes the code uses.
+            // Catalogues: 1 of the signed-in owner (in CZ), 2 of another owner (in SK). Read under both codes the code uses.
             foreach (string code in new[] { "CatalogDialX", "CatalogDial" })
             {
                 Row(db, "Dial", ("Code", code), ("BOType", "VELVITO.Library.Item.CatalogDial"));
@@ -30,8 +25,8 @@ namespace VELVITO.Example
                 Row(db, code, ("ID", 2020), ("Code", "SERVICE"), ("Name", "Service"));
             }
 
-            // Units: pieces and boxes are the units of articles (pieces first, the default), hours of services. Pieces are
-            // the same row as Common's unit 1; Common's unit 2 is the litre, so the box is unit 5.
+            // Units: pieces and boxes are the units of articles (pieces first, the default), hours of services; unit 2 is the
+            // litre (of the code list only), so the box is unit 5.
             foreach (string code in new[] { "UnitX", "Unit" })
             {
                 Row(db, "Dial", ("Code", code), ("BOType", "VELVITO.Library.Item.UnitDial"));
@@ -40,6 +35,7 @@ namespace VELVITO.Example
                 Row(db, code, ("ID", 3), ("Code", "KG"), ("Name", "kg"), ("IndivisibleAmount", 0.001m), ("HasMeasures", true), ("IDObjectType", null));
                 Row(db, code, ("ID", 4), ("Code", "HOUR"), ("Name", "hour"), ("IndivisibleAmount", 0.25m), ("HasMeasures", false), ("IDObjectType", 2020));
             }
+            Row(db, "UnitX", ("ID", 2), ("Code", "L"), ("Name", "litre"), ("IndivisibleAmount", 0.1m), ("HasMeasures", true));
             // Unit roles: 1 marks an item's base unit (the others convert to it).
             foreach (var (id, code) in new[] { (1, "BASE"), (2, "SALE"), (3, "PURCHASE") })
                 Row(db, "UnitRoleX", ("ID", id), ("Code", code), ("Name", code));

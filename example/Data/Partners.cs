@@ -19,7 +19,7 @@ namespace VELVITO.Example
             Row(db, "VehicleFuelDialX", ("ID", 1), ("Code", "BA"), ("Name", "Petrol"));
             Row(db, "VehicleFuelDialX", ("ID", 2), ("Code", "NM"), ("Name", "Diesel"));
 
-            // The anonymous partner (contact 4, partner 40) of the signed-in owner (the same row as Common.cs names).
+            // The anonymous partner (contact 4, partner 40) of the signed-in owner.
             Row(db, "Dial", ("Code", "PartnerAnonymousX"), ("BOType", "VELVITO.Library.Contact.PartnerAnonymous"));
             Row(db, "PartnerAnonymousX", ("ID", 4), ("Code", "ANONYMOUS"), ("Name", "Anonymous customer"), ("ContactTypeCode", "PERSON"), ("IDPartner", 40),
                 ("IDCountry", 53), ("IDCurrency", 1), ("IDPaymentType", 1), ("IDPayType", 1), ("OneTimeDelivery", true), ("IDCountryOwner", 53));

@@ -5,21 +5,12 @@ namespace VELVITO.Example
     public static partial class Host
     {
         /// <summary>
-        /// Reference data of the price lists: price rounding, value types, the price-search scopes of a branch and of
+        /// Reference data of the price lists: value types, the price-search scopes of a branch and of
         /// price lists, the price-list values of a few articles and supplier catalogue presets. Contacts: 5000 central
         /// office, 5100 branch, 5200 customer with a contract price list, 6001 supplier, 6002 its mediator.
         /// </summary>
         static partial void FillPrices(MemoryDatabase db)
         {
-            // Price rounding of role 2020 (prices, VAT), the same rules as Common.cs names: CZK to whole crowns from 100 up and
-            // to tenths below, EUR to cents.
-            Row(db, "Dial", ("Code", "PriceRoundValueX"), ("BOType", "VELVITO.Library.Common.PriceRoundDial"));
-            foreach (var (id, idCurrency, from, to, step, sort) in new[] { (1, 1, 100m, 1000000000m, "1", 10), (2, 1, 0m, 100m, "0,1", 20), (3, 2, 0m, 1000000000m, "0,01", 10) })
-            {
-                Row(db, "PriceRoundValueX", ("ID", id), ("Code", "R" + id), ("Name", "Rounding " + step), ("IDCurrency", idCurrency),
-                    ("IDPriceRoundRole", 2020), ("IDRoundMethod", 10), ("PriceFrom", from), ("PriceTo", to), ("ResultExpr", step), ("Sort", sort));
-            }
-
             // Price-list value types (kind 1 = amount, 2 = percentage; source 1 = calculated, 2 = entered).
             const string vat = "<IDTaxTypeTable><IDTaxType>10</IDTaxType></IDTaxTypeTable>";
             foreach (var (id, code, name, kind, source, calcType, taxTypes, owner, counter) in new[]
@@ -35,9 +26,10 @@ namespace VELVITO.Example
                     ("IDOwner", owner), ("Counter", counter), ("IsSystem", owner == 0));
             }
 
-            // Price-search scopes: the branch's (a code list; IDs from 51001, apart from other branches' entries) and each price
-            // list's; a contact has the same weight in all.
+            // Price-search scopes: the branch's (a code list: the signed-in user's branch searches the owner's prices; branch
+            // 5100's entries have IDs from 51001) and each price list's; a contact has the same weight in all.
             Row(db, "Dial", ("Code", "PriceSearchScopeBranchDialX"), ("BOType", "VELVITO.Library.PriceList.PriceSearchScopeBranchDial"));
+            Row(db, "PriceSearchScopeBranchDialX", ("ID", 1), ("Code", "PRG"), ("Name", "Praha"), ("IDContactBranch", IDBranch), ("IDContact", IDOwner), ("ContactWeight", 10));
             foreach (var (id, contact, weight) in new[] { (51001, 5100, 1), (51002, 5000, 2), (51003, 6001, 3) })
                 Row(db, "PriceSearchScopeBranchDialX", ("ID", id), ("Code", "B5100-" + contact), ("Name", "Branch 5100"), ("IDContactBranch", 5100), ("IDContact", contact), ("ContactWeight", weight));
             foreach (var (priceList, contact, weight) in new[] { (5101, 5000, 2), (5102, 5100, 1), (5103, 6001, 3), (5104, 5200, 1) })

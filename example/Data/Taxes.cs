@@ -8,7 +8,7 @@ namespace VELVITO.Example
         /// <summary>Taxes (dial TaxDialX), tax rules and currency rates.</summary>
         static partial void FillTaxes(MemoryDatabase db)
         {
-            // VAT rates (RateValueFlag 1) with their dated values, and an environmental fee per tyre (RateValueFlag 2).
+            // VAT rates (RateValueFlag 1; the base rate's code is BASE + country code) with their dated values, and an environmental fee per tyre (RateValueFlag 2).
             Row(db, "Dial", ("Code", "TaxDialX"), ("BOType", "VELVITO.Library.Tax.TaxDial"));
             Row(db, "TaxDialX", ("ID", 1), ("Code", "BASECZ"), ("Name", "VAT 21 %"), ("IDTaxType", 1), ("IDTaxBizType", 10), ("IDCountry", 53),
                 ("RateValueFlag", 1), ("ValidRate", 0.21m),

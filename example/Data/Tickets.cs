@@ -24,8 +24,6 @@ namespace VELVITO.Example
                 Row(db, "TaskStateX", ("ID", id), ("Code", code), ("Name", code), ("Icon", "ID:02" + id));
             Row(db, "DelayTypeX", ("ID", 1), ("Code", "CUSTOMER"), ("Name", "Waiting for the customer"), ("Icon", "ID:0300"));
             Row(db, "DelayReturnTypeX", ("ID", 1), ("Code", "QUEUE"), ("Name", "Back to the queue"), ("Icon", "ID:0301"));
-            Row(db, "StateX", ("ID", 1), ("Code", "CLOSED"), ("Name", "CLOSED"));
-            Row(db, "Dial", ("Code", "ObjectTypeX"), ("BOType", "VELVITO.Library.Core.ObjectType"));
             Row(db, "ObjectTypeX", ("ID", 1003), ("Code", "CONTACTPERSON"), ("Name", "Person"), ("ShortName", "P"));
 
             // Operation types: e-mail (100) and SMS (140), each made by its own class.
@@ -40,7 +38,6 @@ namespace VELVITO.Example
             Row(db, "EventVarTypeX", ("ID", 1), ("Code", "Number"), ("Name", "Order number"));
 
             // Message templates of the ticket jobs (IDs from 9001, apart from other areas' templates).
-            Row(db, "Dial", ("Code", "MessageTemplateDialX"), ("BOType", "VELVITO.Library.Common.MessageTemplateCollection"));
             Row(db, "MessageTemplateDialX", ("ID", 9001), ("Code", "ORDERREADY"), ("Name", "Order ready"), ("IDLanguage", 1),
                 ("SmsMessage", "Order [@Number@] is ready."), ("EmailSubject", "Order [@Number@] is ready"),
                 ("EmailHtmlMessage", "<p>Dear [@Name@], your order [@Number@] is ready.</p>"), ("EmailTextMessage", "Dear [@Name@], your order [@Number@] is ready."));

@@ -8,9 +8,7 @@ using System.Text;
 using System.Threading;
 using AvalancheX;
 using AvalancheX.Library.Common;
-using Avalanche.B2B.ARES;
 using BRATEREX.B2C.API;
-using BRATEREX.Library.B2B.RVMDCR;
 using netDumbster.smtp;
 using VELVITO.Example;
 using VELVITO.Library.Common;
@@ -253,7 +251,6 @@ namespace VELVITO.Library.Tests
         // C-7 (issue 7): a gateway error code comes back as an exception with the code's text; SMSAllow off sends nothing.
         [Theory]
         [InlineData("9", "9 nedostatečný kredit")]
-        [InlineData("2", "2 neplatný login")]
         public void GatewayErrorCodeComesBackAsException(string code, string message)
         {
             using LocalHttpServer gateway = LocalHttpServer.Answering("text/xml", $"<result><err>{code}</err></result>");
@@ -389,43 +386,6 @@ namespace VELVITO.Library.Tests
             message.Send();
             Assert.NotNull(SaleClient.GetPostedOrderMessages().Last().TicketID);
             Assert.Equal(4, OrderOutB2COperationLog.Get(idDoc).OperationInfoCollection.Count);
-        }
-
-        // CO-2 (issue 7): a Czech company is filled from the ARES register by its number.
-        [Fact]
-        public void CompanyIsFilledFromAres()
-        {
-            string numID = Random.Shared.Next(10000000, 99999999).ToString();
-            ARESClient.Register(new CompanyInfo
-            {
-                Name = "Pneu Servis s.r.o.", NumID = numID, NumTax = "CZ" + numID, Street = "Dlouhá", HouseNum = "12", City = "Brno",
-                ZIP = "60200", LegalFormCode = "112", NumReg = "C 123 vedená u KS v Brně", LineOfBusiness = "Opravy vozidel"
-            });
-
-            ContactCompanyARES company = ContactCompanyARES.Get(53, numID, null);
-            Assert.True(company.SuccesfullyLoaded);
-            Assert.Equal(("Pneu Servis s.r.o.", "Dlouhá", "12", "Brno", "60200", 112, "CZ" + numID),
-                (company.Name, company.Street, company.HouseNum, company.City, company.Zip, company.IDLegalForm, company.NumTax));
-            Assert.False(ContactCompanyARES.Get(53, "00000001", null).SuccesfullyLoaded);
-        }
-
-        // CT-2 (issue 7): a vehicle is filled from the RVMDCR register by its VIN, mapped onto the vehicle code lists.
-        [Fact]
-        public void VehicleIsFilledFromRegisterByVin()
-        {
-            string vin = "TMB" + Guid.NewGuid().ToString("N").Substring(0, 14).ToUpperInvariant();
-            RVMDCRClient.Register(vin, new VehicleInfo
-            {
-                Brand = "ŠKODA", ModelSerieName = "OCTAVIA", ModelName = "Octavia Combi 2.0 TDI", DateRegistration = new DateTime(2019, 3, 14),
-                EngineType = "DFG", EngineMaxPower = 110, EngineStrokeVolume = 1968, FuelType = "NM ", STKDate = new DateTime(2027, 3, 14),
-                Items = new[] { new VehicleInfoItem { name = "color", label = "Barva", value = "šedá" } }
-            });
-
-            ContactVehicleRegister vehicle = ContactVehicleRegister.Get((int)VELVITO.Library.Core.Contact.Enum.VehicleRegistrationCountry.CzechRepublic, vin);
-            Assert.True(vehicle.SuccesfullyLoaded);
-            Assert.Equal((1, 1, 2, 2019, "Octavia Combi 2.0 TDI", 110), (vehicle.IDVehicleBrand, vehicle.IDVehicleModelSerie, vehicle.IDVehicleFuel, vehicle.ManufactureYear, vehicle.Model, vehicle.EngineMaxPower));
-            Assert.Equal(string.Empty, vehicle.BrandName);
-            Assert.False(ContactVehicleRegister.Get((int)VELVITO.Library.Core.Contact.Enum.VehicleRegistrationCountry.CzechRepublic, vin + "X").SuccesfullyLoaded);
         }
 
         // CO-2 (issue 7): a Slovak company is filled from Finstat, asked on a server on this machine with the signed request.

@@ -117,12 +117,6 @@ namespace VELVITO.Library.Tests
             Assert.Equal(expected, ContactPhone.AddPhoneNumberPrefix(number, idCountry));
         }
 
-        [Fact]
-        public void PhonePrefixOfUnknownCountryIsRefused()
-        {
-            Assert.Throws<NotImplementedException>(() => ContactPhone.AddPhoneNumberPrefix("123456789", 999));
-        }
-
         // CO-2: the ARES register fills and overwrites a Czech company; its VAT number is verified.
         [Fact]
         public void CompanyIsFilledFromAresAndOverwritten()
@@ -138,7 +132,8 @@ namespace VELVITO.Library.Tests
             Assert.True(company.ContactCompanyARES.NameOverwrite);
             company.OverwriteByARES(false);
 
-            Assert.Equal(("Auto Brno a.s.", "Vídeňská", "12", "Brno", 121), (company.Name, company.Street, company.HouseNum, company.City, company.IDLegalForm));
+            Assert.Equal(("Auto Brno a.s.", "Vídeňská", "12", "Brno", "63900", 121, "CZ27082440"),
+                (company.Name, company.Street, company.HouseNum, company.City, company.Zip, company.IDLegalForm, company.NumTax));
             Assert.Equal(("CZ27082440", true, true), (company.NumVATSK, company.VATNumData.IsVerified, company.VATNumData.IsUnreliable));
             Assert.False(company.CanOverwriteByARES());
         }

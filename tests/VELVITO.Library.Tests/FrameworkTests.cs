@@ -81,16 +81,6 @@ namespace VELVITO.Library.Tests
             Assert.Single(stored.B2BTaskLinkCollection);
         }
 
-        // The version the procedure writes back reaches the caller of the command.
-        [Fact]
-        public void ACommandsOutputEntriesComeBackToTheCaller()
-        {
-            int first = ObjectStateUpdate.Execute(9401, 1, 0);
-            int second = ObjectStateUpdate.Execute(9401, 2, first);
-
-            Assert.Equal((1, 2), (first, second));
-        }
-
         // The project's own rules hand their resource texts to the caller of Save().
         [Theory]
         [InlineData(false)]

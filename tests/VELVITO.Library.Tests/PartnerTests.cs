@@ -68,12 +68,12 @@ namespace VELVITO.Library.Tests
             Assert.Contains(reason, error.Message);
         }
 
-        // CT-2: the register's data is matched to the code lists, overwrites the vehicle and is kept as its register text.
+        // CT-2: the register's data is matched to the code lists (the fuel code trimmed), overwrites the vehicle and is kept as its register text.
         [Fact]
         public void VehicleIsFilledFromRegister()
         {
             RVMDCRClient.Register("TMBJJ7NE8F0123456", new VehicleInfo { Brand = "Škoda", ModelSerieName = "Octavia", ModelName = "Octavia Combi",
-                DateRegistration = new DateTime(2015, 3, 10), EngineMaxPower = 77, FuelType = "BA", STKDate = new DateTime(2027, 3, 10),
+                DateRegistration = new DateTime(2015, 3, 10), EngineMaxPower = 77, FuelType = "BA ", STKDate = new DateTime(2027, 3, 10),
                 Items = new[] { new VehicleInfoItem { name = "color", label = "Colour", value = "blue" } } });
             ContactVehicle vehicle = NewVehicle("4DE5678", "TMBJJ7NE8F0123456");
 
@@ -85,6 +85,7 @@ namespace VELVITO.Library.Tests
 
             ContactVehicle fetched = ContactVehicle.Get(vehicle.IDContact);
             Assert.Equal((10, 101, 1, 2015, "Octavia Combi", 77), (fetched.IDVehicleBrand, fetched.IDVehicleModelSerie, fetched.IDVehicleFuel, fetched.ManufactureYear, fetched.Model, fetched.EngineMaxPower));
+            Assert.Equal(string.Empty, fetched.BrandName);
             Assert.Contains("blue", fetched.ContactTextCollection.Single(t => t.IDTextType == 1210).Text);
         }
 

@@ -16,7 +16,7 @@ namespace VELVITO.Example
         public const int IDObjectTypeOrder = 30;
         public const string ObjectMessageCodeReady = "READY";
 
-        /// <summary>Mail servers, message templates and per-object messages; vehicle brands and series the vehicle register maps onto.</summary>
+        /// <summary>Mail servers, message templates and per-object messages.</summary>
         static partial void FillCommunication(MemoryDatabase db)
         {
             SmtpPort = FreeLoopbackPort();
@@ -39,13 +39,6 @@ namespace VELVITO.Example
                 ("IsSystem", false), ("Code", ObjectMessageCodeReady), ("IDLanguage", 1), ("IDMessageTemplate", IDMessageTemplateOrderReady),
                 ("MessageTemplateName", "Order ready"), ("SendEmail", true), ("SendSms", true), ("EmailSender", "service@velvito.test"),
                 ("EmailSenderName", "Tyre service"), ("Sort", 1));
-
-            // Vehicle brands and series the vehicle register (RVMDCR) answers are mapped onto (the legal forms the company
-            // register maps onto are Contacts.cs's rows, the fuels and the series' Dial entry Partners.cs's).
-            Row(db, "VehicleBrandDialX", ("ID", 1), ("Code", "SKODA"), ("Name", "SKODA"));
-            Row(db, "VehicleBrandDialX", ("ID", 2), ("Code", "VW"), ("Name", "VOLKSWAGEN"));
-            Row(db, "VehicleModelSerieDialX", ("ID", 1), ("Code", "OCTAVIA"), ("Name", "SKODA - OCTAVIA"), ("IDVehicleBrand", 1));
-            Row(db, "VehicleModelSerieDialX", ("ID", 2), ("Code", "FABIA"), ("Name", "SKODA - FABIA"), ("IDVehicleBrand", 1));
         }
 
         private static int FreeLoopbackPort()

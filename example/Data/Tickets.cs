@@ -37,8 +37,9 @@ namespace VELVITO.Example
             Row(db, "EventTypeX", ("ID", 2), ("Code", "ORDERSENT"), ("Name", "Order sent"), ("IDObjectType", 1003), ("IsUnique", false), ("IDEventVarTypeXml", null));
             Row(db, "EventVarTypeX", ("ID", 1), ("Code", "Number"), ("Name", "Order number"));
 
-            // Message templates of the ticket jobs (IDs from 9001, apart from other areas' templates).
-            Row(db, "MessageTemplateDialX", ("ID", 9001), ("Code", "ORDERREADY"), ("Name", "Order ready"), ("IDLanguage", 1),
+            // Message templates of the ticket jobs (IDs from 9001, apart from other areas' templates), in the table the code
+            // list MessageTemplateDialX is edited as (Communication.cs).
+            Row(db, "MessageTemplate", ("IDMessageTemplate", 9001), ("Code", "ORDERREADY"), ("Name", "Order ready"), ("IDLanguage", 1),
                 ("SmsMessage", "Order [@Number@] is ready."), ("EmailSubject", "Order [@Number@] is ready"),
                 ("EmailHtmlMessage", "<p>Dear [@Name@], your order [@Number@] is ready.</p>"), ("EmailTextMessage", "Dear [@Name@], your order [@Number@] is ready."));
 

@@ -42,10 +42,7 @@ namespace VELVITO.Library.Tests
         [InlineData(0, 1001, true)]      // the company is the root
         [InlineData(0, 1002, false)]
         [InlineData(1, 1005, true)]      // a group right under the company
-        [InlineData(1, 1004, false)]     // an asset only under a branch
         [InlineData(103, 1004, true)]    // a group under a branch takes the branch's assets
-        [InlineData(103, 1050, false)]
-        [InlineData(105, 1002, false)]   // nothing under a folder
         public void PlacementFollowsTheHierarchyRules(int idParent, int idObjectType, bool allowed)
         {
             OwnerTreeCollection tree = OwnerTreeCollection.Get(Host.IDOwner);

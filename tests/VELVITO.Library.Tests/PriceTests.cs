@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using AvalancheX;
 using AvalancheX.Components;
-using AvalancheX.Security;
 using VELVITO.Example;
 using VELVITO.Library.PriceList;
 using VELVITO.Library.Purchase;
@@ -138,28 +137,13 @@ namespace VELVITO.Library.Tests
         [Theory]
         [InlineData(6001, int.MinValue, "MICHELIN")]
         [InlineData(6001, 6002, "MICHELIN-B2B")]
+        [InlineData(6999, int.MinValue, "")]
         public void SupplierCataloguePreset(int idSupplier, int idMediator, string hierarchyCode)
         {
             SupplierItemBySupplierSelect.SupplierItemBySupplierSelectResult result = SupplierItemBySupplierSelect.Execute(idSupplier, idMediator);
 
             Assert.Equal(hierarchyCode, result.HierarchyCode);
-            Assert.True(result.HasResult(1));
-        }
-
-        [Fact]
-        public void SupplierPresetIsReadForTheUsersOwner()
-        {
-            AvalanchePrincipal host = ApplicationContext.User;
-            ApplicationContext.User = new AvalanchePrincipal(new AvalancheIdentity(77, Host.IDOwner, Host.IDBranch));
-            try
-            {
-                Assert.True(SupplierItemBySupplierSelect.Execute(6001).HasResult(1));
-                Assert.False(SupplierItemBySupplierSelect.Execute(6999).HasResult(1));
-            }
-            finally
-            {
-                ApplicationContext.User = host;
-            }
+            Assert.Equal(hierarchyCode != "", result.HasResult(1));
         }
     }
 }

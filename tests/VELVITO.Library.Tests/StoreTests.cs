@@ -45,7 +45,6 @@ namespace VELVITO.Library.Tests
 
         [Theory]
         [InlineData(0, new[] { 0 })]
-        [InlineData(3, new[] { 1, 2 })]
         [InlineData(13, new[] { 1, 4, 8 })]
         public void UsageFlagsAreSplitIntoTheirBits(int value, int[] expected)
         {

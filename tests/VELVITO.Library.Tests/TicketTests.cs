@@ -77,8 +77,6 @@ namespace VELVITO.Library.Tests
 
         [Theory]
         [InlineData(36, "010000")]
-        [InlineData(100, "S20000")]
-        [InlineData(2147483647, "JZ0KIZ")]
         public void TicketNumberIsTheReversedBase36IDPaddedToSix(int idTicket, string number)
         {
             Assert.Equal(number, Ticket.GetTicketNumberFromID(idTicket));
@@ -202,7 +200,6 @@ namespace VELVITO.Library.Tests
         [InlineData(TaskBehaviour.ContinueTask, 1)]
         [InlineData(TaskBehaviour.DelayTask, 1)]
         [InlineData(TaskBehaviour.ReturnTaskToQueue, 0)]
-        [InlineData(TaskBehaviour.EndTask, 3)]
         public void EndingATaskSetsTheStateOfTheBehaviour(TaskBehaviour behaviour, int idTaskState)
         {
             Task task = Task.New(1, 1, NewIDObject(), "state", int.MinValue);

@@ -70,17 +70,16 @@ namespace VELVITO.Example
                 ("SettingCode", "OwnerDoc.Text1"), ("SettingName", "Document text"), ("Value", "Brno branch"), ("HasParent", false),
                 ("SettingParams", "<Params><Param><IDSettingParamType>1</IDSettingParamType><Value>255</Value></Param></Params>"));
 
-            // The attribute tree of the owner company (object 1, type 1001) with its ticks, as pObjectAttributeTree_S returns it:
-            // attribute groups (roots) and their attributes, of attribute type 1 or 2.
-            foreach (var (id, idParent, name, selected) in new[]
+            // The attributes of companies (object type 1001): attribute groups (roots) and their attributes, of attribute type
+            // 1 or 2, and the owner company's (object 1) tick of "Fleet"; pObjectAttributeTree_S joins them.
+            foreach (var (id, idParent, name) in new[]
             {
-                (100, int.MinValue, "Customer segment", false), (101, 100, "Fleet", true), (102, 100, "Retail", false),
-                (200, int.MinValue, "Services", false), (201, 200, "Tyre hotel", false),
+                (100, int.MinValue, "Customer segment"), (101, 100, "Fleet"), (102, 100, "Retail"), (200, int.MinValue, "Services"), (201, 200, "Tyre hotel"),
             })
             {
-                Row(db, "ObjectAttributeTree", ("IDObjectAttributeTree", id), ("IDObject", IDOwner), ("IDObjectType", 1001), ("IDAttributeType", id < 200 ? 1 : 2),
-                    ("ID", id), ("IDAttribute", id), ("IDParent", idParent), ("Code", "A" + id), ("Name", name), ("Selected", selected));
+                Row(db, "Attribute", ("IDAttribute", id), ("IDParent", idParent), ("IDObjectType", 1001), ("IDAttributeType", id < 200 ? 1 : 2), ("Code", "A" + id), ("Name", name));
             }
+            Row(db, "ObjectAttributeTree", ("IDObject", IDOwner), ("IDAttribute", 101), ("Selected", true));
 
             // Typed code lists read by their code (the Dial table names the class serving each code).
             foreach (var (code, type) in new[]

@@ -6,23 +6,19 @@ namespace VELVITO.Example
     public static partial class Host
     {
         /// <summary>
-        /// The owner's company structure as pContactOwnerTree_S returns it for the owner (IDContact 1): the company, its
-        /// branch with a group and a lift in it, and a folder. A node's ID is its contact; IDParent points at its parent node.
-        /// The rows carry no IDContact column (only this one owner has a tree here): the stand-in database reads every
-        /// Contact... row with an IDContact and a Name as that contact, and would take these nodes for the owner's contact 1.
+        /// The owner's company structure: the tree ContactStructTree (IDContact, IDContactParent) that pContactStructTree_I
+        /// writes, over the owner's company (IDContact 1, Contacts.cs), its branch with a group and a lift in it, and a
+        /// folder; pContactOwnerTree_S joins it with these contacts.
         /// </summary>
         static partial void FillOwners(MemoryDatabase db)
         {
-            foreach (var (id, idParent, idObjectType, name) in new[]
+            Row(db, "ContactBranch", ("IDContact", 102), ("IDContactBranch", 102), ("Name", "Praha"), ("IDObjectType", 1002));
+            Row(db, "ContactGroup", ("IDContact", 103), ("Name", "Tyre service"), ("IDObjectType", 1005));
+            Row(db, "ContactAsset", ("IDContact", 104), ("Name", "Lift 1"), ("IDObjectType", 1004));
+            Row(db, "ContactFolder", ("IDContact", 105), ("Name", "Archive"), ("IDObjectType", 1050));
+            foreach (var (id, idParent) in new[] { (IDOwner, int.MinValue), (102, IDOwner), (103, 102), (104, 103), (105, IDOwner) })
             {
-                (IDOwner, int.MinValue, 1001, "VELVITO s.r.o."),
-                (102, IDOwner, 1002, "Praha"),
-                (103, 102, 1005, "Tyre service"),
-                (104, 103, 1004, "Lift 1"),
-                (105, IDOwner, 1050, "Archive"),
-            })
-            {
-                Row(db, "ContactOwnerTree", ("ID", id), ("IDParent", idParent), ("IDObjectType", idObjectType), ("Code", "N" + id), ("Name", name));
+                Row(db, "ContactStructTree", ("IDContact", id), ("IDContactParent", idParent));
             }
         }
     }

@@ -42,6 +42,18 @@ namespace VELVITO.Library.Tests
         }
 
         [Fact]
+        public void NewObjectGetsTheWholeTreeUntickedAndKeepsItsFirstTick()
+        {
+            ObjectAttributeTreeCollection tree = ObjectAttributeTreeCollection.Get(7015, 1001);
+            Assert.Equal(new[] { 100, 101, 102, 200, 201 }, tree.Select(a => a.ID));
+            Assert.DoesNotContain(tree, a => a.Selected);
+            tree.Single(a => a.ID == 102).Selected = true;
+            tree.Save();
+
+            Assert.Equal(new[] { 102 }, ObjectAttributeTreeCollection.Get(7015, 1001).Where(a => a.Selected).Select(a => a.ID));
+        }
+
+        [Fact]
         public void AttributeGroupCannotBeTicked()
         {
             ObjectAttributeTreeCollection tree = ObjectAttributeTreeCollection.Get(Host.IDOwner, 1001);

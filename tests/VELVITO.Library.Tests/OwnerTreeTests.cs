@@ -25,6 +25,8 @@ namespace VELVITO.Library.Tests
             Assert.True(group.IDContact > 0);
             Assert.Equal((group.IDContact, 102), (group.ID, group.IDParent));
             Assert.Equal("Tyre hotel", ContactGroup.Get(group.IDContact).Name);
+            OwnerTree saved = OwnerTreeCollection.Get(Host.IDOwner).GetItem(group.ID);
+            Assert.Equal((102, (int)ObjectTypes.ContactGroup, "Tyre hotel"), (saved.IDParent, saved.IDObjectType, saved.Name));
         }
 
         [Fact]

@@ -51,7 +51,9 @@ namespace AvalancheX.Data
             { "ProjectCustomerAuthentication", new[] { "IDProject", "IDCustomer", "Login" } },
             // A partner text is one per contact, type and owner; a link one per both ends and its type.
             { "PartnerText", new[] { "IDContact", "IDTextType", "IDOwner" } },
-            { "PartnerLink", new[] { "IDPartnerFrom", "IDPartnerLinkType", "IDPartnerTo" } }
+            { "PartnerLink", new[] { "IDPartnerFrom", "IDPartnerLinkType", "IDPartnerTo" } },
+            // An attribute tick is one per object and attribute (MemoryDatabase.Attributes.cs).
+            { "ObjectAttributeTree", new[] { "IDObject", "IDAttribute" } }
         };
         private static readonly Regex SelectPattern = new Regex(@"^\s*SELECT\s+(?<columns>.+?)\s+FROM\s+(?:\[?\w+\]?\.)?\[?(?<table>\w+)\]?(?:\s+WHERE\s+(?<where>.+?))?\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex ConditionPattern = new Regex(@"^\[?(?<column>\w+)\]?\s*(?<op><>|!=|<=|>=|=|<|>)\s*(?<value>@\w+|-?\d+(?:\.\d+)?|'(?:[^']|'')*'|NULL)$", RegexOptions.IgnoreCase);
@@ -398,7 +400,7 @@ namespace AvalancheX.Data
             var keyValues = keys.ToDictionary(k => k, k => Stored(Value(map, k)), Names);
             bool isNew = keyValues.Values.Any(IsNewKey);
             List<Dictionary<string, object>> keyed = isNew ? new List<Dictionary<string, object>>() : rows.Where(r => keys.All(k => Same(r.TryGetValue(k, out object v) ? v : null, keyValues[k]))).ToList();
-            // A key shared by several rows (pObjectAttributeTree_IUD: IDObject) is narrowed by the other ID parameters naming columns.
+            // A key shared by several rows is narrowed by the other ID parameters naming columns.
             if (keyed.Count > 1) keyed = keyed.Where(r => map.All(e => e.Key.IsOutput || IsEmpty(e.Value) || Names.Equals(Column(e.Key.Name), "IDUser")
                 || !Column(e.Key.Name).StartsWith("ID", StringComparison.OrdinalIgnoreCase) || !r.TryGetValue(Column(e.Key.Name), out object v) || Same(v, e.Value))).ToList();
             Dictionary<string, object> row = keyed.FirstOrDefault();

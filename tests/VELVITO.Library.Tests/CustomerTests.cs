@@ -56,6 +56,16 @@ namespace VELVITO.Library.Tests
         }
 
         [Fact]
+        public void CustomerContactIsFoundByNumIDOnlyInTheCountryOfItsAddress()
+        {
+            string login = NewLogin();
+            int idContact = NewCustomer(login, "secret", login).IDContact;
+
+            Assert.Equal(idContact, ContactCustomerIDSelect.Execute(53, login));
+            Assert.Equal(int.MinValue, ContactCustomerIDSelect.Execute(185, login));
+        }
+
+        [Fact]
         public void DeliveryAndInvoiceAddressesAreSavedAndFetchedBack()
         {
             ContactCustomerDeliveryAddressEdit delivery = ContactCustomerDeliveryAddressEdit.New();

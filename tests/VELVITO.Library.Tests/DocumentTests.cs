@@ -191,6 +191,15 @@ namespace VELVITO.Library.Tests
 
             Assert.Contains(browser.Collection, d => d.IDDoc == open.IDDoc && d.IDState == 0 && d.TypeName == "ORDEROUT");
             Assert.DoesNotContain(browser.Collection, d => d.IDDoc == closed.IDDoc);
+
+            DocDateUpdate.Execute(open.IDDoc, 10020, new DateTime(2031, 3, 5));
+            DocDateUpdate.Execute(closed.IDDoc, 10020, new DateTime(2031, 3, 9));
+            browser.Filter.StateOpened = false;
+            browser.Filter.DocDateFrom = new DateTime(2031, 3, 1);
+            browser.Filter.DocDateTo = new DateTime(2031, 3, 7);
+            await browser.SearchAsync();
+
+            Assert.Equal(new[] { open.IDDoc }, browser.Collection.Select(d => d.IDDoc));
         }
 
         [Fact]

@@ -89,13 +89,16 @@ namespace VELVITO.Library.Tests
         {
             int idTicket = NewTicket(NewIDObject()).IDTicket;
             Ticket2EventTypeCollection events = Ticket2EventTypeCollection.New(idTicket);
-            events.AddNew(1, 2);
+            events.AddNew(1, 2, 501).IDOperationTable.Add(502);
             events.AddNew(2);
             events.Save();
             Ticket2EventTypeQueueInsert.Execute(idTicket, 1);
             Ticket2EventTypeQueueInsert.Execute(idTicket, 2);
 
-            Assert.Equal(new[] { "1:2", "2:0" }, Ticket2EventTypeCollection.Get(idTicket).Select(e => e.IDEventType + ":" + e.IDState).OrderBy(e => e));
+            Ticket2EventTypeCollection fetched = Ticket2EventTypeCollection.Get(idTicket);
+            Assert.Equal(new[] { "1:2", "2:0" }, fetched.Select(e => e.IDEventType + ":" + e.IDState).OrderBy(e => e));
+            Assert.Equal(new[] { 501, 502 }, fetched.Single(e => e.IDEventType == 1).IDOperationTable);
+            Assert.Empty(fetched.Single(e => e.IDEventType == 2).IDOperationTable);
             Ticket2EventTypeQueueCollection queue = Ticket2EventTypeQueueCollection.Get(new[] { 1 }, "ALL");
             Ticket2EventTypeQueue queued = queue.Single(q => q.IDTicket == idTicket);
             queue.Remove(queued);

@@ -41,7 +41,8 @@ namespace AvalancheX.Data
         /// <summary>Records and answers a computed procedure run for its typed entries; false for any other procedure.</summary>
         private bool TryComputed(string procedure, DataMap map)
         {
-            if (!Computed.TryGetValue(procedure, out Func<MemoryDatabase, DataMap, List<Dictionary<string, object>>> body) && !PartnerProcedures.TryGetValue(procedure, out body)) return false;
+            if (!Computed.TryGetValue(procedure, out Func<MemoryDatabase, DataMap, List<Dictionary<string, object>>> body) && !PartnerProcedures.TryGetValue(procedure, out body)
+                && !SearchProcedures.TryGetValue(procedure, out body)) return false;
             Record(procedure, map);
             WriteBack(map, body(this, map).FirstOrDefault(), false);
             return true;
@@ -51,7 +52,8 @@ namespace AvalancheX.Data
         private bool TryComputed(string procedure, DataMap map, DataMapping[] columns, out DataMap[] rows)
         {
             rows = null;
-            if (!Computed.TryGetValue(procedure, out Func<MemoryDatabase, DataMap, List<Dictionary<string, object>>> body) && !PartnerProcedures.TryGetValue(procedure, out body)) return false;
+            if (!Computed.TryGetValue(procedure, out Func<MemoryDatabase, DataMap, List<Dictionary<string, object>>> body) && !PartnerProcedures.TryGetValue(procedure, out body)
+                && !SearchProcedures.TryGetValue(procedure, out body)) return false;
             Record(procedure, map);
             rows = body(this, map ?? new DataMap()).Select(r => Project(r, columns)).ToArray();
             return true;

@@ -42,7 +42,8 @@ namespace AvalancheX.Data
         private bool TryComputed(string procedure, DataMap map)
         {
             if (!Computed.TryGetValue(procedure, out Func<MemoryDatabase, DataMap, List<Dictionary<string, object>>> body) && !PartnerProcedures.TryGetValue(procedure, out body)
-                && !OwnerProcedures.TryGetValue(procedure, out body) && !AttributeProcedures.TryGetValue(procedure, out body)) return false;
+                && !OwnerProcedures.TryGetValue(procedure, out body) && !AttributeProcedures.TryGetValue(procedure, out body)
+                && !SearchProcedures.TryGetValue(procedure, out body)) return false;
             Record(procedure, map);
             WriteBack(map, body(this, map).FirstOrDefault(), false);
             return true;
@@ -53,7 +54,8 @@ namespace AvalancheX.Data
         {
             rows = null;
             if (!Computed.TryGetValue(procedure, out Func<MemoryDatabase, DataMap, List<Dictionary<string, object>>> body) && !PartnerProcedures.TryGetValue(procedure, out body)
-                && !OwnerProcedures.TryGetValue(procedure, out body) && !AttributeProcedures.TryGetValue(procedure, out body)) return false;
+                && !OwnerProcedures.TryGetValue(procedure, out body) && !AttributeProcedures.TryGetValue(procedure, out body)
+                && !SearchProcedures.TryGetValue(procedure, out body)) return false;
             Record(procedure, map);
             rows = body(this, map ?? new DataMap()).Select(r => Project(r, columns)).ToArray();
             return true;

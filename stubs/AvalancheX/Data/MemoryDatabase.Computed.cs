@@ -38,12 +38,18 @@ namespace AvalancheX.Data
                 { "pItemHierarchyDial_S", (db, map) => db.ItemHierarchyDial(map) },
             };
 
+        /// <summary>The body of a computed procedure, from the tables of this file and of the other partial files.</summary>
+        private static bool FindComputed(string procedure, out Func<MemoryDatabase, DataMap, List<Dictionary<string, object>>> body)
+        {
+            return Computed.TryGetValue(procedure, out body) || PartnerProcedures.TryGetValue(procedure, out body)
+                || OwnerProcedures.TryGetValue(procedure, out body) || AttributeProcedures.TryGetValue(procedure, out body)
+                || SearchProcedures.TryGetValue(procedure, out body);
+        }
+
         /// <summary>Records and answers a computed procedure run for its typed entries; false for any other procedure.</summary>
         private bool TryComputed(string procedure, DataMap map)
         {
-            if (!Computed.TryGetValue(procedure, out Func<MemoryDatabase, DataMap, List<Dictionary<string, object>>> body) && !PartnerProcedures.TryGetValue(procedure, out body)
-                && !OwnerProcedures.TryGetValue(procedure, out body) && !AttributeProcedures.TryGetValue(procedure, out body)
-                && !SearchProcedures.TryGetValue(procedure, out body)) return false;
+            if (!FindComputed(procedure, out Func<MemoryDatabase, DataMap, List<Dictionary<string, object>>> body)) return false;
             Record(procedure, map);
             WriteBack(map, body(this, map).FirstOrDefault(), false);
             return true;
@@ -53,9 +59,7 @@ namespace AvalancheX.Data
         private bool TryComputed(string procedure, DataMap map, DataMapping[] columns, out DataMap[] rows)
         {
             rows = null;
-            if (!Computed.TryGetValue(procedure, out Func<MemoryDatabase, DataMap, List<Dictionary<string, object>>> body) && !PartnerProcedures.TryGetValue(procedure, out body)
-                && !OwnerProcedures.TryGetValue(procedure, out body) && !AttributeProcedures.TryGetValue(procedure, out body)
-                && !SearchProcedures.TryGetValue(procedure, out body)) return false;
+            if (!FindComputed(procedure, out Func<MemoryDatabase, DataMap, List<Dictionary<string, object>>> body)) return false;
             Record(procedure, map);
             rows = body(this, map ?? new DataMap()).Select(r => Project(r, columns)).ToArray();
             return true;

@@ -145,5 +145,21 @@ namespace VELVITO.Library.Tests
             Assert.Equal(hierarchyCode, result.HierarchyCode);
             Assert.Equal(hierarchyCode != "", result.HasResult(1));
         }
+
+        // The preset is the owner's: a user whose ID differs from the owner's still reads it.
+        [Fact]
+        public void SupplierPresetIsReadForTheUsersOwner()
+        {
+            AvalanchePrincipal host = ApplicationContext.User;
+            ApplicationContext.User = new AvalanchePrincipal(new AvalancheIdentity(77, Host.IDOwner, Host.IDBranch));
+            try
+            {
+                Assert.True(SupplierItemBySupplierSelect.Execute(6001).HasResult(1));
+            }
+            finally
+            {
+                ApplicationContext.User = host;
+            }
+        }
     }
 }

@@ -42,6 +42,15 @@ namespace VELVITO.Library.Tests
             return article;
         }
 
+        private static ServiceEdit SavedService(string name)
+        {
+            ServiceEdit service = ServiceEdit.New(1, false, false);
+            service.ItemCode = NewCode();
+            service.Name = name;
+            service.Save();
+            return service;
+        }
+
         // I-1: articles and services with their codes, units and taxes.
 
         [Fact]
@@ -180,10 +189,7 @@ namespace VELVITO.Library.Tests
         public void AServiceLinkedAsAccessoryIsReadBackWithItsRate()
         {
             ArticleEdit article = SavedArticle("Alloy wheel 16");
-            ServiceEdit fitting = ServiceEdit.New(1, false, false);
-            fitting.ItemCode = NewCode();
-            fitting.Name = "Wheel fitting";
-            fitting.Save();
+            ServiceEdit fitting = SavedService("Wheel fitting");
 
             ItemLinks links = ItemLinks.Get(article.IDItem, 2001);
             var link = (ItemLink)links.ItemLinkAccessoryServiceCollection.AddNewItemTo(fitting.IDItem, 2020);
@@ -204,10 +210,7 @@ namespace VELVITO.Library.Tests
         public void ALinkAmountThatIsNotAWholeNumberOfUnitsIsRefused()
         {
             ArticleEdit article = SavedArticle("Alloy wheel 17");
-            ServiceEdit fitting = ServiceEdit.New(1, false, false);
-            fitting.ItemCode = NewCode();
-            fitting.Name = "Wheel balancing";
-            fitting.Save();
+            ServiceEdit fitting = SavedService("Wheel balancing");
 
             ItemLinks links = ItemLinks.Get(article.IDItem, 2001);
             var link = (ItemLink)links.ItemLinkAccessoryServiceCollection.AddNewItemTo(fitting.IDItem, 2020);

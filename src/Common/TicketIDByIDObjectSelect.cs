@@ -161,9 +161,9 @@ namespace VELVITO.Library.Common
                 { ("IDTicket", typeof(int)), null }
             };
             persister.Execute("pTicketIDByIDObject_S", dm, -1, false);
-            // When no ticket matches, the procedure leaves the output null, which gives int.MinValue
-            // ("not found"), the value the callers test for.
-            this.IDTicket = dm["IDTicket"] as int? ?? int.MinValue;
+            // The cast throws if the procedure leaves the output null, for example when no ticket
+            // matches, because a null cannot be unboxed to int.
+            this.IDTicket = (int)dm["IDTicket"];
         }
 
         /// <summary>

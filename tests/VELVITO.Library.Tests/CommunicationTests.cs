@@ -76,7 +76,7 @@ namespace VELVITO.Library.Tests
         {
             EMail mail = NewEMail(addrTo, subject, "Body");
             var ex = Assert.Throws<AvalancheException>(() => mail.Save());
-            Assert.Contains(brokenRule, ex.Message);
+            Assert.Contains(": " + brokenRule, ex.Message);
         }
 
         // C-6: the ticket tag written into a text is read back; the last tag wins, lower-case numbers are not tags.
@@ -207,7 +207,7 @@ namespace VELVITO.Library.Tests
             sms.Recipient = recipient;
             sms.Message = message == "460" ? new string('x', 460) : message;
             var ex = Assert.Throws<AvalancheException>(() => sms.Save());
-            Assert.Contains(brokenRule, ex.Message);
+            Assert.Contains(": " + brokenRule, ex.Message);
         }
 
         private static void UseSmsGateway(LocalHttpServer gateway, bool allow = true)

@@ -57,6 +57,12 @@ namespace VELVITO.Library.Tests
             fetched.Delete();
             fetched.Save();
             Assert.Throws<AvalancheException>(() => ContactPerson.Get(person.IDContact));
+            // As an identity, the deleted person's ID is not given again.
+            ContactPersonEdit next = ContactPersonEdit.New(53);
+            next.FirstName = "Petr";
+            next.LastName = "Novák";
+            next.ContactAddressPost.ZIP = "11000";
+            Assert.True(((ContactPersonEdit)next.Save()).IDContact > person.IDContact);
         }
 
         // CO-1: a group starts with its default name and is renamed through pContactGroup_U.
@@ -77,7 +83,7 @@ namespace VELVITO.Library.Tests
         {
             ContactCompany company = ContactCompany.New();
             var error = Assert.Throws<AvalancheException>(() => company.Save());
-            Assert.Contains("is required", error.Message);
+            Assert.Contains(": Name is required.", error.Message);
         }
 
         [Theory]
@@ -188,6 +194,8 @@ namespace VELVITO.Library.Tests
             Assert.Equal(new[] { "Alfa s.r.o.", "Beta a.s." }, ContactInfoCollection.Get(new[] { first.IDContact, second.IDContact }).Select(i => i.Name).OrderBy(n => n));
             Assert.Equal("31000001", ContactCompanyInfo.Get(first.IDContact).NumID);
             Assert.Equal(first.IDContact, ContactCompanyIDSelect.Execute(53, "31000001"));
+            Assert.Equal(int.MinValue, ContactCompanyIDSelect.Execute(53, "39999999"));
+            Assert.Equal((6402, "Jihomoravský kraj/Brno"), (ContactRegion.Get(first.IDContact).IDRegion, ContactRegion.Get(first.IDContact).Region));
         }
 
         // CO-3: a contact's type code is read from its object type.
@@ -268,22 +276,28 @@ namespace VELVITO.Library.Tests
             Assert.False(url.IsValid);
         }
 
-        // CO-5: the history kept by the database (put in here as it would be) is read back; a tool change is logged.
+        // CO-5: the history kept by the database (put in here as it would be) is read back, all or of a period; tool
+        // changes are logged per tool.
         [Fact]
         public void ObjectHistoryIsRead()
         {
             const int idObject = 700001;
-            Host.Database.Insert("ObjectHistory", new Dictionary<string, object> { ["IDObjectHistory"] = 7001, ["IDObject"] = idObject, ["Version"] = 1, ["IDUserChange"] = 1 });
-            Host.Database.Insert("ObjectHistory", new Dictionary<string, object> { ["IDObjectHistory"] = 7002, ["IDObject"] = idObject, ["Version"] = 2, ["IDUserChange"] = 1 });
-            Host.Database.Insert("ObjectPropertyHistory", new Dictionary<string, object> { ["IDObjectHistory"] = 7002, ["IDObject"] = idObject, ["Version"] = 2, ["ObjectPropertyName"] = "Name", ["OldValue"] = "Alfa", ["Value"] = "Beta" });
+            DateTime may = new DateTime(2026, 5, 1), june = new DateTime(2026, 6, 1);
+            Host.Database.Insert("ObjectHistory", new Dictionary<string, object> { ["IDObjectHistory"] = 7001, ["IDObject"] = idObject, ["Version"] = 1, ["IDUserChange"] = 1, ["ChangeTime"] = may });
+            Host.Database.Insert("ObjectHistory", new Dictionary<string, object> { ["IDObjectHistory"] = 7002, ["IDObject"] = idObject, ["Version"] = 2, ["IDUserChange"] = 1, ["ChangeTime"] = june });
+            Host.Database.Insert("ObjectPropertyHistory", new Dictionary<string, object> { ["IDObjectHistory"] = 7002, ["IDObject"] = idObject, ["Version"] = 2, ["ObjectPropertyName"] = "Name", ["OldValue"] = "Alfa", ["Value"] = "Beta", ["ChangeTime"] = june });
             Host.Database.Insert("ObjectStateHistory", new Dictionary<string, object> { ["IDObject"] = idObject, ["IDState"] = 2, ["IDUser"] = 1 });
 
             Assert.Equal(new[] { 1, 2 }, ObjectHistoryCollection.Get(new[] { idObject }, int.MinValue, DateTime.MinValue, DateTime.MinValue).Select(h => h.Version).OrderBy(v => v));
+            Assert.Equal(2, ObjectHistoryCollection.Get(new[] { idObject }, int.MinValue, june, DateTime.MinValue).Single().Version);
+            Assert.Equal(1, ObjectHistoryCollection.Get(new[] { idObject }, int.MinValue, DateTime.MinValue, may.AddDays(1)).Single().Version);
             Assert.Equal(("Alfa", "Beta"), ObjectPropertyHistoryCollection.Get(idObject, int.MinValue, DateTime.MinValue, DateTime.MinValue).Select(p => (p.OldValue, p.Value)).Single());
+            Assert.Empty(ObjectPropertyHistoryCollection.Get(idObject, int.MinValue, may, may.AddDays(1)));
             Assert.Equal(2, ObjectStateHistoryCollection.Get(idObject).Single().IDState);
 
             ToolChangeLog.Execute("PRICELIST", idObject.ToString());
-            Assert.Contains(Host.Database.Rows("ToolChangeLog"), r => Equals(r["ToolCode"], "PRICELIST") && Equals(r["IDObject"], idObject.ToString()));
+            ToolChangeLog.Execute("STOCK", idObject.ToString());
+            Assert.Equal(new[] { "PRICELIST", "STOCK" }, Host.Database.Rows("ToolChangeLog").Where(r => Equals(r["IDObject"], idObject.ToString())).Select(r => (string)r["ToolCode"]).OrderBy(c => c));
         }
 
         // CO-6: an object's state and flag change its version; its type and owner are read.

@@ -58,14 +58,14 @@ namespace VELVITO.Library.Tests
         }
 
         [Theory]
-        [InlineData("", "is required")]
-        [InlineData("AB12", "at least 5")]
-        [InlineData("ab12345", "expected format")]
-        [InlineData("AB1234567", "exceed 8")]
+        [InlineData("", "Licence plate is required.")]
+        [InlineData("AB12", "Licence plate must be at least 5 characters long.")]
+        [InlineData("ab12345", "Licence plate is not in the expected format.")]
+        [InlineData("AB1234567", "Licence plate can not exceed 8 characters.")]
         public void VehicleWithBadPlateIsRefused(string spz, string reason)
         {
             var error = Assert.Throws<AvalancheException>(() => NewVehicle(spz).Save());
-            Assert.Contains(reason, error.Message);
+            Assert.EndsWith(": " + reason, error.Message);
         }
 
         // CT-2: the register's data is matched to the code lists (the fuel code trimmed), overwrites the vehicle and is kept as its register text.

@@ -47,6 +47,7 @@ namespace VELVITO.Library.Tests
             Assert.All(fetched.TaskCollection, t => Assert.Equal(ticket.IDTicket, t.IDTicket));
             Assert.Equal(ticket.IDTicket, TicketIDByIDObjectSelect.Execute(idObject, 1, 1));
             Assert.Equal(ticket.IDTicket, await TicketIDBySourceSelect.ExecuteAsync("web-" + idObject, 1, 1));
+            Assert.Equal(int.MinValue, TicketIDBySourceSelect.Execute("unknown-" + idObject, 1, 1));
             TicketInfo info = TicketInfo.Get(ticket.IDTicket);
             Assert.Equal("Customer request " + idObject, info.Description);
             Assert.Equal("VELVITO", info.ProjectCode);

@@ -53,8 +53,14 @@ namespace AvalancheX.Data
             { "PartnerText", new[] { "IDContact", "IDTextType", "IDOwner" } },
             { "PartnerLink", new[] { "IDPartnerFrom", "IDPartnerLinkType", "IDPartnerTo" } },
             // An attribute tick is one per object and attribute (MemoryDatabase.Attributes.cs).
-            { "ObjectAttributeTree", new[] { "IDObject", "IDAttribute" } }
+            { "ObjectAttributeTree", new[] { "IDObject", "IDAttribute" } },
+            // A contact has one region; a tool's change is logged once per object (or once without one).
+            { "ContactRegion", new[] { "IDContact" } },
+            { "ToolChangeLog", new[] { "ToolCode", "IDObject" } }
         };
+        // Selects that leave their outputs as sent (null) when they find no row, as their callers read it (TaxRuleIDSelect,
+        // DocBiz, CurrencyRateCalc); any other select then gives each output its type's empty value (int.MinValue...).
+        private static readonly HashSet<string> LeftAsSent = new HashSet<string>(Names) { "pTaxRule_ID_S", "pCurrencyRateCalc_S" };
         private static readonly Regex SelectPattern = new Regex(@"^\s*SELECT\s+(?<columns>.+?)\s+FROM\s+(?:\[?\w+\]?\.)?\[?(?<table>\w+)\]?(?:\s+WHERE\s+(?<where>.+?))?\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex ConditionPattern = new Regex(@"^\[?(?<column>\w+)\]?\s*(?<op><>|!=|<=|>=|=|<|>)\s*(?<value>@\w+|-?\d+(?:\.\d+)?|'(?:[^']|'')*'|NULL)$", RegexOptions.IgnoreCase);
 
@@ -62,6 +68,7 @@ namespace AvalancheX.Data
         private readonly Dictionary<string, List<Dictionary<string, object>>> _tables = new Dictionary<string, List<Dictionary<string, object>>>(Names);
         private readonly List<ProcedureCall> _calls = new List<ProcedureCall>();
         private readonly AsyncLocal<Scope> _ambient = new AsyncLocal<Scope>();
+        private readonly Dictionary<string, int> _lastNumbers = new Dictionary<string, int>(Names);
 
         /// <summary>One call: the procedure (or SQL text) and a copy of the parameters as they were sent.</summary>
         public sealed class ProcedureCall
@@ -127,6 +134,7 @@ namespace AvalancheX.Data
             {
                 _tables.Clear();
                 _calls.Clear();
+                _lastNumbers.Clear();
             }
         }
 
@@ -146,7 +154,8 @@ namespace AvalancheX.Data
                 switch (suffix)
                 {
                     case "S":
-                        WriteBack(map, Select(ReadTable(table), map, null).FirstOrDefault(), true);
+                        Dictionary<string, object> found = Select(ReadTable(table), map, null).FirstOrDefault();
+                        if (found != null || !LeftAsSent.Contains(procedureName)) WriteBack(map, found, true);
                         break;
                     case "IU":
                     case "I":
@@ -323,7 +332,7 @@ namespace AvalancheX.Data
         /// (column, value) pairs to filter on: inputs other than IDUser that are not empty and name a column; an int or text
         /// list named &lt;Column&gt;Table or &lt;Column&gt;List keeps the rows whose column is in the list; a table-valued
         /// parameter keeps the rows that match one of its rows on the columns both have; &lt;Column&gt;Except drops the rows
-        /// whose column equals it.
+        /// whose column equals it; &lt;Column&gt;From and &lt;Column&gt;Till keep the rows whose column lies within them.
         /// </summary>
         private List<KeyValuePair<string, object>> Filters(string table, DataMap map, string skip)
         {
@@ -353,6 +362,10 @@ namespace AvalancheX.Data
                 {
                     filters.Add(new KeyValuePair<string, object>(name.Substring(0, name.Length - 6), new Except(entry.Value)));
                 }
+                else if (Regex.Match(name, "^(?<column>.+)(?<bound>From|Till)$") is Match range && range.Success && columns.Contains(range.Groups["column"].Value))
+                {
+                    filters.Add(new KeyValuePair<string, object>(range.Groups["column"].Value, new Bound(range.Groups["bound"].Value == "From" ? ">=" : "<=", entry.Value)));
+                }
             }
             // The table's own key names one row: the other parameters then do not narrow it (pTask_S with IDTask and IDTicket).
             List<KeyValuePair<string, object>> key = filters.Where(f => Names.Equals(f.Key, "ID" + table) && !(f.Value is IEnumerable<int>) && !(f.Value is Except)).ToList();
@@ -367,6 +380,19 @@ namespace AvalancheX.Data
                 if (!(entry.Value is IEnumerable<int> ids) || ids.Any()) result.Add(entry.Key, entry.Value);
             }
             return result;
+        }
+
+        /// <summary>A bound (from or till, inclusive) that a row's column must hold.</summary>
+        private sealed class Bound
+        {
+            public Bound(string op, object value)
+            {
+                Op = op;
+                Value = value;
+            }
+
+            public string Op { get; }
+            public object Value { get; }
         }
 
         /// <summary>A filter value that a row's column must not equal.</summary>
@@ -386,7 +412,8 @@ namespace AvalancheX.Data
                     ? tvp.Item1.Rows.Cast<DataRow>().Any(r => tvp.Item2.All(c => Same(row.TryGetValue(c, out object v) ? v : null, r[c])))
                     : filter.Value is IEnumerable<object> || filter.Value is IEnumerable<int>
                     ? stored != null && ((System.Collections.IEnumerable)filter.Value).Cast<object>().Any(id => Same(stored, id))
-                    : filter.Value is Except except ? !Same(stored, except.Value) : Same(stored, filter.Value);
+                    : filter.Value is Except except ? !Same(stored, except.Value)
+                    : filter.Value is Bound bound ? Holds(stored, bound.Op, bound.Value) : Same(stored, filter.Value);
                 if (!match) return false;
             }
             return true;
@@ -398,7 +425,9 @@ namespace AvalancheX.Data
             List<Dictionary<string, object>> rows = Table(table);
             List<string> keys = KeyColumns(table, map);
             var keyValues = keys.ToDictionary(k => k, k => Stored(Value(map, k)), Names);
-            bool isNew = keyValues.Values.Any(IsNewKey);
+            // Declared keys (Keys) are values the row is found by, never numbered.
+            bool declared = Keys.ContainsKey(table);
+            bool isNew = !declared && keyValues.Values.Any(IsNewKey);
             List<Dictionary<string, object>> keyed = isNew ? new List<Dictionary<string, object>>() : rows.Where(r => keys.All(k => Same(r.TryGetValue(k, out object v) ? v : null, keyValues[k]))).ToList();
             // A key shared by several rows is narrowed by the other ID parameters naming columns.
             if (keyed.Count > 1) keyed = keyed.Where(r => map.All(e => e.Key.IsOutput || IsEmpty(e.Value) || Names.Equals(Column(e.Key.Name), "IDUser")
@@ -417,7 +446,7 @@ namespace AvalancheX.Data
 
             if (row == null)
             {
-                foreach (string key in keys.Where(k => IsNewKey(keyValues[k])).ToList()) keyValues[key] = NextNumber(key);
+                foreach (string key in keys.Where(k => !declared && IsNewKey(keyValues[k])).ToList()) keyValues[key] = NextNumber(key);
                 // A new row's other typed ID entries sent without a value are made too (pContactCompany_IU: IDContact).
                 foreach (KeyValuePair<DataMapping, object> entry in map.ToList())
                 {
@@ -551,9 +580,10 @@ namespace AvalancheX.Data
 
         /// <summary>
         /// Sets every typed (output) entry from the row, converted to its type, or to the type's default when the row
-        /// has no value; with <paramref name="nullWhenNoRow"/> (a select) no row gives null outputs: "not found".
+        /// has no value; with <paramref name="emptyWhenNoRow"/> (a select) no row gives each type's empty value
+        /// (int.MinValue...): "not found".
         /// </summary>
-        private static void WriteBack(DataMap map, Dictionary<string, object> row, bool nullWhenNoRow)
+        private static void WriteBack(DataMap map, Dictionary<string, object> row, bool emptyWhenNoRow)
         {
             foreach (KeyValuePair<DataMapping, object> entry in map.ToList())
             {
@@ -562,7 +592,7 @@ namespace AvalancheX.Data
                 object value = null;
                 if (row != null) row.TryGetValue(Column(entry.Key.Name), out value);
                 Type type = entry.Key.Output?.Type;
-                map[entry.Key.Name] = row == null && nullWhenNoRow ? null : (To(value, type) ?? Empty(type));
+                map[entry.Key.Name] = row == null && emptyWhenNoRow ? EmptyValues.Get(type) : (To(value, type) ?? Empty(type));
             }
         }
 
@@ -589,14 +619,16 @@ namespace AvalancheX.Data
             return value is IEnumerable<int> ids ? new XElement("IDList", ids.Select(id => new XElement("ID", id))).ToString() : value;
         }
 
-        /// <summary>One more than the largest value of that column in any table.</summary>
+        /// <summary>One more than the largest value of that column in any table or given before: as an identity, a number
+        /// of a deleted row is not given again.</summary>
         private int NextNumber(string column)
         {
-            long max = 0;
+            long max = _lastNumbers.TryGetValue(column, out int last) ? last : 0;
             foreach (Dictionary<string, object> row in _tables.Values.SelectMany(rows => rows))
             {
                 if (row.TryGetValue(column, out object value) && IsNumber(value)) max = Math.Max(max, Convert.ToInt64(value, CultureInfo.InvariantCulture));
             }
+            _lastNumbers[column] = (int)(max + 1);
             return (int)(max + 1);
         }
 

@@ -92,16 +92,8 @@ namespace AvalancheX.Tools
         /// <summary>The nodes whose IDParent is this node's ID (none outside a collection).</summary>
         public IEnumerable<T> ChildItems => Collection?.GetChildItems(ID) ?? Enumerable.Empty<T>();
 
-        /// <summary>True when no later sibling follows this node in its collection.</summary>
-        public bool LastNode
-        {
-            get
-            {
-                if (!(Parent is IList<T> list)) return true;
-                int index = list.IndexOf((T)this);
-                return !list.Skip(index + 1).Any(i => i.IDParent == IDParent);
-            }
-        }
+        /// <summary>True when no node follows this one as its child: the last node of a path (a region tree's region).</summary>
+        public bool LastNode => !HasChildNodes;
 
         /// <summary>Depth: 0 for a root node.</summary>
         public int Level

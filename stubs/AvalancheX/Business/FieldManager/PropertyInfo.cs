@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using AvalancheX.Data;
 
 namespace AvalancheX.Business.FieldManager
@@ -56,14 +57,25 @@ namespace AvalancheX.Business.FieldManager
 
         public string Name { get; }
 
-        /// <summary>The name given at registration (a text or a resource key), else the property name.</summary>
+        /// <summary>The name given at registration (a text, or a resource key read as its text), else the property name.</summary>
         public string FriendlyName
         {
             get
             {
-                string text = _friendlyNameGetter != null ? _friendlyNameGetter() : _friendlyName;
+                string text = _friendlyNameGetter != null ? _friendlyNameGetter() : ResourceText(_friendlyName);
                 return string.IsNullOrEmpty(text) ? Name : text;
             }
+        }
+
+        /// <summary>The text of a resource key of the maker's libraries (BRATEREX, then VECTON); any other name as it is.</summary>
+        private static string ResourceText(string key)
+        {
+            if (string.IsNullOrEmpty(key)) return key;
+            foreach (Type resources in new[] { typeof(BRATEREX.Library.Properties.Resources), typeof(VECTON.Library.Properties.Resources) })
+            {
+                if (resources.GetProperty(key, BindingFlags.Public | BindingFlags.Static)?.GetValue(null) is string text) return text;
+            }
+            return key;
         }
 
         public T DefaultValue { get; }

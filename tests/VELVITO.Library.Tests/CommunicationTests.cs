@@ -342,25 +342,50 @@ namespace VELVITO.Library.Tests
             };
         }
 
-        // C-9 + C-10: a customer message goes to the B2C API; its operations then show in the customer's B2C history.
+        /// <summary>Sends the customer a message about the object through the B2C API (C-9).</summary>
+        private static void SendCustomerMessage(int idCustomer, int idObject)
+        {
+            ObjectMessageSend message = ObjectMessageSend.New(Host.IDObjectTypeOrder, 1, false, Host.ObjectMessageCodeReady, 1);
+            ParameterMap parameters = MessageParameters(idCustomer, new { Name = "Anna", DocNumber = "OV-9" });
+            parameters.Add("IDObject", idObject);
+            message.Init(parameters);
+            message.Send();
+        }
+
+        /// <summary>A message to the customer about the order of that number (C-9), ready to send.</summary>
+        private static OrderOutMessageSend OrderMessage(int idCustomer, int idDoc, string name, string docNumber)
+        {
+            OrderOutMessageSend message = OrderOutMessageSend.New(Host.IDObjectTypeOrder, 1, false, Host.ObjectMessageCodeReady, 1);
+            ParameterMap parameters = MessageParameters(idCustomer, new { Name = name, DocNumber = docNumber });
+            parameters.Add("IDDoc", idDoc);
+            parameters.Add("DocNumber", docNumber);
+            message.Init(parameters);
+            return message;
+        }
+
+        // C-9 + C-10: a customer message goes to the B2C API; its operations then show in the customer's B2C history, those
+        // about the customer's order under the order's number (the source of the order message's ticket).
         [Fact]
         public void CustomerMessageIsPostedAndShowsInHistory()
         {
             int idCustomer = NewCustomer("Anna", "Novak");
-            ObjectMessageSend message = ObjectMessageSend.New(Host.IDObjectTypeOrder, 1, false, Host.ObjectMessageCodeReady, 1);
-            ParameterMap parameters = MessageParameters(idCustomer, new { Name = "Anna", DocNumber = "OV-9" });
-            parameters.Add("IDObject", 9000 + idCustomer);
-            message.Init(parameters);
-            message.Send();
+            OrderOut order = OrderOut.New(10013, Host.IDBranch, Host.IDOwner, 10);
+            order.DocContactRoleCustomer.IDContact = idCustomer;
+            int idDoc = ((OrderOut)order.Save()).IDDoc;
+            SendCustomerMessage(idCustomer, idDoc);
 
             var posted = ContactClient.GetPostedCustomerMessages().Last();
             Assert.Equal((idCustomer.ToString(), "Anna", "Novak"), (posted.CustomerBasic.B2BID, posted.CustomerBasic.FirstName, posted.CustomerBasic.LastName));
             Assert.Equal(("Order OV-9 is ready", "service@velvito.test"), (posted.EmailMessage.Subject, posted.EmailMessage.Sender));
             Assert.Equal("Objednávka OV-9 je připravena.", posted.SMSMessage.Message);
 
-            ContactB2COperationLog log = ContactB2COperationLog.Get(idCustomer, int.MinValue);
+            OrderMessage(idCustomer, idDoc, "Anna", "OV-9").Send();
+            SendCustomerMessage(idCustomer, 9000 + idCustomer);
+
+            ContactB2COperationLog log = ContactB2COperationLog.Get(idCustomer, idDoc);
             Assert.Equal(new[] { "EMAIL.SEND", "SMS.SEND" }, log.OperationInfoCollection.Select(o => o.OperationTypeCode).OrderBy(c => c));
-            Assert.All(log.OperationInfoCollection, o => Assert.Equal("Order ready", o.Description));
+            Assert.All(log.OperationInfoCollection, o => Assert.Equal(("Order ready", "OV-9"), (o.Description, o.TicketSource)));
+            Assert.Equal(new[] { "", "", "OV-9", "OV-9" }, ContactB2COperationLog.Get(idCustomer, int.MinValue).OperationInfoCollection.Select(o => o.TicketSource).OrderBy(s => s));
             int idOperation = log.OperationInfoCollection.First().IDOperation;
             Assert.Equal(idOperation, B2COperationCommand<BRATEREX.B2C.Contracts.Common.Operation>.ExecuteAsync(idOperation, "TYRESERVICE", string.Empty).Result.IDOperation);
         }
@@ -371,11 +396,7 @@ namespace VELVITO.Library.Tests
         {
             int idCustomer = NewCustomer("Petr", "Dvorak");
             int idDoc = 700000 + idCustomer;
-            OrderOutMessageSend message = OrderOutMessageSend.New(Host.IDObjectTypeOrder, 1, false, Host.ObjectMessageCodeReady, 1);
-            ParameterMap parameters = MessageParameters(idCustomer, new { Name = "Petr", DocNumber = "OV-10" });
-            parameters.Add("IDDoc", idDoc);
-            parameters.Add("DocNumber", "OV-10");
-            message.Init(parameters);
+            OrderOutMessageSend message = OrderMessage(idCustomer, idDoc, "Petr", "OV-10");
             message.Send();
 
             var posted = SaleClient.GetPostedOrderMessages().Last();

@@ -42,13 +42,13 @@ namespace VELVITO.Library.Tests
 
             Assert.Equal(Ticket.GetTicketNumberFromID(ticket.IDTicket), ticket.Number);
             Ticket fetched = Ticket.Get(1, idObject);
-            Assert.Equal(ticket.IDTicket, fetched.IDTicket);
+            Assert.Equal((ticket.IDTicket, ticket.Number), (fetched.IDTicket, fetched.Number));
             Assert.Equal(new[] { 1, 2 }, fetched.TaskCollection.Select(t => t.IDTaskType).OrderBy(t => t));
             Assert.All(fetched.TaskCollection, t => Assert.Equal(ticket.IDTicket, t.IDTicket));
             Assert.Equal(ticket.IDTicket, TicketIDByIDObjectSelect.Execute(idObject, 1, 1));
             Assert.Equal(ticket.IDTicket, await TicketIDBySourceSelect.ExecuteAsync("web-" + idObject, 1, 1));
             TicketInfo info = TicketInfo.Get(ticket.IDTicket);
-            Assert.Equal("Customer request " + idObject, info.Description);
+            Assert.Equal(("Customer request " + idObject, ticket.Number), (info.Description, info.Number));
             Assert.Equal("VELVITO", info.ProjectCode);
         }
 
@@ -61,7 +61,7 @@ namespace VELVITO.Library.Tests
 
             int idTicket = TicketIDBySourceSelect.Execute("b2c-" + idObject, 1, 2);
             Assert.True(idTicket > 0);
-            Assert.Equal("PNEU", TicketInfo.Get(idTicket).ProjectCode);
+            Assert.Equal(("PNEU", Ticket.GetTicketNumberFromID(idTicket)), (TicketInfo.Get(idTicket).ProjectCode, TicketInfo.Get(idTicket).Number));
             Assert.Equal(idObject, Ticket.Get(idTicket).IDObject);
         }
 
@@ -188,15 +188,16 @@ namespace VELVITO.Library.Tests
         }
 
         [Fact]
-        public void TaskCloseAndOpenRunTheirProceduresForTheTask()
+        public void TaskCloseAndOpenSetTheStateOfThatTask()
         {
-            int idTask = NewTicket(NewIDObject(), 1).TaskCollection.Single().IDTask;
+            int[] ids = NewTicket(NewIDObject(), 1, 2).TaskCollection.Select(t => t.IDTask).ToArray();
+            int version = Task.Get(ids[0]).Version;
 
-            TaskClose.Execute(idTask);
-            TaskOpen.Execute(idTask);
-
-            var calls = Host.Database.Calls.Where(c => (c.Procedure == "pTask_Close" || c.Procedure == "pTask_Open") && Equals(c.Parameters["IDTask"], idTask));
-            Assert.Equal(new[] { "pTask_Close", "pTask_Open" }, calls.Select(c => c.Procedure));
+            TaskClose.Execute(ids[0]);
+            Assert.Equal((3, version + 1), (Task.Get(ids[0]).IDTaskState, Task.Get(ids[0]).Version));
+            Assert.Equal(0, Task.Get(ids[1]).IDTaskState);
+            TaskOpen.Execute(ids[0]);
+            Assert.Equal((0, version + 2), (Task.Get(ids[0]).IDTaskState, Task.Get(ids[0]).Version));
         }
 
         [Theory]
@@ -233,20 +234,31 @@ namespace VELVITO.Library.Tests
         public async System.Threading.Tasks.Task TaskFiltersFindTheTasksTheyDescribe()
         {
             int idObject = NewIDObject();
-            Ticket ticket = Ticket.New(1, Host.IDOwner, idObject, "web", "search", int.MinValue, 1);
+            Ticket ticket = Ticket.New(1, Host.IDOwner, idObject, "web-" + idObject, "search", int.MinValue, 1);
             Task inScope = ticket.TaskCollection.AddNew(2, idObject, "in scope", idObject);
             ticket.TaskCollection.AddNew(2, idObject, "other scope", int.MinValue);
             ticket = ticket.Save();
+            Ticket shop = Ticket.New(1, Host.IDOwner, idObject, "shop-" + idObject, "search", int.MinValue, 2);
+            shop.TaskCollection.AddNew(2, idObject, "other project", idObject);
+            int idShopTask = shop.Save().TaskCollection.Single().IDTask;
 
             TaskFilter filter = TaskBrowser.Get().Filter;
             filter.IDProject = 1;
-            filter.IDTicket = ticket.IDTicket;
             filter.IDObject = idObject;
             Assert.Equal(ticket.TaskCollection.Select(t => t.IDTask).OrderBy(i => i), (await filter.SearchAsync()).OrderBy(i => i));
             TaskFilterExt filterExt = TaskBrowserExt.Get().Filter;
             filterExt.IDTaskTypeTable = new List<int> { 2 };
+            filterExt.TicketSource = "WEB-" + idObject;
+            Assert.Equal(ticket.TaskCollection.Select(t => t.IDTask).OrderBy(i => i), (await filterExt.SearchAsync()).OrderBy(i => i));
             filterExt.IDContactScopeTable = new List<int> { idObject };
             Assert.Equal(new[] { inScope.IDTask }, await filterExt.SearchAsync());
+            filterExt.TicketSource = null;
+            filterExt.IDProjectTable = new List<int> { 2 };
+            DateTime created = Task.Get(idShopTask).CreateTime;
+            (filterExt.DateFrom, filterExt.DateTo, filterExt.HourFrom, filterExt.HourTo) = (created.Date, created.Date, created.Hour, created.Hour);
+            Assert.Equal(new[] { idShopTask }, await filterExt.SearchAsync());
+            (filterExt.HourFrom, filterExt.HourTo) = ((created.Hour + 1) % 24, (created.Hour + 1) % 24);
+            Assert.Empty(await filterExt.SearchAsync());
         }
 
         [Fact]

@@ -142,9 +142,9 @@ namespace AvalancheX.Data
 
         /// <summary>
         /// p&lt;Table&gt;_Close: closes the row named by ID&lt;Table&gt;, or else by the first ID&lt;Other&gt; parameter naming a row of
-        /// another table (pInvoice_Close with IDDoc closes the Doc row): state 1 and the next version.
+        /// another table (pInvoice_Close with IDDoc closes the Doc row): state 1 (or the given state column's value) and the next version.
         /// </summary>
-        private Dictionary<string, object> Close(string table, DataMap map)
+        private Dictionary<string, object> Close(string table, DataMap map, string column = "IDState", int state = 1)
         {
             Dictionary<string, object> row = FindByKey(table, map);
             foreach (KeyValuePair<DataMapping, object> entry in map)
@@ -155,7 +155,7 @@ namespace AvalancheX.Data
             }
             if (row != null)
             {
-                row["IDState"] = 1;
+                row[column] = state;
                 row["Version"] = (row.TryGetValue("Version", out object version) && version != null ? Convert.ToInt32(version, CultureInfo.InvariantCulture) : 0) + 1;
             }
             return row;

@@ -97,16 +97,18 @@ namespace VELVITO.Library.Tests
             Assert.False(ContactVehicleRegister.Get(idRegistrationCountry, vin).SuccesfullyLoaded);
         }
 
-        // CT-3: a contact becomes a customer; the partner is read and found by its contact.
+        // CT-3: a contact becomes a customer and a supplier; the partner is read and found by its contact in the role asked.
         [Fact]
         public void ContactBecomesCustomerPartner()
         {
             ContactVehicle vehicle = (ContactVehicle)NewVehicle("5EF6789").Save();
             int idPartner = PartnerInsert.Execute(Host.IDOwner, vehicle.IDContact, 3010, Host.IDUser, 1, 1, 2);
+            int idSupplier = PartnerInsert.Execute(Host.IDOwner, vehicle.IDContact, 3020, Host.IDUser, 1, 1, 2);
 
             Partner partner = Partner.Get(idPartner);
             Assert.Equal((vehicle.IDContact, 3010, true), (partner.IDContact, partner.IDObjectType, partner.Selected));
-            Assert.Equal(idPartner, PartnerExists.Execute(vehicle.IDContact));
+            Assert.Equal((idPartner, idSupplier, idPartner), (PartnerExists.Execute(vehicle.IDContact, new[] { 3010 }),
+                PartnerExists.Execute(vehicle.IDContact, new[] { 3020 }), PartnerExists.Execute(vehicle.IDContact)));
         }
 
         // CT-3: a new vehicle is offered the roles; the one selected is saved as its partner and read back.
@@ -122,6 +124,7 @@ namespace VELVITO.Library.Tests
             Partner customer = PartnerCollection.Get(vehicle.IDContact, 1200).Single(p => p.Selected);
             Assert.Equal((3010, vehicle.IDContact), (customer.IDObjectType, customer.IDContact));
             Assert.Equal(customer.IDPartner, PartnerExists.Execute(vehicle.IDContact));
+            Assert.Equal(int.MinValue, PartnerExists.Execute(vehicle.IDContact, new[] { 3020 }));
         }
 
         // CT-3: a vehicle linked to a customer is saved with its own partner and read from both ends of the link.

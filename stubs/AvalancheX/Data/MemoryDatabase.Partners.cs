@@ -3,7 +3,7 @@
 // procedures of MemoryDatabase.Computed.cs are), written from their callers in src/Contact (PartnerCollection, Partner,
 // PartnerLinkCollection, PartnerTextCollection, PartnerPositionTreeCollection, PartnerInfoCollection, PartnerHintCollection,
 // PartnerQuickSearch, PartnerVehicleHintCollection, PartnerVehicleQuickSearch, PartnerSelectorCompanyCollection,
-// PartnerSelectorPersonCollection) and src/Core (ContactTypeCommand).
+// PartnerSelectorPersonCollection, PartnerExists) and src/Core (ContactTypeCommand).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -24,6 +24,7 @@ namespace AvalancheX.Data
             new Dictionary<string, Func<MemoryDatabase, DataMap, List<Dictionary<string, object>>>>(StringComparer.OrdinalIgnoreCase)
             {
                 { "pPartner_S", (db, map) => db.PartnerRoles(map) },
+                { "pPartner_Exists", (db, map) => db.PartnerExists(map) },
                 { "pPartnerLink_S", (db, map) => db.PartnerLinks(map) },
                 { "pPartnerText_S", (db, map) => db.OwnRows(map, "PartnerTextTypeX", "PartnerText", "IDTextType", "Text", null, ("TextTypeName", "Name"), ("TextTypeIcon", "Icon")) },
                 { "pPartnerPositionTree_S", (db, map) => db.OwnRows(map, "PositionX", "PartnerPositionTree", "IDPosition", "Selected", false) },
@@ -81,6 +82,20 @@ namespace AvalancheX.Data
                 result.Add(WithRole(row, role));
             }
             return result;
+        }
+
+        /// <summary>
+        /// pPartner_Exists: the owner's partner of the contact in one of the roles of IDPartnerRoleTable (none given: any role),
+        /// IDPartner int.MinValue for none; an identity (Identity) names no column of Partner and finds none.
+        /// </summary>
+        private List<Dictionary<string, object>> PartnerExists(DataMap map)
+        {
+            Dictionary<string, object> partner = IsEmpty(Value(map, "Identity"))
+                ? PartnersOf(Value(map, "IDContact"), Value(map, "IDOwner"), Value(map, "IDPartnerRoleTable") as IEnumerable<int>).FirstOrDefault() : null;
+            return new List<Dictionary<string, object>> { new Dictionary<string, object>(Names)
+            {
+                ["IDPartner"] = partner == null ? int.MinValue : Cell(partner, "IDPartner"), ["IDContact"] = partner == null ? int.MinValue : Cell(partner, "IDContact"),
+            } };
         }
 
         private static Dictionary<string, object> WithRole(Dictionary<string, object> row, Dictionary<string, object> role)

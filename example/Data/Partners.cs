@@ -40,11 +40,12 @@ namespace VELVITO.Example
             Row(db, "Currency", ("ID", 1), ("Code", "CZK"), ("Name", "Czech koruna"));
             Row(db, "Currency", ("ID", 2), ("Code", "EUR"), ("Name", "Euro"));
 
-            // Work planning: source types (a tree), sources with their work types, work types.
+            // Work planning: source types (a tree), sources with their work types (one of another branch), work types.
             Row(db, "WorkSourceTypeX", ("ID", 2000), ("IDParent", int.MinValue), ("Code", "WORKSHOP"), ("Name", "Workshop"));
             Row(db, "WorkSourceTypeX", ("ID", 2001), ("IDParent", 2000), ("Code", "LIFT"), ("Name", "Lift"));
             Row(db, "WorkSourceX", ("ID", 1), ("Code", "LIFT1"), ("Name", "Lift 1"), ("IDWorkSourceType", 2001), ("IDState", 1), ("IDBranch", IDBranch), ("IDWorkTypeList", "1,2"));
             Row(db, "WorkSourceX", ("ID", 2), ("Code", "LIFT2"), ("Name", "Lift 2"), ("IDWorkSourceType", 2001), ("IDState", 1), ("IDBranch", IDBranch), ("IDWorkTypeList", "1"));
+            Row(db, "WorkSourceX", ("ID", 3), ("Code", "LIFT3"), ("Name", "Lift 3"), ("IDWorkSourceType", 2001), ("IDState", 1), ("IDBranch", 19), ("IDWorkTypeList", "1"));
             Row(db, "WorkTypeX", ("ID", 1), ("Code", "TYRECHANGE"), ("Name", "Tyre change"), ("IDWorkSourceTypeList", "2001"));
             Row(db, "WorkTypeX", ("ID", 2), ("Code", "GEOMETRY"), ("Name", "Wheel alignment"), ("IDWorkSourceTypeList", "2001"));
         }

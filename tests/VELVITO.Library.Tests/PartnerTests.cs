@@ -318,28 +318,66 @@ namespace VELVITO.Library.Tests
                 ContactOpeningTimePrecalcCollection.Get(new[] { contact.IDContact }).OrderBy(t => t.Date).Select(t => t.TimeFrom + "-" + t.TimeTo));
         }
 
-        // CT-7: a work requirement with its plan is booked and moved; a document line books its own plan.
+        // CT-7: a work requirement with its plan is booked and moved; document lines book their own plans; the plans of the
+        // branch's work sources and a document's lines are read with their work, a document's work sources by its lines.
         [Fact]
         public void WorkIsPlannedAndMoved()
         {
             DateTime day = new DateTime(2026, 6, 1);
-            var booked = WorkPlanUpdate.Execute(int.MinValue, int.MinValue, 1, 1, "TC", "Tyre change", "Summer tyres", day.AddHours(8), day.AddHours(9), 1, null, false);
-            var moved = WorkPlanUpdate.Execute(booked.idWorkRequirement, booked.idWorkPlan, 1, int.MinValue, "TC", "Tyre change", "Summer tyres", day.AddHours(10), day.AddHours(11), 1, null, false);
-
+            var booked = WorkPlanUpdate.Execute(1, 1, "TC", "Tyre change", "Summer tyres", day.AddHours(8), day.AddHours(9), null, false);
+            var moved = WorkPlanUpdate.Execute(booked.idWorkRequirement, booked.idWorkPlan, 1, int.MinValue, "TC", "Tyre change", "Summer tyres", day.AddHours(10), day.AddHours(11), int.MinValue, null, false);
+            WorkPlanUpdate.Execute(1, 3, "TC", "Tyre change", null, day.AddHours(8), day.AddHours(9), null, false);
             Assert.Equal((booked.idWorkRequirement, booked.idWorkPlan, false), moved);
-            WorkPlan plan = WorkPlanCollection.Get().Single(p => p.IDWorkPlan == booked.idWorkPlan);
-            Assert.Equal((day.AddHours(10), 1), (plan.DateTimeFrom, plan.IDWorkSource));
 
-            FlowWorkCollection lines = FlowWorkCollection.New(5001);
-            FlowWork line = lines.Add(int.MinValue);
-            line.IDWorkType = 2;
-            line.IDWorkSource = 2;
-            line.DateTimeFrom = day.AddHours(12);
-            line.DateTimeTill = day.AddHours(13);
-            lines.Update();
+            FlowWork line = AddWorkLine(5001, 2, "GEO", "Wheel alignment", day.AddHours(12), day.AddHours(13));
+            FlowWork otherLine = AddWorkLine(5002, 1, "TC", "Tyre change", day.AddHours(14), day.AddHours(15));
             WorkPlanDocSelect.Execute(line.IDWorkPlan, out int idDoc);
             Assert.Equal(5001, idDoc);
-            Assert.Equal(day.AddHours(12), FlowWorkCollection.Get(5001).Single().DateTimeFrom);
+            Assert.Equal((day.AddHours(12), "GEO", "Wheel alignment"), FlowWorkCollection.Get(5001).Select(l => (l.DateTimeFrom, l.WorkCode, l.WorkName)).Single());
+
+            Assert.Equal(new[] { (booked.idWorkPlan, 1, 10, "TC", "Tyre change"), (line.IDWorkPlan, 2, 12, "GEO", "Wheel alignment"), (otherLine.IDWorkPlan, 1, 14, "TC", "Tyre change") },
+                WorkPlanCollection.Get().Where(p => p.DateTimeFrom.Date == day).OrderBy(p => p.DateTimeFrom).Select(p => (p.IDWorkPlan, p.IDWorkSource, p.DateTimeFrom.Hour, p.WorkCode, p.WorkName)));
+
+            FlowWorkSourceCollection sources = FlowWorkSourceCollection.New();
+            sources.AddNew(line.ID, 1);
+            sources.AddNew(line.ID, 2);
+            sources.AddNew(otherLine.ID, 1);
+            sources.Update();
+            Assert.Equal(new[] { (line.ID, 1), (line.ID, 2) }, FlowWorkSourceCollection.Get(5001).Select(s => (s.IDFlow, s.IDWorkSource)));
+        }
+
+        private static FlowWork AddWorkLine(int idDoc, int idWorkSource, string code, string name, DateTime from, DateTime till, bool allowConflict = true)
+        {
+            FlowWorkCollection lines = FlowWorkCollection.New(idDoc);
+            FlowWork line = lines.Add(int.MinValue);
+            line.IDWorkType = 1;
+            line.IDWorkSource = idWorkSource;
+            line.WorkCode = code;
+            line.WorkName = name;
+            line.DateTimeFrom = from;
+            line.DateTimeTill = till;
+            line.AllowConflict = allowConflict;
+            lines.Update();
+            return line;
+        }
+
+        // CT-7: a plan overlapping a live plan of its work source is rolled back unless conflicts are allowed; a document line
+        // overlapping one is refused unless it allows conflicts.
+        [Fact]
+        public void OverlappingWorkIsRolledBackUnlessAllowed()
+        {
+            DateTime day = new DateTime(2026, 6, 2);
+            var first = WorkPlanUpdate.Execute(1, 1, "TC", "Tyre change", null, day.AddHours(8), day.AddHours(10), null, false);
+            var refused = WorkPlanUpdate.Execute(1, 1, "TC", "Tyre change", null, day.AddHours(9), day.AddHours(11), null, false);
+            var otherSource = WorkPlanUpdate.Execute(1, 2, "TC", "Tyre change", null, day.AddHours(9), day.AddHours(11), null, false);
+            var allowed = WorkPlanUpdate.Execute(1, 1, "TC", "Tyre change", null, day.AddHours(9), day.AddHours(11), null, true);
+
+            Assert.Equal((false, true, false, true), (first.hasConflict, refused.hasConflict, otherSource.hasConflict, allowed.hasConflict));
+            Assert.Equal(new[] { (1, 8), (1, 9), (2, 9) },
+                WorkPlanCollection.Get().Where(p => p.DateTimeFrom.Date == day).OrderBy(p => p.DateTimeFrom).ThenBy(p => p.IDWorkSource).Select(p => (p.IDWorkSource, p.DateTimeFrom.Hour)));
+
+            var error = Assert.Throws<AvalancheException>(() => AddWorkLine(5003, 1, "TC", "Tyre change", day.AddHours(7), day.AddHours(9), false));
+            Assert.Equal(BRATEREX.Library.Properties.Resources.WorkPlan_HasConflictWarning, error.Message);
         }
 
         [Fact]

@@ -235,13 +235,10 @@ namespace AvalancheX.Data
             _calls.Add(new ProcedureCall(procedure, copy));
         }
 
-        /// <summary>Procedures named after what they save or read, not after the table holding it: a work requirement, its
-        /// plan and its document line are one row of WorkPlan (the table WorkPlanUpdate's SELECT and pWorkPlan_S read); an
-        /// object's type is read from its Object row.</summary>
+        /// <summary>Procedures named after what they read, not after the table holding it: an object's type is read from its
+        /// Object row.</summary>
         private static readonly Dictionary<string, string> TableOf = new Dictionary<string, string>(Names)
         {
-            ["WorkRequirementPlan"] = "WorkPlan",
-            ["FlowWorkPlan"] = "WorkPlan",
             ["ObjectType"] = "Object"
         };
 

@@ -80,6 +80,11 @@ namespace VELVITO.Example
                 Row(db, "Attribute", ("IDAttribute", id), ("IDParent", idParent), ("IDObjectType", 1001), ("IDAttributeType", id < 200 ? 1 : 2), ("Code", "A" + id), ("Name", name));
             }
             Row(db, "ObjectAttributeTree", ("IDObject", IDOwner), ("IDAttribute", 101), ("Selected", true));
+            // The attributes of web customers (object type 1101, which the customer edit asks for): one group of attribute type 1.
+            foreach (var (id, idParent, name) in new[] { (300, int.MinValue, "Marketing consent"), (301, 300, "Newsletter"), (302, 300, "SMS offers") })
+            {
+                Row(db, "Attribute", ("IDAttribute", id), ("IDParent", idParent), ("IDObjectType", 1101), ("IDAttributeType", 1), ("Code", "A" + id), ("Name", name));
+            }
 
             // Typed code lists read by their code (the Dial table names the class serving each code).
             foreach (var (code, type) in new[]

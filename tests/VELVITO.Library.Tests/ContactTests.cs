@@ -170,22 +170,29 @@ namespace VELVITO.Library.Tests
             Assert.Equal((verified, unreliable), (result.IsVerified, result.IsUnreliable));
         }
 
-        // CO-3: summaries of saved companies, the company found by its number, the city from the region tree.
+        // CO-3: summaries of saved companies with their e-mail and phone, the company found by its number, the city from the
+        // region tree.
         [Fact]
         public void SummariesOfSavedCompaniesAreRead()
         {
-            ContactCompany first = ContactCompany.New();
+            ContactCompanyEdit first = ContactCompanyEdit.New();
             first.Name = "Alfa s.r.o.";
             first.NumID = "31000001";
             first.Zip = "60200";
-            first = (ContactCompany)first.Save();
-            ContactCompany second = ContactCompany.New();
+            first.ContactAddressNetCollection.Email = "info@alfa.cz";
+            first.ContactPhoneCollection.Mobil = "777000111";
+            first.ContactPhoneCollection.Line = "541000111";
+            first = (ContactCompanyEdit)first.Save();
+            ContactCompanyEdit second = ContactCompanyEdit.New();
             second.Name = "Beta a.s.";
-            second = (ContactCompany)second.Save();
+            second.ContactAddressNetCollection.Email = "beta@beta.cz";
+            second = (ContactCompanyEdit)second.Save();
 
             Assert.Equal("Brno", first.City);
-            Assert.Equal(("Alfa s.r.o.", "Brno"), (ContactInfo.Get(first.IDContact).Name, ContactInfo.Get(first.IDContact).City));
-            Assert.Equal(new[] { "Alfa s.r.o.", "Beta a.s." }, ContactInfoCollection.Get(new[] { first.IDContact, second.IDContact }).Select(i => i.Name).OrderBy(n => n));
+            ContactInfo info = ContactInfo.Get(first.IDContact);
+            Assert.Equal(("Alfa s.r.o.", "Brno", "info@alfa.cz", "541000111"), (info.Name, info.City, info.Email, info.Phone));
+            Assert.Equal(new[] { ("Alfa s.r.o.", "info@alfa.cz", "541000111"), ("Beta a.s.", "beta@beta.cz", "") },
+                ContactInfoCollection.Get(new[] { first.IDContact, second.IDContact }).Select(i => (i.Name, i.Email, i.Phone)).OrderBy(i => i.Name));
             Assert.Equal("31000001", ContactCompanyInfo.Get(first.IDContact).NumID);
             Assert.Equal(first.IDContact, ContactCompanyIDSelect.Execute(53, "31000001"));
         }
@@ -286,7 +293,7 @@ namespace VELVITO.Library.Tests
             Assert.Contains(Host.Database.Rows("ToolChangeLog"), r => Equals(r["ToolCode"], "PRICELIST") && Equals(r["IDObject"], idObject.ToString()));
         }
 
-        // CO-6: an object's state and flag change its version; its type and owner are read.
+        // CO-6: an object's state and flag change its version; its type and owner are read; a document's flag is reset.
         [Fact]
         public void ObjectStateChangesVersionAndOwnerIsRead()
         {
@@ -298,6 +305,12 @@ namespace VELVITO.Library.Tests
             Assert.Equal(5, ObjectFlagUpdate.ExecuteAsync(idObject, 8, 4).Result);
             Assert.Equal(1001, ObjectTypeCommand.ExecuteAsync(idObject).Result);
             Assert.Equal((1001, 1000, 1, 2), ObjectOwnerCommand.Execute(idObject));
+
+            VELVITO.Library.Sale.OrderOut order = VELVITO.Library.Sale.OrderOut.New(10013, Host.IDBranch, Host.IDOwner, 10);
+            order.Flag = 8 | 2;
+            order = (VELVITO.Library.Sale.OrderOut)order.Save();
+            ObjectFlagUpdate.ExecuteAsync(order.IDDoc, 8, order.Version).Wait();
+            Assert.Equal(2, VELVITO.Library.Sale.OrderOut.Get(order.IDDoc).Flag);
         }
 
         // CO-7: queued prints of the branch; a printed one leaves the queue.

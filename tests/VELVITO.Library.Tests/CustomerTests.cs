@@ -21,16 +21,20 @@ namespace VELVITO.Library.Tests
         /// <summary>A login (and e-mail name) no other test uses.</summary>
         private static string NewLogin() => "c" + Guid.NewGuid().ToString("N").Substring(0, 12);
 
-        /// <summary>A saved web customer registered in project 1 with e-mail login@example.com and one login.</summary>
+        /// <summary>A saved web customer with a company name, a mobile phone and the attribute "Newsletter" ticked, registered in project 1 with
+        /// e-mail login@example.com and one login.</summary>
         private static ContactCustomerEdit NewCustomer(string login, string password, string numID = null)
         {
             ContactCustomerEdit customer = ContactCustomerEdit.New();
             customer.FirstName = "Jan";
             customer.LastName = "Novák";
             customer.NumID = numID;
+            customer.CompanyName = "Novák Pneu";
             customer.ContactAddressPost.Street = "Hauptstraße 1";
             customer.ContactAddressPost.City = "Berlin";
             customer.ContactAddressPost.ZIP = "10115";
+            customer.ContactPhoneCollection.Mobil = "777123456";
+            customer.ObjectAttributeTreeCollection.Single(a => a.ID == 301).Selected = true;
             ProjectCustomer registration = customer.ProjectCustomerCollection.AddNew(1);
             registration.Email = login + "@example.com";
             registration.AuthenticationCollection.AddNew(login, password);
@@ -47,12 +51,15 @@ namespace VELVITO.Library.Tests
 
             ContactCustomerEdit fetched = ContactCustomerEdit.Get(saved.IDContact);
             Assert.Equal("Novák Jan", fetched.Name);
-            Assert.Equal("Berlin", fetched.ContactAddressPost.City);
+            Assert.Equal(("Berlin", "777123456"), (fetched.ContactAddressPost.City, fetched.ContactPhoneCollection.Mobil));
+            Assert.Equal(new[] { (300, false), (301, true), (302, false) }, fetched.ObjectAttributeTreeCollection.Select(a => (a.ID, a.Selected)));
             Assert.True(fetched.IsRegistered(1));
             Assert.False(fetched.IsRegistered(2));
             Assert.Equal(login, fetched.ProjectCustomerCollection.Single().AuthenticationCollection.Single().Login);
             Assert.Equal(saved.IDContact, ContactCustomerIDSelect.Execute(53, login));
-            Assert.Equal((login, "Novák Jan"), (ContactCustomer.Get(saved.IDContact).NumID, ContactCustomerInfo.Get(saved.IDContact, 1).FullName));
+            ContactCustomerInfo info = ContactCustomerInfo.Get(saved.IDContact, 1);
+            Assert.Equal((login, "Novák Jan"), (ContactCustomer.Get(saved.IDContact).NumID, info.FullName));
+            Assert.Equal(("Berlin", "10115", login + "@example.com", "777123456"), (info.City, info.ZIP, info.EMail, info.Phone));
         }
 
         [Fact]
@@ -105,7 +112,7 @@ namespace VELVITO.Library.Tests
         public async System.Threading.Tasks.Task RegistrationsAreSavedAndCustomersFoundByEMailAndLogin()
         {
             string login = NewLogin();
-            int idCustomer = NewCustomer(login, "secret").IDContact;
+            int idCustomer = NewCustomer(login, "secret", login).IDContact;
             ProjectCustomerCollection registrations = ProjectCustomerCollection.Get(idCustomer);
             registrations.AddNew(2).Email = login + "@pneu.example.com";
             registrations.Save();
@@ -114,7 +121,11 @@ namespace VELVITO.Library.Tests
             Assert.Equal(new[] { "PNEU", "VELVITO" }, fetched.Select(r => r.ProjectName).OrderBy(n => n));
             Assert.Equal(idCustomer, ProjectCustomerByEmailSelect.Execute(2, login + "@pneu.example.com"));
             Assert.Equal(idCustomer, await ProjectCustomerByLoginSelect.ExecuteAsync(1, login));
-            Assert.Equal(login + "@example.com", ProjectCustomerInfo.Get(1, idCustomer).Email);
+            ProjectCustomerInfo info = ProjectCustomerInfo.Get(1, idCustomer);
+            Assert.Equal(("Novák Jan", "Jan", "Novák", "Novák Pneu", login, "Hauptstraße 1", "Berlin", "10115", "CZ", login + "@example.com", "777123456"),
+                (info.Name, info.FirstName, info.LastName, info.CompanyName, info.NumID, info.Street, info.City, info.ZIP, info.CountryCode, info.Email, info.Phone));
+            Assert.Equal(login + "@pneu.example.com", ProjectCustomerInfo.Get(2, idCustomer).Email);
+            Assert.Throws<AvalancheException>(() => ProjectCustomerInfo.Get(3, idCustomer));
             fetched.Remove(fetched.Single(r => r.IDProject == 2));
             fetched.Save();
             Assert.Equal(new[] { 1 }, ProjectCustomerCollection.Get(idCustomer).Select(r => r.IDProject));
@@ -186,13 +197,14 @@ namespace VELVITO.Library.Tests
         public void LoginWithTheSamePasswordForTwoCustomersSignsNoneIn()
         {
             string login = NewLogin();
-            NewCustomer(login, "secret");
+            int idFirst = NewCustomer(login, "secret").IDContact;
             int idSecond = NewCustomer(NewLogin(), "other").IDContact;
             ProjectCustomerAuthenticationCollection logins = ProjectCustomerAuthenticationCollection.Get(1, idSecond);
             logins.AddNew(login, "secret");
             logins.Save();
 
             Assert.Equal(2, ProjectCustomerAuthenticationCollection.Get(1, idSecond).Count);
+            Assert.Equal(new[] { idFirst, idSecond }, ProjectCustomerAuthenticationCollection.Get(1, new[] { login }).Select(a => a.IDCustomer).OrderBy(id => id));
             Assert.False(new ProjectCustomerAuthenticator().Authentication(1, login, "secret").IsAuthenticated);
         }
 

@@ -33,17 +33,32 @@ namespace VELVITO.Library.Tests
             return (company.IDContact, PartnerInsert.Execute(Host.IDOwner, company.IDContact, 3010, Host.IDUser, 1, 1, 2));
         }
 
-        // CT-1: a vehicle is saved and read back as a card and as vehicle infos.
+        // CT-1: a vehicle is saved and read back as a card and as vehicle infos with its brand, model series and the owner
+        // whose partner links to it.
         [Fact]
         public void VehicleIsSavedAndReadAsInfo()
         {
-            ContactVehicle first = (ContactVehicle)NewVehicle("1AB2345", "VF1AAA00000000001").Save();
-            ContactVehicle second = (ContactVehicle)NewVehicle("2BC3456").Save();
+            ContactVehicle first = NewVehicle("1AB2345", "VF1AAA00000000001");
+            first.IDVehicleBrand = 10;
+            first.IDVehicleModelSerie = 101;
+            first = (ContactVehicle)first.Save();
+            var customer = NewCustomer("Majitel s.r.o.");
+            PartnerLinkCollection links = PartnerLinkCollection.New();
+            links.IDPartner = customer.IDPartner;
+            var second = (PartnerVehicleEdit)links.AddNew(1200, PartnerLinkDirection.From2To, idPartnerLinkType: 2, idPartnerType: 3010).Contact;
+            second.Name = second.SPZ = "2BC3456";
+            second.IDVehicleBrand = 11;
+            second.IDVehicleModelSerie = 111;
+            links.Save();
 
             ContactVehicle fetched = ContactVehicle.Get(first.IDContact);
             Assert.Equal(("1AB2345", "VF1AAA00000000001", 53, 100), (fetched.SPZ, fetched.VIN, fetched.IDRegistrationCountry, fetched.IDVehicleKind));
-            Assert.Equal("1AB2345", ContactVehicleInfo.Get(first.IDContact, Host.IDOwner).SPZ);
-            Assert.Equal(new[] { "1AB2345", "2BC3456" }, ContactVehicleInfoCollection.Get(new[] { first.IDContact, second.IDContact }, Host.IDOwner).Select(v => v.SPZ).OrderBy(s => s));
+            ContactVehicleInfo info = ContactVehicleInfo.Get(first.IDContact, Host.IDOwner);
+            Assert.Equal(("1AB2345", "Skoda", "Skoda - Octavia", ""), (info.SPZ, info.BrandName, info.ModelSerie, info.OwnerName));
+            int idSecond = PartnerLinkCollection.Get(customer.IDPartner, PartnerLinkDirection.From2To).Single().IDContact;
+            Assert.Equal(new[] { ("1AB2345", "Skoda", "Skoda - Octavia", ""), ("2BC3456", "Volkswagen", "Volkswagen - Golf", "Majitel s.r.o.") },
+                ContactVehicleInfoCollection.Get(new[] { first.IDContact, idSecond }, Host.IDOwner).Select(v => (v.SPZ, v.BrandName, v.ModelSerie, v.OwnerName)).OrderBy(v => v.SPZ));
+            Assert.Equal(customer.IDContact, ContactVehicleInfo.Get(idSecond, Host.IDOwner).IDContactOwner);
         }
 
         [Fact]

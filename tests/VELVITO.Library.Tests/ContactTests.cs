@@ -193,7 +193,7 @@ namespace VELVITO.Library.Tests
             Assert.Equal(("Alfa s.r.o.", "Brno", "info@alfa.cz", "541000111"), (info.Name, info.City, info.Email, info.Phone));
             Assert.Equal(new[] { ("Alfa s.r.o.", "info@alfa.cz", "541000111"), ("Beta a.s.", "beta@beta.cz", "") },
                 ContactInfoCollection.Get(new[] { first.IDContact, second.IDContact }).Select(i => (i.Name, i.Email, i.Phone)).OrderBy(i => i.Name));
-            Assert.Equal("31000001", ContactCompanyInfo.Get(first.IDContact).NumID);
+            Assert.Equal(("31000001", "info@alfa.cz"), (ContactCompanyInfo.Get(first.IDContact).NumID, ContactCompanyInfo.Get(first.IDContact).Email));
             Assert.Equal(first.IDContact, ContactCompanyIDSelect.Execute(53, "31000001"));
         }
 

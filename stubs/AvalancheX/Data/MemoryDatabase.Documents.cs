@@ -48,12 +48,10 @@ namespace AvalancheX.Data
             { "OrderOutFlow", new[] { "IDFlowParent", "IDFlowStore", "IDFlowOrderIn", "IDFlowAccessoryParent", "IDAttribute", "IDStoreShift", "IDVATReverseChargeType", "IDTaxPHE", "TaxPHEValue" } },
         };
 
-        // Tables read when the named one has no matching row: a new document's business conditions are the customer's; a
-        // contact's info is its company's row.
+        // Tables read when the named one has no matching row: a new document's business conditions are the customer's.
         private static readonly Dictionary<string, string> Fallbacks = new Dictionary<string, string>(Names)
         {
             { "DocBizCond", "PartnerBizCond" },
-            { "ContactInfo", "ContactCompany" },
         };
 
         /// <summary>The rows of a view (Joins) or of a table with a fallback (Fallbacks); null for any other table.</summary>

@@ -36,6 +36,21 @@ namespace VELVITO.Library.Tests
         }
 
         [Fact]
+        public void SavedOrderHasItsVATPerRate()
+        {
+            // VAT taken out of each line's total incl. VAT by the rate's share rounded to 4 places, VAT to cents, base = rest:
+            // 2420.40 x 0.1736 = 420.18 (base 2000.22) and 3025 x 0.1736 = 525.14 (2499.86) at 21 %, 336.39 x 0.1071 = 36.03
+            // (300.36) at 12 %.
+            OrderOut order = (OrderOut)NewDocument(10013, (9001, 2, 1210.20m), (9002, 1, 3025m), (9003, 3, 112.13m)).Save();
+
+            OrderOut fetched = OrderOut.Get(order.IDDoc);
+            Assert.Equal(new[] { (9001, 2000.22m, 420.18m), (9002, 2499.86m, 525.14m), (9003, 300.36m, 36.03m) },
+                fetched.FlowCollection.Select(f => (f.IDItem, f.VATBase, f.VATValue)).OrderBy(f => f.IDItem));
+            Assert.Equal(new[] { (1, 0.21m, 4500.08m, 945.32m), (2, 0.12m, 300.36m, 36.03m) },
+                fetched.DocVATCollection.Select(v => (v.IDTaxVAT, v.TaxVATRate, v.VATBase, v.VATValue)).OrderBy(v => v.IDTaxVAT));
+        }
+
+        [Fact]
         public void LineWithoutPriceIsNotSaved()
         {
             OrderOut order = NewDocument(10013, (9001, 1, 0m));
@@ -182,7 +197,9 @@ namespace VELVITO.Library.Tests
         {
             OrderOut closed = OrderOut.Get(((OrderOut)NewDocument(10013, (9001, 1, 2420m)).Save()).IDDoc);
             await closed.Close();
-            OrderOut open = (OrderOut)NewDocument(10013, (9002, 1, 3025m)).Save();
+            OrderOut open = NewDocument(10013, (9002, 2, 3025m), (9003, 1, 112m));
+            open.DocNote = "Ring first";
+            open = (OrderOut)open.Save();
             DocExtBrowser browser = DocExtBrowser.Get("ORDEROUT");
             Assert.False(browser.CanSearch());
 
@@ -200,6 +217,9 @@ namespace VELVITO.Library.Tests
             await browser.SearchAsync();
 
             Assert.Equal(new[] { open.IDDoc }, browser.Collection.Select(d => d.IDDoc));
+            DocExtData row = browser.Collection.Single();
+            Assert.Equal((6162m, 5100m, 4, "Anonymous customer", "Ring first", 2m, 3m, new DateTime(2031, 3, 5), "CZK"),
+                (row.DocPriceTotalInclVAT, row.DocPriceTotalExclVAT, row.IDContact, row.ContactName, row.DocNote, row.FlowItemCount, row.FlowAmountSum, row.DocDate, row.CurrencyCode));
         }
 
         [Fact]

@@ -42,10 +42,9 @@ namespace AvalancheX.Data
         private List<Dictionary<string, object>> DocSearch(DataMap map)
         {
             object text = Value(map, "SearchedText"), from = Value(map, "DocDateFrom"), till = Value(map, "DocDateTo");
-            object dateType = RowsOf("DocDateTypeX").Where(t => Same(Cell(t, "Code"), "DOCDATE")).Select(t => Cell(t, "ID")).FirstOrDefault();
             return Select("DocExtFilter", WithoutEmptyLists(map), null).Where(d =>
             {
-                object date = RowsOf("DocDate").Where(r => Same(Cell(r, "IDDoc"), Cell(d, "IDDoc")) && Same(Cell(r, "IDDateType"), dateType)).Select(r => Cell(r, "Date")).FirstOrDefault();
+                object date = OfType("DocDate", "IDDateType", "DOCDATE", "IDDoc", Cell(d, "IDDoc"), "Date");
                 return (IsEmpty(text) || RowsOf("DocNumber").Any(n => Same(Cell(n, "IDDoc"), Cell(d, "IDDoc")) && Like(Cell(n, "Number"), text)))
                     && (IsEmpty(from) || Holds(date, ">=", from)) && (IsEmpty(till) || Holds(date, "<=", till));
             }).ToList();

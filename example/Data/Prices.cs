@@ -25,19 +25,24 @@ namespace VELVITO.Example
                     ("IDPriceListValueSource", source), ("IDPriceListCalcType", calcType), ("IDTaxTypeTable", taxTypes), ("IDPriceRoundRole", 2020),
                     ("IDOwner", owner), ("Counter", counter), ("IsSystem", owner == 0));
             }
+            // The code list PriceListValueTypeX is read from the same rows.
+            Row(db, "DialTable", ("Code", "PriceListValueTypeX"), ("Table", "PriceListValueType"));
 
             // Price-search scopes: the branch's (a code list: the signed-in user's branch searches the owner's prices; branch
-            // 5100's entries have IDs from 51001) and each price list's; a contact has the same weight in all.
+            // 5100's entries have IDs from 51001) and each price list's; a price found through a scope takes the scope's weight.
             Row(db, "Dial", ("Code", "PriceSearchScopeBranchDialX"), ("BOType", "VELVITO.Library.PriceList.PriceSearchScopeBranchDial"));
             Row(db, "PriceSearchScopeBranchDialX", ("ID", 1), ("Code", "PRG"), ("Name", "Praha"), ("IDContactBranch", IDBranch), ("IDContact", IDOwner), ("ContactWeight", 10));
             foreach (var (id, contact, weight) in new[] { (51001, 5100, 1), (51002, 5000, 2), (51003, 6001, 3) })
                 Row(db, "PriceSearchScopeBranchDialX", ("ID", id), ("Code", "B5100-" + contact), ("Name", "Branch 5100"), ("IDContactBranch", 5100), ("IDContact", contact), ("ContactWeight", weight));
-            foreach (var (priceList, contact, weight) in new[] { (5101, 5000, 2), (5102, 5100, 1), (5103, 6001, 3), (5104, 5200, 1) })
-                Row(db, "PriceSearchScope", ("IDPriceList", priceList), ("IDContact", contact), ("ContactWeight", weight));
+            // Price list 5105 weighs the branch and the central office its own way.
+            foreach (var (id, priceList, contact, weight) in new[] { (1, 5101, 5000, 2), (2, 5102, 5100, 1), (3, 5103, 6001, 3), (4, 5104, 5200, 1),
+                (5, 5105, 5100, 4), (6, 5105, 5000, 4) })
+                Row(db, "PriceSearchScope", ("IDPriceSearchScope", id), ("IDPriceList", priceList), ("IDContact", contact), ("ContactWeight", weight));
 
             // Price-list values (the rows of the branch 5100's item details and of the price searches): price list,
             // item, value type, role (10 sale, 100 purchase), item type (10 price, 20 calculation), value, its tax type (10: the
-            // value includes VAT) and VAT rate.
+            // value includes VAT) and VAT rate. All are of the price-list zone 10 that the searches ask for, but 8113 of zone 20;
+            // 8112 is the branch's price given only to the customer 5200.
             var priceLists = new[]
             {
                 (ID: 5101, Name: "Central retail", Contact: 5000, Weight: 2, Priority: 2, Editable: false),
@@ -58,6 +63,8 @@ namespace VELVITO.Example
                 (8109, 1, 7002, 1, 10, 10, 1000m, 0, decimal.MinValue),
                 (8110, 1, 7005, 1, 10, 10, 1000m, 0, decimal.MinValue),
                 (8111, 0, 7005, 300, 10, 10, 2420m, 10, 0.21m),
+                (8112, 1, 7003, 1, 10, 10, 880m, 0, decimal.MinValue),
+                (8113, 1, 7002, 1, 10, 10, 950m, 0, decimal.MinValue),
             })
             {
                 var list = priceLists[priceList];
@@ -67,17 +74,18 @@ namespace VELVITO.Example
                     ("IDContactOwner", IDOwner), ("IDContactProvider", IDOwner), ("IDContactBranch", 5100), ("IDPriceListItemType", itemType),
                     ("IDItem", item), ("IDArticle", item), ("ItemName", "Article " + item), ("ArticleWeight", 1),
                     ("IDPriceListValueType", type), ("IDPriceListValueKind", type == 3 || type == 51 ? 2 : 1), ("IDPriceListValueRole", role),
-                    ("IDCurrency", 1), ("CurrencyCode", "CZK"), ("Value", value), ("IDTaxType", taxType), ("TaxRate", taxRate));
+                    ("IDCurrency", 1), ("CurrencyCode", "CZK"), ("Value", value), ("IDTaxType", taxType), ("TaxRate", taxRate),
+                    ("IDPriceListZone", id == 8113 ? 20 : 10), ("IDContactPartner", id == 8112 ? 5200 : int.MinValue));
             }
 
             // Stock and purchase prices known for surcharged articles.
             Row(db, "PriceSearchSurchargeData", ("IDItem", 7004), ("StorePrice", 800m), ("StorePriceLast", decimal.MinValue), ("PurchasePriceLast", 950m));
 
-            // Catalogue presets of a supplier's items, direct and through its mediator.
-            Row(db, "SupplierItem", ("IDSupplierItem", 1), ("IDSupplier", 6001), ("IDOwner", IDOwner), ("IDCatalog", 1), ("IDHierarchyType", 20),
-                ("IDHierarchy", 301), ("HierarchyCode", "MICHELIN"), ("HierarchyName", "Michelin"));
+            // Catalogue presets of a supplier's items, through its mediator and direct.
             Row(db, "SupplierItem", ("IDSupplierItem", 2), ("IDSupplier", 6001), ("IDMediator", 6002), ("IDOwner", IDOwner), ("IDCatalog", 1),
                 ("IDHierarchyType", 20), ("IDHierarchy", 302), ("HierarchyCode", "MICHELIN-B2B"), ("HierarchyName", "Michelin (mediated)"));
+            Row(db, "SupplierItem", ("IDSupplierItem", 1), ("IDSupplier", 6001), ("IDOwner", IDOwner), ("IDCatalog", 1), ("IDHierarchyType", 20),
+                ("IDHierarchy", 301), ("HierarchyCode", "MICHELIN"), ("HierarchyName", "Michelin"));
         }
     }
 }

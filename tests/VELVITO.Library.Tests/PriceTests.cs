@@ -24,8 +24,22 @@ namespace VELVITO.Library.Tests
             // 7001: the branch's 15 % discount off the central list price 1999, rounded to whole crowns.
             Assert.Equal(1699m, prices[Tuple.Create(7001, 10)].Value);
             Assert.Equal(1999m, prices[Tuple.Create(7001, 10)].ListPrice);
-            // 7002: the branch's own price outranks the central list price.
+            // 7002: the branch's own price outranks the central list price (its lower price of zone 20 is not searched).
             Assert.Equal(1000m, prices[Tuple.Create(7002, 10)].Value);
+        }
+
+        [Fact]
+        public void DeniedValueTypesAndContactRolesAreLeftOut()
+        {
+            // Without the discount (type 3) 7001 costs its list price.
+            Dictionary<int, PriceSearchValueRole> prices = PriceSearch.SearchActualNettoByRole(new List<int> { 7001, 7002 }, 10, Branch, new List<int> { 3 });
+            Assert.Equal(new[] { 1999m, 1000m }, new[] { prices[7001].Value, prices[7002].Value });
+
+            // Denying the supplier 6001 leaves out its purchase price, not the branch's surcharged sale price.
+            var byRole = PriceSearch.SearchActualNettoByRole(new List<Tuple<int, int>> { Tuple.Create(7004, 100), Tuple.Create(7004, 10) }, Branch,
+                PriceSearch.SearchContactRoleCollection(6001), 1);
+            Assert.Equal(new[] { Tuple.Create(7004, 10) }, byRole.Keys);
+            Assert.Equal(1100m, byRole[Tuple.Create(7004, 10)].Value);
         }
 
         [Fact]
@@ -35,6 +49,8 @@ namespace VELVITO.Library.Tests
 
             Assert.False(prices.ContainsKey(7003));
             Assert.Equal(1100m, prices[7004].Value);
+            // The branch's price of 7003 given to the customer 5200 is found for that partner only.
+            Assert.Equal(880m, PriceSearch.SearchActualNettoByRole(new List<int> { 7003, 7004 }, 10, Branch, idContactPartner: 5200)[7003].Value);
             Assert.Equal(1000m, PriceSearchSurchargeDataCollection.Get(Branch, new List<int> { 7004 }).Single().PriceToSurcharge);
         }
 
@@ -60,6 +76,9 @@ namespace VELVITO.Library.Tests
         public void ScopeOfPriceListAndOfContacts()
         {
             Assert.Equal(1400m, PriceSearch.SearchActualNettoByRoleForPriceList(new List<int> { 7002 }, 10, 5104)[7002].Value);
+            // The scope of 5105 weighs the branch 4 (its prices are stored with 1): the branch's discount off the central list price.
+            PriceSearchValueRole price = PriceSearch.SearchActualNettoByRoleForPriceList(new List<int> { 7001 }, 10, 5105)[7001];
+            Assert.Equal((1699m, 1999m, 4), (price.Value, price.ListPrice, price.ContactWeight));
 
             Dictionary<int, PriceSearchScopeCollection> scopes = PriceSearch.SearchScopeForContact(new List<int> { 5100, 5200 });
             Assert.Equal(new[] { 5000, 5100, 6001 }, scopes[5100].Select(s => s.IDContact).OrderBy(c => c));
@@ -127,6 +146,8 @@ namespace VELVITO.Library.Tests
         public async System.Threading.Tasks.Task ValueTypesAreRead()
         {
             PriceListValueTypeCollection types = await PriceListValueTypeCollection.GetAsync("PriceListValueTypeX");
+            Assert.Equal(new[] { "PRICE", "DISCOUNT", "SURCHARGE", "LIST" }, types.Select(t => t.Code));
+            Assert.Equal(types.Select(t => t.Code), PriceListValueTypeCollection.Get("PriceListValueTypeX").Select(t => t.Code));
 
             PriceListValueType price = types.Single(t => t.Code == "PRICE");
             Assert.True(price.HasVAT && price.IsEditable);

@@ -32,9 +32,6 @@ namespace AvalancheX.Data
         private static readonly Dictionary<string, string> Views = new Dictionary<string, string>(Names)
         {
             { "PaymentServiceItem", "PaymentService" },
-            // The price searches read the price-list values that the item details edit.
-            { "PriceSearchValueRole", "PriceListItemDetail" },
-            { "PriceSearchValueType", "PriceListItemDetail" },
             { "TaskLink", "Task" },
             { "ProjectCustomerAuthenticationCheckSalt", "ProjectCustomerAuthentication" },
             { "ProjectCustomerByLogin", "ProjectCustomerAuthentication" }

@@ -121,7 +121,6 @@ namespace VELVITO.Example
             Row(db, "DocPriceTypeX", ("ID", 1), ("Code", "DOCTOTAL"), ("Name", "Document total"), ("DisplayText", "Total"), ("IDPriceRoundRoleInclVAT", 1011), ("IDPriceRole", 1));
             Row(db, "FlowPriceTypeX", ("ID", 1), ("Code", "UNIT"), ("Name", "Unit price"), ("DisplayText", "Unit price"), ("IDPriceRoundRoleInclVAT", 2020), ("IDPriceRole", 1));
             Row(db, "ItemLinkType", ("IDItemLinkType", 70), ("CodeItemLinkType", "CONCAT"), ("Name", "Concatenation"), ("NameFrom", "Set"), ("NameTo", "Part"), ("HasRate", false));
-            Row(db, "PaymentMethodDialX", ("ID", 1), ("Code", "CARD"), ("Name", "Card"), ("IDPaymentProvider", 1), ("IDCountry", 53), ("MinValue", 1m), ("MaxValue", 100000m));
             Row(db, "PaymentServiceDialX", ("ID", 1), ("Code", "PAYU-CZ"), ("Name", "PayU CZ"), ("IDCountry", 53), ("NotifyUrl", "https://shop.example/payu/notify"));
             Row(db, "PaymentServiceAuthPayUDialX", ("ID", 1), ("Code", "PAYU-CZ"), ("Name", "PayU CZ"), ("IDCountry", 53), ("POSID", "300746"), ("ClientID", "300746"));
             // The branch's wheel store (store role 60, descriptor type 20, store type 100).

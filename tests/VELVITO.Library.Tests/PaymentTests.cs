@@ -42,6 +42,9 @@ namespace VELVITO.Library.Tests
 
             PaymentOrder fetched = PaymentOrder.Get(order.ClientOrderID, 1);
             Assert.Equal(order.IDPaymentOrder, fetched.IDPaymentOrder);
+            Assert.Equal(1, fetched.IDPaymentOrderState);
+            Assert.True(fetched.CanCreatePaymentOrderTrans());
+            Assert.All(fetched.PaymentOrderTransCollection, t => Assert.Equal(1, t.IDPaymentOrderTransState));
             Assert.Equal(123.45m, fetched.DecimalTotalAmount);
             Assert.Equal(new[] { "Fitting", "Tyre" }, fetched.PaymentOrderItemCollection.Select(i => i.Name).OrderBy(n => n));
             Assert.Equal(new[] { order.ClientOrderID, order.ClientOrderID + ".1" }, fetched.PaymentOrderTransCollection.Select(t => t.ClientOrderID).OrderBy(n => n));
@@ -54,8 +57,9 @@ namespace VELVITO.Library.Tests
         [InlineData(-1, 4, 4)]
         public void ExpiredOrderIsClosedUnlessItsStateIsFinal(int hoursToExpiry, int state, int expected)
         {
+            // A new order is stored in state 1.
             PaymentOrder order = NewOrder().Save();
-            PaymentOrderStateCommand.Execute(order.IDPaymentOrder, state);
+            if (state != 1) PaymentOrderStateCommand.Execute(order.IDPaymentOrder, state);
 
             order = PaymentOrder.Get(order.IDPaymentOrder);
             order.ExpirationDateTime = DateTimeSupport.CESTNow.AddHours(hoursToExpiry);
@@ -127,6 +131,9 @@ namespace VELVITO.Library.Tests
             service.PaymentServiceAuthGPWebPay.MerchantNumber = "8888880035";
             service.PaymentServiceAuthGPWebPay.Acquirer = "KB";
             service.PaymentServiceAuthGPWebPay.CertificateThumbprint = "A1B2C3";
+            // The new service is offered the provider's methods in SK.
+            Assert.Equal(new[] { "c", "gp" }, service.PaymentServiceMethodCollection.Select(m => m.Code));
+            service.PaymentServiceMethodCollection.Single(m => m.Code == "gp").EnabledByService = true;
             service = service.Save();
 
             PaymentService fetched = PaymentService.Get(service.IDPaymentService);
@@ -134,6 +141,8 @@ namespace VELVITO.Library.Tests
             Assert.Equal("2ee86a66e5d97e3fadc400c9f19b065d", fetched.PaymentServiceAuthPayU.ClientSecret);
             Assert.Equal("KB", fetched.PaymentServiceAuthGPWebPay.Acquirer);
             Assert.Contains(PaymentServiceItemCollection.Get(), i => i.Code == code && i.IDPaymentService == service.IDPaymentService);
+            Assert.Equal(new[] { ("c", false, (short)0), ("gp", true, (short)10) },
+                fetched.PaymentServiceMethodCollection.Select(m => (m.Code, m.EnabledByService, m.SortOrder)));
         }
 
         [Fact]

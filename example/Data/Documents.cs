@@ -77,16 +77,13 @@ namespace VELVITO.Example
             Row(db, "StoreInfoDialX", ("ID", 11), ("Code", "S11"), ("Name", "Sales store"), ("IDBranch", IDBranch), ("IDStoreRole", 10),
                 ("IDStoreEval", 1), ("IDCurrency", 1), ("IsDefault", true), ("IDStock", 1), ("StockCode", "MAIN"), ("StockName", "Main stock"));
 
-            // A company customer (contact 5001) with its terms (credit 10 000 CZK, 14 days) and its account as the database sums
-            // it: debts of 3 000 CZK and 20 EUR, 1 000 CZK of it overdue.
+            // A company customer (contact 5001) with its terms (credit 10 000 CZK, 14 days); its account is what its saved
+            // documents owe.
             Row(db, "ContactCompany", ("IDContact", 5001), ("IDContactCompany", 5001), ("Name", "Pneu Servis s.r.o."), ("IDObjectType", 1001),
                 ("IDState", 1), ("IDCountry", 53), ("NumID", "87654321"), ("City", "Brno"), ("Version", 1));
             Row(db, "ContactType", ("IDContact", 5001), ("Code", "COMPANY"));
             Row(db, "PartnerBizCond", ("IDContact", 5001), ("IDOwner", IDOwner), ("IDCurrency", 1), ("IDPaymentType", 2), ("OneTimeDelivery", false),
-                ("Credit", 10000m), ("IDPayType", 1), ("IDCountry", 53), ("IDOrderingType", 1), ("MarkAsNew", true));
-            Row(db, "DocBizCondCustomer", ("IDContact", 5001), ("IDOwner", IDOwner),
-                ("DebtTable", "<Rows><Row><IDCurrency>1</IDCurrency><Price>3000</Price></Row><Row><IDCurrency>2</IDCurrency><Price>20</Price></Row></Rows>"),
-                ("DebtOverdueTable", "<Rows><Row><IDCurrency>1</IDCurrency><Price>1000</Price></Row></Rows>"));
+                ("Credit", 10000m), ("IDPayType", 1), ("IDCountry", 53), ("IDOrderingType", 1));
         }
     }
 }

@@ -4,6 +4,7 @@ using VELVITO.Example;
 using VELVITO.Library.Common;
 using VELVITO.Library.Doc;
 using VELVITO.Library.Sale;
+using VELVITO.Library.Store;
 using Xunit;
 
 namespace VELVITO.Library.Tests
@@ -15,7 +16,17 @@ namespace VELVITO.Library.Tests
         /// <summary>A new document of the type for the anonymous customer with one line per (item, amount, unit price incl. VAT).</summary>
         private static OrderOut NewDocument(int idDocType, params (int IDItem, decimal Amount, decimal PriceUnitInclVAT)[] lines)
         {
-            OrderOut document = OrderOut.New(idDocType, Host.IDBranch, Host.IDOwner, 10);
+            return WithLines(OrderOut.New(idDocType, Host.IDBranch, Host.IDOwner, 10), lines);
+        }
+
+        /// <summary>The same for the company customer 5001 (credit 10 000 CZK, 14 days' payment, example/Data/Documents.cs).</summary>
+        private static OrderOut ForCustomer(int idDocType, params (int IDItem, decimal Amount, decimal PriceUnitInclVAT)[] lines)
+        {
+            return WithLines(OrderOut.New(idDocType, Host.IDBranch, Host.IDOwner, 10, 5001, int.MinValue), lines);
+        }
+
+        private static OrderOut WithLines(OrderOut document, (int IDItem, decimal Amount, decimal PriceUnitInclVAT)[] lines)
+        {
             foreach (var line in lines)
             {
                 OrderOutFlow flow = document.FlowCollection.AddNew(line.IDItem);
@@ -33,6 +44,22 @@ namespace VELVITO.Library.Tests
             OrderOut fetched = OrderOut.Get(order.IDDoc);
             Assert.Equal(new[] { (9001, 4m, 9680m), (9002, 2m, 6050m) }, fetched.FlowCollection.Select(f => (f.IDItem, f.Amount, f.PriceTotalInclVAT)).OrderBy(f => f.Item1));
             Assert.Equal((15730m, 13000m), (fetched.PriceTotalInclVAT, fetched.PriceTotalExclVAT));
+        }
+
+        [Fact]
+        public void OrderForCustomerIsSavedWithItsTermsAndNote()
+        {
+            OrderOut order = (OrderOut)ForCustomer(10013, (9001, 2, 2420m), (9003, 3, 112m)).Save();
+
+            OrderOut fetched = OrderOut.Get(order.IDDoc);
+            (int, int, int, int, int, decimal, decimal) Terms(OrderOut o) => (o.Customer.IDContact, o.DocBizCond.IDDoc, o.DocBizCond.IDCurrency, o.DocBizCond.IDPaymentType, o.DocBizCond.IDPayType, o.DocBizCond.Credit, o.PriceTotalInclVAT);
+            Assert.Equal((5001, order.IDDoc, 1, 2, 1, 10000m, 5176m), Terms(fetched));
+            Assert.Equal(Terms(order), Terms(fetched));
+            Assert.Equal(new[] { (9001, 2m, 4840m), (9003, 3m, 336m) }, fetched.FlowCollection.Select(f => (f.IDItem, f.Amount, f.PriceTotalInclVAT)).OrderBy(f => f.Item1));
+
+            fetched.DocNote = "Deliver after 2 pm";
+            fetched.Save();
+            Assert.Equal("Deliver after 2 pm", OrderOut.Get(order.IDDoc).DocNote);
         }
 
         [Fact]
@@ -203,31 +230,30 @@ namespace VELVITO.Library.Tests
         }
 
         [Fact]
-        public void CustomerCreditIsWhatTheDebtsLeave()
+        public void SavedInvoiceIsTheCustomersDebtAndOverdueAfterItsPayDate()
         {
-            OrderOut invoice = OrderOut.New(10010, Host.IDBranch, Host.IDOwner, 10, 5001, int.MinValue);
-            var conditions = invoice.DocBizCond;
-            Assert.Equal((3500m, 1000m, 6500m, 1), (conditions.PriceDebt, conditions.PriceDebtOverdue, conditions.CreditInDocCurr, conditions.CreditState));
+            DocBizCondCustomerStats before = ForCustomer(10010).DocBizCond;
+            OrderOut invoice = (OrderOut)ForCustomer(10010, (9001, 3, 2420m)).Save();
 
-            OrderOutFlow line = invoice.FlowCollection.AddNew(9001);
-            line.Amount = 3;
-            line.PriceUnitInclVAT = 2420m;
+            DocBizCondCustomerStats saved = ForCustomer(10010).DocBizCond;
+            DocDateUpdate.Execute(invoice.IDDoc, 10030, DateTime.Today.AddDays(-1));
+            DocBizCondCustomerStats overdue = ForCustomer(10010).DocBizCond;
 
-            Assert.Equal(0, conditions.CreditState);
+            Assert.Equal((before.PriceDebt + 7260m, before.PriceDebtOverdue, 10000m - before.PriceDebt - 7260m), (saved.PriceDebt, saved.PriceDebtOverdue, saved.CreditInDocCurr));
+            Assert.Equal((before.PriceDebt + 7260m, before.PriceDebtOverdue + 7260m), (overdue.PriceDebt, overdue.PriceDebtOverdue));
+            // What is left of the credit (at most 2 740) does not cover a second invoice of 4 840.
+            Assert.Equal(0, ForCustomer(10010, (9001, 2, 2420m)).DocBizCond.CreditState);
         }
 
         [Fact]
         public void InvoiceWithoutPayTypeIsNotSaved()
         {
-            OrderOut invoice = OrderOut.New(10010, Host.IDBranch, Host.IDOwner, 10, 5001, int.MinValue);
-            OrderOutFlow line = invoice.FlowCollection.AddNew(9001);
-            line.Amount = 1;
-            line.PriceUnitInclVAT = 2420m;
+            OrderOut invoice = ForCustomer(10010, (9001, 1, 2420m));
 
             invoice.DocBizCond.IDPayType = int.MinValue;
 
             Exception refused = Assert.ThrowsAny<Exception>(() => invoice.Save());
-            Assert.Contains("Payment form is required.", refused.Message);
+            Assert.Equal("OrderOut is not valid and was not saved: Payment form is required.", refused.Message);
         }
     }
 }

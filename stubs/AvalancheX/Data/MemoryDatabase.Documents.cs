@@ -1,5 +1,5 @@
 // Stand-in for the project's stored procedures of sales documents that save table-valued parameters, read joined views,
-// close a document or fall back to a customer's terms (not available): part of the in-memory database
+// close a document or fall back to another table (not available): part of the in-memory database
 // (MemoryDatabase.cs), written from their callers in src/Doc and src/Sale.
 using System;
 using System.Collections.Generic;
@@ -48,11 +48,10 @@ namespace AvalancheX.Data
             { "OrderOutFlow", new[] { "IDFlowParent", "IDFlowStore", "IDFlowOrderIn", "IDFlowAccessoryParent", "IDAttribute", "IDStoreShift", "IDVATReverseChargeType", "IDTaxPHE", "TaxPHEValue" } },
         };
 
-        // Tables read when the named one has no matching row: a new document's business conditions are the customer's; a
-        // contact's info is its company's row.
+        // Tables read when the named one has no matching row: a contact's info is its company's row (a document's business
+        // conditions: MemoryDatabase.DocConditions.cs).
         private static readonly Dictionary<string, string> Fallbacks = new Dictionary<string, string>(Names)
         {
-            { "DocBizCond", "PartnerBizCond" },
             { "ContactInfo", "ContactCompany" },
         };
 

@@ -46,10 +46,12 @@ namespace VELVITO.Library.Tests
             Assert.Equal((15730m, 13000m), (fetched.PriceTotalInclVAT, fetched.PriceTotalExclVAT));
         }
 
-        [Fact]
-        public void OrderForCustomerIsSavedWithItsTermsAndNote()
+        [Theory]
+        [InlineData(10013)]
+        [InlineData(10010)]
+        public void DocumentForCustomerIsSavedWithItsTermsAndNote(int idDocType)
         {
-            OrderOut order = (OrderOut)ForCustomer(10013, (9001, 2, 2420m), (9003, 3, 112m)).Save();
+            OrderOut order = (OrderOut)ForCustomer(idDocType, (9001, 2, 2420m), (9003, 3, 112m)).Save();
 
             OrderOut fetched = OrderOut.Get(order.IDDoc);
             (int, int, int, int, int, decimal, decimal) Terms(OrderOut o) => (o.Customer.IDContact, o.DocBizCond.IDDoc, o.DocBizCond.IDCurrency, o.DocBizCond.IDPaymentType, o.DocBizCond.IDPayType, o.DocBizCond.Credit, o.PriceTotalInclVAT);

@@ -46,7 +46,7 @@ namespace AvalancheX.Data
                 || SearchProcedures.TryGetValue(procedure, out body) || TaskProcedures.TryGetValue(procedure, out body)
                 || WorkPlanProcedures.TryGetValue(procedure, out body) || ViewProcedures.TryGetValue(procedure, out body)
                 || DocSumProcedures.TryGetValue(procedure, out body) || PriceProcedures.TryGetValue(procedure, out body)
-                || PaymentProcedures.TryGetValue(procedure, out body);
+                || PaymentProcedures.TryGetValue(procedure, out body) || DocConditionProcedures.TryGetValue(procedure, out body);
         }
 
         /// <summary>Records and answers a computed procedure run for its typed entries; false for any other procedure.</summary>

@@ -1,5 +1,5 @@
 // Stand-in for the project's stored procedures of sales documents that save table-valued parameters, read joined views,
-// close a document or fall back to a customer's terms (not available): part of the in-memory database
+// or close a document (not available): part of the in-memory database
 // (MemoryDatabase.cs), written from their callers in src/Doc and src/Sale.
 using System;
 using System.Collections.Generic;
@@ -48,20 +48,9 @@ namespace AvalancheX.Data
             { "OrderOutFlow", new[] { "IDFlowParent", "IDFlowStore", "IDFlowOrderIn", "IDFlowAccessoryParent", "IDAttribute", "IDStoreShift", "IDVATReverseChargeType", "IDTaxPHE", "TaxPHEValue" } },
         };
 
-        // Tables read when the named one has no matching row: a new document's business conditions are the customer's.
-        private static readonly Dictionary<string, string> Fallbacks = new Dictionary<string, string>(Names)
-        {
-            { "DocBizCond", "PartnerBizCond" },
-        };
-
-        /// <summary>The rows of a view (Joins) or of a table with a fallback (Fallbacks); null for any other table.</summary>
+        /// <summary>The rows of a view (Joins); null for any other table.</summary>
         private List<Dictionary<string, object>> SelectView(string table, DataMap map, string skip)
         {
-            if (Fallbacks.TryGetValue(table, out string fallback))
-            {
-                List<Dictionary<string, object>> found = SelectRows(table, map, skip);
-                return found.Count > 0 ? found : SelectRows(fallback, map, skip);
-            }
             if (!Joins.TryGetValue(table, out string[] tables)) return null;
             Match spec = BasePattern.Match(tables[0]);
             string key = "ID" + spec.Groups["table"].Value;

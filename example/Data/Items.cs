@@ -67,6 +67,13 @@ namespace VELVITO.Example
                     ("IDHierarchyType", 1), ("IDObjectType", 2001), ("Code", code), ("Name", name), ("FullCode", code), ("FullName", name));
             }
 
+            // The storage of a customer's wheels (setting UskladneniIDItem, 110 by default): the service of an order's wheel
+            // lines, by the piece at the standard VAT rate.
+            Row(db, "Item", ("IDItem", 110), ("Code", "STORAGE"), ("Name", "Wheel storage"), ("IDObjectType", 2020), ("IDCatalog", 1), ("IDOwner", IDOwner),
+                ("IDState", 1), ("IDVATReverseChargeType", null));
+            Row(db, "ItemUnit", ("IDItem", 110), ("IDUnit", 1), ("IDUnitRoleList", new[] { 1, 2 }), ("Selected", true));
+            Row(db, "ItemTax", ("IDItem", 110), ("IDTax", 1));
+
             // The VAT rates an item may carry for sale (tax type 10, business type 10) per country (pItemTax_S offers them).
             foreach (var (id, code, name, country, currency, rate) in new[]
             {

@@ -1,13 +1,15 @@
-using System;
 using AvalancheX.Data;
+using AvalancheX.Services;
+using VELVITO.Library.Sale;
+using VELVITO.Library.Store;
 
 namespace VELVITO.Example
 {
     public static partial class Host
     {
         /// <summary>
-        /// Reference data of the stores: stores of branch 18 and their storage locations, the stock the database holds at
-        /// those locations, the tyre seasons and disc types, and the stored wheels the fleet reports read.
+        /// Reference data of the stores: stores of branch 18 and their storage locations (and the transfer location of the
+        /// wheel store 61, Common.cs's), the stock the database holds at those locations, and the tyre seasons and disc types.
         /// </summary>
         static partial void FillStores(MemoryDatabase db)
         {
@@ -24,12 +26,14 @@ namespace VELVITO.Example
                 ("IDStoreDescriptorType", null), ("IDStoreType", 10), ("StoreTypeCode", "GOODS"), ("StoreTypeName", "Goods"), ("StockCode", "S19"),
                 ("StockName", "Stock 19"), ("StoreEvalName", "FIFO"), ("IDCurrency", 1), ("IsDefault", true), ("IDStock", 19), ("IDContactLocationRoot", null));
 
+
             // Storage locations (ContactLocationDialX): the stores each serves (StoresXml), sort order and usage flags
             // (1 store, 2 sale, 8 transfer).
             Row(db, "Dial", ("Code", "ContactLocationDialX"), ("BOType", "VELVITO.Library.Core.ContactLocationDial"));
             foreach (var (id, code, store, sort, usage) in new[]
             {
                 (1811, "A-01", 1801, 1, 1), (1812, "A-02", 1801, 2, 3), (1821, "W-01", 1802, 1, 1), (1822, "W-02", 1802, 2, 1), (1829, "W-TR", 1802, 9, 8),
+                (1619, "T-61", 61, 40, 8),
             })
             {
                 Row(db, "ContactLocationDialX", ("ID", id), ("Code", code), ("Name", code), ("Sort", sort), ("UsageFlag", usage),
@@ -41,13 +45,16 @@ namespace VELVITO.Example
             Row(db, "ContactLocationStoreAmount", ("IDContactLocation", 1812), ("IDBranch", IDBranch), ("Amount", 4.5m));
             Row(db, "ContactLocationStoreAmount", ("IDContactLocation", 1901), ("IDBranch", 19), ("Amount", 7m));
 
-            // Goods of store 1801 by location (the location queue): item 1850 lies at, item 1851 at A-01.
-            // AmountFlowStoreOut is what outgoing movements already took (negative).
-            foreach (var (location, code, item, amount, taken) in new[] { (1811, "A-01", 1850, 5m, -2m), (1812, "A-02", 1850, 6m, 0m), (1811, "A-01", 1851, 10m, -10m) })
+            // Goods of store 1801 by location (the location queue): item 1850 lies at, item 1851 at A-01; tyre 9001
+            // of the sales store 11 at S-01. AmountFlowStoreOut is what outgoing movements already took (negative).
+            foreach (var (store, location, code, item, amount, taken) in new[]
             {
-                Row(db, "StoreLocationDescrQueue", ("IDStoreLocationDescrQueue", location * 10000 + item), ("IDStore", 1801), ("IDUnit", 1), ("IDItem", item),
+                (1801, 1811, "A-01", 1850, 5m, -2m), (1801, 1812, "A-02", 1850, 6m, 0m), (1801, 1811, "A-01", 1851, 10m, -10m), (11, 4, "S-01", 9001, 5m, -2m),
+            })
+            {
+                Row(db, "StoreLocationDescrQueue", ("IDStoreLocationDescrQueue", location * 10000 + item), ("IDStore", store), ("IDUnit", 1), ("IDItem", item),
                     ("ItemCode", "I" + item), ("ItemName", "Item " + item), ("IDStoreDescriptor", null), ("IDContactLocation", location), ("LocationCode", code),
-                    ("LocationSort", location - 1810), ("LocationUsageFlag", 1), ("Amount", amount), ("AmountFlowStoreOut", taken), ("IDStoreIdent", null),
+                    ("LocationSort", location % 10), ("LocationUsageFlag", 1), ("Amount", amount), ("AmountFlowStoreOut", taken), ("IDStoreIdent", null),
                     ("StoreIdent", null), ("IDIdentType", null));
             }
 
@@ -61,21 +68,32 @@ namespace VELVITO.Example
                 Row(db, "ItemSeasonDialX", ("ID", id), ("Code", code), ("Name", name));
             foreach (var (id, code, name) in new[] { (1, "AL", "Alloy rim"), (2, "OC", "Steel rim") })
                 Row(db, "ItemDiscTypeDialX", ("ID", id), ("Code", code), ("Name", name));
+        }
 
-            // The wheels stored for vehicles of branch 18 in the wheel store (pVehicleWheelStore_S): vehicle 1861 has four
-            // winter tyres at W-01 and W-02, vehicle 1862 two summer tyres at W-01 and one on the vehicle (type 20).
-            foreach (var (id, vehicle, type, location, dimension, brand, depth) in new[]
+        /// <summary>
+        /// The customer's wheels of the vehicle that the order moves in or out of its branch's wheel store
+        /// (StoreInfoDial.GetDefaultIDStoreVehicleWheels): a child list of the order document, which no property of the
+        /// document holds, so the host joins it to the order here, once, and saves it with the order (SaveWithStoredWheels).
+        /// </summary>
+        public static OrderOutFlowStoreExternalCollection StoredWheels(OrderOut order, int idContactVehicle)
+        {
+            OrderOutFlowStoreExternalCollection wheels = OrderOutFlowStoreExternalCollection.Get(order.IDDoc,
+                StoreInfoDial.GetDefaultIDStoreVehicleWheels(order.IDOwnerBranch), idContactVehicle);
+            wheels.SetParent(order);
+            return wheels;
+        }
+
+        /// <summary>Saves the order and then its wheels with the saved order's IDDoc, in one transaction; returns the saved order.</summary>
+        public static OrderOut SaveWithStoredWheels(OrderOut order, OrderOutFlowStoreExternalCollection wheels)
+        {
+            using (ITransactionScope scope = ServiceProvider.GetService<ITransactionScopeFactory>().Create())
             {
-                (1, 1861, 10, 1821, "205/55 R16", "Nokian WR D4", 6.5m), (2, 1861, 10, 1821, "205/55 R16", "Nokian WR D4", 6.5m),
-                (3, 1861, 10, 1822, "205/55 R16", "Nokian WR D4", 5m), (4, 1861, 10, 1822, "205/55 R16", "Nokian WR D4", 5m),
-                (5, 1862, 10, 1821, "225/45 R17", "Michelin PS4", 3m), (6, 1862, 10, 1821, "225/45 R17", "Michelin PS4", 3m),
-                (7, 1862, 20, 0, "225/45 R17", "Michelin PS4", 7m),
-            })
-            {
-                Row(db, "VehicleWheelStore", ("IDVehicleWheelStore", 1860 + id), ("IDOwner", IDOwner), ("IDBranch", 18), ("IDStore", 1802),
-                    ("IDVehicle", vehicle), ("VehicleSPZ", vehicle == 1861 ? "1AB 1861" : "2CD 1862"), ("VehicleOwnerName", vehicle == 1861 ? "Novak" : "Svoboda"),
-                    ("IDStoreExternalType", type), ("IDContactLocation", location == 0 ? (object)null : location), ("IDSeason", vehicle == 1861 ? 2 : 1),
-                    ("PneuDimension", dimension), ("PneuBrandModel", brand), ("TreadDepth", depth), ("Amount", 1m), ("StoreDate", new DateTime(2025, 10, 20)));
+                OrderOut saved = (OrderOut)order.Save();
+                wheels.SetParent(saved);
+                wheels.IDDoc = saved.IDDoc;
+                wheels.Update();
+                scope.Complete();
+                return saved;
             }
         }
     }

@@ -282,7 +282,7 @@ namespace VELVITO.Library.Tests
         public void LocationsOfAStoreAreFilteredAndSorted()
         {
             var locations = (ContactLocationDial)ToolSupport.GetDial("ContactLocationDialX");
-            Assert.Equal(new[] { " ", "A-02", "A-01", "B-01" }, locations.GetLocationsForStore(61).Select(l => l.Code));
+            Assert.Equal(new[] { " ", "A-02", "A-01", "B-01", "T-61" }, locations.GetLocationsForStore(61).Select(l => l.Code));
             // Every bit of the usage flag must be set.
             Assert.Equal(new[] { " ", "A-01", "B-01" }, locations.GetLocationsForStore(61, 2).Select(l => l.Code));
             Assert.Equal(new[] { "B-01" }, locations.GetLocationsForStore(61, 0, false, "B").Select(l => l.Code));

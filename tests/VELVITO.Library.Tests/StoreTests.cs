@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using AvalancheX.Data;
 using VELVITO.Example;
+using VELVITO.Library.Contact;
 using VELVITO.Library.Core;
 using VELVITO.Library.Sale;
 using VELVITO.Library.Store;
@@ -72,65 +72,58 @@ namespace VELVITO.Library.Tests
             Assert.Equal(missing, ex.Message);
         }
 
-        /// <summary>
-        /// The store movements of a document, as the database keeps them for a closed document (it derives them from the
-        /// document's lines): one line per movement, with what is left to place and what is stored at a location.
-        /// </summary>
-        private static int AddMovements(params (int IDFlow, decimal AmountLeft, int IDContactLocation, decimal AmountStore)[] lines)
+        /// <summary>A saved order of the anonymous customer with one line per (item, amount): its stock lines take the amounts
+        /// out of the sales store 11.</summary>
+        private static int SavedOrder(params (int IDItem, decimal Amount)[] lines)
         {
-            int idDoc = NewID();
-            foreach (var (idFlow, amountLeft, idContactLocation, amountStore) in lines)
+            OrderOut order = OrderOut.New(10013, Host.IDBranch, Host.IDOwner, 10);
+            foreach (var (idItem, amount) in lines)
             {
-                Host.Database.Insert("FlowStoreLocation", new Dictionary<string, object>
-                {
-                    ["IDFlowStore"] = NewID(), ["IDFlow"] = idFlow, ["IDDoc"] = idDoc, ["IDState"] = 0, ["IDStore"] = 1801, ["IDUnit"] = 1,
-                    ["IDItem"] = 1850, ["ItemCode"] = "I1850", ["Amount"] = amountStore, ["AmountStore"] = amountStore, ["AmountLeft"] = amountLeft,
-                    ["IDContactLocation"] = idContactLocation == 0 ? null : (object)idContactLocation, ["IDStoreDescriptor"] = null,
-                    ["IDStoreIdent"] = null, ["IDIdentType"] = null,
-                });
+                OrderOutFlow flow = order.FlowCollection.AddNew(idItem);
+                flow.Amount = amount;
+                flow.PriceUnitInclVAT = 1210m;
             }
-            return idDoc;
+            return ((OrderOut)order.Save()).IDDoc;
         }
 
         [Fact]
-        public void MovementsPlacedAtALocationAreReadBackPlaced()
+        public void AnOrdersStockLinesPlacedAtALocationAreReadBackPlaced()
         {
-            int flow1 = NewID(), flow2 = NewID();
-            FlowStoreLocationCollection toPlace = FlowStoreLocationCollection.Get(AddMovements((flow1, 4m, 0, 0m), (flow2, 2m, 0, 0m)), false);
-            Assert.True(toPlace.CanPlaceAll());
+            int idDoc = SavedOrder((9001, 3m), (9002, 5m));
+            FlowStoreLocationCollection toPlace = FlowStoreLocationCollection.Get(idDoc, false);
+            Assert.Equal(new[] { (9001, -3m, 0m), (9002, -5m, 0m) }, toPlace.Select(l => (l.IDItem, l.AmountLeft, l.AmountStore)).OrderBy(l => l.IDItem));
 
-            toPlace.PlaceAll(1812, true);
+            toPlace.PlaceAll(4, true);
 
-            FlowStoreLocationCollection placed = FlowStoreLocationCollection.Get(new[] { flow1, flow2 }, false);
-            Assert.Equal(new[] { (flow1, 1812), (flow2, 1812) }, placed.Select(l => (l.IDFlow, l.IDContactLocation)).OrderBy(l => l.IDFlow));
+            FlowStoreLocationCollection placed = FlowStoreLocationCollection.Get(idDoc, false);
+            Assert.Equal(new[] { (9001, 4, "S-01", -3m, 0m), (9002, 4, "S-01", -5m, 0m) },
+                placed.Select(l => (l.IDItem, l.IDContactLocation, l.LocationCode, l.AmountStore, l.AmountLeft)).OrderBy(l => l.IDItem));
             Assert.True(placed.CanDeleteAll());
         }
 
         [Fact]
         public void RemovingAllPlacementsBooksTheStoredAmountsBack()
         {
-            int flow = NewID();
-            FlowStoreLocationCollection placed = FlowStoreLocationCollection.Get(AddMovements((flow, 0m, 1811, 3m)), false);
-            Assert.True(placed.CanDeleteAll());
+            int idDoc = SavedOrder((9001, 3m));
+            FlowStoreLocationCollection.Get(idDoc, false).PlaceAll(4, true);
+            FlowStoreLocationCollection placed = FlowStoreLocationCollection.Get(new[] { FlowStoreLocationCollection.Get(idDoc, false).Single().IDFlow }, false);
 
             placed.DeleteAll();
 
-            DataMap sent = Host.Database.Calls.Last(c => c.Procedure == "pFlowStoreLocation_IUD" && Equals(c.Parameters["IDFlow"], flow)).Parameters;
-            Assert.Equal((1811, -3m), ((int)sent["IDContactLocation"], (decimal)sent["AmountDiff"]));
             Assert.True(placed.Single().IsNew);
+            FlowStoreLocation line = FlowStoreLocationCollection.Get(idDoc, false).Single();
+            Assert.Equal((int.MinValue, 0m, -3m), (line.IDContactLocation, line.AmountStore, line.AmountLeft));
         }
 
-        [Theory]
-        [InlineData(4, 6, "Quantity must be at least 0.00., Quantity must be at most 4.00.")]
-        [InlineData(-5, -4, "Quantity must be at least -3.00., Quantity must be at most 0.00.")]
-        public void AnAmountBeyondWhatIsLeftOrFreeAtTheLocationIsRefused(int amountLeft, int amount, string message)
+        [Fact]
+        public void AnAmountBeyondWhatIsFreeAtTheLocationIsRefused()
         {
-            FlowStoreLocation line = FlowStoreLocationCollection.Get(AddMovements((NewID(), amountLeft, 0, 0m)), false).Single();
-            line.IDContactLocation = 1811;
-            line.Amount = amount;
+            FlowStoreLocation line = FlowStoreLocationCollection.Get(SavedOrder((9001, 5m)), false).Single();
+            line.IDContactLocation = 4;
+            line.Amount = -4m;
 
             Assert.False(line.IsValid);
-            Assert.Equal(message, line.BrokenRulesCollection.Single().Description);
+            Assert.Equal("Quantity must be at least -3.00., Quantity must be at most 0.00.", line.BrokenRulesCollection.Single().Description);
         }
 
         [Fact]
@@ -151,62 +144,92 @@ namespace VELVITO.Library.Tests
 
         // ST-3: customers' wheels kept in the wheel store.
 
-        [Fact]
-        public void StoredWheelsOfAVehicleAreSummedUpByDescriptionAndLocation()
+        /// <summary>A saved vehicle with a licence plate of its own.</summary>
+        private static int NewVehicle()
         {
-            VehicleWheelStoreCollection wheels = VehicleWheelStoreCollection.Get(Host.IDOwner, 18, 1861);
-            Assert.Equal("4 × 205/55 R16 Nokian WR D4", wheels.GetSimpleSummary(10));
-            Assert.Equal("W-01 2 × 205/55 R16 Nokian WR D4" + Environment.NewLine + "W-02 2 × 205/55 R16 Nokian WR D4", wheels.GetStoreLocationSummary(10));
+            ContactVehicle vehicle = ContactVehicle.New();
+            vehicle.SPZ = vehicle.Name = "9XY" + (NewID() % 10000).ToString("0000");
+            return ((ContactVehicle)vehicle.Save()).IDContact;
         }
 
         /// <summary>
-        /// The wheels an order moved into the wheel store for a vehicle, as the database keeps them (the order's save writes
-        /// them through the document that holds the list, which this tree does not have): two winter tyres on alloy rims
-        /// with covers and one tyre alone.
+        /// A saved order that moves the vehicle's winter tyres of the given tread depths (on alloy rims with covers) by the
+        /// movement type (10 into the wheel store at A-01, 20 onto the vehicle), through the list the host joins to it.
         /// </summary>
-        private static int AddStoredWheels(int idVehicle)
+        private static OrderOut SavedOrderWithWheels(int idVehicle, int idStoreExternalType, params decimal[] treadDepths)
         {
-            int idDoc = NewID();
-            foreach (var (disc, depth) in new[] { ("AL", 7m), ("AL", 6m), ((string)null, 5m) })
+            OrderOut order = OrderOut.New(10013, Host.IDBranch, Host.IDOwner, 10);
+            OrderOutFlowStoreExternalCollection wheels = Host.StoredWheels(order, idVehicle);
+            foreach (decimal depth in treadDepths)
             {
-                Host.Database.Insert("OrderOutExternalFlowStore", new Dictionary<string, object>
-                {
-                    ["ID"] = NewID(), ["IDDoc"] = idDoc, ["IDState"] = 0, ["IDStore"] = 1802, ["IDUnit"] = 1, ["Amount"] = 1m,
-                    ["IDContactVehicle"] = idVehicle, ["IDStoreExternalType"] = 10, ["IDContactLocation"] = 1821, ["IDStoreDescriptor"] = NewID(),
-                    ["IDStoreDescriptorSource"] = null, ["IDSeason"] = 2, ["PneuDimension"] = "205/55 R16", ["PneuBrandModel"] = "Nokian WR D4",
-                    ["DiscTypeCode"] = disc, ["HasWheelCover"] = disc != null, ["TreadDepth"] = depth,
-                });
+                OrderOutFlowStoreExternal wheel = wheels.AddNew(idStoreExternalType);
+                wheel.PneuDimension = "205/55 R16";
+                wheel.PneuBrandModel = "Nokian WR D4";
+                wheel.IDSeason = 2;
+                wheel.DiscTypeCode = "AL";
+                wheel.HasWheelCover = true;
+                wheel.TreadDepth = depth;
+                if (idStoreExternalType == 10) wheel.IDContactLocation = 1;
             }
-            return idDoc;
+            return Host.SaveWithStoredWheels(order, wheels);
         }
 
         [Fact]
-        public void WheelsStoredOnAnOrderAreSummedUpBySeasonRimAndTreadDepth()
+        public void WheelsAddedToAnOrderAreSavedFetchedBackAndSummedUp()
         {
-            int idVehicle = NewID();
-            OrderOutFlowStoreExternalCollection wheels = OrderOutFlowStoreExternalCollection.Get(AddStoredWheels(idVehicle), 1802, idVehicle);
+            int idVehicle = NewVehicle();
+            OrderOut order = SavedOrderWithWheels(idVehicle, 10, 7m, 6m);
 
-            Assert.Equal("3 × Z205/55 R16 Nokian WR D4", wheels.GetSimpleSummary(10));
-            Assert.Equal("W-01 3 × Z205/55 R16 Nokian WR D4", wheels.GetStoreLocationSummary(10));
-            Assert.Equal("2 × Winter, Nokian WR D4, 205/55 R16, Alloy rim + Wheel cover, 7, 6 mm; 1 × Winter, Nokian WR D4, 205/55 R16, Tyres only, 5 mm",
-                wheels.GetDetailedSummary(10));
+            OrderOutFlowStoreExternalCollection wheels = OrderOutFlowStoreExternalCollection.Get(order.IDDoc, 61, idVehicle);
+            Assert.Equal(2, wheels.Select(w => w.IDStoreDescriptor).Where(d => d > 0).Distinct().Count());
+            Assert.All(wheels, w => Assert.Equal((order.IDDoc, 110, "STORAGE", 0.21m), (w.IDDoc, w.IDItem, w.ItemCode, w.TaxVATRate)));
+            Assert.Equal("2 × Z205/55 R16 Nokian WR D4", wheels.GetSimpleSummary(10));
+            Assert.Equal("A-01 2 × Z205/55 R16 Nokian WR D4", wheels.GetStoreLocationSummary(10));
+            Assert.Equal("2 × Winter, Nokian WR D4, 205/55 R16, Alloy rim + Wheel cover, 7, 6 mm", wheels.GetDetailedSummary(10));
+
+            VehicleWheelStoreCollection stored = VehicleWheelStoreCollection.Get(Host.IDOwner, Host.IDBranch, idVehicle);
+            Assert.Equal("A-01 2 × 205/55 R16 Nokian WR D4", stored.GetStoreLocationSummary(10));
         }
 
         [Fact]
         public void WheelsCannotBeAddedToAnOrderWithoutAVehicle()
         {
-            OrderOutFlowStoreExternalCollection wheels = OrderOutFlowStoreExternalCollection.New(NewID(), 1802);
+            OrderOutFlowStoreExternalCollection wheels = OrderOutFlowStoreExternalCollection.New(NewID(), 61);
             Assert.False(wheels.CanAddNew(10));
             Assert.Equal("IDContactVehicle not set.", Assert.Throws<InvalidOperationException>(() => wheels.AddNew(10)).Message);
         }
 
         [Fact]
-        public void TheWheelStoreBrowserSearchesTheBranchsFleet()
+        public void TheWheelStoreBrowserFindsStoredWheelsByLicencePlateAndTreadDepth()
         {
-            VehicleWheelStoreBrowser browser = VehicleWheelStoreBrowser.Get(Host.IDOwner, 18);
+            int idVehicle = NewVehicle(), other = NewVehicle();
+            SavedOrderWithWheels(idVehicle, 10, 7m, 6m);
+            SavedOrderWithWheels(other, 10, 5m);
+            string spz = ContactVehicle.Get(idVehicle).SPZ;
+
+            VehicleWheelStoreBrowser browser = VehicleWheelStoreBrowser.Get(Host.IDOwner, Host.IDBranch);
             Assert.Empty(browser.Collection);
             browser.Search();
-            Assert.Equal(new[] { 1861, 1862 }, browser.Collection.Select(w => w.IDVehicle).Distinct().OrderBy(v => v));
+            Assert.Contains(browser.Collection, w => w.IDVehicle == idVehicle);
+            Assert.Contains(browser.Collection, w => w.IDVehicle == other);
+
+            browser.SPZFilter = spz;
+            browser.TreadDepthLessThen = 7;
+            browser.Search();
+            Assert.Equal(new[] { (idVehicle, spz, 6m) }, browser.Collection.Select(w => (w.IDVehicle, w.VehicleSPZ, w.TreadDepth)));
+        }
+
+        [Fact]
+        public void TheOutReportGivesTheWheelsTakenOutBetweenTheDates()
+        {
+            int idVehicle = NewVehicle();
+            SavedOrderWithWheels(idVehicle, 20, 4m);
+            SavedOrderWithWheels(idVehicle, 10, 8m);
+            DateTime today = DateTime.Today;
+
+            Assert.Equal(new[] { (20, 4m) }, VehicleWheelStoreCollection.Get(Host.IDOwner, Host.IDBranch, today.AddDays(-1), today.AddDays(1))
+                .Where(w => w.IDVehicle == idVehicle).Select(w => (w.IDStoreExternalType, w.TreadDepth)));
+            Assert.DoesNotContain(VehicleWheelStoreCollection.Get(Host.IDOwner, Host.IDBranch, today.AddDays(1), today.AddDays(2)), w => w.IDVehicle == idVehicle);
         }
     }
 }

@@ -103,6 +103,13 @@ namespace AvalancheX
 
         public bool TryGetParent<P>(out P parent) => ParentChain.TryGet(_parent, out parent);
 
+        /// <summary>
+        /// Makes this list the child of the given object, as storing it in one of the object's properties does: the list
+        /// reads it as its Parent, reports its changes to it and is saved with it (Save() on the list then refuses). For a
+        /// list that no property of its parent holds (the host joins a document's list of stored wheels to its order).
+        /// </summary>
+        public void SetParent(object parent) => _parent = parent;
+
         /// <summary>When true, a removed item is dropped instead of moving to DeletedList.</summary>
         protected virtual bool CompletelyRemoveChild => false;
 

@@ -43,7 +43,7 @@ namespace AvalancheX.Data
         {
             return Computed.TryGetValue(procedure, out body) || PartnerProcedures.TryGetValue(procedure, out body)
                 || OwnerProcedures.TryGetValue(procedure, out body) || AttributeProcedures.TryGetValue(procedure, out body)
-                || SearchProcedures.TryGetValue(procedure, out body);
+                || SearchProcedures.TryGetValue(procedure, out body) || StoreProcedures.TryGetValue(procedure, out body);
         }
 
         /// <summary>Records and answers a computed procedure run for its typed entries; false for any other procedure.</summary>

@@ -96,8 +96,8 @@ namespace VELVITO.Library.Tests
             toPlace.PlaceAll(4, true);
 
             FlowStoreLocationCollection placed = FlowStoreLocationCollection.Get(idDoc, false);
-            Assert.Equal(new[] { (9001, 4, "S-01", -3m, 0m), (9002, 4, "S-01", -5m, 0m) },
-                placed.Select(l => (l.IDItem, l.IDContactLocation, l.LocationCode, l.AmountStore, l.AmountLeft)).OrderBy(l => l.IDItem));
+            Assert.Equal(new[] { ("T-205-55-16", 4, "S-01", -3m, -3m), ("T-225-45-17", 4, "S-01", -5m, -5m) },
+                placed.Select(l => (l.ItemCode, l.IDContactLocation, l.LocationCode, l.AmountStore, l.AmountLeft)).OrderBy(l => l.ItemCode));
             Assert.True(placed.CanDeleteAll());
         }
 

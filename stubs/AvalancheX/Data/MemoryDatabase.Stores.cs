@@ -80,8 +80,9 @@ namespace AvalancheX.Data
         /// <summary>
         /// pFlowStoreLocation_S: the stock lines of the document (IDDoc) or of the flows (IDFlowTable): each saved line with an
         /// item (FlowItem) reserved in a store (OrderOutFlowRestStore), one stock line per flow (IDFlowStore is the flow's ID)
-        /// that takes the amount out of the store; with what is placed of it (FlowStoreLocation: AmountStore at
-        /// IDContactLocation) and what is left to place (AmountLeft = -Amount - AmountStore), the item's code and name and the
+        /// that takes the amount out of the store; with what is placed of it (FlowStoreLocation: AmountStore, also Amount, at
+        /// IDContactLocation), the line's amount as the most it may hold (AmountLeft: -Amount; FlowStoreLocation's rules and
+        /// PlaceAll take it as the line's whole amount, and its sign as the direction), the item's code and name and the
         /// location's code.
         /// </summary>
         private List<Dictionary<string, object>> FlowStoreLines(DataMap map)
@@ -98,7 +99,7 @@ namespace AvalancheX.Data
                 result.Add(new Dictionary<string, object>(WithItem(line), Names)
                 {
                     ["AmountStore"] = stored, ["Amount"] = stored,
-                    ["AmountLeft"] = -Convert.ToDecimal(Cell(line, "Amount"), CultureInfo.InvariantCulture) - stored,
+                    ["AmountLeft"] = -Convert.ToDecimal(Cell(line, "Amount"), CultureInfo.InvariantCulture),
                     ["IDContactLocation"] = Cell(line, "IDContactLocation"), ["IDStoreIdent"] = Cell(line, "IDStoreIdent"), ["IDIdentType"] = null,
                     ["IDStoreDescriptor"] = null,
                     ["LocationCode"] = location == null ? null : Cell(location, "Code"), ["LocationUsageFlag"] = location == null ? null : Cell(location, "UsageFlag"),
@@ -199,11 +200,17 @@ namespace AvalancheX.Data
             return row;
         }
 
-        /// <summary>The item's code and name (ItemCode, ItemName) added to the row of a line of it.</summary>
+        /// <summary>The item's code and name (ItemCode, ItemName) added to the row of a line of it: the item's, or else those
+        /// a new line of it takes (FlowItemData).</summary>
         private Dictionary<string, object> WithItem(Dictionary<string, object> line)
         {
             Dictionary<string, object> item = RowsOf("Item").FirstOrDefault(r => Same(Cell(r, "IDItem"), Cell(line, "IDItem")));
-            return new Dictionary<string, object>(line, Names) { ["ItemCode"] = item == null ? null : Cell(item, "Code"), ["ItemName"] = item == null ? null : Cell(item, "Name") };
+            Dictionary<string, object> data = RowsOf("FlowItemData").FirstOrDefault(r => Same(Cell(r, "IDItem"), Cell(line, "IDItem")));
+            return new Dictionary<string, object>(line, Names)
+            {
+                ["ItemCode"] = item != null ? Cell(item, "Code") : data != null ? Cell(data, "ItemCode") : null,
+                ["ItemName"] = item != null ? Cell(item, "Name") : data != null ? Cell(data, "ItemName") : null,
+            };
         }
 
         /// <summary>The row with the columns it lacks taken from the first row of each table that has the row's value in the column.</summary>

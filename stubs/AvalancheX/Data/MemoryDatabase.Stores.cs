@@ -1,8 +1,9 @@
-// Stand-in for the project's stored procedures of the stores (not available): a new document line's item data, the
-// placing of a document's stock lines at storage locations, the customers' wheels an order moves in or out of the wheel
-// store and the reports over them: part of the in-memory database (MemoryDatabase.cs, answered as the computed procedures
-// of MemoryDatabase.Computed.cs are), written from their callers in src/Doc (FlowItem), src/Store (FlowStoreLocation,
-// FlowStoreLocationUpdate, FlowStoreLocationCollection, VehicleWheelStoreCollection) and src/Sale (OrderOutFlowStoreExternal,
+// Stand-in for the project's stored procedures of the stores (not available): a new document line's item data, what an
+// order line blocks in its store, the placing of a document's stock lines at storage locations, the customers' wheels an
+// order moves in or out of the wheel store and the reports over them: part of the in-memory database (MemoryDatabase.cs,
+// answered as the computed procedures of MemoryDatabase.Computed.cs are), written from their callers in src/Doc
+// (FlowItem), src/Store (FlowStoreLocation, FlowStoreLocationUpdate, FlowStoreLocationCollection,
+// VehicleWheelStoreCollection) and src/Sale (OrderOutFlow, OrderOutFlowRestStore, OrderOutFlowStoreExternal,
 // OrderOutFlowStoreExternalCollection).
 using System;
 using System.Collections.Generic;

@@ -58,6 +58,9 @@ namespace VELVITO.Library.Tests
             Assert.Equal((5001, order.IDDoc, 1, 2, 1, 10000m, 5176m), Terms(fetched));
             Assert.Equal(Terms(order), Terms(fetched));
             Assert.Equal(new[] { (9001, 2m, 4840m), (9003, 3m, 336m) }, fetched.FlowCollection.Select(f => (f.IDItem, f.Amount, f.PriceTotalInclVAT)).OrderBy(f => f.Item1));
+            // 4840 x 0.1736 = 840.22 VAT (base 3999.78) at 21 %, 336 x 0.1071 = 35.99 (300.01) at 12 %.
+            Assert.Equal(new[] { (0.21m, 3999.78m, 840.22m), (0.12m, 300.01m, 35.99m) },
+                fetched.DocVATCollection.Select(v => (v.TaxVATRate, v.VATBase, v.VATValue)).OrderByDescending(v => v.TaxVATRate));
 
             fetched.DocNote = "Deliver after 2 pm";
             fetched.Save();

@@ -301,10 +301,10 @@ namespace VELVITO.Library.Tests
             MessageTemplateCollection templates = MessageTemplateCollection.GetObjAsync().Result;
             var template = (MessageTemplate)templates.GetNewEntry();
             template.IDLanguage = 1;
-            Assert.Contains("Name is required.", Assert.Throws<AvalancheException>(() => templates.Save()).Message);
+            Assert.EndsWith(": Name is required.", Assert.Throws<AvalancheException>(() => templates.Save()).Message);
             template.TemplateName = "Unsaved " + Guid.NewGuid().ToString("N");
             template.MessageTemplateAttachmentCollection.AddNew();
-            Assert.Contains("Attachment URL is required.", Assert.Throws<AvalancheException>(() => templates.Save()).Message);
+            Assert.EndsWith(": Attachment URL is required.", Assert.Throws<AvalancheException>(() => templates.Save()).Message);
         }
 
         // C-8: the object's message definition is found and its template rendered with the object's data.

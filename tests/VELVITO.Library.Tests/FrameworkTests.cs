@@ -31,7 +31,7 @@ namespace VELVITO.Library.Tests
 
             var error = Assert.Throws<AvalancheException>(() => task.Save());
 
-            Assert.Contains("Description is required.", error.Message);
+            Assert.EndsWith(": Description is required.", error.Message);
         }
 
         [Fact]

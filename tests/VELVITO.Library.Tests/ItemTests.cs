@@ -79,7 +79,7 @@ namespace VELVITO.Library.Tests
             article.Name = name;
 
             var ex = Assert.Throws<AvalancheException>(() => article.Save());
-            Assert.Contains(message, ex.Message);
+            Assert.Contains(": " + message, ex.Message);
             Assert.True(article.IsNew);
         }
 

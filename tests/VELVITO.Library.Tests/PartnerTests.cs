@@ -316,7 +316,7 @@ namespace VELVITO.Library.Tests
             item.IDCurrency = 1;
 
             var error = Assert.Throws<AvalancheException>(() => company.Save());
-            Assert.Contains("is required", error.Message);
+            Assert.EndsWith(": Bank name is required.", error.Message);
         }
 
         // CT-6: precalculated opening times are stored and read back per contact.

@@ -112,7 +112,7 @@ namespace VELVITO.Library.Tests
             typeof(PaymentOrder).GetProperty(property).SetValue(order, value);
 
             var error = Assert.Throws<AvalancheException>(() => order.Save());
-            Assert.Contains(message, error.Message);
+            Assert.Contains(": " + message, error.Message);
         }
 
         [Fact]
@@ -174,7 +174,7 @@ namespace VELVITO.Library.Tests
             if (partialCredentials) service.PaymentServiceAuthPayU.POSID = "300746";
 
             var error = Assert.Throws<AvalancheException>(() => service.Save());
-            Assert.Contains(message, error.Message);
+            Assert.Contains(": " + message, error.Message);
         }
     }
 }

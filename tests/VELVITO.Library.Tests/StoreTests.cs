@@ -90,13 +90,17 @@ namespace VELVITO.Library.Tests
         public void AnOrdersStockLinesPlacedAtALocationAreReadBackPlaced()
         {
             int idDoc = SavedOrder((9001, 3m), (9002, 5m));
+            // The order is edited once more: its lines keep their store.
+            OrderOut order = OrderOut.Get(idDoc);
+            order.FlowCollection.Single(f => f.IDItem == 9002).Amount = 4m;
+            order.Save();
             FlowStoreLocationCollection toPlace = FlowStoreLocationCollection.Get(idDoc, false);
-            Assert.Equal(new[] { (9001, -3m, 0m), (9002, -5m, 0m) }, toPlace.Select(l => (l.IDItem, l.AmountLeft, l.AmountStore)).OrderBy(l => l.IDItem));
+            Assert.Equal(new[] { (9001, -3m, 0m), (9002, -4m, 0m) }, toPlace.Select(l => (l.IDItem, l.AmountLeft, l.AmountStore)).OrderBy(l => l.IDItem));
 
             toPlace.PlaceAll(4, true);
 
             FlowStoreLocationCollection placed = FlowStoreLocationCollection.Get(idDoc, false);
-            Assert.Equal(new[] { ("T-205-55-16", 4, "S-01", -3m, -3m), ("T-225-45-17", 4, "S-01", -5m, -5m) },
+            Assert.Equal(new[] { ("T-205-55-16", 4, "S-01", -3m, -3m), ("T-225-45-17", 4, "S-01", -4m, -4m) },
                 placed.Select(l => (l.ItemCode, l.IDContactLocation, l.LocationCode, l.AmountStore, l.AmountLeft)).OrderBy(l => l.ItemCode));
             Assert.True(placed.CanDeleteAll());
         }
@@ -189,6 +193,13 @@ namespace VELVITO.Library.Tests
 
             VehicleWheelStoreCollection stored = VehicleWheelStoreCollection.Get(Host.IDOwner, Host.IDBranch, idVehicle);
             Assert.Equal("A-01 2 × 205/55 R16 Nokian WR D4", stored.GetStoreLocationSummary(10));
+
+            // A saved wheel line is edited in the order again.
+            OrderOut again = OrderOut.Get(order.IDDoc);
+            OrderOutFlowStoreExternalCollection edited = Host.StoredWheels(again, idVehicle);
+            edited.Single(w => w.TreadDepth == 6m).Amount = 2;
+            Host.SaveWithStoredWheels(again, edited);
+            Assert.Equal(new[] { (6m, 2m), (7m, 1m) }, OrderOutFlowStoreExternalCollection.Get(order.IDDoc, 61, idVehicle).Select(w => (w.TreadDepth, w.Amount)).OrderBy(w => w.TreadDepth));
         }
 
         [Fact]

@@ -184,11 +184,13 @@ namespace AvalancheX.Data
             return result;
         }
 
-        /// <summary>Each wheel line's movement (OrderOutExternalFlowStore) with its flow, item line and item, VAT and wheel (ID is the flow's).</summary>
+        /// <summary>Each wheel line's movement (OrderOutExternalFlowStore) with its flow, item line and item (its unit's
+        /// IndivisibleAmount), VAT and wheel (ID is the flow's).</summary>
         private IEnumerable<Dictionary<string, object>> WheelRows()
         {
             return RowsOf("OrderOutExternalFlowStore").Select(m => WithItem(Joined(new Dictionary<string, object>(Names) { ["ID"] = Cell(m, "IDFlow"), ["IDFlow"] = Cell(m, "IDFlow") },
-                ("Flow", "IDFlow"), ("FlowItem", "IDFlow"), ("FlowVAT", "IDFlow"), ("OrderOutExternalFlowStore", "IDFlow"), ("StoreDescriptorVehicleWheel", "IDStoreDescriptor")))).ToList();
+                ("Flow", "IDFlow"), ("FlowItem", "IDFlow"), ("FlowVAT", "IDFlow"), ("OrderOutExternalFlowStore", "IDFlow"), ("StoreDescriptorVehicleWheel", "IDStoreDescriptor"))))
+                .Select(r => new Dictionary<string, object>(r, Names) { ["IndivisibleAmount"] = IndivisibleAmount(Cell(r, "IDUnit")) }).ToList();
         }
 
         /// <summary>Writes the entries (none for an empty value) into the table's row of the flow (IDFlow), a new one when it has none.</summary>

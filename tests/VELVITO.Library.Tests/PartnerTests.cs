@@ -359,6 +359,12 @@ namespace VELVITO.Library.Tests
             sources.AddNew(otherLine.ID, 1);
             sources.Update();
             Assert.Equal(new[] { (line.ID, 1), (line.ID, 2) }, FlowWorkSourceCollection.Get(5001).Select(s => (s.IDFlow, s.IDWorkSource)));
+
+            // A document's work line that is removed is gone.
+            FlowWorkCollection otherLines = FlowWorkCollection.Get(5002);
+            otherLines.Remove(otherLines.Single());
+            otherLines.Update();
+            Assert.Empty(FlowWorkCollection.Get(5002));
         }
 
         private static FlowWork AddWorkLine(int idDoc, int idWorkSource, string code, string name, DateTime from, DateTime till, bool allowConflict = true)

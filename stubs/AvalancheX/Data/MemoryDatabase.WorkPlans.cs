@@ -23,7 +23,7 @@ namespace AvalancheX.Data
                 { "pWorkRequirementPlan_IU", (db, map) => db.WritePlan(map) },
                 { "pFlowWorkPlan_IU", (db, map) => db.WritePlan(map) },
                 { "pWorkPlan_S", (db, map) => db.SourcePlans(map) },
-                { "pFlowWorkPlan_S", (db, map) => WithWork(db.Select("WorkPlan", map, null)) },
+                { "pFlowWorkPlan_S", (db, map) => WithWork(db.Select("WorkPlan", map, null).Where(Live)) },
                 { "pFlowWorkSource_S", (db, map) => db.DocWorkSources(map) },
             };
 
@@ -60,7 +60,7 @@ namespace AvalancheX.Data
             return WithWork(RowsOf("WorkPlan").Where(p => Live(p) && sources.Any(s => Same(Cell(p, "IDWorkSource"), s))));
         }
 
-        /// <summary>The plans with their Code and Name as WorkCode and WorkName (pWorkPlan_S, pFlowWorkPlan_S).</summary>
+        /// <summary>The plans with their Code and Name as WorkCode and WorkName (pWorkPlan_S, pFlowWorkPlan_S: the document's live lines).</summary>
         private static List<Dictionary<string, object>> WithWork(IEnumerable<Dictionary<string, object>> plans)
         {
             return plans.Select(p => new Dictionary<string, object>(p, Names) { ["WorkCode"] = Cell(p, "Code"), ["WorkName"] = Cell(p, "Name") }).ToList();

@@ -60,14 +60,12 @@ namespace AvalancheX.Data
         /// </summary>
         private List<Dictionary<string, object>> CustomerStats(DataMap map)
         {
-            object customer = RowsOf("DocContactRoleTypeX").Where(t => Same(Cell(t, "Code"), "CUSTOMER")).Select(t => Cell(t, "ID")).FirstOrDefault();
-            object payDate = RowsOf("DocDateTypeX").Where(t => Same(Cell(t, "Code"), "PAYDATE")).Select(t => Cell(t, "ID")).FirstOrDefault();
             List<XElement> paid = RowsOf("FlowPayment").Select(p => Cell(p, "FlowAffectedList")).OfType<string>().SelectMany(x => XDocument.Parse(x).Root.Descendants("Flow")).ToList();
-            var debts = RowsOf("Doc").Where(d => Same(Cell(d, "IDOwnerCompany"), Value(map, "IDOwner")) && RowsOf("DocContactRole").Any(r => Same(Cell(r, "IDDoc"), Cell(d, "IDDoc"))
-                    && Same(Cell(r, "IDDocContactRoleType"), customer) && Same(Cell(r, "IDContact"), Value(map, "IDContact"))))
+            var debts = RowsOf("Doc").Where(d => Same(Cell(d, "IDOwnerCompany"), Value(map, "IDOwner"))
+                    && Same(OfType("DocContactRole", "IDDocContactRoleType", "CUSTOMER", "IDDoc", Cell(d, "IDDoc"), "IDContact"), Value(map, "IDContact")))
                 .SelectMany(d => Select("FlowForDebt", new DataMap { { "IDDoc", Cell(d, "IDDoc") } }, null).Select(f => (Currency: Convert.ToInt32(Cell(f, "IDCurrency")),
                     Open: Convert.ToDecimal(Cell(f, "Price")) + paid.Where(p => Same((int)p.Element("IDFlow"), Cell(f, "IDFlow"))).Sum(p => (decimal)p.Element("Price")),
-                    Overdue: RowsOf("DocDate").Any(r => Same(Cell(r, "IDDoc"), Cell(d, "IDDoc")) && Same(Cell(r, "IDDateType"), payDate) && Holds(Cell(r, "Date"), "<", DateTime.Today)))))
+                    Overdue: Holds(OfType("DocDate", "IDDateType", "PAYDATE", "IDDoc", Cell(d, "IDDoc"), "Date"), "<", DateTime.Today))))
                 .Where(f => f.Open != 0).ToList();
             string Sums(IEnumerable<(int Currency, decimal Open, bool Overdue)> rows) => new XElement("Rows", rows.GroupBy(r => r.Currency)
                 .Select(g => new XElement("Row", new XElement("IDCurrency", g.Key), new XElement("Price", g.Sum(r => r.Open))))).ToString();

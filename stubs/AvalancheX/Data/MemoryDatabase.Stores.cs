@@ -158,13 +158,11 @@ namespace AvalancheX.Data
         {
             object depth = Value(map, "TreadDepthLessThen"), spz = Value(map, "SPZFilter"), owner = Value(map, "VehicleOwnerName");
             object from = Value(map, "DateFrom"), till = Value(map, "DateTo");
-            object dateType = RowsOf("DocDateTypeX").Where(t => Same(Cell(t, "Code"), "DOCDATE")).Select(t => Cell(t, "ID")).FirstOrDefault();
             var result = new List<Dictionary<string, object>>();
             foreach (Dictionary<string, object> line in WheelRows())
             {
                 Dictionary<string, object> doc = RowsOf("Doc").FirstOrDefault(d => Same(Cell(d, "IDDoc"), Cell(line, "IDDoc"))) ?? new Dictionary<string, object>(Names);
-                object customer = RowsOf("DocContactRole").Where(r => Same(Cell(r, "IDDoc"), Cell(line, "IDDoc")) && Same(Cell(r, "IDDocContactRoleType"), 3010))
-                    .Select(r => Cell(r, "IDContact")).FirstOrDefault();
+                object customer = OfType("DocContactRole", "IDDocContactRoleType", "CUSTOMER", "IDDoc", Cell(line, "IDDoc"), "IDContact");
                 var wheel = new Dictionary<string, object>(line, Names)
                 {
                     ["IDFlowStore"] = Cell(line, "IDFlow"), ["IDVehicle"] = Cell(line, "IDContactVehicle"),
@@ -172,7 +170,7 @@ namespace AvalancheX.Data
                     ["VehicleSPZ"] = RowsOf("ContactVehicle").Where(v => Same(Cell(v, "IDContact"), Cell(line, "IDContactVehicle"))).Select(v => Cell(v, "SPZ")).FirstOrDefault(),
                     ["IDCustomer"] = customer, ["IDVehicleOwner"] = customer,
                     ["VehicleOwnerName"] = NamedRows("Contact").Where(c => customer != null && Same(Cell(c, "IDContact"), customer)).Select(c => Cell(c, "Name")).FirstOrDefault(),
-                    ["StoreDate"] = RowsOf("DocDate").Where(d => Same(Cell(d, "IDDoc"), Cell(line, "IDDoc")) && Same(Cell(d, "IDDateType"), dateType)).Select(d => Cell(d, "Date")).FirstOrDefault(),
+                    ["StoreDate"] = OfType("DocDate", "IDDateType", "DOCDATE", "IDDoc", Cell(line, "IDDoc"), "Date"),
                     ["DocNumber"] = RowsOf("DocNumber").Where(n => Same(Cell(n, "IDDoc"), Cell(line, "IDDoc"))).Select(n => Cell(n, "Number")).FirstOrDefault(),
                 };
                 if (!Fits(wheel, map, "VehicleOwnerName") || (!IsEmpty(depth) && !Holds(Cell(wheel, "TreadDepth"), "<", depth))

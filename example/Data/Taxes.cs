@@ -33,6 +33,11 @@ namespace VELVITO.Example
                 ("Rate", 25m), ("Quantity", (short)1));
             Row(db, "CurrencyRateCalc", ("IDCurrencyRate", 2), ("IDOwner", IDOwner), ("IDCurrencyComputeRole", 20), ("IDCurrencyFrom", 2), ("IDCurrencyTo", 1),
                 ("Rate", 4m), ("Quantity", (short)100));
+            // The same rates for the tax compute role (30), which converts a document's currency into its tax currency.
+            Row(db, "CurrencyRateCalc", ("IDCurrencyRate", 3), ("IDOwner", IDOwner), ("IDCurrencyComputeRole", 30), ("IDCurrencyFrom", 1), ("IDCurrencyTo", 2),
+                ("Rate", 25m), ("Quantity", (short)1));
+            Row(db, "CurrencyRateCalc", ("IDCurrencyRate", 4), ("IDOwner", IDOwner), ("IDCurrencyComputeRole", 30), ("IDCurrencyFrom", 2), ("IDCurrencyTo", 1),
+                ("Rate", 4m), ("Quantity", (short)100));
         }
     }
 }

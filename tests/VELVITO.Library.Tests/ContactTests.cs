@@ -307,7 +307,7 @@ namespace VELVITO.Library.Tests
             Assert.Equal(new[] { "PRICELIST", "STOCK" }, Host.Database.Rows("ToolChangeLog").Where(r => Equals(r["IDObject"], idObject.ToString())).Select(r => (string)r["ToolCode"]).OrderBy(c => c));
         }
 
-        // CO-6: an object's state and flag change its version; its type and owner are read; a document's flag is reset.
+        // CO-6: an object's state and flag change its version; its type and owner are read; a document's flag reset steps its version.
         [Fact]
         public void ObjectStateChangesVersionAndOwnerIsRead()
         {
@@ -323,8 +323,12 @@ namespace VELVITO.Library.Tests
             VELVITO.Library.Sale.OrderOut order = VELVITO.Library.Sale.OrderOut.New(10013, Host.IDBranch, Host.IDOwner, 10);
             order.Flag = 8 | 2;
             order = (VELVITO.Library.Sale.OrderOut)order.Save();
-            ObjectFlagUpdate.ExecuteAsync(order.IDDoc, 8, order.Version).Wait();
-            Assert.Equal(2, VELVITO.Library.Sale.OrderOut.Get(order.IDDoc).Flag);
+            order.DocNote = "saved twice";
+            order = (VELVITO.Library.Sale.OrderOut)order.Save();
+            Assert.Equal(3, ObjectFlagUpdate.ExecuteAsync(order.IDDoc, 8, order.Version).Result);
+            order = VELVITO.Library.Sale.OrderOut.Get(order.IDDoc);
+            order.DocNote = "reset";
+            Assert.Equal((2, 3, 4), (order.Flag, order.Version, ((VELVITO.Library.Sale.OrderOut)order.Save()).Version));
         }
 
         // CO-7: queued prints of the branch; a printed one leaves the queue.

@@ -270,6 +270,23 @@ namespace VELVITO.Library.Tests
             Assert.Equal(0, ForCustomer(10010, (9001, 2, 2420m)).DocBizCond.CreditState);
         }
 
+        // D-7: an invoice in EUR is taxed at the owner's tax rate into CZK, and its debt counts in a CZK document's statistics.
+        [Fact]
+        public void InvoiceInEuroIsTheCustomersDebtInTheDocumentsCurrency()
+        {
+            DocBizCondCustomerStats before = ForCustomer(10010).DocBizCond;
+            OrderOut invoice = ForCustomer(10010);
+            invoice.DocBizCond.IDCurrency = 2;
+            invoice = (OrderOut)WithLines(invoice, new[] { (9001, 1m, 20m) }).Save();
+
+            DocBizCondCustomerStats after = ForCustomer(10010).DocBizCond;
+            // 4 EUR for 100 CZK: 20 EUR are 500 CZK.
+            Assert.Equal((1, 4m, 100m, 20m), (invoice.IDCurrencyTax, invoice.CurrencyRateTaxRate, invoice.CurrencyRateTaxQuantity, invoice.PriceTotalInclVAT));
+            Assert.Equal((before.PriceDebt + 500m, 10000m - before.PriceDebt - 500m), (after.PriceDebt, after.CreditInDocCurr));
+            Exception refused = Assert.ThrowsAny<Exception>(() => ForCustomer(10010).DocBizCond.IDCurrency = 3);
+            Assert.Equal("No tax exchange rate was found for the document currency and VAT date.", refused.Message);
+        }
+
         [Fact]
         public void InvoiceWithoutPayTypeIsNotSaved()
         {

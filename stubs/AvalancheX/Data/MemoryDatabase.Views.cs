@@ -1,8 +1,8 @@
 // Stand-in for the project's stored procedures that read contacts, web customers and vehicles joined with their
-// addresses, phones, registrations and code-list entries, read a project's logins by name and reset an object's flag
-// (not available): part of the in-memory database (MemoryDatabase.cs, answered as the computed procedures of
+// addresses, phones, registrations and code-list entries, read a project's logins by name, reset an object's flag and
+// update an object (not available): part of the in-memory database (MemoryDatabase.cs, answered as the computed procedures of
 // MemoryDatabase.Computed.cs are), written from their callers in src/Core (ContactPhoneCollection, ContactPhone,
-// ContactInfo, ContactInfoCollection, ObjectFlagUpdate), src/Common (ProjectCustomerInfo, ContactCustomerInfo,
+// ContactInfo, ContactInfoCollection, ObjectFlagUpdate, ObjectStateUpdate), src/Common (ProjectCustomerInfo, ContactCustomerInfo,
 // ProjectCustomerAuthenticationCollection) and src/Contact (ContactVehicleInfo, ContactVehicleInfoCollection).
 using System;
 using System.Collections.Generic;
@@ -23,6 +23,7 @@ namespace AvalancheX.Data
                 { "pProjectCustomerAuthentication_S", (db, map) => db.Logins(map) },
                 { "pContactVehicleInfo_S", (db, map) => db.VehicleInfos(map) },
                 { "pObjectFlag_Reset", (db, map) => db.ResetFlag(map) },
+                { "pObject_U", (db, map) => db.ObjectUpdate(map) },
             };
 
         /// <summary>pContactPhone_S: the contact's phones, each with its phone type's Code (ContactPhoneTypeX), in the order of the types.</summary>
@@ -134,6 +135,22 @@ namespace AvalancheX.Data
                 if (IsNumber(Cell(row, "Flag")) && !IsEmpty(Cell(row, "Flag"))) row["Flag"] = Convert.ToInt32(Cell(row, "Flag"), CultureInfo.InvariantCulture) & ~flag;
             }
             return new List<Dictionary<string, object>>();
+        }
+
+        /// <summary>pObject_U: writes the object IDObject (its state when given) with the next version, given back in Version:
+        /// its Object row or, for a document without one, its Doc row (as pObjectFlag_Reset finds it).</summary>
+        private List<Dictionary<string, object>> ObjectUpdate(DataMap map)
+        {
+            object idObject = Value(map, "IDObject");
+            Dictionary<string, object> doc = RowsOf("Object").Any(r => Same(Cell(r, "IDObject"), idObject)) ? null : RowsOf("Doc").FirstOrDefault(r => Same(Cell(r, "IDDoc"), idObject));
+            if (doc == null)
+            {
+                Write("Object", "U", map);
+                return RowsOf("Object").Where(r => Same(Cell(r, "IDObject"), idObject)).ToList();
+            }
+            if (!IsEmpty(Value(map, "IDState"))) doc["IDState"] = Stored(Value(map, "IDState"));
+            doc["Version"] = Convert.ToInt32(Cell(doc, "Version") ?? 0, CultureInfo.InvariantCulture) + 1;
+            return new List<Dictionary<string, object>> { doc };
         }
 
         /// <summary>The column of the code list's entry with that ID; null for none.</summary>

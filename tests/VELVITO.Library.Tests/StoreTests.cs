@@ -87,7 +87,7 @@ namespace VELVITO.Library.Tests
         }
 
         [Fact]
-        public void AnOrdersStockLinesPlacedAtALocationAreReadBackPlaced()
+        public void AnOrdersStockLinesPlacedAtALocationAreReadBackPlacedAndTakeItsFreeStock()
         {
             int idDoc = SavedOrder((9001, 3m), (9002, 5m));
             // The order is edited once more: its lines keep their store.
@@ -103,20 +103,20 @@ namespace VELVITO.Library.Tests
             Assert.Equal(new[] { ("T-205-55-16", 4, "S-01", -3m, -3m), ("T-225-45-17", 4, "S-01", -4m, -4m) },
                 placed.Select(l => (l.ItemCode, l.IDContactLocation, l.LocationCode, l.AmountStore, l.AmountLeft)).OrderBy(l => l.ItemCode));
             Assert.True(placed.CanDeleteAll());
-        }
+            // S-01 had 3 pieces of 9001 free (5 stored, 2 taken out): the 3 placed take them all, so another order's line
+            // of 2 cannot be placed there.
+            Assert.Equal(0m, StoreLocationDescrQueueCollection.Get(11, 1, 9001, 4).Single().AmountFree);
+            FlowStoreLocation second = FlowStoreLocationCollection.Get(SavedOrder((9001, 2m)), false).Single();
+            second.IDContactLocation = 4;
+            second.Amount = -2m;
+            Assert.Equal("Quantity must be at least 0.00., Quantity must be at most 0.00.", second.BrokenRulesCollection.Single().Description);
 
-        [Fact]
-        public void RemovingAllPlacementsBooksTheStoredAmountsBack()
-        {
-            int idDoc = SavedOrder((9001, 3m));
-            FlowStoreLocationCollection.Get(idDoc, false).PlaceAll(4, true);
-            FlowStoreLocationCollection placed = FlowStoreLocationCollection.Get(new[] { FlowStoreLocationCollection.Get(idDoc, false).Single().IDFlow }, false);
+            // Removing the placements (of the lines read by their flows) books the stored amounts back.
+            FlowStoreLocationCollection.Get(placed.Select(l => l.IDFlow).ToArray(), false).DeleteAll();
 
-            placed.DeleteAll();
-
-            Assert.True(placed.Single().IsNew);
-            FlowStoreLocation line = FlowStoreLocationCollection.Get(idDoc, false).Single();
+            FlowStoreLocation line = FlowStoreLocationCollection.Get(idDoc, false).Single(l => l.IDItem == 9001);
             Assert.Equal((int.MinValue, 0m, -3m), (line.IDContactLocation, line.AmountStore, line.AmountLeft));
+            Assert.Equal(3m, StoreLocationDescrQueueCollection.Get(11, 1, 9001, 4).Single().AmountFree);
         }
 
         [Fact]
@@ -200,6 +200,55 @@ namespace VELVITO.Library.Tests
             edited.Single(w => w.TreadDepth == 6m).Amount = 2;
             Host.SaveWithStoredWheels(again, edited);
             Assert.Equal(new[] { (6m, 2m), (7m, 1m) }, OrderOutFlowStoreExternalCollection.Get(order.IDDoc, 61, idVehicle).Select(w => (w.TreadDepth, w.Amount)).OrderBy(w => w.TreadDepth));
+        }
+
+        [Fact]
+        public void StoredWheelsSwappedOntoTheVehicleOrDiscardedLeaveTheStoreOnce()
+        {
+            // A vehicle of the fleet of a company (its partner links to the vehicle's).
+            ContactCompany company = ContactCompany.New();
+            company.Name = "Majitel Flotily " + NewID();
+            company = (ContactCompany)company.Save();
+            PartnerLinkCollection links = PartnerLinkCollection.New();
+            links.IDPartner = PartnerInsert.Execute(Host.IDOwner, company.IDContact, 3010, Host.IDUser, 1, 1, 2);
+            var fleetVehicle = (PartnerVehicleEdit)links.AddNew(1200, PartnerLinkDirection.From2To, idPartnerLinkType: 2, idPartnerType: 3010).Contact;
+            fleetVehicle.Name = fleetVehicle.SPZ = "3EF" + (NewID() % 10000).ToString("0000");
+            links.Save();
+            int idVehicle = PartnerLinkCollection.Get(links.IDPartner, PartnerLinkDirection.From2To).Single().IDContact;
+            SavedOrderWithWheels(idVehicle, 10, 7m, 7m, 3m, 3m);
+
+            // The next order is offered the four stored wheels: two go onto the vehicle, two are discarded.
+            OrderOut next = OrderOut.New(10013, Host.IDBranch, Host.IDOwner, 10);
+            OrderOutFlowStoreExternalCollection wheels = Host.StoredWheels(next, idVehicle);
+            Assert.Equal("4 × Z205/55 R16 Nokian WR D4", wheels.GetSimpleSummary(10));
+            Assert.All(wheels, w => Assert.True(w.IsStoreDescriptorSource && w.CanSwap() && w.CanDiscard()));
+            foreach (OrderOutFlowStoreExternal wheel in wheels.ToList())
+            {
+                if (wheel.TreadDepth == 7m) wheel.Swap(); else wheel.Discard("worn out");
+            }
+            // A wheel is taken once: its source can be neither swapped nor discarded again.
+            OrderOutFlowStoreExternal taken = wheels.First(w => w.IsStoreDescriptorSource);
+            taken.Swap();
+            Assert.False(taken.CanSwap() || taken.CanDiscard());
+            Assert.Equal((8, "", "2 × Z205/55 R16 Nokian WR D4"), (wheels.Count, wheels.GetSimpleSummary(10), wheels.GetSimpleSummary(20)));
+            Host.SaveWithStoredWheels(next, wheels);
+
+            Assert.Equal(new[] { (20, 7m), (20, 7m), (30, 3m), (30, 3m) }, VehicleWheelStoreCollection.Get(Host.IDOwner, Host.IDBranch, idVehicle)
+                .Select(w => (w.IDStoreExternalType, w.TreadDepth)).OrderBy(w => w));
+            OrderOut later = OrderOut.New(10013, Host.IDBranch, Host.IDOwner, 10);
+            OrderOutFlowStoreExternalCollection offered = Host.StoredWheels(later, idVehicle);
+            Assert.Equal(new[] { (20, 7m, true), (20, 7m, true) }, offered.Select(w => (w.IDStoreExternalType, w.TreadDepth, w.CanSwap())));
+            DateTime today = DateTime.Today;
+            Assert.Equal(4, VehicleWheelStoreCollection.Get(Host.IDOwner, Host.IDBranch, today, today).Count(w => w.IDVehicle == idVehicle));
+            // A wheel taken off the vehicle into the store is stored under a new descriptor; it is still one wheel.
+            offered.First().Swap();
+            Host.SaveWithStoredWheels(later, offered);
+            Assert.Equal(new[] { 10, 20, 30, 30 }, VehicleWheelStoreCollection.Get(Host.IDOwner, Host.IDBranch, idVehicle).Select(w => w.IDStoreExternalType).OrderBy(t => t));
+
+            VehicleWheelStoreBrowser browser = VehicleWheelStoreBrowser.Get(Host.IDOwner, Host.IDBranch);
+            browser.VehicleOwnerName = company.Name.Substring(0, 16);
+            browser.Search();
+            Assert.Equal(new[] { (company.IDContact, company.Name) }, browser.Collection.Where(w => w.IDVehicle == idVehicle).Select(w => (w.IDVehicleOwner, w.VehicleOwnerName)).Distinct());
         }
 
         [Fact]

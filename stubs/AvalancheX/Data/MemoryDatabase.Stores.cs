@@ -1,10 +1,10 @@
 // Stand-in for the project's stored procedures of the stores (not available): a new document line's item data, what an
-// order line blocks in its store, the placing of a document's stock lines at storage locations, the customers' wheels an
-// order moves in or out of the wheel store and the reports over them: part of the in-memory database (MemoryDatabase.cs,
-// answered as the computed procedures of MemoryDatabase.Computed.cs are), written from their callers in src/Doc
-// (FlowItem), src/Store (FlowStoreLocation, FlowStoreLocationUpdate, FlowStoreLocationCollection,
-// VehicleWheelStoreCollection) and src/Sale (OrderOutFlow, OrderOutFlowRestStore, OrderOutFlowStoreExternal,
-// OrderOutFlowStoreExternalCollection).
+// order line blocks in its store, the placing of a document's stock lines at storage locations and the free stock of a
+// location, the customers' wheels an order moves in or out of the wheel store and the reports over them: part of the
+// in-memory database (MemoryDatabase.cs, answered as the computed procedures of MemoryDatabase.Computed.cs are), written
+// from their callers in src/Doc (FlowItem), src/Store (FlowStoreLocation, FlowStoreLocationUpdate,
+// FlowStoreLocationCollection, StoreLocationDescrQueueCollection, VehicleWheelStoreCollection) and src/Sale (OrderOutFlow,
+// OrderOutFlowRestStore, OrderOutFlowStoreExternal, OrderOutFlowStoreExternalCollection).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -20,6 +20,7 @@ namespace AvalancheX.Data
                 { "pFlowItem_Create", (db, map) => db.FlowItemCreate(map) },
                 { "pFlowStoreLocation_IUD", (db, map) => db.FlowStorePlace(map) },
                 { "pFlowStoreLocation_S", (db, map) => db.FlowStoreLines(map) },
+                { "pStoreLocationDescrQueue_S", (db, map) => db.LocationQueue(map) },
                 { "pOrderOutFlowRestStore_IU", (db, map) => db.RestStoreWrite(map) },
                 { "pOrderOutExternalFlowStore_IU", (db, map) => db.WheelMovementWrite(map) },
                 { "pOrderOutExternalFlowStore_S", (db, map) => db.WheelLines(map) },
@@ -110,6 +111,27 @@ namespace AvalancheX.Data
         }
 
         /// <summary>
+        /// pStoreLocationDescrQueue_S: the goods of the store by location (table StoreLocationDescrQueue, by the parameters
+        /// naming its columns), each with what is placed of the stock lines of the same store, item, unit, location and ident
+        /// (pFlowStoreLocation_IUD): an outgoing amount (negative) adds to AmountFlowStoreOut, an incoming one to Amount.
+        /// </summary>
+        private List<Dictionary<string, object>> LocationQueue(DataMap map)
+        {
+            List<Dictionary<string, object>> placed = RowsOf("FlowStoreLocation")
+                .Select(p => Joined(new Dictionary<string, object>(p, Names) { ["IDFlow"] = Cell(p, "IDFlowStore") }, ("FlowItem", "IDFlow"), ("OrderOutFlowRestStore", "IDFlow"))).ToList();
+            return Select("StoreLocationDescrQueue", map, null).Select(q =>
+            {
+                List<decimal> amounts = placed.Where(p => new[] { "IDStore", "IDItem", "IDUnit", "IDContactLocation", "IDStoreIdent" }.All(c => Same(Cell(p, c), Cell(q, c))))
+                    .Select(p => Convert.ToDecimal(Cell(p, "AmountStore"), CultureInfo.InvariantCulture)).ToList();
+                return new Dictionary<string, object>(q, Names)
+                {
+                    ["Amount"] = Convert.ToDecimal(Cell(q, "Amount"), CultureInfo.InvariantCulture) + amounts.Where(a => a > 0).Sum(),
+                    ["AmountFlowStoreOut"] = Convert.ToDecimal(Cell(q, "AmountFlowStoreOut"), CultureInfo.InvariantCulture) + amounts.Where(a => a < 0).Sum(),
+                };
+            }).ToList();
+        }
+
+        /// <summary>
         /// pOrderOutFlowRestStore_IU: what an order line (one row per IDFlow) blocks and backorders in its store, given back as
         /// recorded; the outputs naming a new item, store amount, price or store say "no change" (int.MinValue, -1).
         /// </summary>
@@ -137,44 +159,54 @@ namespace AvalancheX.Data
 
         /// <summary>
         /// pOrderOutExternalFlowStore_S: the wheel lines of the document (IDDoc), of the store and vehicle (IDContactVehicle),
-        /// each its flow (ID, IDDoc, RowNumber...), item line, VAT and movement with its wheel (StoreDescriptorVehicleWheel).
-        /// Without a document: the wheels of the vehicle in the store (type 10), as sources (IDDoc NULL).
+        /// each its flow (ID, IDDoc, RowNumber...), item line, VAT and movement with its wheel (StoreDescriptorVehicleWheel);
+        /// then, as sources (IDDoc NULL), the vehicle's wheels in the store (type 10) or on the vehicle (20) as the other
+        /// documents leave them, each pending (IsStoreDescriptorPending) while no line of the document is made from it
+        /// (IDStoreDescriptorSource).
         /// </summary>
         private List<Dictionary<string, object>> WheelLines(DataMap map)
         {
-            bool sources = IsEmpty(Value(map, "IDDoc"));
-            return WheelRows().Where(r => Fits(r, map) && (!sources || Same(Cell(r, "IDStoreExternalType"), 10)))
-                .Select(r => sources ? new Dictionary<string, object>(r, Names) { ["IDDoc"] = null } : r).ToList();
+            object idDoc = Value(map, "IDDoc");
+            List<Dictionary<string, object>> lines = IsEmpty(idDoc) ? new List<Dictionary<string, object>>() : WheelRows().Where(r => Fits(r, map)).ToList();
+            return lines.Concat(CurrentWheels(idDoc).Where(r => Fits(r, map, "IDDoc") && (Same(Cell(r, "IDStoreExternalType"), 10) || Same(Cell(r, "IDStoreExternalType"), 20)))
+                .Select(r => new Dictionary<string, object>(r, Names)
+                {
+                    ["IDDoc"] = null,
+                    ["IsStoreDescriptorPending"] = !lines.Any(l => Same(Cell(l, "IDStoreDescriptorSource"), Cell(r, "IDStoreDescriptor"))),
+                })).ToList();
         }
 
         /// <summary>
-        /// pVehicleWheelStore_S: the wheels the orders moved for vehicles (every line's last movement), of the owner and branch
-        /// of the order, with the vehicle's registration (ContactVehicle.SPZ), the order's customer as the vehicle's owner and
-        /// the order's date (DOCDATE) as StoreDate; filtered by IDVehicle, a tread depth under TreadDepthLessThen and SPZFilter /
-        /// VehicleOwnerName as LIKE patterns, each when given. pVehicleWheelStoreOutReport_S (<paramref name="takenOut"/>): the
-        /// wheels taken out of the store (a type other than 10) with a StoreDate from DateFrom till DateTo.
+        /// pVehicleWheelStore_S: the wheels the orders moved for vehicles, each in its latest movement (CurrentWheels), of the
+        /// owner and branch of the order, with the vehicle's registration (ContactVehicle.SPZ), the order's customer, the
+        /// vehicle's owner (the contact whose partner of the order's owner links to the vehicle, as pContactVehicleInfo_S
+        /// finds it) and the order's date (DOCDATE) as StoreDate; filtered by IDVehicle, a tread depth under
+        /// TreadDepthLessThen and SPZFilter / VehicleOwnerName as the start of a LIKE pattern, each when given.
+        /// pVehicleWheelStoreOutReport_S (<paramref name="takenOut"/>): the wheels taken out of the store (a type other than
+        /// 10) with a StoreDate from DateFrom till DateTo.
         /// </summary>
         private List<Dictionary<string, object>> VehicleWheels(DataMap map, bool takenOut)
         {
             object depth = Value(map, "TreadDepthLessThen"), spz = Value(map, "SPZFilter"), owner = Value(map, "VehicleOwnerName");
             object from = Value(map, "DateFrom"), till = Value(map, "DateTo");
             var result = new List<Dictionary<string, object>>();
-            foreach (Dictionary<string, object> line in WheelRows())
+            foreach (Dictionary<string, object> line in CurrentWheels(null))
             {
                 Dictionary<string, object> doc = RowsOf("Doc").FirstOrDefault(d => Same(Cell(d, "IDDoc"), Cell(line, "IDDoc"))) ?? new Dictionary<string, object>(Names);
-                object customer = OfType("DocContactRole", "IDDocContactRoleType", "CUSTOMER", "IDDoc", Cell(line, "IDDoc"), "IDContact");
+                Dictionary<string, object> vehicleOwner = VehicleOwner(Cell(line, "IDContactVehicle"), Cell(doc, "IDOwnerCompany"));
                 var wheel = new Dictionary<string, object>(line, Names)
                 {
                     ["IDFlowStore"] = Cell(line, "IDFlow"), ["IDVehicle"] = Cell(line, "IDContactVehicle"),
                     ["IDOwner"] = Cell(doc, "IDOwnerCompany"), ["IDBranch"] = Cell(doc, "IDOwnerBranch"),
                     ["VehicleSPZ"] = RowsOf("ContactVehicle").Where(v => Same(Cell(v, "IDContact"), Cell(line, "IDContactVehicle"))).Select(v => Cell(v, "SPZ")).FirstOrDefault(),
-                    ["IDCustomer"] = customer, ["IDVehicleOwner"] = customer,
-                    ["VehicleOwnerName"] = NamedRows("Contact").Where(c => customer != null && Same(Cell(c, "IDContact"), customer)).Select(c => Cell(c, "Name")).FirstOrDefault(),
+                    ["IDCustomer"] = OfType("DocContactRole", "IDDocContactRoleType", "CUSTOMER", "IDDoc", Cell(line, "IDDoc"), "IDContact"),
+                    ["IDVehicleOwner"] = vehicleOwner == null ? null : Cell(vehicleOwner, "IDContact"),
+                    ["VehicleOwnerName"] = vehicleOwner == null ? null : Cell(vehicleOwner, "ContactName"),
                     ["StoreDate"] = OfType("DocDate", "IDDateType", "DOCDATE", "IDDoc", Cell(line, "IDDoc"), "Date"),
                     ["DocNumber"] = RowsOf("DocNumber").Where(n => Same(Cell(n, "IDDoc"), Cell(line, "IDDoc"))).Select(n => Cell(n, "Number")).FirstOrDefault(),
                 };
                 if (!Fits(wheel, map, "VehicleOwnerName") || (!IsEmpty(depth) && !Holds(Cell(wheel, "TreadDepth"), "<", depth))
-                    || (!IsEmpty(spz) && !Like(Cell(wheel, "VehicleSPZ"), (string)spz)) || (!IsEmpty(owner) && !Like(Cell(wheel, "VehicleOwnerName"), (string)owner))) continue;
+                    || (!IsEmpty(spz) && !Like(Cell(wheel, "VehicleSPZ"), spz + "%")) || (!IsEmpty(owner) && !Like(Cell(wheel, "VehicleOwnerName"), owner + "%"))) continue;
                 if (takenOut && (Same(Cell(wheel, "IDStoreExternalType"), 10) || !Holds(Cell(wheel, "StoreDate"), ">=", from)
                     || (!IsEmpty(till) && !Holds(Cell(wheel, "StoreDate"), "<=", till)))) continue;
                 result.Add(wheel);
@@ -182,11 +214,26 @@ namespace AvalancheX.Data
             return result;
         }
 
-        /// <summary>Each wheel line's movement (OrderOutExternalFlowStore) with its flow, item line and item (its unit's
-        /// IndivisibleAmount), VAT and wheel (ID is the flow's).</summary>
+        /// <summary>
+        /// The wheels as the movements of the documents other than <paramref name="exceptDoc"/> leave them: of each wheel
+        /// (IDStoreDescriptor) its latest movement (the highest IDFlow), unless a movement of another wheel was made from it
+        /// (IDStoreDescriptorSource: a wheel taken from the vehicle into the store is given a new descriptor).
+        /// </summary>
+        private List<Dictionary<string, object>> CurrentWheels(object exceptDoc)
+        {
+            List<Dictionary<string, object>> moves = WheelRows().Where(r => IsEmpty(exceptDoc) || !Same(Cell(r, "IDDoc"), exceptDoc)).ToList();
+            return moves.GroupBy(r => Convert.ToString(Cell(r, "IDStoreDescriptor"), CultureInfo.InvariantCulture))
+                .Select(g => g.OrderByDescending(r => Convert.ToInt64(Cell(r, "IDFlow"), CultureInfo.InvariantCulture)).First())
+                .Where(r => !moves.Any(m => Same(Cell(m, "IDStoreDescriptorSource"), Cell(r, "IDStoreDescriptor")) && !Same(Cell(m, "IDStoreDescriptor"), Cell(r, "IDStoreDescriptor"))))
+                .ToList();
+        }
+
+        /// <summary>Each wheel line's movement (OrderOutExternalFlowStore) whose line is not deleted, with its flow, item line and
+        /// item (its unit's IndivisibleAmount), VAT and wheel (ID is the flow's).</summary>
         private IEnumerable<Dictionary<string, object>> WheelRows()
         {
-            return RowsOf("OrderOutExternalFlowStore").Select(m => WithItem(Joined(new Dictionary<string, object>(Names) { ["ID"] = Cell(m, "IDFlow"), ["IDFlow"] = Cell(m, "IDFlow") },
+            return RowsOf("OrderOutExternalFlowStore").Where(m => RowsOf("Flow").Any(f => Same(Cell(f, "IDFlow"), Cell(m, "IDFlow"))))
+                .Select(m => WithItem(Joined(new Dictionary<string, object>(Names) { ["ID"] = Cell(m, "IDFlow"), ["IDFlow"] = Cell(m, "IDFlow") },
                 ("Flow", "IDFlow"), ("FlowItem", "IDFlow"), ("FlowVAT", "IDFlow"), ("OrderOutExternalFlowStore", "IDFlow"), ("StoreDescriptorVehicleWheel", "IDStoreDescriptor"))))
                 .Select(r => new Dictionary<string, object>(r, Names) { ["IndivisibleAmount"] = IndivisibleAmount(Cell(r, "IDUnit")) }).ToList();
         }

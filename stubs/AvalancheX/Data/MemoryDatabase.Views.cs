@@ -111,8 +111,7 @@ namespace AvalancheX.Data
         {
             return Select("ContactVehicle", map, null).Select(v =>
             {
-                Dictionary<string, object> owner = PartnersOf(Cell(v, "IDContact"), Value(map, "IDOwner"))
-                    .SelectMany(p => PartnerLinks(new DataMap { { "IDPartner", Cell(p, "IDPartner") }, { "Direction", -1 } })).FirstOrDefault();
+                Dictionary<string, object> owner = VehicleOwner(Cell(v, "IDContact"), Value(map, "IDOwner"));
                 return new Dictionary<string, object>(v, Names)
                 {
                     ["BrandName"] = Entry("VehicleBrandDialX", Cell(v, "IDVehicleBrand"), "Name") ?? Cell(v, "BrandName"),
@@ -122,6 +121,13 @@ namespace AvalancheX.Data
                     ["OwnerName"] = owner == null ? null : Cell(owner, "ContactName"),
                 };
             }).ToList();
+        }
+
+        /// <summary>The owner of the vehicle for the owner company: the link (IDContact, ContactName...) to the vehicle's partner from
+        /// its owner's partner; null for none.</summary>
+        private Dictionary<string, object> VehicleOwner(object idVehicle, object idOwner)
+        {
+            return PartnersOf(idVehicle, idOwner).SelectMany(p => PartnerLinks(new DataMap { { "IDPartner", Cell(p, "IDPartner") }, { "Direction", -1 } })).FirstOrDefault();
         }
 
         /// <summary>pObjectFlag_Reset: clears the bits of Flag from the flags of the object IDObject: its Object row's and, for a

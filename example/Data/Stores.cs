@@ -1,5 +1,8 @@
+using System.Linq;
+using AvalancheX;
 using AvalancheX.Data;
 using AvalancheX.Services;
+using AvalancheX.Validation;
 using VELVITO.Library.Sale;
 using VELVITO.Library.Store;
 
@@ -83,9 +86,15 @@ namespace VELVITO.Example
             return wheels;
         }
 
-        /// <summary>Saves the order and then its wheels with the saved order's IDDoc, in one transaction; returns the saved order.</summary>
+        /// <summary>Saves the order and then its wheels with the saved order's IDDoc, in one transaction; returns the saved order.
+        /// Wheels that break a rule are refused, as a list that is saved by itself is.</summary>
         public static OrderOut SaveWithStoredWheels(OrderOut order, OrderOutFlowStoreExternalCollection wheels)
         {
+            if (!wheels.IsValid)
+            {
+                throw new AvalancheException($"{wheels.GetType().Name} is not valid and was not saved: "
+                    + string.Join(" ", wheels.SelectMany(w => w.BrokenRulesCollection).Where(r => r.Severity == RuleSeverity.Error)), ExceptionReportMode.DisplayToUser);
+            }
             using (ITransactionScope scope = ServiceProvider.GetService<ITransactionScopeFactory>().Create())
             {
                 OrderOut saved = (OrderOut)order.Save();

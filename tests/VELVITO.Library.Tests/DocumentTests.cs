@@ -44,6 +44,12 @@ namespace VELVITO.Library.Tests
             OrderOut fetched = OrderOut.Get(order.IDDoc);
             Assert.Equal(new[] { (9001, 4m, 9680m), (9002, 2m, 6050m) }, fetched.FlowCollection.Select(f => (f.IDItem, f.Amount, f.PriceTotalInclVAT)).OrderBy(f => f.Item1));
             Assert.Equal((15730m, 13000m), (fetched.PriceTotalInclVAT, fetched.PriceTotalExclVAT));
+
+            // A line taken out of the saved order is gone from it and from its totals.
+            fetched.FlowCollection.Single(f => f.IDItem == 9002).DeleteFlow();
+            fetched.Save();
+            OrderOut shorter = OrderOut.Get(order.IDDoc);
+            Assert.Equal((9001, 9680m, 8000m), (shorter.FlowCollection.Single().IDItem, shorter.PriceTotalInclVAT, shorter.PriceTotalExclVAT));
         }
 
         [Theory]

@@ -240,10 +240,24 @@ namespace VELVITO.Library.Tests
             Assert.Equal(new[] { (20, 7m, true), (20, 7m, true) }, offered.Select(w => (w.IDStoreExternalType, w.TreadDepth, w.CanSwap())));
             DateTime today = DateTime.Today;
             Assert.Equal(4, VehicleWheelStoreCollection.Get(Host.IDOwner, Host.IDBranch, today, today).Count(w => w.IDVehicle == idVehicle));
-            // A wheel taken off the vehicle into the store is stored under a new descriptor; it is still one wheel.
+            // A wheel taken off the vehicle into the store needs a place and a tread depth; it is stored under a new
+            // descriptor and is still one wheel.
             offered.First().Swap();
-            Host.SaveWithStoredWheels(later, offered);
-            Assert.Equal(new[] { 10, 20, 30, 30 }, VehicleWheelStoreCollection.Get(Host.IDOwner, Host.IDBranch, idVehicle).Select(w => w.IDStoreExternalType).OrderBy(t => t));
+            OrderOutFlowStoreExternal back = offered.Single(w => !w.IsStoreDescriptorSource);
+            Assert.Equal("OrderOutFlowStoreExternalCollection is not valid and was not saved: Storage place is required. Tread depth is required.",
+                Assert.ThrowsAny<Exception>(() => Host.SaveWithStoredWheels(later, offered)).Message);
+            back.IDContactLocation = 1;
+            back.TreadDepth = 6.5m;
+            later = Host.SaveWithStoredWheels(later, offered);
+            Assert.Equal(new[] { (10, 6.5m), (20, 7m), (30, 3m), (30, 3m) }, VehicleWheelStoreCollection.Get(Host.IDOwner, Host.IDBranch, idVehicle)
+                .Select(w => (w.IDStoreExternalType, w.TreadDepth)).OrderBy(w => w));
+
+            // Taking that line out of the saved order puts the wheel back on the vehicle: its source is pending again.
+            OrderOutFlowStoreExternalCollection again = Host.StoredWheels(OrderOut.Get(later.IDDoc), idVehicle);
+            again.Single(w => !w.IsStoreDescriptorSource).DeleteOrderOutFlowStoreExternal();
+            Assert.All(again, w => Assert.True(w.IsStoreDescriptorPending));
+            Host.SaveWithStoredWheels(OrderOut.Get(later.IDDoc), again);
+            Assert.Equal(new[] { 20, 20, 30, 30 }, VehicleWheelStoreCollection.Get(Host.IDOwner, Host.IDBranch, idVehicle).Select(w => w.IDStoreExternalType).OrderBy(t => t));
 
             VehicleWheelStoreBrowser browser = VehicleWheelStoreBrowser.Get(Host.IDOwner, Host.IDBranch);
             browser.VehicleOwnerName = company.Name.Substring(0, 16);

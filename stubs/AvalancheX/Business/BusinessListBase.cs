@@ -23,7 +23,7 @@ namespace AvalancheX
     /// inside CollectionChangedBatch) and are reported to the list's parent; item changes reach OnChildChanged.
     /// </summary>
     [Serializable]
-    public abstract class BusinessListBase<T, C> : Collection<C>, IBusinessNode, IDataPortalTarget, IEditableBusinessObjectList,
+    public abstract class BusinessListBase<T, C> : ObservableCollection<C>, IBusinessNode, IDataPortalTarget, IEditableBusinessObjectList,
         IChild, INotifyCollectionChanged, INotifyPropertyChanged, ISerializable
         where T : BusinessListBase<T, C>
     {
@@ -44,10 +44,10 @@ namespace AvalancheX
         private int _busy;
 
         [field: NonSerialized]
-        public event NotifyCollectionChangedEventHandler CollectionChanged;
+        public new event NotifyCollectionChangedEventHandler CollectionChanged;
 
         [field: NonSerialized]
-        public event PropertyChangedEventHandler PropertyChanged;
+        public new event PropertyChangedEventHandler PropertyChanged;
 
         protected BusinessListBase()
         {
@@ -201,7 +201,7 @@ namespace AvalancheX
 
         protected IDisposable CollectionChangedBatch(bool isEnabled, long _e = 0) => CollectionChangedBatch(isEnabled);
 
-        private void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        private new void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
             if (_batchDepth > 0 || _loading > 0)
             {

@@ -266,7 +266,7 @@ namespace VELVITO.Library.Store
         }
 
         /// <summary>
-        /// This holds Credit minus debt in the document's tax currency, or -1/Credit as a fallback.
+        /// This holds Credit minus debt in the document's currency, or -1/Credit as a fallback.
         /// Read it through the getter, not directly.
         /// </summary>
         private static AvalancheX.Business.FieldManager.IPropertyInfo<decimal> CreditInDocCurrProperty = RegisterProperty<decimal>(p => ((DocBizCondCustomerStats)p).CreditInDocCurr, BRATEREX.Library.Properties.Resources.DocBizCondCustomerStats_CreditInDocCurr, metadataParams: new AvalancheX.Business.FieldManager.IPropertyMetadata[]
@@ -440,11 +440,12 @@ namespace VELVITO.Library.Store
                     // set. Otherwise the unconverted credit loaded at the start stays in place.
                     if ((decimal)doc.IDCurrencyTax != -1 && ReadProperty(DocBizCond.CreditProperty) != -1)
                     {
-                        // The remaining credit is Credit minus PriceDebt, converted through
-                        // IDCurrencyTax. A PriceDebt of -1 counts as no debt. For example, credit
-                        // 10000 and debt 3500 convert 6500. This must run after the FillStat
-                        // calls, because those set PriceDebt from the debt table.
-                        LoadProperty(CreditInDocCurrProperty, CurrencyRateCalc(doc.IDCurrencyTax, ReadProperty(DocBizCond.CreditProperty) - (ReadProperty(PriceDebtProperty) != -1 ? ReadProperty(PriceDebtProperty) : 0)));
+                        // The remaining credit is Credit, converted from IDCurrencyTax, minus
+                        // PriceDebt, which FillStat already gave in the document's currency. A
+                        // PriceDebt of -1 counts as no debt. For example, credit 10000 and debt
+                        // 3500 leave 6500. This must run after the FillStat calls, because those
+                        // set PriceDebt from the debt table.
+                        LoadProperty(CreditInDocCurrProperty, CurrencyRateCalc(doc.IDCurrencyTax, ReadProperty(DocBizCond.CreditProperty)) - (ReadProperty(PriceDebtProperty) != -1 ? ReadProperty(PriceDebtProperty) : 0));
                         // CreditInDocCurr was written with LoadProperty, which does not notify, so
                         // the change events are raised here. CreditState is raised by name because
                         // it has no registered property of its own.
@@ -480,8 +481,8 @@ namespace VELVITO.Library.Store
                     if ((decimal)doc.IDCurrencyTax != -1 && ReadProperty(DocBizCond.CreditProperty) != -1)
                     {
                         LoadProperty(CreditInDocCurrProperty,
-                            await CurrencyRateCalcAsync(doc.IDCurrencyTax,
-                                ReadProperty(DocBizCond.CreditProperty) - (ReadProperty(PriceDebtProperty) != -1 ? ReadProperty(PriceDebtProperty) : 0)));
+                            await CurrencyRateCalcAsync(doc.IDCurrencyTax, ReadProperty(DocBizCond.CreditProperty))
+                                - (ReadProperty(PriceDebtProperty) != -1 ? ReadProperty(PriceDebtProperty) : 0));
                         OnPropertyChanged(CreditInDocCurrProperty.Name);
                         OnPropertyChanged("CreditState");
                     }

@@ -289,6 +289,10 @@ namespace VELVITO.Library.Tests
             // 4 EUR for 100 CZK: 20 EUR are 500 CZK.
             Assert.Equal((1, 4m, 100m, 20m), (invoice.IDCurrencyTax, invoice.CurrencyRateTaxRate, invoice.CurrencyRateTaxQuantity, invoice.PriceTotalInclVAT));
             Assert.Equal((before.PriceDebt + 500m, 10000m - before.PriceDebt - 500m), (after.PriceDebt, after.CreditInDocCurr));
+            // A document in EUR gives the debt in EUR, and what is left of the credit (10 000 CZK are 400 EUR).
+            OrderOut inEuro = ForCustomer(10010);
+            inEuro.DocBizCond.IDCurrency = 2;
+            Assert.Equal((after.PriceDebt / 25m, 400m - after.PriceDebt / 25m), (inEuro.DocBizCond.PriceDebt, inEuro.DocBizCond.CreditInDocCurr));
             Exception refused = Assert.ThrowsAny<Exception>(() => ForCustomer(10010).DocBizCond.IDCurrency = 3);
             Assert.Equal("No tax exchange rate was found for the document currency and VAT date.", refused.Message);
         }

@@ -143,9 +143,15 @@ namespace AvalancheX.Data
             if (row != null)
             {
                 row[column] = state;
-                row["Version"] = (row.TryGetValue("Version", out object version) && version != null ? Convert.ToInt32(version, CultureInfo.InvariantCulture) : 0) + 1;
+                StepVersion(row);
             }
             return row;
+        }
+
+        /// <summary>Gives the row the next version (1 for a row without one).</summary>
+        private static void StepVersion(Dictionary<string, object> row)
+        {
+            row["Version"] = (row.TryGetValue("Version", out object version) && version != null ? Convert.ToInt32(version, CultureInfo.InvariantCulture) : 0) + 1;
         }
     }
 }

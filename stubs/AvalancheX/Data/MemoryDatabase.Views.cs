@@ -1,9 +1,10 @@
 // Stand-in for the project's stored procedures that read contacts, web customers and vehicles joined with their
 // addresses, phones, registrations and code-list entries, read a project's logins by name, reset an object's flag and
-// update an object (not available): part of the in-memory database (MemoryDatabase.cs, answered as the computed procedures of
-// MemoryDatabase.Computed.cs are), written from their callers in src/Core (ContactPhoneCollection, ContactPhone,
-// ContactInfo, ContactInfoCollection, ObjectFlagUpdate, ObjectStateUpdate), src/Common (ProjectCustomerInfo, ContactCustomerInfo,
-// ProjectCustomerAuthenticationCollection) and src/Contact (ContactVehicleInfo, ContactVehicleInfoCollection).
+// update an object (not available): part of the in-memory database (MemoryDatabase.cs, answered as the computed
+// procedures of MemoryDatabase.Computed.cs are), written from their callers in src/Core (ContactPhoneCollection,
+// ContactPhone, ContactInfo, ContactInfoCollection, ObjectFlagUpdate, ObjectStateUpdate), src/Common
+// (ProjectCustomerInfo, ContactCustomerInfo, ProjectCustomerAuthenticationCollection) and src/Contact
+// (ContactVehicleInfo, ContactVehicleInfoCollection).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -155,7 +156,7 @@ namespace AvalancheX.Data
                 return RowsOf("Object").Where(r => Same(Cell(r, "IDObject"), idObject)).ToList();
             }
             if (!IsEmpty(Value(map, "IDState"))) doc["IDState"] = Stored(Value(map, "IDState"));
-            doc["Version"] = Convert.ToInt32(Cell(doc, "Version") ?? 0, CultureInfo.InvariantCulture) + 1;
+            StepVersion(doc);
             return new List<Dictionary<string, object>> { doc };
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using VELVITO.Example;
 using VELVITO.Library.Common;
@@ -206,6 +207,26 @@ namespace VELVITO.Library.Tests
             Assert.Equal(new[] { "The applied amount exceeds the remaining advance or would become negative." }, apply.BrokenRulesCollection.Select(r => r.Description));
         }
 
+        // D-4: the database keeps a payment's debts with the opposite sign; a payment taken out is cancelled by a negated copy.
+        [Fact]
+        public void CancelledPaymentGivesTheDebtBack()
+        {
+            OrderOut invoice = (OrderOut)ForCustomer(10010, (9001, 3, 2420m)).Save();
+            decimal debt = ForCustomer(10010).DocBizCond.PriceDebt;
+            int idDebt = FlowForDebtPaymentCollection.Get(new[] { "FLOWFORDEBT" }, invoice.IDDoc).Single().ID;
+            Host.Database.Insert("FlowPayment", new Dictionary<string, object> { ["IDFlowDebt"] = 8101, ["IDFlow"] = 8100, ["IDAccount"] = 1, ["IDAccountType"] = 10, ["IDAccountTarget"] = int.MinValue,
+                ["IDLoanCompanyProduct"] = int.MinValue, ["IDCurrency"] = 1, ["Price"] = 2000m, ["FlowAffectedList"] = FlowDebtInfo.FormatToXml(new[] { new FlowDebtInfo(idDebt, 1, -2000m) }) });
+
+            FlowPaymentCollection payments = FlowPaymentCollection.Get(8100);
+            Assert.Equal((2000m, 2000m), (payments.Single().Price, payments.Single().PriceTotal));
+            Assert.Equal(debt - 2000m, ForCustomer(10010).DocBizCond.PriceDebt);
+            payments.Remove(payments.Single());
+            payments.Save();
+
+            Assert.Equal(new[] { 2000m, -2000m }, FlowPaymentCollection.Get(8100).Select(p => p.PriceTotal));
+            Assert.Equal(debt, ForCustomer(10010).DocBizCond.PriceDebt);
+        }
+
         [Fact]
         public void DebtListKeepsItsValuesThroughXml()
         {
@@ -228,6 +249,17 @@ namespace VELVITO.Library.Tests
 
             DocDateUpdate.Execute(order.IDDoc, 10040);
             Assert.Equal(DateTime.MinValue, OrderOut.Get(order.IDDoc).DocDateCollection.ValidityDate);
+        }
+
+        // D-5: a VAT date may be set from the first of this month, or of the previous one up to the branch's 15th day.
+        [Fact]
+        public void VATDateMayChangeOnlyInAnOpenMonth()
+        {
+            OrderOut order = (OrderOut)NewDocument(10013, (9001, 1, 2420m)).Save();
+            DateTime today = AvalancheX.Components.DateTimeSupport.CESTToday, previousMonth = today.AddDays(1 - today.Day).AddMonths(-1);
+
+            Assert.Equal((true, false, today.Day <= 15), (DocDateVATCanUpdate.Execute(order.IDDoc, today), DocDateVATCanUpdate.Execute(order.IDDoc, today.AddMonths(-3)),
+                DocDateVATCanUpdate.Execute(order.IDDoc, previousMonth.AddDays(20))));
         }
 
         [Fact]

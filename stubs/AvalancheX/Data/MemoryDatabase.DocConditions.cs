@@ -1,11 +1,14 @@
 // Stand-in for the project's stored procedures that read a document's business conditions (the customer's terms for a
-// document without its own), a document's texts one per text type and a customer's credit statistics from the debts of
-// its documents (not available): part of the in-memory database (MemoryDatabase.cs, answered as the computed procedures
-// of MemoryDatabase.Computed.cs are), written from their callers in src/Doc (DocBizCond, DocTextCollection) and
+// document without its own), a document's texts one per text type, a customer's credit statistics from the debts of
+// its documents, write a payment of debts and tell whether a document's VAT date may change (not available): part of the
+// in-memory database (MemoryDatabase.cs, answered as the computed procedures of MemoryDatabase.Computed.cs are), written
+// from their callers in src/Doc (DocBizCond, DocTextCollection, FlowPayment, DocDateVATCanUpdate, DocDate) and
 // src/Store (DocBizCondCustomerStats).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using AvalancheX.Components;
 using System.Xml.Linq;
 
 namespace AvalancheX.Data
@@ -18,6 +21,8 @@ namespace AvalancheX.Data
                 { "pDocBizCond_S", (db, map) => db.DocConditions(map) },
                 { "pDocText_S", (db, map) => db.DocTexts(map) },
                 { "pDocBizCondCustomer_Stats_S", (db, map) => db.CustomerStats(map) },
+                { "pFlowPayment_IU", (db, map) => db.PaymentWrite(map) },
+                { "pDocDateVATCanUpdate_S", (db, map) => db.VATDateCanUpdate(map) },
             };
 
         /// <summary>
@@ -73,6 +78,41 @@ namespace AvalancheX.Data
             {
                 new Dictionary<string, object>(Names) { ["DebtTable"] = Sums(debts), ["DebtOverdueTable"] = Sums(debts.Where(d => d.Overdue)) },
             };
+        }
+
+        /// <summary>
+        /// pFlowPayment_IU: each call writes a new payment row (IDFlowDebt), as a saved payment is read-only and is cancelled
+        /// by a negated copy (FlowPayment.DeleteSelf); its FlowAffectedList keeps the debts with the opposite sign to the
+        /// payment, as FlowPayment.Fetch reads them, and goes back as it was sent. What the call does not send (the account's
+        /// type, role, currency, target...) is the account's as its earlier payment on the flow (IDFlow, IDAccount) holds it.
+        /// </summary>
+        private List<Dictionary<string, object>> PaymentWrite(DataMap map)
+        {
+            var row = new Dictionary<string, object>(RowsOf("FlowPayment").LastOrDefault(p => Same(Cell(p, "IDFlow"), Value(map, "IDFlow"))
+                && Same(Cell(p, "IDAccount"), Value(map, "IDAccount"))) ?? new Dictionary<string, object>(), Names);
+            foreach (KeyValuePair<DataMapping, object> entry in map.Where(e => !e.Key.IsOutput)) row[Column(entry.Key.Name)] = Stored(entry.Value);
+            XDocument list = XDocument.Parse((string)Value(map, "FlowAffectedList"));
+            foreach (XElement price in list.Root.Descendants("Price")) price.Value = (-(decimal)price).ToString(CultureInfo.InvariantCulture);
+            row["IDFlowDebt"] = NextNumber("IDFlowDebt");
+            row["FlowAffectedList"] = list.ToString();
+            Stamp(row, map);
+            Table("FlowPayment").Add(row);
+            return new List<Dictionary<string, object>> { new Dictionary<string, object>(row, Names) { ["FlowAffectedList"] = Value(map, "FlowAffectedList") } };
+        }
+
+        /// <summary>
+        /// pDocDateVATCanUpdate_S: Result 1 when the VAT date is on or after the first day of this month, or of the previous
+        /// month while today's day is at most the VATDateChangeMinDay of the document's branch (ContactBranchInfoDialX,
+        /// 10 when not set), as DocDate.ValidateVATDate tells; else 0.
+        /// </summary>
+        private List<Dictionary<string, object>> VATDateCanUpdate(DataMap map)
+        {
+            object branch = RowsOf("Doc").Where(d => Same(Cell(d, "IDDoc"), Value(map, "IDDoc"))).Select(d => Cell(d, "IDOwnerBranch")).FirstOrDefault();
+            object minDay = Entry("ContactBranchInfoDialX", branch, "VATDateChangeMinDay");
+            DateTime from = DateTimeSupport.CESTToday;
+            if (from.Day <= (IsEmpty(minDay) ? 10 : Convert.ToInt32(minDay, CultureInfo.InvariantCulture))) from = from.AddMonths(-1);
+            bool allowed = Convert.ToDateTime(Value(map, "DocDateVAT"), CultureInfo.InvariantCulture) >= from.AddDays(1 - from.Day);
+            return new List<Dictionary<string, object>> { new Dictionary<string, object>(Names) { ["Result"] = allowed ? 1 : 0 } };
         }
     }
 }

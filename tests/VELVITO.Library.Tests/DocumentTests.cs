@@ -211,20 +211,21 @@ namespace VELVITO.Library.Tests
         [Fact]
         public void CancelledPaymentGivesTheDebtBack()
         {
-            OrderOut invoice = (OrderOut)ForCustomer(10010, (9001, 3, 2420m)).Save();
+            OrderOut invoice = (OrderOut)ForCustomer(10011, (9001, 3, 2420m)).Save();
             decimal debt = ForCustomer(10010).DocBizCond.PriceDebt;
             int idDebt = FlowForDebtPaymentCollection.Get(new[] { "FLOWFORDEBT" }, invoice.IDDoc).Single().ID;
-            Host.Database.Insert("FlowPayment", new Dictionary<string, object> { ["IDFlowDebt"] = 8101, ["IDFlow"] = 8100, ["IDAccount"] = 1, ["IDAccountType"] = 10, ["IDAccountTarget"] = int.MinValue,
+            Host.Database.Insert("Flow", new Dictionary<string, object> { ["IDFlow"] = 90100, ["IDDoc"] = invoice.IDDoc, ["IDObjectType"] = 20060, ["RowNumber"] = 2 });
+            Host.Database.Insert("FlowPayment", new Dictionary<string, object> { ["IDFlowDebt"] = 90101, ["IDFlow"] = 90100, ["IDAccount"] = 1, ["IDAccountType"] = 10, ["IDAccountTarget"] = int.MinValue,
                 ["IDLoanCompanyProduct"] = int.MinValue, ["IDCurrency"] = 1, ["Price"] = 2000m, ["FlowAffectedList"] = FlowDebtInfo.FormatToXml(new[] { new FlowDebtInfo(idDebt, 1, -2000m) }) });
 
-            FlowPaymentCollection payments = FlowPaymentCollection.Get(8100);
-            Assert.Equal((2000m, 2000m), (payments.Single().Price, payments.Single().PriceTotal));
-            Assert.Equal(debt - 2000m, ForCustomer(10010).DocBizCond.PriceDebt);
-            payments.Remove(payments.Single());
-            payments.Save();
+            OrderOut paid = OrderOut.Get(invoice.IDDoc);
+            Assert.Equal((2000m, 5260m, debt - 2000m), (paid.FlowPaymentCollection.Single().PriceTotal, paid.PaymentLeftPriceTotal, paid.DocBizCond.PriceDebt));
+            paid.FlowPaymentCollection.Remove(paid.FlowPaymentCollection.Single());
+            paid.Save();
 
-            Assert.Equal(new[] { 2000m, -2000m }, FlowPaymentCollection.Get(8100).Select(p => p.PriceTotal));
-            Assert.Equal(debt, ForCustomer(10010).DocBizCond.PriceDebt);
+            OrderOut cancelled = OrderOut.Get(invoice.IDDoc);
+            Assert.Equal(new[] { 2000m, -2000m }, cancelled.FlowPaymentCollection.Select(p => p.PriceTotal));
+            Assert.Equal((7260m, debt), (cancelled.PaymentLeftPriceTotal, cancelled.DocBizCond.PriceDebt));
         }
 
         [Fact]

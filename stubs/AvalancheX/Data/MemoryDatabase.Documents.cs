@@ -28,7 +28,8 @@ namespace AvalancheX.Data
         // each other table that has the same value in the column named after the dot, or else the same ID<table> (a code the
         // row refers to), or else the same ID<base> (a table extending the base, written by that key): an order is a document;
         // an order line (with what it blocks in its store), a debt or an advance is a flow of its object type with its item
-        // data, debt data and VAT; a document's tax data names its tax rule; the document search reads the documents.
+        // data, debt data and VAT, a payment one of its type; a document's tax data names its tax rule; the document search
+        // reads the documents.
         private static readonly Dictionary<string, string[]> Joins = new Dictionary<string, string[]>(Names)
         {
             { "OrderOut", new[] { "Doc", "OrderOut" } },
@@ -36,6 +37,7 @@ namespace AvalancheX.Data
             { "FlowForDebt", new[] { "Flow[IDObjectType=20050]", "FlowForDebt", "FlowVAT" } },
             { "FlowForAdvance", new[] { "Flow[IDObjectType=20020]", "FlowForDebt", "FlowVAT" } },
             { "FlowForAdvanceApply", new[] { "Flow[IDObjectType=20040]", "FlowForAdvanceApply", "FlowVAT" } },
+            { "FlowForPayment", new[] { "Flow[IDObjectType=20060]" } },
             { "DocTax", new[] { "DocTax", "TaxRule" } },
             { "DocExtFilter", new[] { "Doc" } },
             { "DocExtData", new[] { "Doc" } },

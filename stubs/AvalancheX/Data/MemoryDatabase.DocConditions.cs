@@ -8,8 +8,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using AvalancheX.Components;
 using System.Xml.Linq;
+using AvalancheX.Components;
 
 namespace AvalancheX.Data
 {

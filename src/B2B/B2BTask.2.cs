@@ -229,6 +229,7 @@ namespace VELVITO.Library.B2B
         public int IDB2BTaskTo
         {
             get { return ReadProperty(IDB2BTaskToProperty); }
+            internal set { SetProperty(IDB2BTaskToProperty, value); }
         }
         private static IPropertyInfo<int> IDB2BTaskToProperty = RegisterProperty<int>(p => p.IDB2BTaskTo, BRATEREX.Library.Properties.Resources.B2BTaskLink_IDB2BTaskTo);
 
@@ -447,18 +448,22 @@ namespace VELVITO.Library.B2B
         public int IDB2BTask
         {
             get { return _idB2BTask; }
-            // Changing the task id rewrites IDB2BTaskFrom on every link already in the list,
-            // including links added with isSuperior, whose From was the other task.
+            // Changing the task id rewrites the end of each link that held the old id: IDB2BTaskTo
+            // for links added with isSuperior, IDB2BTaskFrom for the others.
             internal set
             {
                 // Setting the same id again does nothing, so the links are not marked dirty for no
                 // reason.
                 if (!_idB2BTask.Equals(value))
                 {
+                    var oldId = _idB2BTask;
                     _idB2BTask = value;
                     foreach (var item in this)
                     {
-                        item.IDB2BTaskFrom = _idB2BTask;
+                        if (item.IDB2BTaskTo == oldId && item.IDB2BTaskFrom != oldId)
+                            item.IDB2BTaskTo = _idB2BTask;
+                        else
+                            item.IDB2BTaskFrom = _idB2BTask;
                     }
                 }
             }

@@ -374,10 +374,18 @@ namespace VELVITO.Library.B2B
         // enumeration order decides which one runs.
         foreach (var fileName in dllsToLoad)
         {
-          // LoadFrom is outside the inner try, so a file that is not a managed assembly throws
-          // here and ends the whole run as an error. Only ReflectionTypeLoadException from
-          // GetTypes is skipped.
-          Assembly reflectedAssembly = Assembly.LoadFrom(fileName);
+          // A file that is not a managed assembly is skipped, as is a ReflectionTypeLoadException
+          // from GetTypes.
+          Assembly reflectedAssembly;
+          try
+          {
+            reflectedAssembly = Assembly.LoadFrom(fileName);
+          }
+          catch (BadImageFormatException)
+          {
+            // native or otherwise unmanaged file - proceed to the next file
+            continue;
+          }
 
           try
           {

@@ -106,8 +106,8 @@ namespace VELVITO.Library.B2B
 
 			ObjectB2BPartnerID result = null;
 
-			// The index is built once on first lookup and never reset, so items added or edited
-			// afterwards (AddNew included) are not found until _index is cleared.
+			// The index is built on first lookup and reset by AddNew, so items edited afterwards
+			// are not found until _index is cleared.
 			EnsureIndex();
 
 			// A type with no rows in the collection has no inner dictionary, and the lookup
@@ -132,6 +132,7 @@ namespace VELVITO.Library.B2B
 			// int.MinValue if IDObject was never set.
 			ObjectB2BPartnerID result = ObjectB2BPartnerID.New(_idObject, idB2BPartnerIDType, value);
 			Add(result);
+			_index = null;
 			return result;
 		}
 

@@ -25,7 +25,7 @@ namespace VELVITO.Library.Common
 		public static decimal SalePriceStoreAvgPricePerc(decimal salePrice, decimal storeAvgPrice, decimal taxVATRate)
 		{
 			decimal result = DECIMAL_NULL;
-			if (salePrice != DECIMAL_NULL && salePrice != 0M && storeAvgPrice != DECIMAL_NULL)
+			if (salePrice != DECIMAL_NULL && salePrice != 0M && storeAvgPrice != DECIMAL_NULL && taxVATRate != DECIMAL_NULL)
 			{
 				// Margin on the net sale price. Example: sale 121, VAT 0.21, stock price 80 gives
 				// net 100 and (1 - 80/100) * 100 = 20.
@@ -37,7 +37,7 @@ namespace VELVITO.Library.Common
 		public static decimal SalePricePurchasePricePerc(decimal salePrice, decimal purchasePrice, decimal taxVATRate)
 		{
 			decimal result = DECIMAL_NULL;
-			if (salePrice != DECIMAL_NULL && salePrice != 0M && purchasePrice != DECIMAL_NULL)
+			if (salePrice != DECIMAL_NULL && salePrice != 0M && purchasePrice != DECIMAL_NULL && taxVATRate != DECIMAL_NULL)
 			{
 				result = (1M - purchasePrice / (salePrice / (1M + taxVATRate))) * 100M;
 			}
@@ -47,7 +47,7 @@ namespace VELVITO.Library.Common
 		public static decimal SalePricePurchasePriceDiff(decimal salePrice, decimal purchasePrice, decimal taxVATRate)
 		{
 			decimal result = DECIMAL_NULL;
-			if (salePrice != DECIMAL_NULL && purchasePrice != DECIMAL_NULL)
+			if (salePrice != DECIMAL_NULL && purchasePrice != DECIMAL_NULL && taxVATRate != DECIMAL_NULL)
 			{
 				// Purchase price minus net sale price; no zero check is needed as nothing divides
 				// by sale price alone.
@@ -65,7 +65,7 @@ namespace VELVITO.Library.Common
 			{
 				bonusICZK = 0M;
 			}
-			if (salePrice != DECIMAL_NULL && salePrice != 0M && purchasePrice != DECIMAL_NULL && bonusI != DECIMAL_NULL)
+			if (salePrice != DECIMAL_NULL && salePrice != 0M && purchasePrice != DECIMAL_NULL && bonusI != DECIMAL_NULL && taxVATRate != DECIMAL_NULL)
 			{
 				result = (1 - PriceExceptBonusI(purchasePrice, bonusI, bonusICZK) / (salePrice / (1 + taxVATRate))) * 100;
 			}
@@ -83,7 +83,7 @@ namespace VELVITO.Library.Common
 			{
 				bonusIICZK = 0M;
 			}
-			if (salePrice != DECIMAL_NULL && salePrice != 0M && purchasePrice != DECIMAL_NULL && bonusI != DECIMAL_NULL && bonusII != DECIMAL_NULL)
+			if (salePrice != DECIMAL_NULL && salePrice != 0M && purchasePrice != DECIMAL_NULL && bonusI != DECIMAL_NULL && bonusII != DECIMAL_NULL && taxVATRate != DECIMAL_NULL)
 			{
 				result = (1 - PriceExceptBonusIAndII(purchasePrice, bonusI, bonusII, bonusICZK, bonusIICZK) / (salePrice / (1 + taxVATRate))) * 100;
 			}
@@ -97,7 +97,7 @@ namespace VELVITO.Library.Common
 			{
 				bonusICZK = 0M;
 			}
-			if (salePrice != DECIMAL_NULL && salePrice != 0M && storeAvgPrice != DECIMAL_NULL && bonusI != DECIMAL_NULL)
+			if (salePrice != DECIMAL_NULL && salePrice != 0M && storeAvgPrice != DECIMAL_NULL && bonusI != DECIMAL_NULL && taxVATRate != DECIMAL_NULL)
 			{
 				result = (1 - PriceExceptBonusI(storeAvgPrice, bonusI, bonusICZK) / (salePrice / (1 + taxVATRate))) * 100;
 			}
@@ -115,7 +115,7 @@ namespace VELVITO.Library.Common
 			{
 				bonusIICZK = 0M;
 			}
-			if (salePrice != DECIMAL_NULL && salePrice != 0M && storeAvgPrice != DECIMAL_NULL && bonusI != DECIMAL_NULL && bonusII != DECIMAL_NULL)
+			if (salePrice != DECIMAL_NULL && salePrice != 0M && storeAvgPrice != DECIMAL_NULL && bonusI != DECIMAL_NULL && bonusII != DECIMAL_NULL && taxVATRate != DECIMAL_NULL)
 			{
 				result = (1 - PriceExceptBonusIAndII(storeAvgPrice, bonusI, bonusII, bonusICZK, bonusIICZK) / (salePrice / (1 + taxVATRate))) * 100;
 			}

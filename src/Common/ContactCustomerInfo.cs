@@ -198,7 +198,7 @@ namespace VELVITO.Library.Common
         /// portal.
         /// </summary>
         [Serializable]
-        class Criteria : CriteriaBase<ContactCustomerInfo.FetchCriteria>
+        class Criteria : CriteriaBase<ContactCustomerInfo.Criteria>
         {
             private static IPropertyInfo<int> IDProjectProperty = RegisterProperty<int>(p => p.IDProject);
             public int IDProject

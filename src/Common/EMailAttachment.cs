@@ -408,7 +408,7 @@ namespace VELVITO.Library.Common
 				Uri uri = new Uri(filePath, UriKind.Absolute);
 				if (uri.IsFile)
 				{
-					LoadProperty(LocalFilePathProperty, filePath);
+					LoadProperty(LocalFilePathProperty, uri.LocalPath);
 				}
 
 				// The file or URL is probed only when the name or the type is missing. A local
@@ -417,7 +417,7 @@ namespace VELVITO.Library.Common
 				{
 					if (uri.IsFile)
 					{
-						FileInfo fileInfo = new FileInfo(filePath);
+						FileInfo fileInfo = new FileInfo(uri.LocalPath);
 
 						if (String.IsNullOrEmpty(fileName))
 						{

@@ -59,9 +59,7 @@ namespace VELVITO.Library.Common
 
 			foreach (EMailAttachment attachment in this)
 			{
-				// Every call assigns a fresh key to each attachment. This overwrites earlier keys
-				// and marks the items as changed, so EnsureAttachmentKey finds a key already set.
-				attachment.AttachmentKey = Guid.NewGuid().ToString();
+				// A key is assigned only to attachments that have none, so stored keys are kept.
 				attachment.EnsureAttachmentKey();
 
 				Boolean isUrl = attachment.IsUrl;

@@ -253,9 +253,9 @@ public string IDOperationTypeIcon
   {
     // int.MinValue means no type is set. In that case a fixed icon key is returned instead of a
     // dial lookup.
-    return IDOperationType != int.MinValue ? ToolSupport
-      .GetDial("OperationTypeX").GetEntry("ID", IDOperationType)
-      .GetPropertyValue("Icon").ToString() : "ID:0016";
+    var entry = IDOperationType != int.MinValue ? ToolSupport
+      .GetDial("OperationTypeX").GetEntry("ID", IDOperationType) : null;
+    return entry != null ? entry.GetPropertyValue("Icon").ToString() : "ID:0016";
   }
 }
 
@@ -267,7 +267,10 @@ public string IDOperationTypeName
   // Returns an empty name when no type is set. Otherwise the name is read from the dial entry for
   // the current type ID.
   get
-  { return IDOperationType != int.MinValue ? ToolSupport.GetDial("OperationTypeX").GetEntry("ID", IDOperationType).GetPropertyValue("Name").ToString() : string.Empty; }
+  {
+    var entry = IDOperationType != int.MinValue ? ToolSupport.GetDial("OperationTypeX").GetEntry("ID", IDOperationType) : null;
+    return entry != null ? entry.GetPropertyValue("Name").ToString() : string.Empty;
+  }
 }
 
 /// <summary>

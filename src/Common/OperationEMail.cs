@@ -98,9 +98,9 @@ namespace VELVITO.Library.Common
             // New operations start in state 0; ProcessOperation moves them to 1 after sending.
             this.IDState = 0; // Default initialization value.
 
-            // Server defaults to 1 when no "EMailServerID" is given; the time defaults to the
-            // current CEST time.
-            var idEMailServer = parameters.GetParameterValueOrDefault("EMailServerID", 1);
+            // Server is taken from "EMailServerID", else "EMailIDEMailServer" (as GetOperationParameters
+            // writes it), else 1; the time defaults to the current CEST time.
+            var idEMailServer = parameters.GetParameterValueOrDefault("EMailServerID", parameters.GetParameterValueOrDefault("EMailIDEMailServer", 1));
             var eMailKey = parameters.GetParameterValueOrDefault("EMailEMailKey", String.Empty);
             var eMailTime = parameters.GetParameterValueOrDefault("EMailEMailTime", DateTimeSupport.CESTNow);
 

@@ -147,10 +147,10 @@ namespace VELVITO.Library.Common
             // Tracks whether at least one Authentication node was found, even one that added
             // nothing; only then may the e-mail below be taken.
             bool hasAuthenticationData = false;
-            // The query starts with "//", so it matches Authentication nodes anywhere in the owner
-            // document, not only under projectCustomerData. With a namespace manager, the "x"
+            // The query starts with ".//", so it matches only Authentication nodes below
+            // projectCustomerData. With a namespace manager, the "x"
             // prefix must be mapped in it.
-            foreach (XmlNode authenticationData in projectCustomerData.SelectNodes(namespaces == null ? "//Authentication" : "//x:Authentication" , namespaces))
+            foreach (XmlNode authenticationData in projectCustomerData.SelectNodes(namespaces == null ? ".//Authentication" : ".//x:Authentication" , namespaces))
             {
                 hasAuthenticationData = true;
                 // A plain password takes precedence; the hash branch is used only when Login is

@@ -159,7 +159,8 @@ namespace VELVITO.Library.Common
         internal void SetPasswordHash(string passwordHash, string salt, int idHashAlgo)
         {
             LoadProperty(IDHashAlgoProperty, idHashAlgo);
-            LoadProperty(PasswordProperty, passwordHash.ToUpper());
+            var projectEntry = ((ProjectDial)ToolSupport.GetDial("ProjectX")).First(p => p.ID == IDProject);
+            LoadProperty(PasswordProperty, projectEntry.PasswordHash ? passwordHash?.ToUpper() : passwordHash);
             LoadProperty(SaltProperty, salt);
         }
 

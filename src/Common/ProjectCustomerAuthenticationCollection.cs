@@ -52,14 +52,14 @@ namespace VELVITO.Library.Common
 
         public ProjectCustomerAuthentication AddNew(string login, string password, int idHashAlgo)
         {
-            (int _, string passwordHash, string _) =
+            (int hashAlgo, string passwordHash, string salt) =
                 ProjectCustomerAuthentication.PasswordHash(IDProject, password, idHashAlgo);
 
             ProjectCustomerAuthentication item = this.FirstOrDefault(p => (p.Login.Equals(login) &&
                          p.Password.Equals(passwordHash)));
             if (item == null)
             {
-                item = ProjectCustomerAuthentication.New(_idProject, _idCustomer, login, password);
+                item = ProjectCustomerAuthentication.New(_idProject, _idCustomer, login, passwordHash, salt, hashAlgo);
                 this.Add(item);
             }
             return item;

@@ -455,9 +455,9 @@ namespace VELVITO.Library.Common
             {
                 return false;
             }
-            // Only a saved task in state 0 can be solved, and only by the user already recorded as
+            // Only a saved task in state 1 or 2 can be solved, and only by the user already recorded as
             // assigned.
-            if (IDTaskState != 0)
+            if (IDTaskState != 1 && IDTaskState != 2)
             {
                 return false;
             }

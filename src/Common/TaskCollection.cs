@@ -229,6 +229,12 @@ namespace VELVITO.Library.Common
         {
             using (this.CollectionChangedBatch())
             {
+                foreach (var deletedChild in DeletedList)
+                {
+                    deletedChild.DeleteSelf();
+                }
+                DeletedList.Clear();
+
                 using (var enumerator = this.GetEnumerator())
                 {
                     while (enumerator.MoveNext())

@@ -464,7 +464,7 @@ namespace VELVITO.Library.Contact
       if (!this.IsDirty)
         return;
 
-      this.Contact.Update();
+      this.EnsureContact().Update();
 
       // The partner of the selected type becomes the non-owning end: To for From2To, From
       // otherwise.

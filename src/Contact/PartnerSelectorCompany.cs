@@ -122,6 +122,7 @@ namespace VELVITO.Library.Contact
                 // Rows whose IDParent is int.MinValue are left out, so only selected child
                 // positions are listed. For example, two selected children "Buyer" and "Supplier"
                 // give "Buyer, Supplier".
+                if (this.PartnerPositionTreeCollection == null) return string.Empty;
                 string[] positions = this.PartnerPositionTreeCollection.Where(ppt => ppt.Selected && ppt.IDParent != int.MinValue).Select(ppt => ppt.Name).ToArray();
                 return string.Join(", ", positions);
             }

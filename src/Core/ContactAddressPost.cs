@@ -324,6 +324,7 @@ namespace VELVITO.Library.Core
             // place.
             if (criteria.IDCountry != int.MinValue)
                 LoadProperty(IDCountryProperty, criteria.IDCountry);
+            ValidationRules.CheckRules();
         }
 
         [Serializable]

@@ -202,7 +202,7 @@ namespace VELVITO.Library.Core
 			// A lookup needs an editable parent contact with a country set. It also needs either a
 			// company number, which works only for register-backed countries, or a VAT number to
 			// verify.
-			return !contactCompany.IsReadOnly && (contactCompany.IDCountry != Int32.MinValue && (!String.IsNullOrEmpty(contactCompany.NumID) && this.ARESType || !String.IsNullOrEmpty(contactCompany.VATNumForVerify)));
+			return !contactCompany.IsReadOnly && (contactCompany.IDCountry != Int32.MinValue && (!String.IsNullOrEmpty(contactCompany.NumID) && (contactCompany.IDCountry == 53 || (contactCompany.IDCountry == 185 && this.FinstatEnabled)) || !String.IsNullOrEmpty(contactCompany.VATNumForVerify)));
 		}
 		#endregion
 

@@ -272,11 +272,11 @@ namespace VELVITO.Library.Core
 
 
         /// <summary>
-        /// Uses the base Contact criteria rather than FetchCriteria, unlike the synchronous Get.
+        /// Uses FetchCriteria, like the synchronous Get.
         /// </summary>
         public static void Get(EventHandler<DataPortalResult<ContactCompanyEdit>> completed, int idContact)
         {
-            DataPortal.BeginFetch(new Core.Contact.Criteria(idContact), completed);
+            DataPortal.BeginFetch(new FetchCriteria(idContact), completed);
         }
 
         #endregion

@@ -95,6 +95,8 @@ namespace VELVITO.Library.Core
                 ContactAddressPost.City = data.Address.City ?? string.Empty;
                 ContactAddressPost.ZIP = data.Address.ZIP ?? string.Empty;
                 ContactAddressPost.IDCountry = CountryID;
+                ContactAddressPost.SuppressValidation(false);
+                ContactAddressPost.CheckRules();
             }
             // Rules are re-run once at the end so broken rules reflect the final values.
             CheckRules();

@@ -76,7 +76,8 @@ namespace VELVITO.Library.Core
             using (CollectionChangedBatch(false))
             {
                 if (addEmpty)
-                    retVal.Add(ContactLocationEntry.New(idStoreTable[0],usageFlag));
+                    if (idStoreTable.Length > 0)
+                        retVal.Add(ContactLocationEntry.New(idStoreTable[0],usageFlag));
 
                 foreach (var location in this.Where(p => {
 

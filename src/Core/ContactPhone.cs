@@ -202,13 +202,13 @@ namespace VELVITO.Library.Core
                         throw new NotImplementedException(string.Format(Resources.ContactPhone_PhoneNumberPrefixException, idCountry));
                 }
 
-                // A leading "00" becomes "+", but the checks below may still overwrite that
-                // result.
+                // A leading "00" becomes "+", and the checks below are then skipped so that
+                // result is kept.
                 if (number.StartsWith("00"))    
                 result = number.Substring(2).Insert(0, "+");
                 // A number that already starts with the country code only gets "+"; for country
                 // 054, "49301234" becomes "+49301234" and "301234" becomes "+49301234".
-                if (number.StartsWith(countryCode))
+                else if (number.StartsWith(countryCode))
                     result = number.Insert(0, "+");
                 else if (!number.StartsWith("+"))
                     result = number.Insert(0, "+" + countryCode);

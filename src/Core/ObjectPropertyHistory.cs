@@ -106,10 +106,10 @@ namespace VELVITO.Library.Core
 			{
 				var result = new List<Tuple<string, string>>();
 
-				if (IDObjectPropertyType == 3)
+				if (IDObjectPropertyType == 3 && OldValue != null)
 				{
-					// Same "||" pairing as ObjectValueLinks, but for the previous value; throws
-					// when OldValue or OldValueDescription is null.
+					// Same "||" pairing as ObjectValueLinks, but for the previous value; an empty
+					// list is returned when OldValue is null, and it throws when OldValueDescription is null.
 					var dataObjectsLinks = OldValue.Split(new[] { "||" }, StringSplitOptions.None);
 					var dataObjectsLinksDescription = OldValueDescription.Split(new[] { "||" }, StringSplitOptions.None);
 
@@ -126,9 +126,8 @@ namespace VELVITO.Library.Core
 		{
 			get
 			{
-				// Throws when the user id has no entry in the dial, because GetPropertyValue is
-				// then called on a missing entry.
-				var changeUser = (string) ToolSupport.GetDial("ContactUserFullDial").GetEntry("ID", IDUserChange).GetPropertyValue("Name");
+				// The user name is left empty when the user id has no entry in the dial.
+				var changeUser = (string) ToolSupport.GetDial("ContactUserFullDial").GetEntry("ID", IDUserChange)?.GetPropertyValue("Name");
 				// Pads the version to the width of the largest version in the parent collection so
 				// the texts sort and line up. Example: with a maximum of 120, version 7 becomes
 				// "007". Without such a parent there is no padding.

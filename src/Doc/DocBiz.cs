@@ -311,7 +311,7 @@ namespace VELVITO.Library.Doc {
         public decimal DiscountPriceTotalSTAFFRate {
             get { return DiscountPriceTotalSTAFFRateInternal; }
             set {
-                CanWriteProperty(DiscountPriceTotalInclVATSTAFFProperty.Name, true);
+                CanWriteProperty(DiscountPriceTotalSTAFFRateProperty.Name, true);
                 // The old rate is kept so the service is called only when the rate really changes.
                 decimal oldRate = DiscountPriceTotalSTAFFRateInternal;
                 DiscountPriceTotalSTAFFRateInternal = value;

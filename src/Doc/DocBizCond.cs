@@ -38,6 +38,7 @@ namespace VELVITO.Library.Doc
 			set 
 			{
 				SetProperty(IDCurrencyProperty, value);
+				_currencyRateCalcCache?.Clear();
 				// The parent resets its currency rate tax on every assignment, even when the value
 				// does not change. SetIDCurrencyAsync skips equal values.
 				Parent.ResetIDCurrencyRateTax();
@@ -53,6 +54,7 @@ namespace VELVITO.Library.Doc
 			if (idCurrency != IDCurrency)
 			{
 				SetProperty(IDCurrencyProperty, idCurrency);
+				_currencyRateCalcCache?.Clear();
 				await Parent.ResetIDCurrencyRateTaxAsync();
                 FillStats();
             }
@@ -331,8 +333,8 @@ namespace VELVITO.Library.Doc
 			if (idCurrencyFrom == IDCurrency)
 			{ return value; }
 			// Rates are cached per source currency and fixed at the time of the first lookup. The
-			// cache is not cleared when IDCurrency changes, so entries computed against the old
-			// target currency stay in it.
+			// cache is cleared when IDCurrency changes through its setters, so entries computed
+			// against the old target currency are dropped.
 			if (!CurrencyRateCalcCache.TryGetValue(idCurrencyFrom, out var rateCalc))
 			{ CurrencyRateCalcCache.Add(idCurrencyFrom, rateCalc = VELVITO.Library.Tax.CurrencyRateCalc.Execute(Parent.IDCurrencyComputeRole, idCurrencyFrom, IDCurrency, DateTimeSupport.CESTNow)); }
 			// A failed rate lookup is cached too, so later calls for the same currency keep

@@ -229,7 +229,7 @@ namespace VELVITO.Library.Doc
 			var dial = await ToolSupport.GetDialAsync("DocContactRoleTypeX");
 			var dialEntry = (AvalancheX.Tools.DialEntry)dial.GetEntry("ID", idDocContactRoleType);
 			
-			return new DocContactRole(idDoc, idDocContactRoleType, dialEntry.Icon, int.MinValue, int.MinValue);
+			return new DocContactRole(idDoc, idDocContactRoleType, dialEntry.Icon);
 		}
 		#endregion
 		#endregion

@@ -63,8 +63,8 @@ namespace VELVITO.Library.Doc {
         }
 
         /// <summary>
-        /// Read-only; it is filled only in Fetch and is not written in OnGetState, so after
-        /// serialization it reads int.MinValue again.
+        /// Read-only; it is filled only in Fetch and is kept across serialization by OnGetState
+        /// and OnSetState.
         /// </summary>
         public int VATDateChangeMinDay {
             get => _vatDateChangeMinDay;
@@ -295,11 +295,13 @@ namespace VELVITO.Library.Doc {
         protected override void OnGetState(SerializationInfo info) {
             base.OnGetState(info);
             info.AddValue("_idDoc", _idDoc);
+            info.AddValue("_vatDateChangeMinDay", _vatDateChangeMinDay);
         }
 
         protected override void OnSetState(SerializationInfo info) {
             base.OnSetState(info);
             _idDoc = info.GetValue<int>("_idDoc");
+            _vatDateChangeMinDay = info.GetValue<int>("_vatDateChangeMinDay");
         }
 
         #endregion

@@ -104,7 +104,7 @@ namespace VELVITO.Library.Doc
             bool result = !manager.IsObligatory || !string.IsNullOrEmpty(manager.Number);
 
             if (!result)
-                RuleResult.Failure(Resources.DocNumber_ObligatoryErrorText);
+                return RuleResult.Failure(Resources.DocNumber_ObligatoryErrorText);
 
             return result;
         }

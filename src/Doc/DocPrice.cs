@@ -22,8 +22,8 @@ namespace VELVITO.Library.Doc
     {
         /// <summary>
         /// Cache of the code built from price type and discount type. It is not serialized, so it
-        /// is rebuilt after transport, and it is not cleared when IDDocPriceType or
-        /// IDDocDiscountType later change.
+        /// is rebuilt after transport, and it is cleared when the code is set or when
+        /// IDDocPriceType or IDDocDiscountType change.
         /// </summary>
         [NonSerialized]
         private string _docPriceCode = string.Empty;
@@ -60,7 +60,7 @@ namespace VELVITO.Library.Doc
         public int IDDocPriceType
         {
             get { return ReadProperty(IDDocPriceTypeProperty); }
-            set { SetProperty(IDDocPriceTypeProperty, value); }
+            set { SetProperty(IDDocPriceTypeProperty, value); _docPriceCode = string.Empty; }
         }
 
         private static IPropertyInfo<decimal> ValueInclVATProperty = RegisterProperty<decimal>(p => p.ValueInclVAT, Resources.DocPrice_ValueInclVAT, new IPropertyMetadata[] 
@@ -126,7 +126,7 @@ namespace VELVITO.Library.Doc
         public int IDDocDiscountType
         {
             get { return ReadProperty(IDDocDiscountTypeProperty); }
-            set { SetProperty(IDDocDiscountTypeProperty, value); }
+            set { SetProperty(IDDocDiscountTypeProperty, value); _docPriceCode = string.Empty; }
         }
 
         private static IPropertyInfo<int> IDDiscountReasonTypeProperty = RegisterProperty<int>(p => p.IDDiscountReasonType, Resources.DocPrice_IDDiscountReasonType);
@@ -189,6 +189,7 @@ namespace VELVITO.Library.Doc
                 // Parses a code back into IDs. A role-20 type matches any code that begins with
                 // its own code, and the first match in dial order wins. LoadProperty is used, so
                 // no rules run and the object is not marked dirty.
+                _docPriceCode = string.Empty;
                 foreach (DocPriceType dicEntry in GetContainerDial("DocPriceTypeX") as DocPriceTypeCollection)
                 {
                     if (value.Equals(dicEntry.Code) || (dicEntry.IDPriceRole == 20 && value.StartsWith(dicEntry.Code)))

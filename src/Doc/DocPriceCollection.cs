@@ -23,7 +23,7 @@ namespace VELVITO.Library.Doc
     {
         /// <summary>
         /// Index by DocPriceCode, built lazily from the list and not serialized. AddNew keeps it
-        /// current, but removals and code changes do not update it. Building it throws if two lines
+        /// current and removals reset it, but code changes do not update it. Building it throws if two lines
         /// share a code.
         /// </summary>
         [NonSerialized]
@@ -121,6 +121,12 @@ namespace VELVITO.Library.Doc
             }
 
             return docPrice;
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            base.RemoveItem(index);
+            _docPriceDictionary = null;
         }
 
         public bool IsValidProperty(string code)

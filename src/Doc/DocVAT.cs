@@ -96,14 +96,14 @@ namespace VELVITO.Library.Doc
 
 
         /// <summary>
-        /// Converts into the tax currency only for positive values, when there is a parent, its tax
+        /// Converts into the tax currency only for nonzero values, when there is a parent, its tax
         /// currency differs and the rate is above zero; otherwise the value is returned unchanged.
         /// Example: 21.00 at rate 25.5 gives 535.50 before rounding.
         /// </summary>
         decimal ValueCurrency(decimal value)
         {
             decimal ret = value;
-            if (value > decimal.Zero)
+            if (value != decimal.Zero)
             {
                 IDocBiz pd = null;
 

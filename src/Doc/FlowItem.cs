@@ -843,11 +843,11 @@ namespace VELVITO.Library.Doc {
 
         /// <summary>
         /// The check is skipped when either value is decimal.MinValue. For example, amount 5 with
-        /// pack 2 fails (5 % 2 = 1), while amount 6 passes. A pack size of 0 raises
-        /// DivideByZeroException.
+        /// pack 2 fails (5 % 2 = 1), while amount 6 passes. A pack size of 0 also skips
+        /// the check.
         /// </summary>
         public static RuleResult ValidateAmountIndivisible(decimal amount, decimal indivisibleAmount) {
-            if (indivisibleAmount != decimal.MinValue && amount != decimal.MinValue && amount % indivisibleAmount != 0) {
+            if (indivisibleAmount != decimal.MinValue && indivisibleAmount != 0 && amount != decimal.MinValue && amount % indivisibleAmount != 0) {
                 return RuleResult.Failure(string.Format(Resources.FlowItem_AmountIndivisibleRule, indivisibleAmount.ToString("N2")));
             }
 

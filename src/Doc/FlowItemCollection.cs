@@ -33,11 +33,10 @@ namespace VELVITO.Library.Doc
             // The same tuple is both the search parameter and the key of the result, so the lookup
             // below only matches when the search keys its results the same way.
             Tuple<int, int> paramTuple = new Tuple<int, int>(idItem, idPriceListValueRole);
-            // The search runs at the current CEST time, not at docDate, which this method takes
-            // but never reads.
+            // The search runs at docDate, or at the current CEST time when the document has no date.
             Dictionary<Tuple<int, int>, PriceSearchValueRole> priceSearchTable = PriceSearch.SearchByRole(
                     PriceSearchValueRoleParamCollection.Get(new List<Tuple<int, int>> { paramTuple }),
-                    DateTimeSupport.CESTNow,
+                    docDate != DateTime.MinValue ? docDate : DateTimeSupport.CESTNow,
                     10,
                     PriceSearch.SearchScopeForContact(idBranch),
                     null,
@@ -156,11 +155,13 @@ namespace VELVITO.Library.Doc
         {
             get
             {
-                // Items need an amount and either a list price or an exclusive unit price.
+                // Items need an amount, an exclusive total and either a non-zero list price or an
+                // exclusive unit price.
                 var items = this.Where(i => !i.IsSetItem
                     && !i.IsSadaItem
                     && i.Amount != decimal.MinValue
-                    && (i.PriceUnitListPrice != decimal.MinValue
+                    && i.PriceTotalExclVAT != decimal.MinValue
+                    && ((i.PriceUnitListPrice != decimal.MinValue && i.PriceUnitListPrice != 0)
                         || i.PriceUnitExclVAT != decimal.MinValue));
 
                 if (items.Count() > 0)
@@ -178,7 +179,7 @@ namespace VELVITO.Library.Doc
                         return 0;
 
                     // E.g. an exclusive total of 170 against 200 gives (1 − 0.85) × 100 = 15.0.
-                    // PriceTotalExclVAT is not filtered for MinValue here.
+                    // Items with an unset PriceTotalExclVAT were filtered out above.
                     return PriceRoundDial.Round((1 - items.Sum(i => i.PriceTotalExclVAT) / listPriceTotal) * 100, 0.1m);
                 }
                 else

@@ -197,7 +197,7 @@ namespace VELVITO.Library.Item
             {
                 if (this.ShouldLoadPropertyAsync(ItemPropCollectionProperty))
                 {
-                    this.ItemHierarchyCollection.FirstOrDefault(h => h.IDItem == IDItem && h.HierarchyRoleCode == "CATEGORYPROP");
+                    this.ItemHierarchyCollection?.FirstOrDefault(h => h.IDItem == IDItem && h.HierarchyRoleCode == "CATEGORYPROP");
                     // A new article without an archetype gets an empty property collection.
                     // Otherwise the properties are fetched for the archetype, which also happens
                     // when a new article already has one.
@@ -215,7 +215,7 @@ namespace VELVITO.Library.Item
         {
             get
             {
-                if (this.ShouldLoadPropertyAsync(ItemCodeCollectionProperty))
+                if (this.ShouldLoadPropertyAsync(ItemContactCollectionProperty))
                     if (!this.IsNew)
                         this.LoadPropertyAsync(ItemContactCollectionProperty, () => { return VELVITO.Library.Item.ItemContactCollection.GetAsync(this.IDItem, IsReadOnly); });
                     else
@@ -564,16 +564,16 @@ namespace VELVITO.Library.Item
             // With synchronous loading, every child is built now so the object works without
             // further data access. With async loading, these children are left to the lazy
             // getters.
+            // The archetype must be set before the property collection is loaded, because
+            // ItemPropCollection.Get is given IDArchetype.
+            if (criteria.IDArchetype != int.MinValue)
+                this.IDArchetype = criteria.IDArchetype;
             if (!_fetchChildAsync)
             {
                 this.LoadProperty(ItemUnitDefaultProperty, VELVITO.Library.Item.ItemUnitDefault.Get(IDItem, IDObjectType, IDCatalog));
                 this.LoadProperty(ItemLinksProperty, VELVITO.Library.Item.ItemLinks.New(IDItem, IDObjectType));
                 this.LoadProperty(ItemLinkCollectionProperty, VELVITO.Library.Item.ItemLinkCollection.New(90, IDItem, IDObjectType, null));
                 this.LoadProperty(ItemContactCollectionProperty, VELVITO.Library.Item.ItemContactCollection.New(IDItem));
-                // The archetype must be set before the property collection is loaded, because
-                // ItemPropCollection.Get is given IDArchetype.
-                if (criteria.IDArchetype != int.MinValue)
-                    this.IDArchetype = criteria.IDArchetype;
                 if (!this.FieldManager.FieldHasValue(ItemPropCollectionProperty))
                 {
                     this.LoadProperty(ItemPropCollectionProperty, VELVITO.Library.Item.ItemPropCollection.Get(IDItem, IDLanguage, IDArchetype));
@@ -762,7 +762,10 @@ namespace VELVITO.Library.Item
 
         protected override void DataPortalCreate(object criteria)
         {
-            base.Create(criteria as Item.Criteria);
+            if (criteria is CriteriaNew)
+                Create((CriteriaNew)criteria);
+            else
+                base.Create(criteria as Item.Criteria);
         }
 
         protected override void DataPortalFetch(object criteria)

@@ -135,7 +135,7 @@ namespace VELVITO.Library.Item
 				{
 					// remove items that could be filtered out
 					foreach (HierarchySelect i in
-						itemsAtLevel.Where(i => filteredItemIDs.Contains(i.ID) && !i.HasChildNodes).ToArray())
+						itemsAtLevel.Where(i => !filteredItemIDs.Contains(i.ID) && !i.HasChildNodes).ToArray())
 					{
 						// Removed items are kept so ClearFilterCore can put them back; the
 						// Contains check prevents adding one twice.

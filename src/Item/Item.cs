@@ -398,7 +398,7 @@ namespace VELVITO.Library.Item
 
         protected virtual void Fetch(Criteria criteria)
         {
-            int idLanguage = GetIDLanguage(criteria);
+            int idLanguage = criteria.IDLanguage > 0 ? criteria.IDLanguage : GetIDLanguage(criteria);
 
             int idItem = criteria.IDItem;
             // With no IDItem in the criteria, the current item's key is used, so the fetch reloads

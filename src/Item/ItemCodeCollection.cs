@@ -407,6 +407,16 @@ namespace VELVITO.Library.Item
             // signalled once per code.
             using (CollectionChangedBatch())
             {
+                // Removed codes are held in DeletedList and are written before the remaining ones,
+                // without a value, so pItemCode_IUD deletes them.
+                foreach (var deletedChild in DeletedList)
+                {
+                    deletedChild.Value = null;
+                    deletedChild.Update();
+                }
+
+                DeletedList.Clear();
+
                 foreach (var child in this)
                 {
                     // Each child decides for itself whether to write, so clean children cost

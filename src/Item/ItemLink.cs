@@ -51,7 +51,7 @@ namespace VELVITO.Library.Item
         private static IPropertyInfo<int> PositionProperty = RegisterProperty<int>(p => p.Position, BRATEREX.Library.Properties.Resources.ItemLink_Position);
         private static IPropertyInfo<string> HierarchyCategoryProperty = RegisterProperty<string>(p => p.HierarchyCategory, BRATEREX.Library.Properties.Resources.ItemLink_HierarchyCategory, new PropertyMetadata.Update(false), new PropertyMetadata.Insert(false));
         private static IPropertyInfo<bool> IsForeignItemLinkProperty = RegisterProperty<bool>(p => p.IsForeignItemLink, BRATEREX.Library.Properties.Resources.ItemLink_IsForeignItemLink, new PropertyMetadata.Update(false), new PropertyMetadata.Insert(false));
-        private static IPropertyInfo<bool> HasRateProperty = RegisterProperty<bool>(p => p.IsForeignItemLink, new PropertyMetadata.Update(false), new PropertyMetadata.Insert(false));
+        private static IPropertyInfo<bool> HasRateProperty = RegisterProperty<bool>(p => p.HasRate, new PropertyMetadata.Update(false), new PropertyMetadata.Insert(false));
         private static IPropertyInfo<Dictionary<int, Tuple<string, decimal>>> IDUnitToListProperty = RegisterProperty<Dictionary<int, Tuple<string, decimal>>>(p => p.IDUnitToList, new PropertyMetadata.Update(false), new PropertyMetadata.Insert(false));
 
         #region properties
@@ -372,7 +372,7 @@ namespace VELVITO.Library.Item
             {
                 if (item.IDItemLinkType == 70 || item.IDItemLinkType == 80)
                 {
-                    if (!item.IsForeignItemLink)
+                    if (!item.IsForeignItemLink && (item.Parent as ItemLinkCollection).Count<ItemLink>(i => i.IDItemTo == item.IDItemTo) > 1)
                     {
                         return RuleResult.Failure(string.Format(BRATEREX.Library.Properties.Resources.ItemLink_UniqueIDItemForUnionIntersection, item.NameItemTo));
                     }
@@ -388,16 +388,15 @@ namespace VELVITO.Library.Item
 
             ItemLink item = target as ItemLink;
             // The amount is checked only when a rate applies, the link is not foreign, and an
-            // indivisible From amount was loaded. decimal.MinValue is treated as "not loaded".
-            if (item != null && item.HasRate && item.IndivisibleAmountFrom != decimal.MinValue && !item.IsForeignItemLink)
+            // indivisible To amount was loaded. decimal.MinValue and zero are treated as "not loaded".
+            if (item != null && item.HasRate && item.IndivisibleAmountTo != decimal.MinValue && item.IndivisibleAmountTo != 0 && !item.IsForeignItemLink)
             {
                 result = CommonRules.ValueRequired<decimal>(target, e);
                 if (result.Result)
                 {
                     var propInfo = e.PropertyInfo;
                     // AmountTo must be a whole multiple of IndivisibleAmountTo. With a step of
-                    // 0.25, 1.5 passes and 1.3 fails. A zero step would throw
-                    // DivideByZeroException.
+                    // 0.25, 1.5 passes and 1.3 fails.
                     result = ((decimal)item.ReadProperty(propInfo)) % item.IndivisibleAmountTo == 0;
                     if (!result.Result)
                         return RuleResult.Failure(string.Format(BRATEREX.Library.Properties.Resources.ItemLink_ValidateAmountError, item.IndivisibleAmountTo));
@@ -412,7 +411,7 @@ namespace VELVITO.Library.Item
             RuleResult result = true;
 
             ItemLink item = target as ItemLink;
-            if (item != null && item.HasRate && item.IndivisibleAmountFrom != decimal.MinValue && !item.IsForeignItemLink)
+            if (item != null && item.HasRate && item.IndivisibleAmountFrom != decimal.MinValue && item.IndivisibleAmountFrom != 0 && !item.IsForeignItemLink)
             {
                 // An empty amount fails before the multiple check runs, so the modulo is applied
                 // only to an amount that is present.
@@ -421,7 +420,7 @@ namespace VELVITO.Library.Item
                 {
                     var propInfo = e.PropertyInfo;
                     // AmountFrom must be a whole multiple of IndivisibleAmountFrom. With a step of
-                    // 2, an amount of 6 passes and 5 fails. A zero step would throw.
+                    // 2, an amount of 6 passes and 5 fails.
                     result = ((decimal)item.ReadProperty(propInfo)) % item.IndivisibleAmountFrom == 0;
                     if (!result.Result)
                         return RuleResult.Failure(string.Format(BRATEREX.Library.Properties.Resources.ItemLink_ValidateAmountError, item.IndivisibleAmountFrom));

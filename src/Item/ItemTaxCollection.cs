@@ -232,6 +232,7 @@ namespace VELVITO.Library.Item
             // The item key is not part of the list items' state, so it must be serialized
             // separately to survive a data portal round trip.
             info.AddValue("_idItem", _idItem);
+            info.AddValue("_isNew", _isNew);
         }
 
         /// <summary>
@@ -245,6 +246,8 @@ namespace VELVITO.Library.Item
             // Int32.MinValue default.
             if (info.GetNameSet().Contains("_idItem"))
                 _idItem = info.GetValue<int>("_idItem");
+            if (info.GetNameSet().Contains("_isNew"))
+                _isNew = info.GetValue<bool>("_isNew");
         }
         #endregion
 

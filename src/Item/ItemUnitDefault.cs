@@ -41,7 +41,9 @@ namespace VELVITO.Library.Item
 				// Setting the catalog also pushes it into the barcode collection. Reading
 				// ItemBarCodeCollection here can start its lazy load, so the catalog should be set
 				// after DefaultUnit if the load is meant to use it.
-				ItemBarCodeCollection.IDCatalog = IDCatalog;
+				var barCodes = ItemBarCodeCollection;
+				if (null != barCodes)
+					barCodes.IDCatalog = IDCatalog;
 			}
 		} // IDCatalog
 
@@ -170,7 +172,7 @@ namespace VELVITO.Library.Item
 			var item = Parent as Item;
 			if (null != item)
 				itemCode = item.ItemCode;
-			if (ItemBarCodeCollection.Count > 0)
+			if (ItemBarCodeCollection?.Count > 0)
 			{
 				// EAN-13 codes (type 13) come first, newest by IDItemBarCode, then all other
 				// types, newest first, and the first element wins. Example: barcodes 7 (type 13),

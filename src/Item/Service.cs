@@ -110,9 +110,8 @@ namespace VELVITO.Library.Item
 
         protected override void DataPortalCreate(object criteria)
         {
-            // Calls base.Create directly, so the type set in the override Create is not applied on
-            // this path.
-            base.Create((Criteria)criteria);
+            // Calls the override Create, so the type 2020 is applied on this path as well.
+            Create((Criteria)criteria);
         }
 
 

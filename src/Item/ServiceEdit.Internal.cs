@@ -58,12 +58,15 @@ namespace VELVITO.Library.Item
                             ItemContactCollection.New(IDItem));
                 LoadProperty(ItemServiceProperty,
                             ItemService.New(IDItem));
-                // Must come after the hierarchy is loaded, because setting IDArchetype writes into
-                // the CATEGORYPROP row.
-                if (criteria.IDArchetype != Int32.MinValue)
-                {
-                    IDArchetype = criteria.IDArchetype;
-                }
+            }
+            // Must come after the hierarchy is loaded, because setting IDArchetype writes into
+            // the CATEGORYPROP row.
+            if (criteria.IDArchetype != Int32.MinValue)
+            {
+                IDArchetype = criteria.IDArchetype;
+            }
+            if (!_fetchChildAsync)
+            {
                 // Setting IDArchetype may already have reloaded the properties through
                 // OnChildChanged; they are only loaded here if that did not happen.
                 if (!FieldManager.FieldHasValue(ItemPropCollectionProperty))

@@ -267,7 +267,7 @@ namespace VELVITO.Library.Item
                 {
                    // The result of this lookup is discarded; the IDArchetype getter below repeats
                    // the same search.
-                   ItemHierarchyCollection.FirstOrDefault(h => h.IDItem == IDItem && h.HierarchyRoleCode == "CATEGORYPROP");
+                   ItemHierarchyCollection?.FirstOrDefault(h => h.IDItem == IDItem && h.HierarchyRoleCode == "CATEGORYPROP");
 
                     // A new item with no archetype gets an empty property set; otherwise the
                     // properties for that archetype are loaded.
@@ -322,9 +322,6 @@ namespace VELVITO.Library.Item
                     {
                         LoadPropertyAsync(ItemServiceProperty,
                             () => ItemService.GetAsync(IDItem));
-                        // This reads ItemService right after starting the async load, which
-                        // re-enters this getter before the value is there.
-                        ItemService.IsReadOnly = IsReadOnly;
                     }
                     else
                     {
@@ -343,7 +340,7 @@ namespace VELVITO.Library.Item
         {
             get
             {
-                if (ShouldLoadPropertyAsync(PriceListItemDetailCollectionProperty))
+                if ((!IsNew || ItemTaxVATCollection != null) && ShouldLoadPropertyAsync(PriceListItemDetailCollectionProperty))
                 {
                     // Decimal.MinValue means no tax rate; only a new item passes a rate, taken
                     // from the selected new-type VAT of the owner country.
@@ -487,7 +484,9 @@ namespace VELVITO.Library.Item
                     SetProperty(ItemHierarchyCollectionProperty,
                                  ItemHierarchyCollection.Get(IDCatalog, IDItem, IsReadOnly, IDLanguage));
 
-                    ItemUnitDefault.IDCatalog = IDCatalog;
+                    ItemUnitDefault itemUnitDefault = ItemUnitDefault;
+                    if (itemUnitDefault != null)
+                        itemUnitDefault.IDCatalog = IDCatalog;
                     _idOwnerCountry = Int32.MinValue;
 
                     break;
@@ -497,6 +496,9 @@ namespace VELVITO.Library.Item
                     break;
                 case nameof(ItemPropCollection):
                     ReadProperty(ItemPropCollectionProperty).IsReadOnly = IsReadOnly;
+                    break;
+                case nameof(ItemService):
+                    ReadProperty(ItemServiceProperty).IsReadOnly = IsReadOnly;
                     break;
                 case nameof(ItemHierarchyCollection):
                     break;

@@ -99,8 +99,9 @@ namespace VELVITO.Library.Main
 			DialCache.RemoveDial("WorkSourceOwnerDialX");
 			// Each saved item is passed to the file repository, one call per item in the returned
 			// collection.
-			foreach (var item in newObject)
-				item.PassToFileRepository();
+			if (newObject != null)
+				foreach (var item in newObject)
+					item.PassToFileRepository();
 		}
 
 		#endregion Child Support Methods

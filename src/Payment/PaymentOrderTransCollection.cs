@@ -212,6 +212,10 @@ namespace VELVITO.Library.Payment
             // per item.
             using (this.CollectionChangedBatch(false))
             {
+                foreach (PaymentOrderTrans item in DeletedList)
+                    item.DeleteSelf();
+                DeletedList.Clear();
+
                 foreach (PaymentOrderTrans item in this)
                     item.Update();
             }

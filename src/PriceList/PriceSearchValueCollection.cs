@@ -100,7 +100,7 @@ namespace VELVITO.Library.PriceList
         {
             // The cast throws InvalidCastException if the data portal passes any other criteria
             // type.
-            base.DataPortalFetch((Criteria)criteria);
+            Fetch((Criteria)criteria);
         }
 
         protected abstract void Fetch(Criteria criteria);

@@ -108,6 +108,10 @@ namespace VELVITO.Library.PriceList
             // int.MinValue means no partner, and the parameter is then left out.
             if (criteria.IDContactPartner != int.MinValue)
                 dataMap.Add("IDContactPartner", criteria.IDContactPartner);
+            if (criteria.IDOrderingType != int.MinValue)
+                dataMap.Add("IDOrderingType", criteria.IDOrderingType);
+            if (criteria.IDCurrency != int.MinValue)
+                dataMap.Add("IDCurrency", criteria.IDCurrency);
             Fetch("pPriceSearchValueRole_S", dataMap, PriceSearchValueRole.Get);
 
             // Batches change notifications while rows are edited and removed below.

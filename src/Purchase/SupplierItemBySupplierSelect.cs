@@ -171,8 +171,10 @@ namespace VELVITO.Library.Purchase
             var persister = ServiceProvider.GetService<IPersister>();
             persister.Execute("pSupplierItem_BySupplier_S", dataMap, -1, true);
 
-            // Outputs that come back null or as another type are skipped, leaving the property at
-            // its default (0 for ints, null for strings), not int.MinValue.
+            // Outputs that come back null or as another type are skipped, leaving the hierarchy IDs
+            // at int.MinValue and the others at their default (0 for ints, null for strings).
+            IDHierarchyType = int.MinValue;
+            IDHierarchy = int.MinValue;
             if (dataMap["IDCatalog"] != null && dataMap["IDCatalog"] is int) IDCatalog = (int)dataMap["IDCatalog"];
             if (dataMap["IDHierarchyType"] != null && dataMap["IDHierarchyType"] is int) IDHierarchyType = (int)dataMap["IDHierarchyType"];
             if (dataMap["IDHierarchy"] != null && dataMap["IDHierarchy"] is int) IDHierarchy = (int)dataMap["IDHierarchy"];

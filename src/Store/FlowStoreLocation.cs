@@ -445,7 +445,7 @@ namespace VELVITO.Library.Store
                 {
                     if (this.AmountValid(newAmount, idContactLocation, idStoreIdent))
                     {
-                        FlowStoreLocationUpdate.Execute(this.IDFlowStore, idContactLocation, decimal.MinValue, amountDiff, this.IDFlow, this.IDUnit, this.IDItem, this.IDStore, this.IDStoreDescriptor, this.IDStoreIdent, this.StoreIdent, this.IDIdentType);
+                        FlowStoreLocationUpdate.Execute(this.IDFlowStore, idContactLocation, decimal.MinValue, amountDiff, this.IDFlow, this.IDUnit, this.IDItem, this.IDStore, this.IDStoreDescriptor, idStoreIdent, storeIdent, this.IDIdentType);
 
                         FlowStoreLocationCollection parent = this.Parent as FlowStoreLocationCollection;
                         if (parent != null) parent.OnAmountChanged();

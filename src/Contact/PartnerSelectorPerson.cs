@@ -83,7 +83,7 @@ namespace VELVITO.Library.Contact
         /// int.MinValue, so only child positions appear. Two selected children named A and B give
         /// "A, B".
         /// </summary>
-        public string PartnerPositionText { get { return string.Join(", ", PartnerPositionTreeCollection.Where(ppt => ppt.Selected && ppt.IDParent != int.MinValue).Select(ppt => ppt.Name).ToArray()); } }
+        public string PartnerPositionText { get { return PartnerPositionTreeCollection == null ? string.Empty : string.Join(", ", PartnerPositionTreeCollection.Where(ppt => ppt.Selected && ppt.IDParent != int.MinValue).Select(ppt => ppt.Name).ToArray()); } }
 
         private static IPropertyInfo<PartnerPositionTreeCollection> PartnerPositionTreeCollectionProperty = RegisterProperty<PartnerPositionTreeCollection>(p => p.PartnerPositionTreeCollection);
         public PartnerPositionTreeCollection PartnerPositionTreeCollection { get { return ReadProperty(PartnerPositionTreeCollectionProperty); } }

@@ -158,14 +158,17 @@ namespace VELVITO.Library.Payment
         {
             // Batching the changes means listeners are notified once, not once per item.
             using (CollectionChangedBatch())
+            {
+                foreach (var objPaymentOrderItem in DeletedList) objPaymentOrderItem.DeleteSelf();
+                DeletedList.Clear();
                 foreach (var objPaymentOrderItem in this) objPaymentOrderItem.Update();
+            }
         }
         protected override void DataPortalCreate(object criteria) => Create((Criteria)criteria);
 
         protected override void DataPortalFetch(object criteria) => Fetch((Criteria)criteria);
         /// <summary>
-        /// Only items still in the list are saved; this code sends no delete for items taken out of
-        /// it.
+        /// Items taken out of the list are deleted; the items still in it are saved.
         /// </summary>
         protected override void DataPortalUpdate()
         {

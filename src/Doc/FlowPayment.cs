@@ -412,7 +412,7 @@ namespace VELVITO.Library.Doc
             // nonzero Price. A coin of 0.01 is skipped because every two-place amount already fits
             // it.
             if (payment != null && payment.IDAccountType == (int)AccountType.Cash && payment.IDAccountRole == (int)FlowPaymentAccountRole.Paid
-                                && payment.IndivisiblePrice != decimal.MinValue && payment.IndivisiblePrice != 0.01m && payment.Price != decimal.MinValue && payment.Price != decimal.Zero)
+                                && payment.IndivisiblePrice != decimal.MinValue && payment.IndivisiblePrice != 0.01m && payment.IndivisiblePrice != decimal.Zero && payment.Price != decimal.MinValue && payment.Price != decimal.Zero)
             {
                 decimal oneTenthault = decimal.One / payment.IndivisiblePrice;
                 // The rule holds when Price divided by the coin, rounded to a whole count

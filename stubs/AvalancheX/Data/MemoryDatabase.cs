@@ -49,6 +49,7 @@ namespace AvalancheX.Data
             // A partner text is one per contact, type and owner; a link one per both ends and its type.
             { "PartnerText", new[] { "IDContact", "IDTextType", "IDOwner" } },
             { "PartnerLink", new[] { "IDPartnerFrom", "IDPartnerLinkType", "IDPartnerTo" } },
+            { "B2BTaskLink", new[] { "IDB2BTaskFrom", "IDB2BTaskLinkType", "IDB2BTaskTo" } },
             // An attribute tick is one per object and attribute (MemoryDatabase.Attributes.cs).
             { "ObjectAttributeTree", new[] { "IDObject", "IDAttribute" } },
             // A contact has one region; a tool's change is logged once per object (or once without one).

@@ -27,6 +27,7 @@ namespace VELVITO.Library.Tests
         public void TaskWithValuesLogsAndLinksIsSavedAndFetchedBack()
         {
             B2BTask other = SavedTask(1, "ORD-10");
+            B2BTask superior = SavedTask(1, "ORD-12");
             B2BTask task = B2BTask.New(1, 1);
             task.Caption = "Order import";
             task.Priority = 3;
@@ -34,6 +35,7 @@ namespace VELVITO.Library.Tests
             task.B2BTaskValueCollection.AddNew("NOTE", "first");
             task.B2BTaskLogCollection.AddNew().Description = "queued";
             task.B2BTaskLinkCollection.AddNew(other.IDB2BTask, 1, false);
+            task.B2BTaskLinkCollection.AddNew(superior.IDB2BTask, 1, true);
             task = task.Save();
 
             var fetched = (B2BTask)new B2BTaskFetcher().Fetch(task.IDB2BTask);
@@ -42,6 +44,8 @@ namespace VELVITO.Library.Tests
             Assert.Equal(new[] { "NOTE=first", "ORDERNO=ORD-11" }, fetched.B2BTaskValueCollection.Select(v => v.B2BValueType + "=" + v.Value).OrderBy(v => v));
             Assert.Equal(new[] { "queued" }, fetched.B2BTaskLogCollection.Select(l => l.Description));
             Assert.Equal(new[] { (task.IDB2BTask, other.IDB2BTask) }, fetched.B2BTaskLinkCollection.Select(l => (l.IDB2BTaskFrom, l.IDB2BTaskTo)));
+            var fetchedSuperior = (B2BTask)new B2BTaskFetcher().Fetch(superior.IDB2BTask);
+            Assert.Equal(new[] { (superior.IDB2BTask, task.IDB2BTask) }, fetchedSuperior.B2BTaskLinkCollection.Select(l => (l.IDB2BTaskFrom, l.IDB2BTaskTo)));
         }
 
         // B2B-1: a task built from an XML document, its codes resolved through the code lists.

@@ -187,6 +187,7 @@ namespace VELVITO.Library.Tests
             Assert.Equal(none, BusinessCalc.SalePriceRetailPricePerc(90m, 0m));
             Assert.Equal(none, BusinessCalc.SalePricePurchasePricePerc(0m, 80m, 0.21m));
             Assert.Equal(none, BusinessCalc.SalePricePurchasePriceBonusIPerc(121m, 100m, 0.21m, none, 5m));
+            Assert.Equal(none, BusinessCalc.SalePriceStoreAvgPricePerc(121m, 80m, none));
             Assert.Equal(none, BusinessCalc.PricePerc(none, 100m));
             Assert.Equal(none, BusinessCalc.AddVAT(none, 0.21m, 1));
             Assert.Equal(100m, BusinessCalc.RemoveVAT(100m, none, 1));

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using AvalancheX;
 using AvalancheX.Library.Common;
+using AvalancheX.Transport.Client;
 using Avalanche.B2B.ARES;
 using VECTON.Library.B2B.VATNum;
 using VELVITO.Example;
@@ -38,6 +39,9 @@ namespace VELVITO.Library.Tests
             Assert.Equal(new[] { "585000111", "777123456" }, fetched.ContactPhoneCollection.Select(p => p.Value).OrderBy(v => v));
             Assert.Equal("8590000000017", fetched.ContactIdentCollection["GLN"]);
             Assert.Equal("Pays on time", fetched.ContactTextCollection.Single().Text);
+            DataPortalResult<ContactCompanyEdit> loaded = null;
+            ContactCompanyEdit.Get((sender, e) => loaded = e, company.IDContact);
+            Assert.Equal(("Pneu Servis s.r.o.", null), (loaded.Object?.Name, loaded.Error));
         }
 
         // CO-1: a person's name and gender are built from the name parts; Delete removes the person.
@@ -53,6 +57,7 @@ namespace VELVITO.Library.Tests
 
             ContactPersonEdit fetched = ContactPersonEdit.Get(person.IDContact);
             Assert.Equal(("Nováková Jana", 2, "Praha"), (fetched.Name, fetched.IDGenderType, fetched.ContactAddressPost.City));
+            Assert.True(ContactAddressPost.New(185).IsValid);
 
             fetched.Delete();
             fetched.Save();
@@ -116,6 +121,7 @@ namespace VELVITO.Library.Tests
         [Theory]
         [InlineData("777123456", 53, "+420777123456")]
         [InlineData("00421905111222", 185, "+421905111222")]
+        [InlineData("004219051", 185, "+4219051")]
         [InlineData("420777123456", 53, "+420777123456")]
         [InlineData(" ", 53, "")]
         public void PhoneNumberGetsCountryPrefix(string number, int idCountry, string expected)

@@ -56,6 +56,11 @@ namespace VELVITO.Library.Tests
             Assert.True(fetched.IsRegistered(1));
             Assert.False(fetched.IsRegistered(2));
             Assert.Equal(login, fetched.ProjectCustomerCollection.Single().AuthenticationCollection.Single().Login);
+            var request = new System.Xml.XmlDocument();
+            request.LoadXml("<R><PC><Authentication><Login>a</Login><Password>p</Password></Authentication></PC><PC><Authentication><Login>b</Login><Password>q</Password></Authentication></PC></R>");
+            ProjectCustomer fromRequest = fetched.ProjectCustomerCollection.AddNew(2);
+            fromRequest.FillDataFromXml(request.DocumentElement.FirstChild, null);
+            Assert.Equal(new[] { "a" }, fromRequest.AuthenticationCollection.Select(a => a.Login));
             Assert.Equal(saved.IDContact, ContactCustomerIDSelect.Execute(53, login));
             ContactCustomerInfo info = ContactCustomerInfo.Get(saved.IDContact, 1);
             Assert.Equal((login, "Novák Jan"), (ContactCustomer.Get(saved.IDContact).NumID, info.FullName));

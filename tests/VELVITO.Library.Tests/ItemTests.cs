@@ -67,6 +67,10 @@ namespace VELVITO.Library.Tests
             Assert.Equal(4m, fetched.ItemUnitDefault.ItemUnitCollection.Single(u => u.IDUnit == 5).AmountTo);
             Assert.Equal(new[] { "BASECZ", "BASESK" }, fetched.ItemTaxVATCollection.Where(t => t.Selected).Select(t => t.ItemTaxCode).OrderBy(c => c));
             Assert.True(fetched.IsValidVAT);
+            article.ItemCodeCollection.RemoveAt(0);
+            article.Save();
+            Assert.Empty(ArticleEdit.Get(article.IDItem).ItemCodeCollection);
+            Assert.NotNull(ArticleEdit.NewAsync(1, false).Result.ObjectAttributeTreeCollection);
         }
 
         [Theory]

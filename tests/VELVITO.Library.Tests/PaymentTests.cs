@@ -49,6 +49,11 @@ namespace VELVITO.Library.Tests
             Assert.Equal(new[] { "Fitting", "Tyre" }, fetched.PaymentOrderItemCollection.Select(i => i.Name).OrderBy(n => n));
             Assert.Equal(new[] { order.ClientOrderID, order.ClientOrderID + ".1" }, fetched.PaymentOrderTransCollection.Select(t => t.ClientOrderID).OrderBy(n => n));
             Assert.All(fetched.PaymentOrderTransCollection, t => Assert.Equal(12345, t.TotalAmount));
+            fetched.PaymentOrderItemCollection.RemoveAt(0);
+            fetched.PaymentOrderTransCollection.RemoveAt(0);
+            fetched.Save();
+            fetched = PaymentOrder.Get(order.ClientOrderID, 1);
+            Assert.Equal((1, 1), (fetched.PaymentOrderItemCollection.Count, fetched.PaymentOrderTransCollection.Count));
         }
 
         [Theory]

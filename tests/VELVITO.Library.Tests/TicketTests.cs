@@ -48,6 +48,9 @@ namespace VELVITO.Library.Tests
             Assert.Equal(ticket.IDTicket, TicketIDByIDObjectSelect.Execute(idObject, 1, 1));
             Assert.Equal(ticket.IDTicket, await TicketIDBySourceSelect.ExecuteAsync("web-" + idObject, 1, 1));
             Assert.Equal(int.MinValue, TicketIDBySourceSelect.Execute("unknown-" + idObject, 1, 1));
+            fetched.TaskCollection.RemoveAt(0);
+            fetched.Save();
+            Assert.Single(Ticket.Get(1, idObject).TaskCollection);
             TicketInfo info = TicketInfo.Get(ticket.IDTicket);
             Assert.Equal(("Customer request " + idObject, ticket.Number), (info.Description, info.Number));
             Assert.Equal("VELVITO", info.ProjectCode);
@@ -164,6 +167,7 @@ namespace VELVITO.Library.Tests
             Task typed = Task.Get(task.IDTask, 1, false);
             typed.AssignTask();
             typed = typed.Save();
+            Assert.True(typed.CanSolveTask());
             TaskData data = TaskData.Get(task.IDTask);
             Assert.Equal((1, Host.IDUser), (data.IDTaskState, data.IDUserAssigned));
             typed.EndTask(TaskBehaviour.EndTask);

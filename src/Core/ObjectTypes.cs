@@ -11,7 +11,7 @@ namespace VELVITO.Library.Core
         ContactCompany = 1001,
         /// <summary>Branch (Core/ContactBranch.cs sets 1002).</summary>
         ContactBranch = 1002,
-        /// <summary>Person (Core/ContactPerson.2.cs sets 1003; DocContactRole: ID_OBJECTTYPE_CONTACTPERSON).</summary>
+        /// <summary>Person (Core/ContactPerson.DataAccess.cs sets 1003; DocContactRole: ID_OBJECTTYPE_CONTACTPERSON).</summary>
         ContactPerson = 1003,
         /// <summary>Owner-tree node placed only under a branch or a group (Main/OwnerTreeHierarchyValidator.cs).</summary>
         ContactAsset = 1004,

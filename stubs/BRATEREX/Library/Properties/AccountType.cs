@@ -3,7 +3,7 @@ namespace BRATEREX.Library.Properties
 {
     /// <summary>
     /// Payment account type (FlowPayment.IDAccountType). Cash 10, Cheque 20, Loan 30, CreditCard 40
-    /// and Account 70 are the codes src/ names in its comments and lists (DocBiz.5.cs,
+    /// and Account 70 are the codes src/ names in its comments and lists (DocBiz.PropertyInfos.cs,
     /// FlowPayment.cs); Deposit and Compensation have no known code.
     /// </summary>
     public enum AccountType

@@ -2,7 +2,7 @@
 namespace VECTON.Library.Modules.MME.Mme
 {
     /// <summary>
-    /// Holder of document code lists that Doc/DocBiz.3.cs imports with using static.
+    /// Holder of document code lists that Doc/DocBiz.RulesAndClosing.cs imports with using static.
     /// </summary>
     public static class MME
     {

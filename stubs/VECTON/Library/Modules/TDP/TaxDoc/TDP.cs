@@ -2,12 +2,12 @@
 namespace VECTON.Library.Modules.TDP.TaxDoc
 {
     /// <summary>
-    /// Holder of tax code lists that Doc/DocBiz.3.cs imports with using static.
+    /// Holder of tax code lists that Doc/DocBiz.RulesAndClosing.cs imports with using static.
     /// </summary>
     public static class TDP
     {
         /// <summary>
-        /// Tax business type of a document (IDTaxBizType): 40 is OSS (Doc/DocBiz.6.cs), 20 the
+        /// Tax business type of a document (IDTaxBizType): 40 is OSS (Doc/DocBiz.DataAccess.cs), 20 the
         /// intra-community type that carries the reverse-charge note (Doc/DocBiz.cs).
         /// </summary>
         public enum ETaxBizType

@@ -2594,14 +2594,14 @@ namespace VELVITO.Library.Sale
                 return;
             }
 
-            // Bug: PD-282
+            // An anonymous customer's payment type stays fixed.
             if (IDCustomer == 4)
             {
                 DocBizCond.IDPaymentTypeIsReadOnly = true;
                 return;
             }
 
-            // Bug: PD-707
+            // A DispOut with its debt payments loaded and no advance blocked may change its payment type.
             if (IDDocType == 10003 /* DispOut */)
             {
                 if (FieldManager.FieldHasValue(FlowForDebtPaymentCollectionProperty) && FlowForAdvanceBlockPriceTotalInclVAT == 0)
@@ -2654,7 +2654,7 @@ namespace VELVITO.Library.Sale
         {
             if (FieldManager.FieldExists(DocDateCollectionProperty))
             {
-                // Bug: PD-1465
+                // A DispOut with its debt payments loaded and no advance blocked keeps its dates editable.
                 if (IDDocType == 10003 /* DispOut */)
                 {
                     if (FieldManager.FieldHasValue(FlowForDebtPaymentCollectionProperty) && FlowForAdvanceBlockPriceTotalInclVAT == 0)
@@ -3802,7 +3802,7 @@ namespace VELVITO.Library.Sale
                 return false;
             }
 
-            // OrderOutAdvance, bug: PD-211
+            // An advance order with an amount still to pay cannot be invoiced.
             if (IDDocType == 10036 && PaymentLeftPriceTotal > 0)
             {
                 return false;
@@ -3856,7 +3856,7 @@ namespace VELVITO.Library.Sale
                 return false;
             }
 
-            // OrderOutAdvance, bug: PD-211
+            // An advance order with an amount still to pay cannot be invoiced.
             if (IDDocType == 10036 && PaymentLeftPriceTotal > 0)
             {
                 return false;

@@ -88,7 +88,7 @@ namespace VELVITO.Library.Tests
             Assert.Null(EMail.ParseTicketNumberFromText("[#ID:a1#] text"));
         }
 
-        // C-6 + CMP-1 (issue 7): the mail goes through the server entry LOCAL to the SMTP server on this machine.
+        // C-6 + CMP-1: the mail goes through the server entry LOCAL to the SMTP server on this machine.
         [Fact]
         public void EMailWithAttachmentReachesLocalSmtpServer()
         {
@@ -225,7 +225,7 @@ namespace VELVITO.Library.Tests
             Config.Set("SMSBranaCZUrl", null);
         }
 
-        // C-7 (issue 7): the SMS reaches the gateway as its XML request, signed with the password, time and salt.
+        // C-7: the SMS reaches the gateway as its XML request, signed with the password, time and salt.
         [Fact]
         public void SMSReachesGatewayAsXmlRequest()
         {
@@ -248,7 +248,7 @@ namespace VELVITO.Library.Tests
             Assert.Equal(expectedAuth, request.Query["auth"]);
         }
 
-        // C-7 (issue 7): a gateway error code comes back as an exception with the code's text; SMSAllow off sends nothing.
+        // C-7: a gateway error code comes back as an exception with the code's text; SMSAllow off sends nothing.
         [Theory]
         [InlineData("9", "9 nedostatečný kredit")]
         public void GatewayErrorCodeComesBackAsException(string code, string message)
@@ -409,7 +409,7 @@ namespace VELVITO.Library.Tests
             Assert.Equal(4, OrderOutB2COperationLog.Get(idDoc).OperationInfoCollection.Count);
         }
 
-        // CO-2 (issue 7): a Slovak company is filled from Finstat, asked on a server on this machine with the signed request.
+        // CO-2: a Slovak company is filled from Finstat, asked on a server on this machine with the signed request.
         [Fact]
         public void SlovakCompanyIsFilledFromFinstat()
         {

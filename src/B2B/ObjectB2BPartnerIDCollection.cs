@@ -164,15 +164,15 @@ namespace VELVITO.Library.B2B
 					// Every row that shares a Value with another row of the same type is
 					// collected, so its IDObject shows up once per copy, e.g. two rows with value
 					// "A" for objects 5 and 9 give "5,9".
-					var exceptions = idIndexTypes
+					var duplicateIDObjects = idIndexTypes
 									.GroupBy(o => o.Value)
 									.Where(g => g.Count() > 1)
 									.SelectMany(g => g)
 									.Select(o => o.IDObject);
 
-					if (exceptions.Count() > 0)
+					if (duplicateIDObjects.Count() > 0)
 					{
-						throw new Exception($"Objekty ID {string.Join(",", exceptions)} nemají unikátní cizí klíč typu {idIndexType}, zkontrolujte záznamy v ObjectB2BPartnerID.");
+						throw new Exception($"Objekty ID {string.Join(",", duplicateIDObjects)} nemají unikátní cizí klíč typu {idIndexType}, zkontrolujte záznamy v ObjectB2BPartnerID.");
 					}
 
 					// Values are already proven distinct here, so ToDictionary cannot hit a

@@ -318,7 +318,7 @@ namespace VELVITO.Library.Common
         internal static void Send(EMail eMail)
         {
             EMailServerEntry eMailServerEntry = (EMailServerEntry)ToolSupport.GetDial("EMailServerX").GetEntry("ID", eMail.IDEMailServer);
-            Dictionary<string, object> paambs = new Dictionary<string, object>()
+            Dictionary<string, object> mailParameters = new Dictionary<string, object>()
             {
                 {"MAILFROM",eMail.AddrFrom},
                 {"MAILTO",eMail.AddrTo},
@@ -334,18 +334,18 @@ namespace VELVITO.Library.Common
             // is left out rather than sent blank.
             if (!string.IsNullOrEmpty(eMail.NameFrom))
             {
-                paambs.Add("NAMEFROM", eMail.NameFrom);
+                mailParameters.Add("NAMEFROM", eMail.NameFrom);
             }
             // Attachments travel as one XML document, and only when there is at least one.
             if (eMail.EMailAttachmentCollection.Count > 0)
             {
-                paambs.Add("XMLDOCUMENT", eMail.EMailAttachmentCollection.GetXml());
+                mailParameters.Add("XMLDOCUMENT", eMail.EMailAttachmentCollection.GetXml());
             }
             if (!string.IsNullOrEmpty(eMail.AddrCC))
             {
-                paambs.Add("MAILCC", eMail.AddrCC);
+                mailParameters.Add("MAILCC", eMail.AddrCC);
             }
-            EMailSupport.SendEMail(paambs);
+            EMailSupport.SendEMail(mailParameters);
         }
 
         public static string ParseTicketNumberFromText(string text)

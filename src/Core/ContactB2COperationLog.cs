@@ -193,11 +193,11 @@ namespace VELVITO.Library.Core
 
             // A single criterion: look up the partner identifier stored under the B2C.IDCONTACT
             // key for this contact.
-            List<Tuple<string, string>> citeria = new List<Tuple<string, string>>(1);
-            citeria.Add(Tuple.Create("B2C.IDCONTACT", criteria.IDContact.ToString()));
+            List<Tuple<string, string>> partnerIDFilter = new List<Tuple<string, string>>(1);
+            partnerIDFilter.Add(Tuple.Create("B2C.IDCONTACT", criteria.IDContact.ToString()));
 
             // Pobierz Code kontrahenta B2C
-            String idContactB2C = ObjectB2BPartnerIDCollection.Get(citeria, ObjectB2BPartnerIDSelectMode.OBJECTID, false, true).FirstOrDefault(i => i.IDObject == criteria.IDContact)?.Value ?? String.Empty;
+            String idContactB2C = ObjectB2BPartnerIDCollection.Get(partnerIDFilter, ObjectB2BPartnerIDSelectMode.OBJECTID, false, true).FirstOrDefault(i => i.IDObject == criteria.IDContact)?.Value ?? String.Empty;
             // An absent or empty B2C code becomes int.MinValue, which later means "no remote
             // call". A non-numeric code makes int.Parse throw and the whole fetch fails.
             var idContactB2CValue = String.IsNullOrEmpty(idContactB2C) ? int.MinValue : int.Parse(idContactB2C);
@@ -336,7 +336,7 @@ namespace VELVITO.Library.Core
 			/// The identifier of the current reference for the data mapping of the database fields/>.
 			/// </summary>
 			/// <remarks />
-			private static IPropertyInfo<int> IDOjectProperty = RegisterProperty<int>(p => p.IDObject);
+			private static IPropertyInfo<int> IDObjectProperty = RegisterProperty<int>(p => p.IDObject);
 
             /// <summary>
             /// Gets the data mapped to the database field.
@@ -346,11 +346,11 @@ namespace VELVITO.Library.Core
             {
                 get 
                 { 
-					return ReadProperty(IDOjectProperty); 
+					return ReadProperty(IDObjectProperty); 
                 }
 				private set 
                 { 
-					LoadProperty(IDOjectProperty, value); 
+					LoadProperty(IDObjectProperty, value); 
                 }
             }
             

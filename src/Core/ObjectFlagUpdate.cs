@@ -81,25 +81,25 @@ namespace VELVITO.Library.Core
 		/// </summary>
 		private void ResetObjectFlag()
 		{
-			IPersister tmper = ServiceProvider.GetService <IPersister>();
+			IPersister persister = ServiceProvider.GetService <IPersister>();
 			var map = new DataMap
 				          {
 					          { $"IDObject", IDObject }, 
 					          { $"Flag", Flag }
 				          };
-			tmper.Execute("pObjectFlag_Reset", map);
+			persister.Execute("pObjectFlag_Reset", map);
 		}
 
 		private void UpdateObject()
 		{
-			IPersister tmper = ServiceProvider.GetService <IPersister>();
+			IPersister persister = ServiceProvider.GetService <IPersister>();
 			var map = new DataMap
 				          {
 					          { $"IDObject", IDObject }, 
 					          { $"IDUser", ApplicationContext.User.Identity.IDUser }, 
 					          { ("Version", typeof(int)), Version }
 				          };
-			tmper.Execute("pObject_U", map);
+			persister.Execute("pObject_U", map);
 			// The current version is sent in and the one assigned by the database replaces it;
 			// ExecuteAsync returns it to the caller.
 			Version = (int)map["Version"];

@@ -58,13 +58,13 @@ namespace VELVITO.Library.Doc
         {
             get
             {
-                var rtnamt = 0m;
+                var amount = 0m;
 
                 if (DocPriceCollection.DocPriceExists("DiscountPriceTotalPAYMENT"))
                 {
-                    rtnamt = DocPriceCollection["DiscountPriceTotalPAYMENT"].ValueInclVAT;
+                    amount = DocPriceCollection["DiscountPriceTotalPAYMENT"].ValueInclVAT;
                 }
-                return rtnamt;
+                return amount;
             }
             set
             {
@@ -128,13 +128,13 @@ namespace VELVITO.Library.Doc
         {
             get
             {
-                var rtnamt = 0m;
+                var amount = 0m;
 
                 if (DocPriceCollection.DocPriceExists("DiscountPriceTotalPAYMENT"))
                 {
-                    rtnamt = DocPriceCollection["DiscountPriceTotalPAYMENT"].ValueExclVAT;
+                    amount = DocPriceCollection["DiscountPriceTotalPAYMENT"].ValueExclVAT;
                 }
-                return rtnamt;
+                return amount;
             }
             set
             {

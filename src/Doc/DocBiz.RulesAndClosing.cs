@@ -194,17 +194,17 @@ namespace VELVITO.Library.Doc
         protected void ResetIDTaxBizType()
         {
             int idCustomerCountry = Int32.MinValue;
-            String customerCountryCode = String.Empty, customerLocality = String.Empty, customerVatNumCheckStatus = String.Empty;
-            Boolean customerVATIsLiable = false;
-            GetCustomerData(ref idCustomerCountry, ref customerCountryCode, ref customerLocality, ref customerVATIsLiable, ref customerVatNumCheckStatus);
+            String customerNumID = String.Empty, customerNumTax = String.Empty, customerNumVAT = String.Empty;
+            Boolean isCustomerVATNumValid = false;
+            GetCustomerData(ref idCustomerCountry, ref customerNumID, ref customerNumTax, ref isCustomerVATNumValid, ref customerNumVAT);
 
             int idTaxBizType = (int)ETaxBizType.Domestic;
-            // A foreign sale counts as intra-community only when the customer has a VAT-number
-            // check status. Without one it becomes ForeignOSS only in OSS mode, otherwise it stays
+            // A foreign sale counts as intra-community only when the customer has a VAT number.
+            // Without one it becomes ForeignOSS only in OSS mode, otherwise it stays
             // Domestic. A missing seller or customer country, shown by Int32.MinValue, always
             // gives Domestic.
             if (IDCountry != Int32.MinValue && idCustomerCountry != Int32.MinValue && IDCountry != idCustomerCountry)
-                if (!String.IsNullOrEmpty(customerVatNumCheckStatus))
+                if (!String.IsNullOrEmpty(customerNumVAT))
                     idTaxBizType = (int)ETaxBizType.IntraCommunity;
                 else if (OSSMode)
                     idTaxBizType = (int)ETaxBizType.ForeignOSS;
@@ -223,15 +223,15 @@ namespace VELVITO.Library.Doc
         protected async Task ResetIDTaxBizTypeAsync()
         {
             int idCustomerCountry = Int32.MinValue;
-            String customerCountryCode = String.Empty, customerLocality = String.Empty, customerVatNumCheckStatus = String.Empty;
-            Boolean customerVATIsLiable = false;
-            GetCustomerData(ref idCustomerCountry, ref customerCountryCode, ref customerLocality, ref customerVATIsLiable, ref customerVatNumCheckStatus);
+            String customerNumID = String.Empty, customerNumTax = String.Empty, customerNumVAT = String.Empty;
+            Boolean isCustomerVATNumValid = false;
+            GetCustomerData(ref idCustomerCountry, ref customerNumID, ref customerNumTax, ref isCustomerVATNumValid, ref customerNumVAT);
 
             // Unlike the synchronous version, this never yields ForeignOSS, and
             // ResetIDTaxRuleAsync does not reload OSSMode.
             int idTaxBizType = (int)ETaxBizType.Domestic;
             if (IDCountry != Int32.MinValue && idCustomerCountry != Int32.MinValue && IDCountry != idCustomerCountry)
-                if (!String.IsNullOrEmpty(customerVatNumCheckStatus))
+                if (!String.IsNullOrEmpty(customerNumVAT))
                     idTaxBizType = (int)ETaxBizType.IntraCommunity;
 
             if (idTaxBizType != IDTaxBizType && CanWriteProperty(nameof(IDTaxBizType)))
@@ -405,7 +405,7 @@ namespace VELVITO.Library.Doc
 
             // Holds an exception from the post-close step so that AfterClose still runs before it
             // is rethrown.
-            Exception exo = null;
+            Exception deferredError = null;
             DrawPayments();
 
             // Fiscal records are created before the close, so an exception here leaves the
@@ -415,7 +415,7 @@ namespace VELVITO.Library.Doc
 
             await CloseCore(null);
             // The tax-record step runs only after CloseCore has finished, so a failure in it
-            // cannot undo the close. Its exception is held in exo and rethrown only after
+            // cannot undo the close. Its exception is held in deferredError and rethrown only after
             // AfterClose, so flows still move from Opened to Ready and the caller still sees the
             // error.
             try
@@ -424,13 +424,13 @@ namespace VELVITO.Library.Doc
             }
             catch (Exception exw)
             {
-                exo = exw;
+                deferredError = exw;
             }
 
             AfterClose();
 
-            if (exo != null)
-                throw exo;
+            if (deferredError != null)
+                throw deferredError;
         }
 
         /// <summary>

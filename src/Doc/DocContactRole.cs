@@ -184,16 +184,16 @@ namespace VELVITO.Library.Doc
 				{
 					var matchIDDocContactRoleType = idDocContactRoleType == 3020 ? 3025 : 3020;
 
-					var compairePart = businessCollection.FirstOrDefault(i => i.IDDocContactRoleType == matchIDDocContactRoleType);
-					if (compairePart != null)
+					var counterpartRole = businessCollection.FirstOrDefault(i => i.IDDocContactRoleType == matchIDDocContactRoleType);
+					if (counterpartRole != null)
 					{
-						var errorCountBefore = compairePart.ValidationRules.GetBrokenRules().Any(i => i.Property == IDContactProperty.Name);
-						compairePart.ValidationRules.CheckRules(IDContactProperty);
-						var errorCountAfter = compairePart.ValidationRules.GetBrokenRules().Any(i => i.Property == IDContactProperty.Name);
-						if (!errorCountBefore.Equals(errorCountAfter))
-							compairePart.OnPropertyChanged(IDContactProperty.Name);
+						var hadErrorBefore = counterpartRole.ValidationRules.GetBrokenRules().Any(i => i.Property == IDContactProperty.Name);
+						counterpartRole.ValidationRules.CheckRules(IDContactProperty);
+						var hasErrorAfter = counterpartRole.ValidationRules.GetBrokenRules().Any(i => i.Property == IDContactProperty.Name);
+						if (!hadErrorBefore.Equals(hasErrorAfter))
+							counterpartRole.OnPropertyChanged(IDContactProperty.Name);
 
-						if (docPartnerBase.IDContact != int.MinValue && docPartnerBase.IDContact == compairePart.IDContact)
+						if (docPartnerBase.IDContact != int.MinValue && docPartnerBase.IDContact == counterpartRole.IDContact)
 						{
 							ok = false;
 						}

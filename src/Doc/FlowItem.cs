@@ -249,12 +249,12 @@ namespace VELVITO.Library.Doc {
         /// </summary>
         public string UnitName {
             get {
-                string retltVal = string.Empty;
+                string unitName = string.Empty;
                 AvalancheX.Tools.IDialEntry entry = GetContainerDial("UnitX").GetEntry("ID", IDUnit);
                 if (entry != null) {
-                    retltVal = entry.DisplayText;
+                    unitName = entry.DisplayText;
                 }
-                return retltVal;
+                return unitName;
             }
         }
 

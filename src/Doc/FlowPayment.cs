@@ -414,12 +414,12 @@ namespace VELVITO.Library.Doc
             if (payment != null && payment.IDAccountType == (int)AccountType.Cash && payment.IDAccountRole == (int)FlowPaymentAccountRole.Paid
                                 && payment.IndivisiblePrice != decimal.MinValue && payment.IndivisiblePrice != 0.01m && payment.IndivisiblePrice != decimal.Zero && payment.Price != decimal.MinValue && payment.Price != decimal.Zero)
             {
-                decimal oneTenthault = decimal.One / payment.IndivisiblePrice;
+                decimal coinsPerUnit = decimal.One / payment.IndivisiblePrice;
                 // The rule holds when Price divided by the coin, rounded to a whole count
                 // (midpoint away from zero) and scaled back, equals Price unchanged. Example: coin
                 // 0.05 and Price 12.30 give 246 coins, so the rule passes; Price 12.32 gives
                 // 246.4, rounded to 246, which is 12.30, so it fails.
-                validationResult = Math.Round(payment.Price / payment.IndivisiblePrice, MidpointRounding.AwayFromZero) / oneTenthault == payment.Price;
+                validationResult = Math.Round(payment.Price / payment.IndivisiblePrice, MidpointRounding.AwayFromZero) / coinsPerUnit == payment.Price;
                 if (!validationResult)
                     return string.Format(Resources.FlowPayment_ValidateIndivisiblePrice, payment.IndivisiblePrice, payment.CurrencyCode);
             }

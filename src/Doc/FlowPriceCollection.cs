@@ -278,9 +278,9 @@ namespace VELVITO.Library.Doc {
         public FlowPrice AddNew(string code, int idPriceListValueDetail = int.MinValue,
             decimal valueInclVAT = decimal.MinValue, decimal valueExclVAT = decimal.MinValue, decimal listPrice = decimal.MinValue) {
 
-            var fac = ServiceProvider.GetService<IDocBizService>();
+            var docBizService = ServiceProvider.GetService<IDocBizService>();
 
-            return fac.FlowPriceAddNew(this, code, idPriceListValueDetail, valueInclVAT,
+            return docBizService.FlowPriceAddNew(this, code, idPriceListValueDetail, valueInclVAT,
                 valueExclVAT, listPrice);
         }
 

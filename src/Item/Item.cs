@@ -296,16 +296,16 @@ namespace VELVITO.Library.Item
 
         public override bool CanWriteProperty(string propertyName)
         {
-            bool retorno = base.CanWriteProperty(propertyName);
+            bool canWrite = base.CanWriteProperty(propertyName);
 
             // When _suppressCanEditItemCode is set, the item code stays writable even where the
             // base class would refuse. Every other property follows the base decision.
             if (propertyName == ItemCodeProperty.Name && _suppressCanEditItemCode)
             {
-                retorno = true;
+                canWrite = true;
             }
 
-            return retorno;
+            return canWrite;
         }
 
         protected override void AddBusinessRules()

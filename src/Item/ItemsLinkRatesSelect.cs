@@ -66,7 +66,7 @@ namespace VELVITO.Library.Item
         /// The raw XML is carried back from the portal in this property. It is parsed into Result
         /// only after the command returns to the caller.
         /// </summary>
-        private static readonly IPropertyInfo<string> ResulXmlProperty = RegisterProperty<string>(p => p.ResultXml);
+        private static readonly IPropertyInfo<string> ResultXmlProperty = RegisterProperty<string>(p => p.ResultXml);
 		/// <summary>
 		/// Gets the result XML.
 		/// </summary>
@@ -75,8 +75,8 @@ namespace VELVITO.Library.Item
 		/// </value>
 		public string ResultXml
         {
-            get { return ReadProperty<string>(ResulXmlProperty); }
-            private set { LoadProperty<string>(ResulXmlProperty, value); }
+            get { return ReadProperty<string>(ResultXmlProperty); }
+            private set { LoadProperty<string>(ResultXmlProperty, value); }
         }
 
         private static readonly IPropertyInfo<Dictionary<string, Tuple<int, decimal, string, int, int, decimal>[]>> ResultProperty = RegisterProperty<Dictionary<string, Tuple<int, decimal, string, int, int, decimal>[]>>(p => p.Result);

@@ -408,20 +408,20 @@ namespace VELVITO.Library.Item
                 if (IDCatalog == Int32.MinValue)
                     return false;
 
-                var atLeatOne = false;
+                var atLeastOneSelected = false;
                 // Each tax business type of the owner country needs at least one selected tax; the
                 // loop stops at the first group with none.
                 foreach (IGrouping<int, ItemTax> gr in ItemTaxVATCollection.Where(i => i.IDCountry == IDOwnerCountry).GroupBy(i => i.IDTaxBizType))
                 {
-                    atLeatOne = gr.Any(i => i.Selected);
+                    atLeastOneSelected = gr.Any(i => i.Selected);
                 
-                    if (!atLeatOne)
+                    if (!atLeastOneSelected)
                        break;
                 }
 
                 // With no VAT rows for the owner country the loop never runs and the result is
                 // false, so the rule fails as well.
-                return atLeatOne;
+                return atLeastOneSelected;
             }
         }
 

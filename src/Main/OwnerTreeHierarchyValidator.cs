@@ -90,11 +90,11 @@ namespace VELVITO.Library.Main
                 OwnerTreeCollection collection = (OwnerTreeCollection)parent.Collection;
                 // Finds the shallowest descendant of the child that is not itself 1005, so moving
                 // a chain of 1005 nodes cannot carry a disallowed team under a new parent.
-                var nonOpTeam = collection.GetChildItems(child.ID).Traverse(i => collection.GetChildItems(i.ID)).
+                var firstNonGroupDescendant = collection.GetChildItems(child.ID).Traverse(i => collection.GetChildItems(i.ID)).
                     Where(i => i.IDObjectType != 1005).OrderBy(i => i.Level).FirstOrDefault();
 
                 // When every descendant is 1005, or there are none, no further check applies.
-                if (nonOpTeam != null && !CheckLogicalRules(parent, nonOpTeam.IDObjectType)) return false;
+                if (firstNonGroupDescendant != null && !CheckLogicalRules(parent, firstNonGroupDescendant.IDObjectType)) return false;
             }
 
             return true;

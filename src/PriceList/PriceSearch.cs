@@ -53,18 +53,18 @@ namespace VELVITO.Library.PriceList
         {
             // The same tuple is used as the lookup key below, so it must match the key shape the
             // role search returns.
-            Tuple<int, int> keyIDArticleididValueRole = new Tuple<int, int>(idArticle, 100);
+            Tuple<int, int> articleValueRoleKey = new Tuple<int, int>(idArticle, 100);
 
-            Dictionary<Tuple<int, int>, PriceSearchValueRole> dctPrice = SearchByRole(PriceSearchValueRoleParamCollection.Get(new List<Tuple<int, int>> { keyIDArticleididValueRole })
+            Dictionary<Tuple<int, int>, PriceSearchValueRole> dctPrice = SearchByRole(PriceSearchValueRoleParamCollection.Get(new List<Tuple<int, int>> { articleValueRoleKey })
                                                          , DateTimeSupport.CESTNow
                                                          , 10
                                                          , priceSearchScopeCollection
                                                          , priceSearchContactRoleCollection
                                                          , 0);
             // Returns null when no price is found for the article, rather than throwing.
-            if (dctPrice.ContainsKey(keyIDArticleididValueRole))
+            if (dctPrice.ContainsKey(articleValueRoleKey))
             {
-                return dctPrice[keyIDArticleididValueRole];
+                return dctPrice[articleValueRoleKey];
             }
 
             return null;

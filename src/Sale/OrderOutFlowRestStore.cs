@@ -82,12 +82,12 @@ namespace VELVITO.Library.Sale
             // portal's result then overwrites them.
             amountBlockNew = new decimal();
             amountBackorderNew = new decimal();
-            OrderOutFlowRestStore expecController = new OrderOutFlowRestStore(idFlow, idStore, idUnit, amountBlock, amountBackorder, idFlowParent);
+            OrderOutFlowRestStore command = new OrderOutFlowRestStore(idFlow, idStore, idUnit, amountBlock, amountBackorder, idFlowParent);
             // The portal returns a new instance holding the server's results, so the variable is
             // replaced with it.
-            expecController = DataPortal.Execute<OrderOutFlowRestStore>(expecController);
-            amountBlockNew = expecController.AmountBlock;
-            amountBackorderNew = expecController.AmountBackorder;
+            command = DataPortal.Execute<OrderOutFlowRestStore>(command);
+            amountBlockNew = command.AmountBlock;
+            amountBackorderNew = command.AmountBackorder;
         }
 
         /// <summary>Create new instance of the class <see cref="OrderOutFlowRestStore" />.</summary>

@@ -474,9 +474,9 @@ namespace VELVITO.Library.Sale
             {
                 // A source row is not changed itself: a new discarded copy (type 30) is added and
                 // the source stops being pending, so it cannot be discarded or swapped twice.
-                OrderOutFlowStoreExternal discPos = Parent.AddNew(30, this);
+                OrderOutFlowStoreExternal discardedCopy = Parent.AddNew(30, this);
                 IsStoreDescriptorPending = false;
-                if (!String.IsNullOrEmpty(note)) discPos.PneuDescription = note;
+                if (!String.IsNullOrEmpty(note)) discardedCopy.PneuDescription = note;
             }
             else
             {
@@ -503,9 +503,9 @@ namespace VELVITO.Library.Sale
             }
             else if (IsStoreDescriptorSource) // vyhrazena na budoucno pro zásobu do zásob
             {
-                OrderOutFlowStoreExternal discPos = await Parent.AddNewAsync(30, this);
+                OrderOutFlowStoreExternal discardedCopy = await Parent.AddNewAsync(30, this);
                 IsStoreDescriptorPending = false;
-                if (!String.IsNullOrEmpty(note)) discPos.PneuDescription = note;
+                if (!String.IsNullOrEmpty(note)) discardedCopy.PneuDescription = note;
             }
             else
             {

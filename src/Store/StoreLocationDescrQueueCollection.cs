@@ -50,9 +50,9 @@ namespace VELVITO.Library.Store {
 
 		private static StoreLocationDescrQueueCollection Get(Criteria criteria) {
 			if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server) {
-				var storeqqueue = new StoreLocationDescrQueueCollection();
-				storeqqueue.Fetch(criteria);
-				return (storeqqueue);
+				var collection = new StoreLocationDescrQueueCollection();
+				collection.Fetch(criteria);
+				return (collection);
 			}
 			else
 				return (DataPortal.Fetch<StoreLocationDescrQueueCollection>(criteria));

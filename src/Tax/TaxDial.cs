@@ -302,14 +302,13 @@ namespace VELVITO.Library.Tax
         /// Removes VAT by taking the VAT share out of a gross amount, rounding three times under
         /// the currency's rules 3012, 3010 and 3011. Example at rate 0.21 on 121: the share 0.21 /
         /// 1.21 ≈ 0.173554 is rounded by 3012; 121 × share ≈ 21.00 is rounded by 3010; and the net
-        /// 121 − 21 = 100 is rounded by 3011. The result is the net amount, despite the variable
-        /// name.
+        /// 121 − 21 = 100 is rounded by 3011. The result is the net amount.
         /// </summary>
         public System.Decimal RemDPHCore(System.Int32 idCurrency, System.Decimal value, System.Int32 idDPH)
         {
             var dphRate = this.GetTaxItem(idDPH).ValidRate;
-            var dphValue = PriceRoundDial.Round(idCurrency, 3011, value - PriceRoundDial.Round(idCurrency, 3010, value * PriceRoundDial.Round(idCurrency, 3012, dphRate / (Decimal.One + dphRate))));
-            return dphValue;
+            var netValue = PriceRoundDial.Round(idCurrency, 3011, value - PriceRoundDial.Round(idCurrency, 3010, value * PriceRoundDial.Round(idCurrency, 3012, dphRate / (Decimal.One + dphRate))));
+            return netValue;
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace VELVITO.Library.Test
             Timestamp = DateTime.Now;
 
             string sqlSource = "VECTONDB";
-            string storedProceduresource = "pToolPermDial_S";
+            string storedProcedure = "pToolPermDial_S";
 
             // A value of -1 is handed to the base Fetch as the command timeout.
             int commandTimeout = -1;
@@ -60,7 +60,7 @@ namespace VELVITO.Library.Test
             parameters.Add("IDUser", 3);
             parameters.Add("IDStock", 2);
 
-            base.Fetch(sqlSource, storedProceduresource, commandTimeout: commandTimeout, parameters, GetGetChildMethod());
+            base.Fetch(sqlSource, storedProcedure, commandTimeout: commandTimeout, parameters, GetGetChildMethod());
         }
 
         /// <summary>

@@ -395,7 +395,7 @@ namespace VELVITO.Library
           int idTaxVAT, decimal taxVATRate, decimal price,
           decimal priceAdvanceBlock, string docNumberAdvanceBlock = "",
           DateTime? docDateAdvanceBlock = null,
-          bool suppressPricesRuleChecking = false) : base(20040, idDoc,
+          bool suppressPricesRuleChecking = false) : base((int)FlowObjectType.FlowForAdvanceApply, idDoc,
           rowNumber, idTaxVAT, taxVATRate, price, int.MinValue)
         {
           IDFlowAffected = idFlowAffected;

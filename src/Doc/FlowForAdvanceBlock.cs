@@ -180,7 +180,7 @@ namespace VELVITO.Library
         /// </summary>
         public Criteria(int idFlowAdvance, int idDoc, int rowNumber,
           int idTaxVAT, decimal taxVATRate, decimal price) : base(idDoc,
-          rowNumber, DocType.Advance, idTaxVAT, taxVATRate, price, 20030,
+          rowNumber, DocType.Advance, idTaxVAT, taxVATRate, price, (int)FlowObjectType.FlowForAdvanceBlock,
           int.MinValue, int.MinValue)
         {
           IDFlowAdvance = idFlowAdvance;

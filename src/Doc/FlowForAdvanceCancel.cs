@@ -85,7 +85,7 @@ namespace VELVITO.Library
         /// only the document, row, price and origin flow.
         /// </summary>
         public Criteria(int idDoc, int rowNumber, decimal price,
-          int idFlowOrigin) : base(20070, idDoc, rowNumber, 10, price,
+          int idFlowOrigin) : base((int)FlowObjectType.FlowForAdvanceCancel, idDoc, rowNumber, 10, price,
           idFlowOrigin)
         {
         }

@@ -61,7 +61,7 @@ namespace VELVITO.Library.Sale
         /// </summary>
         public override int IDContactPartner
         {
-            get { return IDCustomer == 4 ? int.MinValue : IDCustomer; }
+            get { return IDCustomer == CoreModule.PartnerIDAnonymous ? int.MinValue : IDCustomer; }
         }
 
         public override int IDUnitRole
@@ -554,7 +554,7 @@ namespace VELVITO.Library.Sale
             {
                 if (IDDocType == 10010)
                 {
-                    FlowForDebt ffd = DebtFlowForDebtPaymentCollection.FirstOrDefault(f => f.IDObjectType == 20050) as FlowForDebt;
+                    FlowForDebt ffd = DebtFlowForDebtPaymentCollection.FirstOrDefault(f => f.IDObjectType == (int)FlowObjectType.FlowForDebt) as FlowForDebt;
 
                     if (ffd == null)
                     {
@@ -614,7 +614,7 @@ namespace VELVITO.Library.Sale
                 if (IDDocType == 10010)
                 {
                     // First throws if an invoice has no debt row of object type 20050.
-                    result = DebtFlowForDebtPaymentCollection.First(f => f.IDObjectType == 20050).ID;
+                    result = DebtFlowForDebtPaymentCollection.First(f => f.IDObjectType == (int)FlowObjectType.FlowForDebt).ID;
                 }
 
                 return result;
@@ -976,7 +976,7 @@ namespace VELVITO.Library.Sale
                 DocBizCondCustomerStats docBizCond = null;
                 // A saved document reads its own stored conditions even when the customer is
                 // anonymous.
-                if (Customer.IDContact != 4 || !IsNew)
+                if (Customer.IDContact != CoreModule.PartnerIDAnonymous || !IsNew)
                 {
                     docBizCond = DocBizCondCustomerStats.Get(
                         IDDoc,
@@ -986,7 +986,7 @@ namespace VELVITO.Library.Sale
                 }
                 else
                 {
-                    var partnerAnonymous = (PartnerAnonymousEntry)GetContainerDial("PartnerAnonymousX").GetEntry("ID", 4);
+                    var partnerAnonymous = (PartnerAnonymousEntry)GetContainerDial("PartnerAnonymousX").GetEntry("ID", CoreModule.PartnerIDAnonymous);
                     docBizCond = DocBizCondCustomerStats.Get(
                         IDDoc,
                         partnerAnonymous.IDCurrency,
@@ -1047,7 +1047,7 @@ namespace VELVITO.Library.Sale
             if (Customer != null && Customer.IDContact != int.MinValue)
             {
                 DocBizCondCustomerStats docBizCond = null;
-                if (Customer.IDContact != 4 || !IsNew)
+                if (Customer.IDContact != CoreModule.PartnerIDAnonymous || !IsNew)
                 {
                     docBizCond = await DocBizCondCustomerStats.GetAsync(
                         IDDoc,
@@ -1057,7 +1057,7 @@ namespace VELVITO.Library.Sale
                 }
                 else
                 {
-                    var partnerAnonymous = (PartnerAnonymousEntry)(await ToolSupport.GetDialAsync("PartnerAnonymousX")).GetEntry("ID", 4);
+                    var partnerAnonymous = (PartnerAnonymousEntry)(await ToolSupport.GetDialAsync("PartnerAnonymousX")).GetEntry("ID", CoreModule.PartnerIDAnonymous);
                     docBizCond = DocBizCondCustomerStats.Get(
                         IDDoc,
                         partnerAnonymous.IDCurrency,
@@ -1147,7 +1147,7 @@ namespace VELVITO.Library.Sale
                 PartnerAnonymousEntry partnerAnonymous = null;
                 string contactTypeCode = string.Empty;
 
-                if (DocContactRoleCustomer.IDContact != 4)
+                if (DocContactRoleCustomer.IDContact != CoreModule.PartnerIDAnonymous)
                 {
                     if (DocContactRoleCustomer.IDContactObjectType != int.MinValue)
                     {
@@ -1162,7 +1162,7 @@ namespace VELVITO.Library.Sale
                 }
                 else
                 {
-                    partnerAnonymous = (PartnerAnonymousEntry)GetContainerDial("PartnerAnonymousX").GetEntry("ID", 4);
+                    partnerAnonymous = (PartnerAnonymousEntry)GetContainerDial("PartnerAnonymousX").GetEntry("ID", CoreModule.PartnerIDAnonymous);
                     contactTypeCode = partnerAnonymous.ContactTypeCode;
                 }
 
@@ -1178,8 +1178,8 @@ namespace VELVITO.Library.Sale
                         break;
 
                     case "PERSON":
-                        ContactInfo person = DocContactRoleCustomer.IDContact == 4
-                            ? ContactInfo.Get(4, partnerAnonymous.Name, partnerAnonymous.IDCountry)
+                        ContactInfo person = DocContactRoleCustomer.IDContact == CoreModule.PartnerIDAnonymous
+                            ? ContactInfo.Get(CoreModule.PartnerIDAnonymous, partnerAnonymous.Name, partnerAnonymous.IDCountry)
                             : ContactInfo.Get(DocContactRoleCustomer.IDContact);
                         LoadProperty(CustomerProperty, person);
                         break;
@@ -1207,7 +1207,7 @@ namespace VELVITO.Library.Sale
                 PartnerAnonymousEntry partnerAnonymous = null;
                 string contactTypeCode = string.Empty;
 
-                if (DocContactRoleCustomer.IDContact != 4)
+                if (DocContactRoleCustomer.IDContact != CoreModule.PartnerIDAnonymous)
                 {
                     if (DocContactRoleCustomer.IDContactObjectType != int.MinValue)
                     {
@@ -1221,7 +1221,7 @@ namespace VELVITO.Library.Sale
                 else
                 {
                     IDial partnerAnonymousDial = await ToolSupport.GetDialAsync("PartnerAnonymousX");
-                    partnerAnonymous = (PartnerAnonymousEntry)partnerAnonymousDial.GetEntry("ID", 4);
+                    partnerAnonymous = (PartnerAnonymousEntry)partnerAnonymousDial.GetEntry("ID", CoreModule.PartnerIDAnonymous);
                     contactTypeCode = partnerAnonymous.ContactTypeCode;
                 }
 
@@ -1237,8 +1237,8 @@ namespace VELVITO.Library.Sale
                         break;
 
                     case "PERSON":
-                        ContactInfo person = DocContactRoleCustomer.IDContact == 4
-                            ? ContactInfo.Get(4, partnerAnonymous.Name, partnerAnonymous.IDCountry)
+                        ContactInfo person = DocContactRoleCustomer.IDContact == CoreModule.PartnerIDAnonymous
+                            ? ContactInfo.Get(CoreModule.PartnerIDAnonymous, partnerAnonymous.Name, partnerAnonymous.IDCountry)
                             : await ContactInfo.GetAsync(DocContactRoleCustomer.IDContact);
                         LoadProperty(CustomerProperty, person);
                         break;
@@ -2034,7 +2034,7 @@ namespace VELVITO.Library.Sale
                 return true;
             }
 
-            return !NonAnonymousDocTypes.Contains(IDDocType) || (Customer.IDContact != 4 /* Anonymous */);
+            return !NonAnonymousDocTypes.Contains(IDDocType) || (Customer.IDContact != CoreModule.PartnerIDAnonymous);
         }
 
         private bool IsCustomerValidSK()
@@ -2595,7 +2595,7 @@ namespace VELVITO.Library.Sale
             }
 
             // An anonymous customer's payment type stays fixed.
-            if (IDCustomer == 4)
+            if (IDCustomer == CoreModule.PartnerIDAnonymous)
             {
                 DocBizCond.IDPaymentTypeIsReadOnly = true;
                 return;

@@ -15,7 +15,7 @@ namespace VELVITO.Library.Core
     public class ContactAddressPost : AvalancheX.BusinessBase<ContactAddressPost>, AvalancheX.Business.ObjectLogging.ILogChange
     {
         #region Fields
-        private const int CountryIDGermany = 53;
+        private const int CountryIDCzechRepublic = 53;
 
         /// <summary>
         /// The flag is not serialized, so it is false again on any copy that crosses the data
@@ -172,7 +172,7 @@ namespace VELVITO.Library.Core
             ValidationRules.AddRule(ZipFormat, new RuleArgs(ZIPProperty));
 
             // ZipFormat reads IDCountry, so a country change has to re-run the ZIP rules. A
-            // postcode valid under one country can become invalid under Germany, or the other way
+            // postcode valid under one country can become invalid under the Czech Republic, or the other way
             // round.
             ValidationRules.AddDependentProperty(IDCountryProperty, ZIPProperty, true);
         }
@@ -196,10 +196,10 @@ namespace VELVITO.Library.Core
             if (original._suppressValidation)
                 return (AvalancheX.Validation.RuleResult)true;
 
-            if (original.IDCountry == CountryIDGermany)
+            if (original.IDCountry == CountryIDCzechRepublic)
             {
-                // Only German addresses get a pattern check. NullResultOptions.RuleFalse makes an
-                // empty postcode fail for Germany, while other countries accept any postcode up to
+                // Only Czech addresses get a pattern check. NullResultOptions.RuleFalse makes an
+                // empty postcode fail for the Czech Republic, while other countries accept any postcode up to
                 // 5 characters.
                 var args = new RegExRuleArgs(ZIPProperty, RegExPatterns.ContactZipGermany, RegExRuleArgs.NullResultOptions.RuleFalse);
                 return AvalancheX.Validation.CommonRules.RegExMatch(target, args);
@@ -309,18 +309,18 @@ namespace VELVITO.Library.Core
         #region DataPortal
         protected void Create()
         {
-            LoadProperty(IDCountryProperty, CountryIDGermany);
+            LoadProperty(IDCountryProperty, CountryIDCzechRepublic);
             LoadProperty(ContactRegionProperty, ContactRegion.New(IDContact));
             ValidationRules.CheckRules();
         }
 
         protected void Create(CreateCriteria criteria)
         {
-            // The base Create sets the Germany default and a new region before the criteria
+            // The base Create sets the Czech Republic default and a new region before the criteria
             // country overrides it.
             Create();
 
-            // int.MinValue means "no country given", so the Germany default from Create() stays in
+            // int.MinValue means "no country given", so the Czech Republic default from Create() stays in
             // place.
             if (criteria.IDCountry != int.MinValue)
                 LoadProperty(IDCountryProperty, criteria.IDCountry);

@@ -798,7 +798,7 @@ namespace VELVITO.Library.Core
       // gets IDContactCompany Int32.MaxValue - 1.
       LoadProperty(IDContactProperty, --Contact._lastNewIDContact);
       LoadProperty(IDContactCompanyProperty, --_lastNewIDContactCompany); // Could be overriden
-      LoadProperty(IDObjectTypeProperty, (int)ObjectType.CompanyContact);
+      LoadProperty(IDObjectTypeProperty, ObjectType.CompanyContact);
 
       LoadProperty(IDStateProperty, 1);
       LoadProperty(IDLegalFormProperty, 1);

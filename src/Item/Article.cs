@@ -101,7 +101,7 @@ namespace VELVITO.Library.Item
 			base.Create(criteria);
 			// The object type is looked up by the code "ARTICLE" in the ObjectItemTypeX dial, not
 			// hard-coded. The double cast unboxes Value and throws if the entry is not an Int32.
-			LoadProperty(IDObjectTypeProperty, (int)(object)ToolSupport.GetDial("ObjectItemTypeX").GetEntry("Code", "ARTICLE").Value);
+			LoadProperty(IDObjectTypeProperty, (int)ToolSupport.GetDial("ObjectItemTypeX").GetEntry("Code", "ARTICLE").Value);
 			// Re-runs only the rules bound to IDObjectType, because the property was loaded
 			// without triggering validation.
 			ValidationRules.CheckRules(IDObjectTypeProperty);

@@ -349,8 +349,8 @@ namespace VELVITO.Library.Item
                     { 
                         // Reading ItemTaxVATCollection here can itself start a lazy load of the
                         // VAT collection.
-                        ItemTax itemTax =  ItemTaxVATCollection.FirstOrDefault(t => t.Selected && t.IDTaxBizType == (int)ItemTaxCollection.TaxBusinessType.VAT
-                            && t.IDTaxType == (int)ItemTaxCollection.TaxType.NEW  && t.IDCountry == IDOwnerCountry);
+                        ItemTax itemTax =  ItemTaxVATCollection.FirstOrDefault(t => t.Selected && t.IDTaxBizType == ItemTaxCollection.TaxBusinessType.VAT
+                            && t.IDTaxType == ItemTaxCollection.TaxType.NEW  && t.IDCountry == IDOwnerCountry);
                         
                         if(itemTax != null)
                             taxRate = itemTax.TaxRate;

@@ -438,7 +438,7 @@ namespace VELVITO.Library.Store
                 {
                     // Conversion happens only when the document has a tax currency and a credit is
                     // set. Otherwise the unconverted credit loaded at the start stays in place.
-                    if ((decimal)doc.IDCurrencyTax != -1 && ReadProperty(DocBizCond.CreditProperty) != -1)
+                    if (doc.IDCurrencyTax != -1 && ReadProperty(DocBizCond.CreditProperty) != -1)
                     {
                         // The remaining credit is Credit, converted from IDCurrencyTax, minus
                         // PriceDebt, which FillStat already gave in the document's currency. A
@@ -478,7 +478,7 @@ namespace VELVITO.Library.Store
                 var doc = Parent;
                 if (doc != null)
                 {
-                    if ((decimal)doc.IDCurrencyTax != -1 && ReadProperty(DocBizCond.CreditProperty) != -1)
+                    if (doc.IDCurrencyTax != -1 && ReadProperty(DocBizCond.CreditProperty) != -1)
                     {
                         LoadProperty(CreditInDocCurrProperty,
                             await CurrencyRateCalcAsync(doc.IDCurrencyTax, ReadProperty(DocBizCond.CreditProperty))

@@ -254,8 +254,7 @@ namespace VELVITO.Library.B2B
 			}
 			else
 			{
-				var result = DataPortal.Fetch<ObjectB2BPartnerIDCollection>(criteria);
-				return result;
+				return DataPortal.Fetch<ObjectB2BPartnerIDCollection>(criteria);
 			}
 		}
 

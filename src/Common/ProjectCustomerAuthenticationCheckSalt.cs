@@ -83,9 +83,7 @@ namespace VELVITO.Library.Common
 			// IDHashAlgo.
 			HashAlgoEntry hashAlgoEntry = hashAlgo.First(p => p.ID == idHashAlgo);
 
-			string hash = hashAlgoEntry.GetHash(password, salt);
-
-			return hash;
+			return hashAlgoEntry.GetHash(password, salt);
 		}
 
 		//! dynamic point
@@ -95,8 +93,7 @@ namespace VELVITO.Library.Common
 			// The password being checked comes from the parent collection. The item must therefore
 			// belong to a ProjectCustomerAuthenticationCheckSaltCollection, or the cast fails.
 			ProjectCustomerAuthenticationCheckSaltCollection parent = (ProjectCustomerAuthenticationCheckSaltCollection)Parent;
-			string hash = GetSaltedPassword(IDHashAlgo, parent.Password, Salt);
-			return hash;
+			return GetSaltedPassword(IDHashAlgo, parent.Password, Salt);
 		}
 
 		internal bool IsPasswordEqual()

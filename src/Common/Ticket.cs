@@ -157,8 +157,7 @@ namespace VELVITO.Library.Common
 
             // DataPortal.Create ends in DataPortalCreate, which casts the criteria back to
             // Criteria.
-            var ticket = DataPortal.Create<Ticket>(new Criteria(idTicketType, idOwner, idObject, source, description, idTicketExternal, idProject));
-            return ticket;
+            return DataPortal.Create<Ticket>(new Criteria(idTicketType, idOwner, idObject, source, description, idTicketExternal, idProject));
         }
 
         public static Ticket Get(int idTicket)
@@ -181,8 +180,7 @@ namespace VELVITO.Library.Common
                 return item;
             }
 
-            var ticket = DataPortal.Fetch<Ticket>(criteria);
-            return ticket;
+            return DataPortal.Fetch<Ticket>(criteria);
         }
 
         protected Ticket() { }

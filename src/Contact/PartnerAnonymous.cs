@@ -90,8 +90,7 @@ namespace VELVITO.Library.Contact
     /// </summary>
     internal static PartnerAnonymousEntry New()
     {
-      PartnerAnonymousEntry result = new PartnerAnonymousEntry();
-      return result;
+      return new PartnerAnonymousEntry();
     }
     #endregion
 

@@ -297,8 +297,7 @@ namespace VELVITO.Library.Contact
 
     internal static PartnerLink Get(DataMap map)
     {
-      var result = new PartnerLink(map);
-      return result;
+      return new PartnerLink(map);
     }
 
     #endregion

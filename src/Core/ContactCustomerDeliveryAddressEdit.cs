@@ -184,14 +184,12 @@ namespace VELVITO.Library.Core
 			}
 			else
 			{
-                ContactCustomerDeliveryAddressEdit obj = DataPortal.Create<ContactCustomerDeliveryAddressEdit>(null);
-				return obj;
+                return DataPortal.Create<ContactCustomerDeliveryAddressEdit>(null);
 			}
 		}
 		public static ContactCustomerDeliveryAddressEdit Get(int idContact)
         {
-            ContactCustomerDeliveryAddressEdit obj = Get(new Criteria(idContact));
-            return obj;
+            return Get(new Criteria(idContact));
         }
         private static ContactCustomerDeliveryAddressEdit Get(Criteria criteria)
         {
@@ -203,8 +201,7 @@ namespace VELVITO.Library.Core
 			}
 			else 
 			{
-				ContactCustomerDeliveryAddressEdit obj = DataPortal.Fetch<ContactCustomerDeliveryAddressEdit>(criteria);
-				return obj;
+				return DataPortal.Fetch<ContactCustomerDeliveryAddressEdit>(criteria);
 			}
         }
 		#endregion

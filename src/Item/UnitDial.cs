@@ -52,8 +52,7 @@ namespace VELVITO.Library.Item
         /// </summary>
         internal static UnitDialEntry Empty()
         {
-            var entry = new UnitDialEntry { ID = int.MinValue, Code = string.Empty, Name = string.Empty };
-            return entry;
+            return new UnitDialEntry { ID = int.MinValue, Code = string.Empty, Name = string.Empty };
         }
 
         internal static UnitDialEntry Get(DataMap map)

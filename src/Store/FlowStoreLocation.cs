@@ -60,8 +60,7 @@ namespace VELVITO.Library.Store
 
         internal static FlowStoreLocation Get(DataMap map)
         {
-            FlowStoreLocation res = new FlowStoreLocation(map);
-            return res;
+            return new FlowStoreLocation(map);
         }
 
         [NonSerialized]

@@ -144,8 +144,7 @@ namespace VELVITO.Library.Tax
 
         internal static TaxDialEntry Get(DataMap map)
         {
-            var item = new TaxDialEntry(map);
-            return item;
+            return new TaxDialEntry(map);
         }
 
         #endregion
@@ -307,8 +306,7 @@ namespace VELVITO.Library.Tax
         public System.Decimal RemDPHCore(System.Int32 idCurrency, System.Decimal value, System.Int32 idDPH)
         {
             var dphRate = this.GetTaxItem(idDPH).ValidRate;
-            var netValue = PriceRoundDial.Round(idCurrency, 3011, value - PriceRoundDial.Round(idCurrency, 3010, value * PriceRoundDial.Round(idCurrency, 3012, dphRate / (Decimal.One + dphRate))));
-            return netValue;
+            return PriceRoundDial.Round(idCurrency, 3011, value - PriceRoundDial.Round(idCurrency, 3010, value * PriceRoundDial.Round(idCurrency, 3012, dphRate / (Decimal.One + dphRate))));
         }
 
         /// <summary>

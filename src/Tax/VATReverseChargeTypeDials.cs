@@ -40,8 +40,7 @@ namespace VELVITO.Library.Tax
 
         internal static VATReverseChargeType Get(DataMap map)
         {
-            var item = new VATReverseChargeType(map);
-            return item;
+            return new VATReverseChargeType(map);
         }
 
         #endregion

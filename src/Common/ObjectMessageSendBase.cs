@@ -11,7 +11,7 @@ using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using VECTON.B2C.Contracts.Common;
-using C = VECTON.Library.Properties;
+using VectonProperties = VECTON.Library.Properties;
 
 namespace VELVITO.Library.Common
 {
@@ -36,7 +36,7 @@ namespace VELVITO.Library.Common
             get { return ReadProperty<int>(IDProjectProperty); }
         }
 
-        protected static readonly IPropertyInfo<int> IDMessageTemplateProperty = ManagedObjectBase<T>.RegisterProperty<int>(p => p.IDMessageTemplate, C.Resources.ObjectMessage_IDMessageTemplate);
+        protected static readonly IPropertyInfo<int> IDMessageTemplateProperty = ManagedObjectBase<T>.RegisterProperty<int>(p => p.IDMessageTemplate, VectonProperties.Resources.ObjectMessage_IDMessageTemplate);
         public int IDMessageTemplate
         {
             get { return ReadProperty<int>(IDMessageTemplateProperty); }
@@ -55,14 +55,14 @@ namespace VELVITO.Library.Common
             get { return ReadProperty<string>(CodeProperty); }
         }
 
-        protected static readonly IPropertyInfo<bool> SendSmsProperty = ManagedObjectBase<T>.RegisterProperty<bool>(p => p.SendSms, C.Resources.ObjectMessage_SendSms);
+        protected static readonly IPropertyInfo<bool> SendSmsProperty = ManagedObjectBase<T>.RegisterProperty<bool>(p => p.SendSms, VectonProperties.Resources.ObjectMessage_SendSms);
         public bool SendSms
         {
             get { return ReadProperty<bool>(SendSmsProperty); }
             set { SetProperty<bool>(SendSmsProperty, value); }
         }
 
-        protected static readonly IPropertyInfo<bool> SendEmailProperty = ManagedObjectBase<T>.RegisterProperty<bool>(p => p.SendEmail, C.Resources.ObjectMessage_SendEmail);
+        protected static readonly IPropertyInfo<bool> SendEmailProperty = ManagedObjectBase<T>.RegisterProperty<bool>(p => p.SendEmail, VectonProperties.Resources.ObjectMessage_SendEmail);
         public bool SendEmail
         {
             get { return ReadProperty<bool>(SendEmailProperty); }

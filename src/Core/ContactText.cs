@@ -9,7 +9,6 @@ using AvalancheX.Data;
 using AvalancheX.Services;
 using AvalancheX.Tools;
 
-using Library = VELVITO.Library.Core;
 
 namespace VELVITO.Library.Core
 {

@@ -11,7 +11,6 @@ using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Business.ObjectLogging;
 using AvalancheX.Library;
-using __ITC = AvalancheX.Business.FieldManager.FieldManager;
 using AvalancheX.Data;
 using System.Data.SqlClient;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using AvalancheX.Business;
 using AvalancheX.Data;
 using AvalancheX.Validation;
-using B = AvalancheX.Business;
 using VELVITO.Library.Doc;
 using AvalancheX.Business.FieldManager;
 

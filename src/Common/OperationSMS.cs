@@ -95,14 +95,14 @@ namespace VELVITO.Library.Common
 
                 if (messageTemplate == null)
                 {
-                    var mtdx = ToolSupport.GetDial("MessageTemplateDialX");
+                    var messageTemplateDial = ToolSupport.GetDial("MessageTemplateDialX");
 
                     var idMessageTemplate = parameters.GetParameterValueOrDefault<Int32>("IDMessageTemplate", Int32.MinValue);
 
                     if (idMessageTemplate != Int32.MinValue)
-                        messageTemplate = (MessageTemplate)mtdx.GetEntry("ID", idMessageTemplate);
+                        messageTemplate = (MessageTemplate)messageTemplateDial.GetEntry("ID", idMessageTemplate);
                     else
-                        messageTemplate = (MessageTemplate)mtdx.GetEntry("Name", parameters.GetParameterValue<String>("MessageTemplateName"));
+                        messageTemplate = (MessageTemplate)messageTemplateDial.GetEntry("Name", parameters.GetParameterValue<String>("MessageTemplateName"));
                 }
 
 

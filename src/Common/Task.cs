@@ -545,19 +545,19 @@ namespace VELVITO.Library.Common
         /// </summary>
         public static Task Get(int idTask, int idTaskType, bool isReadOnly = false)
         {
-            TaskTypeEntry tte = (TaskTypeEntry)AvalancheX.Components.ToolSupport.GetDial("TaskTypeX").GetEntry("ID", idTaskType);
-            if (tte == null)
+            TaskTypeEntry taskType = (TaskTypeEntry)AvalancheX.Components.ToolSupport.GetDial("TaskTypeX").GetEntry("ID", idTaskType);
+            if (taskType == null)
             {
                 throw new ArgumentException(string.Format("Unknown task type (ID: {0})", idTaskType), "idTaskType");
             }
-            if (string.IsNullOrEmpty(tte.BOType))
+            if (string.IsNullOrEmpty(taskType.BOType))
             {
-                throw new Exception(string.Format("Task type ID: {0}, Name: {1}, does not have specified valid business object type", tte.ID, tte.Name));
+                throw new Exception(string.Format("Task type ID: {0}, Name: {1}, does not have specified valid business object type", taskType.ID, taskType.Name));
             }
-            Type boType = TypeFactory.GetType(tte.BOType);
+            Type boType = TypeFactory.GetType(taskType.BOType);
             if (boType == null)
             {
-                throw new Exception(string.Format("Type {0} specified as business object of task ID: {1}, Name {2} has not been found", tte.BOType, tte.ID, tte.Name));
+                throw new Exception(string.Format("Type {0} specified as business object of task ID: {1}, Name {2} has not been found", taskType.BOType, taskType.ID, taskType.Name));
             }
             return boType.GetMethod("Get", BindingFlags.Public | BindingFlags.Static, null, new Type[] { typeof(int), typeof(bool) }, null).Invoke(null, new object[] { idTask, isReadOnly }) as Task;
         }

@@ -545,10 +545,10 @@ namespace VELVITO.Library.Contact
                 string modelSerieNameFilter = string.IsNullOrEmpty(vehicleInfo.ModelSerieName) ? string.Empty : " - " + vehicleInfo.ModelSerieName;
                 // Series entries are matched by brand and by name ending in " - " plus the
                 // register series name. With no brand match or no series name, the list is empty.
-                var ModelSerieDialEntrys = string.IsNullOrEmpty(modelSerieNameFilter) || idVehicleBrand == int.MinValue ? Enumerable.Empty<VehicleModelSerieDialEntry>() : ((VehicleModelSerieDial)ToolSupport.GetDial("VehicleModelSerieDialX")).Where(i => i.IDVehicleBrand == idVehicleBrand && i.Name.EndsWith(modelSerieNameFilter));
+                var modelSeries = string.IsNullOrEmpty(modelSerieNameFilter) || idVehicleBrand == int.MinValue ? Enumerable.Empty<VehicleModelSerieDialEntry>() : ((VehicleModelSerieDial)ToolSupport.GetDial("VehicleModelSerieDialX")).Where(i => i.IDVehicleBrand == idVehicleBrand && i.Name.EndsWith(modelSerieNameFilter));
                 // An ambiguous match with more than one entry counts as no match, so a wrong
                 // series is never picked.
-                int idVehicleModelSerie = ModelSerieDialEntrys.Count() == 1 ? ModelSerieDialEntrys.First().ID : int.MinValue;
+                int idVehicleModelSerie = modelSeries.Count() == 1 ? modelSeries.First().ID : int.MinValue;
 
                 IDVehicleBrand = idVehicleBrand;
                 // The free-text name is kept only when no dial entry matched; with a match the ID

@@ -71,14 +71,14 @@ namespace VELVITO.Library.Contact
         {
             // Names are read before base restore so fields absent from older serialised state are
             // skipped rather than throwing.
-            var infons = info.GetNameSet();
+            var names = info.GetNameSet();
             base.OnSetState(info);
-            if (infons.Contains(nameof(Date)))
+            if (names.Contains(nameof(Date)))
                 Date = info.GetValue<DateTime>(nameof(Date));
             
             // Missing items become an empty array, keeping the non-null rule that Empty also
             // follows.
-            Items = infons.Contains(nameof(Items)) ? info.GetValue<ContactVehicleRegisterItem[]>(nameof(Items)) : new ContactVehicleRegisterItem[0];
+            Items = names.Contains(nameof(Items)) ? info.GetValue<ContactVehicleRegisterItem[]>(nameof(Items)) : new ContactVehicleRegisterItem[0];
         }
 
         #endregion
@@ -128,13 +128,13 @@ namespace VELVITO.Library.Contact
         protected override void OnSetState(SerializationInfo info)
         {
             // Each field is restored only when present, so partial state leaves the others null.
-            var infons = info.GetNameSet();
+            var names = info.GetNameSet();
             base.OnSetState(info);
-            if (infons.Contains(nameof(Code)))
+            if (names.Contains(nameof(Code)))
                 Code = info.GetString(nameof(Code));
-            if (infons.Contains(nameof(Name)))
+            if (names.Contains(nameof(Name)))
                 Name = info.GetString(nameof(Name));
-            if (infons.Contains(nameof(Value)))
+            if (names.Contains(nameof(Value)))
                 Value = info.GetValue<object>(nameof(Value));           
         }
 

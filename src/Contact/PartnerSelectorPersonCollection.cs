@@ -49,15 +49,15 @@ namespace VELVITO.Library.Contact
         /// </summary>
         private PartnerSelectorPerson AddItem()
         {
-            PartnerSelectorPerson ppow = PartnerSelectorPerson.New();
-            ppow.FirstName = _firstName;
-            ppow.LastName = _lastName;
-            ppow.BornDate = _bornDate;
-            ppow.BornYear = _bornYear;
-            ppow.BornMonth = _bornMonth;
-            ppow.BornDay = _bornDay;
-            Add(ppow);
-            return ppow;
+            PartnerSelectorPerson selectorPerson = PartnerSelectorPerson.New();
+            selectorPerson.FirstName = _firstName;
+            selectorPerson.LastName = _lastName;
+            selectorPerson.BornDate = _bornDate;
+            selectorPerson.BornYear = _bornYear;
+            selectorPerson.BornMonth = _bornMonth;
+            selectorPerson.BornDay = _bornDay;
+            Add(selectorPerson);
+            return selectorPerson;
         }
 
 

@@ -144,20 +144,20 @@ namespace VELVITO.Library.Core
         private static RuleResult ValidateValueFormat(object target, RuleArgs e)
         {
             bool result = true;
-            var abn = target as ContactAddressNet;
+            var addressNet = target as ContactAddressNet;
 
-            if (abn._suppressValidation) return new RuleResult(true);
+            if (addressNet._suppressValidation) return new RuleResult(true);
 
-            if (abn.IDContactAddressNetType == (int)AddressNetTypes.Email)
+            if (addressNet.IDContactAddressNetType == (int)AddressNetTypes.Email)
             {
                 RegExRuleArgs args = new RegExRuleArgs(ValueProperty, RegExPatterns.SimpleEmail, RegExRuleArgs.NullResultOptions.FailRule);
                 return CommonRules.RegExMatch(target, args);
             }
-            else if (abn.IDContactAddressNetType == (int)AddressNetTypes.Url)
+            else if (addressNet.IDContactAddressNetType == (int)AddressNetTypes.Url)
             {
                 return CommonRules.UriWellFormed(target, e);
             }
-            else if (abn.IDContactAddressNetType == (int)AddressNetTypes.Facebook)
+            else if (addressNet.IDContactAddressNetType == (int)AddressNetTypes.Facebook)
             {
                 return CommonRules.UriWellFormed(target, e);
             }

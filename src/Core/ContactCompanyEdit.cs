@@ -233,9 +233,9 @@ namespace VELVITO.Library.Core
         {
             if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server)
             {
-                var ccompEdit = new ContactCompanyEdit();
-                ccompEdit.Create();
-                return ccompEdit;
+                var companyEdit = new ContactCompanyEdit();
+                companyEdit.Create();
+                return companyEdit;
             }
             else
                 return DataPortal.Create<ContactCompanyEdit>();
@@ -245,9 +245,9 @@ namespace VELVITO.Library.Core
         {
             if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server)
             {
-                var ccompEdit = new ContactCompanyEdit();
-                ccompEdit.Create(new CreateCriteria(idCountry));
-                return ccompEdit;
+                var companyEdit = new ContactCompanyEdit();
+                companyEdit.Create(new CreateCriteria(idCountry));
+                return companyEdit;
             }
             else
                 return DataPortal.Create<ContactCompanyEdit>(new CreateCriteria(idCountry));
@@ -262,9 +262,9 @@ namespace VELVITO.Library.Core
         {
             if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server)
             {
-                var ccompEdit = new ContactCompanyEdit();
-                ccompEdit.Fetch(criteria);
-                return ccompEdit;
+                var companyEdit = new ContactCompanyEdit();
+                companyEdit.Fetch(criteria);
+                return companyEdit;
             }
             else
                 return DataPortal.Fetch<ContactCompanyEdit>(criteria);

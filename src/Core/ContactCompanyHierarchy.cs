@@ -92,9 +92,9 @@ namespace VELVITO.Library.Core
         {
             if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server)
             {
-                var ccomps = new ContactCompanyHierarchy();
-                ccomps.Fetch(criteria);
-                return ccomps;
+                var hierarchy = new ContactCompanyHierarchy();
+                hierarchy.Fetch(criteria);
+                return hierarchy;
             }
             else
                 return DataPortal.Fetch<ContactCompanyHierarchy>(criteria);
@@ -122,9 +122,9 @@ namespace VELVITO.Library.Core
             {
                 return Task.Run(() =>
                 {
-                    var ccomps = new ContactCompanyHierarchy();
-                    ccomps.Fetch(criteria);
-                    return ccomps;
+                    var hierarchy = new ContactCompanyHierarchy();
+                    hierarchy.Fetch(criteria);
+                    return hierarchy;
                 });
             }
             else

@@ -406,7 +406,7 @@ namespace VELVITO.Library.Doc
             // Holds an exception from the post-close step so that AfterClose still runs before it
             // is rethrown.
             Exception deferredError = null;
-            DrawPayments();
+            EnsurePaymentFlowLoaded();
 
             // Fiscal records are created before the close, so an exception here leaves the
             // document unclosed. EET records come after the close, so the two paths fail in
@@ -440,7 +440,7 @@ namespace VELVITO.Library.Doc
         /// </summary>
         public override async Task Close(ParameterMap additionalParameters = null)
         {
-            DrawPayments();
+            EnsurePaymentFlowLoaded();
 
             await TaxRecordsFiscalCreateCore();
             await base.Close(additionalParameters);
@@ -478,7 +478,7 @@ namespace VELVITO.Library.Doc
             await TaxRecordsEETCreateCore();
         }
 
-        private void DrawPayments()
+        private void EnsurePaymentFlowLoaded()
         {
             if (FlowForDebtPaymentCollection != null)
                 _ = FlowForDebtPaymentCollection.Where(f => f.IDObjectType == (int)EFlowObjectType.FlowForPayment).FirstOrDefault() as FlowForPayment;

@@ -567,9 +567,9 @@ namespace VELVITO.Library.Doc {
         /// </summary>
         public override bool CanDeleteDoc() {
             if (HasFlowForDebtPaymentCollection) {
-                FlowForPayment fw = FlowForDebtPaymentCollection.FirstOrDefault(f => f.IDObjectType == 20060) as FlowForPayment;
-                if (fw != null) {
-                    if (fw.FlowPaymentCollection.Where(p => p.IDAccountType == 80 && p.Price != decimal.MinValue).Select(p => p.Price).DefaultIfEmpty(0).Sum() != 0) {
+                FlowForPayment paymentFlow = FlowForDebtPaymentCollection.FirstOrDefault(f => f.IDObjectType == 20060) as FlowForPayment;
+                if (paymentFlow != null) {
+                    if (paymentFlow.FlowPaymentCollection.Where(p => p.IDAccountType == 80 && p.Price != decimal.MinValue).Select(p => p.Price).DefaultIfEmpty(0).Sum() != 0) {
                         return false;
                     }
                 }

@@ -172,9 +172,9 @@ namespace VELVITO.Library.Doc
 			// data portal instead.
 			if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server)
 			{
-				FlowForDebt flow4debt = new FlowForDebt();
-				flow4debt.Create(criteria);
-				return flow4debt;
+				FlowForDebt debtFlow = new FlowForDebt();
+				debtFlow.Create(criteria);
+				return debtFlow;
 			}
 			return DataPortal.Create<FlowForDebt>(criteria);
 		}

@@ -222,21 +222,21 @@ namespace VELVITO.Library.Doc
                     // amounts. A zero price is skipped in the new case only.
                     if (flowPayment.IsNew && !flowPayment.IsDeleted)
                     {
-                        decimal dpp = debtInfo.Price;
-                        if (dpp != 0)
+                        decimal debtPrice = debtInfo.Price;
+                        if (debtPrice != 0)
                         {
                             // Price is overwritten with the negated amount while PriceUnitInclVAT
                             // accumulates it. A payment of 80 sets Price to -80 and raises
                             // PriceUnitInclVAT by 80.
-                            advanceBlock.Price = -dpp;
-                            advanceBlock.PriceUnitInclVAT += dpp;
+                            advanceBlock.Price = -debtPrice;
+                            advanceBlock.PriceUnitInclVAT += debtPrice;
                         }
                     }
                     else if (!flowPayment.IsNew && flowPayment.IsDeleted)
                     {
-                        decimal dpp = debtInfo.Price;
-                        advanceBlock.Price = -dpp;
-                        advanceBlock.PriceUnitInclVAT += dpp;
+                        decimal debtPrice = debtInfo.Price;
+                        advanceBlock.Price = -debtPrice;
+                        advanceBlock.PriceUnitInclVAT += debtPrice;
                     }
 
                     // The debt link and the save happen even when neither branch above changed an

@@ -159,11 +159,11 @@ namespace VELVITO.Library.Doc {
             get {
                 decimal result = 0;
 
-                foreach (FlowPrice itempsa in this) {
+                foreach (FlowPrice flowPriceItem in this) {
                     // Every code that starts with "DiscountPriceTotal" counts, so several such
                     // lines add up into one total; with none the result is 0.
-                    if (itempsa.FlowPriceCode.StartsWith("DiscountPriceTotal"))
-                        result = result + itempsa.ValueInclVAT;
+                    if (flowPriceItem.FlowPriceCode.StartsWith("DiscountPriceTotal"))
+                        result = result + flowPriceItem.ValueInclVAT;
                 }
 
                 return result;
@@ -174,9 +174,9 @@ namespace VELVITO.Library.Doc {
             get {
                 decimal result = 0;
 
-                foreach (FlowPrice itempsa in this) {
-                    if (itempsa.FlowPriceCode.StartsWith("DiscountPriceTotal"))
-                        result = result + itempsa.ValueExclVAT;
+                foreach (FlowPrice flowPriceItem in this) {
+                    if (flowPriceItem.FlowPriceCode.StartsWith("DiscountPriceTotal"))
+                        result = result + flowPriceItem.ValueExclVAT;
                 }
 
                 return result;
@@ -191,9 +191,9 @@ namespace VELVITO.Library.Doc {
             get {
                 decimal result = 0;
 
-                foreach (FlowPrice itempsa in this) {
-                    if (itempsa.FlowPriceCode.StartsWith("DiscountPriceTotal"))
-                        result = result + itempsa.DiscountRate;
+                foreach (FlowPrice flowPriceItem in this) {
+                    if (flowPriceItem.FlowPriceCode.StartsWith("DiscountPriceTotal"))
+                        result = result + flowPriceItem.DiscountRate;
                 }
 
                 return result;
@@ -204,9 +204,9 @@ namespace VELVITO.Library.Doc {
             get {
                 decimal result = 0;
 
-                foreach (FlowPrice itempsa in this) {
-                    if (itempsa.FlowPriceCode.StartsWith("DiscountPriceTotal"))
-                        result = result + itempsa.ValueExclVATPerMU;
+                foreach (FlowPrice flowPriceItem in this) {
+                    if (flowPriceItem.FlowPriceCode.StartsWith("DiscountPriceTotal"))
+                        result = result + flowPriceItem.ValueExclVATPerMU;
                 }
 
                 return result;
@@ -217,9 +217,9 @@ namespace VELVITO.Library.Doc {
             get {
                 decimal result = 0;
 
-                foreach (FlowPrice itempsa in this) {
-                    if (itempsa.FlowPriceCode.StartsWith("DiscountPriceTotal"))
-                        result = result + itempsa.ValueInclVATPerMU;
+                foreach (FlowPrice flowPriceItem in this) {
+                    if (flowPriceItem.FlowPriceCode.StartsWith("DiscountPriceTotal"))
+                        result = result + flowPriceItem.ValueInclVATPerMU;
                 }
 
                 return result;

@@ -255,7 +255,7 @@ namespace VELVITO.Library.Item
             // Barcodes with no changes are never sent to the procedure.
             if (!IsDirty) return;
 
-            var vrtMap = new DataMap
+            var barCodeMap = new DataMap
             {
                 { "IDUser", ApplicationContext.User.Identity.IDUser }
             };
@@ -263,16 +263,16 @@ namespace VELVITO.Library.Item
             if (IsNew)
             {
                 // A new row passes the id as a null output parameter for pItemBarCode_IU to fill.
-                vrtMap.Add((nameof(ItemBarCode.IDItemBarCode), typeof(int)), null);
+                barCodeMap.Add((nameof(ItemBarCode.IDItemBarCode), typeof(int)), null);
             }
 
-            Update("pItemBarCode_IU", vrtMap);
+            Update("pItemBarCode_IU", barCodeMap);
 
             if (IsNew)
             {
                 // This replaces the temporary negative id with the one the procedure returned. It
                 // relies on the "@IDItemBarCode" entry being filled in.
-                LoadProperty(IDItemBarCodeProperty, (int)vrtMap["@IDItemBarCode"]);
+                LoadProperty(IDItemBarCodeProperty, (int)barCodeMap["@IDItemBarCode"]);
             }
 
             MarkOld();
@@ -283,7 +283,7 @@ namespace VELVITO.Library.Item
             // A barcode that was never saved has no row to remove.
             if (!IsDirty || IsNew) return;
 
-            var vrtMap = new DataMap
+            var barCodeMap = new DataMap
             {
                 { (nameof(ItemBarCode.IDItemBarCode), typeof(int)), ReadProperty(IDItemBarCodeProperty) },
                 { ("IDUser", typeof(int)), ApplicationContext.User.Identity.IDUser }

@@ -221,8 +221,8 @@ namespace VELVITO.Library.Item
                 return int.MinValue;
 
             int maxLinkPosition = 0;
-            if (this.Count(sIL => !sIL.IsForeignItemLink) > 0)
-                maxLinkPosition = this.Where(sIL => !sIL.IsForeignItemLink).Max(sIL => sIL.Position);
+            if (this.Count(itemLink => !itemLink.IsForeignItemLink) > 0)
+                maxLinkPosition = this.Where(itemLink => !itemLink.IsForeignItemLink).Max(itemLink => itemLink.Position);
 
             if (maxLinkPosition < 99)
                 return maxLinkPosition += 1;

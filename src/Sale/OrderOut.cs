@@ -233,9 +233,9 @@ namespace VELVITO.Library.Sale
                 // missing total also shows as 0.
                 return string.Format("{0} {1} | {2} {3:N2}",
                     Resources.OrderOut_HeaderText_Items,
-                    FlowCollection.Count(oof => oof.IsMainFlow) == 0
+                    FlowCollection.Count(orderOutFlow => orderOutFlow.IsMainFlow) == 0
                         ? 0
-                        : FlowCollection.Where(oof => oof.IsMainFlow).Sum(oof => oof.Amount == decimal.MinValue ? 0 : oof.Amount),
+                        : FlowCollection.Where(orderOutFlow => orderOutFlow.IsMainFlow).Sum(orderOutFlow => orderOutFlow.Amount == decimal.MinValue ? 0 : orderOutFlow.Amount),
                     Resources.OrderOut_HeaderText_Price,
                     PriceTotalInclVAT == decimal.MinValue ? 0 : PriceTotalInclVAT);
             }
@@ -554,20 +554,20 @@ namespace VELVITO.Library.Sale
             {
                 if (IDDocType == 10010)
                 {
-                    FlowForDebt ffd = DebtFlowForDebtPaymentCollection.FirstOrDefault(f => f.IDObjectType == (int)FlowObjectType.FlowForDebt) as FlowForDebt;
+                    FlowForDebt flowForDebt = DebtFlowForDebtPaymentCollection.FirstOrDefault(f => f.IDObjectType == (int)FlowObjectType.FlowForDebt) as FlowForDebt;
 
-                    if (ffd == null)
+                    if (flowForDebt == null)
                     {
                         return 0;
                     }
 
                     if (FlowForPaymentPriceTotal == 0)
                     {
-                        return ffd.PriceRest;
+                        return flowForDebt.PriceRest;
                     }
                     else
                     {
-                        return ffd.Price;
+                        return flowForDebt.Price;
                     }
                 }
 

@@ -136,14 +136,14 @@ namespace VELVITO.Library.Store
       // An int.MinValue role or stock in the criteria means "any". The allow flags widen the
       // filter when true. The "as" cast yields null if the dial is missing or of another type, and
       // Where would then throw.
-      foreach (StoreInfoDialEntry dii in (ToolSupport.GetDial("StoreInfoDialX") as StoreInfoDial).Where(p => 
+      foreach (StoreInfoDialEntry dialEntry in (ToolSupport.GetDial("StoreInfoDialX") as StoreInfoDial).Where(p => 
         p.IDBranch == criteria.IDContact
         && (criteria.IDStoreRole == int.MinValue || p.IDStoreRole == criteria.IDStoreRole)
         && (criteria.AllowStoreWithoutEval || p.IDStoreEval != int.MinValue)
         && (criteria.AllowStoreDescriptorType || p.IDStoreDescriptorType == int.MinValue)
         && (criteria.IDStock == int.MinValue || p.IDStock == criteria.IDStock)))
       {
-        Add(StoreInfo.Get(dii.ID, dii.IDStoreRole, dii.IDStoreEval, dii.IDStoreDescriptorType, dii.StoreTypeCode, dii.StoreTypeName, dii.StockCode, dii.StockName, dii.StoreEvalName, dii.IDCurrency, dii.IsDefault, dii.IDStock, dii.IDContactLocationRoot));
+        Add(StoreInfo.Get(dialEntry.ID, dialEntry.IDStoreRole, dialEntry.IDStoreEval, dialEntry.IDStoreDescriptorType, dialEntry.StoreTypeCode, dialEntry.StoreTypeName, dialEntry.StockCode, dialEntry.StockName, dialEntry.StoreEvalName, dialEntry.IDCurrency, dialEntry.IsDefault, dialEntry.IDStock, dialEntry.IDContactLocationRoot));
       }
       
       // The blank entry is appended after the real stores, so it appears last in the list. It is

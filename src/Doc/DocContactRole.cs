@@ -129,10 +129,10 @@ namespace VELVITO.Library.Doc
 				{
 					switch (IDContactObjectType)
 					{
-						case 1001: //ID_OBJECTTYPE_CONTACTCOMPANY
+						case (int)Core.ObjectTypes.ContactCompany:
 							LoadProperty(ContactProperty, ContactCompany.Get(IDContact));
 							break;
-						case 1003: //ID_OBJECTTYPE_CONTACTPERSON
+						case (int)Core.ObjectTypes.ContactPerson:
 							LoadProperty(ContactProperty, ContactPerson.Get(IDContact));
 							break;
 					}

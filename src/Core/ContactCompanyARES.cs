@@ -28,7 +28,9 @@ namespace VELVITO.Library.Core
 		/// Finstat is enabled. Every other country gets only the reduced comparison and a VAT
 		/// check.
 		/// </summary>
-		public bool ARESType { get { return IDCountry == 53 || (IDCountry == 185 && FinstatEnabled); } }
+		public bool ARESType { get { return IsARESCountry(IDCountry); } }
+
+		private bool IsARESCountry(int idCountry) { return idCountry == 53 || (idCountry == 185 && FinstatEnabled); }
 
 		public const string DataTemplateNameDefault = "ARESTemplate";
 		public bool SuccesfullyLoaded { get { return ReadProperty(SuccesfullyLoadedProperty); } internal set { LoadProperty(SuccesfullyLoadedProperty, value); } }
@@ -202,7 +204,7 @@ namespace VELVITO.Library.Core
 			// A lookup needs an editable parent contact with a country set. It also needs either a
 			// company number, which works only for register-backed countries, or a VAT number to
 			// verify.
-			return !contactCompany.IsReadOnly && (contactCompany.IDCountry != Int32.MinValue && (!String.IsNullOrEmpty(contactCompany.NumID) && (contactCompany.IDCountry == 53 || (contactCompany.IDCountry == 185 && this.FinstatEnabled)) || !String.IsNullOrEmpty(contactCompany.VATNumForVerify)));
+			return !contactCompany.IsReadOnly && (contactCompany.IDCountry != Int32.MinValue && (!String.IsNullOrEmpty(contactCompany.NumID) && IsARESCountry(contactCompany.IDCountry) || !String.IsNullOrEmpty(contactCompany.VATNumForVerify)));
 		}
 		#endregion
 

@@ -172,8 +172,8 @@ namespace VELVITO.Library.Core
             ValidationRules.AddRule(ZipFormat, new RuleArgs(ZIPProperty));
 
             // ZipFormat reads IDCountry, so a country change has to re-run the ZIP rules. A
-            // postcode valid under one country can become invalid under the Czech Republic, or the other way
-            // round.
+            // postcode valid under one country can become invalid under the Czech Republic, or the
+            // other way round.
             ValidationRules.AddDependentProperty(IDCountryProperty, ZIPProperty, true);
         }
 
@@ -199,8 +199,8 @@ namespace VELVITO.Library.Core
             if (original.IDCountry == CountryIDCzechRepublic)
             {
                 // Only Czech addresses get a pattern check. NullResultOptions.RuleFalse makes an
-                // empty postcode fail for the Czech Republic, while other countries accept any postcode up to
-                // 5 characters.
+                // empty postcode fail for the Czech Republic, while other countries accept any
+                // postcode up to 5 characters.
                 var args = new RegExRuleArgs(ZIPProperty, RegExPatterns.ContactZipGermany, RegExRuleArgs.NullResultOptions.RuleFalse);
                 return AvalancheX.Validation.CommonRules.RegExMatch(target, args);
             }
@@ -320,8 +320,8 @@ namespace VELVITO.Library.Core
             // country overrides it.
             Create();
 
-            // int.MinValue means "no country given", so the Czech Republic default from Create() stays in
-            // place.
+            // int.MinValue means "no country given", so the Czech Republic default from Create()
+            // stays in place.
             if (criteria.IDCountry != int.MinValue)
                 LoadProperty(IDCountryProperty, criteria.IDCountry);
             ValidationRules.CheckRules();

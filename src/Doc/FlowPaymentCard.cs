@@ -165,9 +165,7 @@ namespace VELVITO.Library.Doc
 			FlowDebtInfo[] flowDebtList = null, decimal indivisiblePrice = Decimal.MinValue)
 		{
 			FlowPaymentCard ret = new FlowPaymentCard();
-			// The criteria take idAccount before idAccountRole, which is a different order from
-			// this method's parameters.
-			ret.Create(new FlowPayment.Criteria(idFlow, idAccountType, idAccount, idAccountRole, accountName,
+			ret.Create(new FlowPayment.Criteria(idFlow, idAccountType, idAccountRole, idAccount, accountName,
 				idCurrency, price, noDisclose, idCurrencyRateExchange, currencyRateExchangeRate, currencyRateExchangeQuantity,
 				flowDebtList, false, indivisiblePrice));
 			return ret;

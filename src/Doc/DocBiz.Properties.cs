@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using BRATEREX.Library.Properties;
 
 namespace VELVITO.Library.Doc
 {
@@ -325,7 +326,7 @@ namespace VELVITO.Library.Doc
             foreach (var flowDiscount in flowListWithSumDiscount)
             {
                 var f = flowDiscount.Item1;
-                var flowAmount = flowDiscount.Item2;
+                var flowDiscountTotal = flowDiscount.Item2;
 
                 switch (IDVATCalcType)
                 {
@@ -339,7 +340,7 @@ namespace VELVITO.Library.Doc
 
                         // The total row discount is spread back over the unit price. Example: unit
                         // price 100, amount 4, captured discount -40 gives 100 - (-40 / 4) = 110.
-                        f.PriceUnitExclVAT = f.PriceUnitExclVAT - (flowAmount / f.Amount);
+                        f.PriceUnitExclVAT = f.PriceUnitExclVAT - (flowDiscountTotal / f.Amount);
                         break;
                     case 20:
                         if (f.DiscountPriceTotalInclVATSTAFF != 0)
@@ -347,7 +348,7 @@ namespace VELVITO.Library.Doc
                             f.DiscountPriceTotalInclVATSTAFF = 0;
                         }
 
-                        f.PriceUnitInclVAT = f.PriceUnitInclVAT - (flowAmount / f.Amount);
+                        f.PriceUnitInclVAT = f.PriceUnitInclVAT - (flowDiscountTotal / f.Amount);
                         break;
                 }
 
@@ -414,7 +415,7 @@ namespace VELVITO.Library.Doc
                 var retColumnValue = 0m;
                 if (HasFlowForDebtPaymentCollection)
                 {
-                    retColumnValue = FlowForDebtPaymentCollection.Where(f => f.IDObjectType == 20070)
+                    retColumnValue = FlowForDebtPaymentCollection.Where(f => f.IDObjectType == (int)FlowObjectType.FlowForAdvanceCancel)
                     .Sum(f => f.PriceTotalInclVAT);
                 }
                 return retColumnValue;
@@ -435,7 +436,7 @@ namespace VELVITO.Library.Doc
                 var retColumnValue = 0m;
                 if (HasFlowForDebtPaymentCollection)
                 {
-                    retColumnValue = FlowForDebtPaymentCollection.Where(f => f.IDObjectType == 20070)
+                    retColumnValue = FlowForDebtPaymentCollection.Where(f => f.IDObjectType == (int)FlowObjectType.FlowForAdvanceCancel)
                     .Sum(f => f.PriceTotalExclVAT);
                 }
                 return retColumnValue;
@@ -458,7 +459,7 @@ namespace VELVITO.Library.Doc
                 var retColumnValue = 0m;
                 if (HasFlowForDebtPaymentCollection)
                 {
-                    retColumnValue = FlowForDebtPaymentCollection.Where(f => f.IDObjectType == 20030)
+                    retColumnValue = FlowForDebtPaymentCollection.Where(f => f.IDObjectType == (int)FlowObjectType.FlowForAdvanceBlock)
                     .Sum(f => f.PriceTotalInclVAT);
                 }
                 return retColumnValue;
@@ -479,7 +480,7 @@ namespace VELVITO.Library.Doc
                 var retColumnValue = 0m;
                 if (HasFlowForDebtPaymentCollection)
                 {
-                    retColumnValue = FlowForDebtPaymentCollection.Where(f => f.IDObjectType == 20030)
+                    retColumnValue = FlowForDebtPaymentCollection.Where(f => f.IDObjectType == (int)FlowObjectType.FlowForAdvanceBlock)
                     .Sum(f => f.PriceTotalExclVAT);
                 }
                 return retColumnValue;
@@ -502,7 +503,7 @@ namespace VELVITO.Library.Doc
                 var retColumnValue = 0m;
                 if (HasFlowForDebtPaymentCollection)
                 {
-                    retColumnValue = FlowForDebtPaymentCollection.Where(f => f.IDObjectType == 20040)
+                    retColumnValue = FlowForDebtPaymentCollection.Where(f => f.IDObjectType == (int)FlowObjectType.FlowForAdvanceApply)
                     .Sum(f => f.PriceTotalInclVAT);
                 }
                 return retColumnValue;
@@ -523,7 +524,7 @@ namespace VELVITO.Library.Doc
                 var retColumnValue = 0m;
                 if (HasFlowForDebtPaymentCollection)
                 {
-                    retColumnValue = FlowForDebtPaymentCollection.Where(f => f.IDObjectType == 20040)
+                    retColumnValue = FlowForDebtPaymentCollection.Where(f => f.IDObjectType == (int)FlowObjectType.FlowForAdvanceApply)
                     .Sum(f => f.PriceTotalExclVAT);
                 }
                 return retColumnValue;
@@ -549,7 +550,7 @@ namespace VELVITO.Library.Doc
                 {
                     // Only object type 20050 counts as debt, summed over Price rather than the VAT
                     // prices.
-                    FlowForDebtPriceTotalRtn = DebtFlowForDebtPaymentCollection.Where(f => f.IDObjectType == 20050)
+                    FlowForDebtPriceTotalRtn = DebtFlowForDebtPaymentCollection.Where(f => f.IDObjectType == (int)FlowObjectType.FlowForDebt)
                     .Sum(f => f.Price);
                 }
                 return FlowForDebtPriceTotalRtn;
@@ -572,7 +573,7 @@ namespace VELVITO.Library.Doc
                 {
                     // Object type 20020 counts as advance, read from the same debt collection as
                     // the debt total.
-                    FlowForAdvancePriceTotalRtn = DebtFlowForDebtPaymentCollection.Where(f => f.IDObjectType == 20020)
+                    FlowForAdvancePriceTotalRtn = DebtFlowForDebtPaymentCollection.Where(f => f.IDObjectType == (int)FlowObjectType.FlowForAdvance)
                     .Sum(f => f.Price);
                 }
                 return FlowForAdvancePriceTotalRtn;
@@ -590,15 +591,15 @@ namespace VELVITO.Library.Doc
         {
             get
             {
-                decimal FlowForAdvancePriceTotalRtn = 0;
+                decimal FlowForAdvanceCancelPriceTotalRtn = 0;
                 if (HasFlowForDebtPaymentCollection)
                 {
                     // Object type 20070 rows are taken from the debt collection here, while the
                     // incl./excl. VAT cancel totals read them from the main collection.
-                    FlowForAdvancePriceTotalRtn = DebtFlowForDebtPaymentCollection.Where(f => f.IDObjectType == 20070)
+                    FlowForAdvanceCancelPriceTotalRtn = DebtFlowForDebtPaymentCollection.Where(f => f.IDObjectType == (int)FlowObjectType.FlowForAdvanceCancel)
                     .Sum(f => f.Price);
                 }
-                return FlowForAdvancePriceTotalRtn;
+                return FlowForAdvanceCancelPriceTotalRtn;
             }
         }
 
@@ -616,7 +617,7 @@ namespace VELVITO.Library.Doc
                 decimal FlowForAdvanceBlockPriceTotalRtn = 0;
                 if (HasFlowForDebtPaymentCollection)
                 {
-                    FlowForAdvanceBlockPriceTotalRtn = FlowForDebtPaymentCollection.Where(f => f.IDObjectType == 20030)
+                    FlowForAdvanceBlockPriceTotalRtn = FlowForDebtPaymentCollection.Where(f => f.IDObjectType == (int)FlowObjectType.FlowForAdvanceBlock)
                     .Sum(f => f.Price);
                 }
                 return FlowForAdvanceBlockPriceTotalRtn;
@@ -637,7 +638,7 @@ namespace VELVITO.Library.Doc
                 decimal FlowForAdvanceApplyPriceTotalRtn = 0;
                 if (HasFlowForDebtPaymentCollection)
                 {
-                    FlowForAdvanceApplyPriceTotalRtn = FlowForDebtPaymentCollection.Where(f => f.IDObjectType == 20040)
+                    FlowForAdvanceApplyPriceTotalRtn = FlowForDebtPaymentCollection.Where(f => f.IDObjectType == (int)FlowObjectType.FlowForAdvanceApply)
                     .Sum(f => f.Price);
                 }
                 return FlowForAdvanceApplyPriceTotalRtn;

@@ -33,7 +33,7 @@ namespace VELVITO.Library.Doc
         /// </returns>
         private static RuleResult ValidateDocCancelReasonNote(object target, RuleArgs e)
         {
-            var args = new RuleResult(true);
+            var result = new RuleResult(true);
             var cur = target as DocBiz<T, C, B>;
             // The conditions short-circuit in order, so the dial lookup runs only for a set reason
             // type, and the note is required only when that type's code is "OTHER".
@@ -46,7 +46,7 @@ namespace VELVITO.Library.Doc
                 return RuleResult.Failure(Resources.DocBiz_ValidateDocCancelReasonNoteErrorText);
             }
 
-            return args;
+            return result;
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace VELVITO.Library.Doc
         /// <returns>The rule result: true if validation is ok, false if validation failed.</returns>
         private static AvalancheX.Validation.RuleResult ValidateVATReverseCharge(object target, AvalancheX.Validation.RuleArgs e)
         {
-            var args = new RuleResult(true);
+            var result = new RuleResult(true);
             var idoc = target as DocBiz<T, C, B>;
             if (idoc != null)
             {
@@ -78,14 +78,14 @@ namespace VELVITO.Library.Doc
                             return RuleResult.Failure(
                                 string.Format(
                                     Resources.DocBiz_ValidateVATReverseCharge,
-                                    idCountry == 185 ? 5000m : 100000m,
+                                    idCountry == 185 ? DocPrice.VATReverseChargeExclVATLimitSK : DocPrice.VATReverseChargeExclVATLimit,
                                     idoc.CurrencyCode));
                         }
                     }
                 }
             }
 
-            return args;
+            return result;
         }
 
         /// <summary>
@@ -130,7 +130,7 @@ namespace VELVITO.Library.Doc
                 // Only lines in the document price that carry a reverse-charge type count, summed
                 // excluding VAT; the limit is strict, so a sum equal to the limit fails. Example:
                 // country 185 with lines of 3000 and 2000 gives 5000, which is not below 5000.
-                return (from f in this.FlowCollection where f.IsIncludedInDocPrice && f.IDVATReverseChargeType != ToolSupport.InValidIDValue select f.PriceTotalExclVAT).Sum() < (idCountry == 185 ? 5000 : 100000);
+                return (from f in this.FlowCollection where f.IsIncludedInDocPrice && f.IDVATReverseChargeType != ToolSupport.InValidIDValue select f.PriceTotalExclVAT).Sum() < (idCountry == 185 ? DocPrice.VATReverseChargeExclVATLimitSK : DocPrice.VATReverseChargeExclVATLimit);
             }
 
             return true;
@@ -144,7 +144,7 @@ namespace VELVITO.Library.Doc
         /// <returns>The rule result: true if validation is ok, false if validation failed.</returns>
         private static AvalancheX.Validation.RuleResult ValidateVATNumCheck(object target, AvalancheX.Validation.RuleArgs e)
         {
-            var args = new RuleResult(true);
+            var result = new RuleResult(true);
             var idoc = target as DocBiz<T, C, B>;
             if (idoc != null
                 && !idoc.SuppressValidateVATNumCheck)
@@ -155,7 +155,7 @@ namespace VELVITO.Library.Doc
                 }
             }
 
-            return args;
+            return result;
         }
 
         /// <summary>

@@ -7,6 +7,7 @@ namespace VELVITO.Library.Doc
     using System.Collections.ObjectModel;
     using VELVITO.Library.Common;
     using VELVITO.Library.Tax;
+    using BRATEREX.Library.Properties;
 
     public sealed class DocBizService : IDocBizService
     {
@@ -414,7 +415,7 @@ namespace VELVITO.Library.Doc
                         }
 
                         decimal flowDiscountPriceInclVATShareSUM = 0;
-                        decimal flowDiscountPriceInclVATShareSUM2 = 0;
+                        decimal flowDiscountPriceExclVATShareSUM2 = 0;
 
                         for (var i = 0; i < docDiscountPriceShares.Count; i++)
                         {
@@ -441,7 +442,7 @@ namespace VELVITO.Library.Doc
                                 docDiscountPriceShare.Item1.DiscountPriceTotalInclVATSHARE += flowDiscountPriceInclVATShare;
                             }
 
-                            flowDiscountPriceInclVATShareSUM2 += (docDiscountPriceShare.Item1.DiscountPriceTotalExclVATSHARE - flowDiscountPriceExclVATShareOLD);
+                            flowDiscountPriceExclVATShareSUM2 += (docDiscountPriceShare.Item1.DiscountPriceTotalExclVATSHARE - flowDiscountPriceExclVATShareOLD);
                         }
 
                         if (!discountPriceTotalSTAFFChanged)
@@ -453,9 +454,8 @@ namespace VELVITO.Library.Doc
                             docBiz.DiscountPriceTotalSTAFFRateInternal = docPriceTotalInclVATShareSum != decimal.Zero ? docDiscountPriceInclVATShareRest / docPriceTotalInclVATShareSum * 100 : decimal.Zero;
                         }
 
-                        // Despite its name, this sum holds excl-VAT changes. It becomes the
-                        // document's excl-VAT STAFF total.
-                        docBiz.DiscountPriceTotalExclVATSTAFFInternal = flowDiscountPriceInclVATShareSUM2;
+                        // The sum of excl-VAT changes becomes the document's excl-VAT STAFF total.
+                        docBiz.DiscountPriceTotalExclVATSTAFFInternal = flowDiscountPriceExclVATShareSUM2;
                     }
 
                     //Jiné náklady doklad
@@ -522,7 +522,7 @@ namespace VELVITO.Library.Doc
                         docDiscountPriceInclVATShareRest = docPriceTotalInclVATShareSum * (docBiz.DiscountPriceTotalPARTNERRate / 100);
 
                         decimal flowDiscountPriceInclVATShareSUM = 0;
-                        decimal flowDiscountPriceInclVATShareSUM2 = 0;
+                        decimal flowDiscountPriceExclVATShareSUM2 = 0;
 
                         for (var i = 0; i < docDiscountPriceShares.Count; i++)
                         {
@@ -545,12 +545,12 @@ namespace VELVITO.Library.Doc
                                 docDiscountPriceShare.Item1.DiscountPriceTotalInclVATSHARE += flowDiscountPriceInclVATShare;
                             }
 
-                            flowDiscountPriceInclVATShareSUM2 += (docDiscountPriceShare.Item1.DiscountPriceTotalExclVATSHARE - flowDiscountPriceExclVATShareOLD);
+                            flowDiscountPriceExclVATShareSUM2 += (docDiscountPriceShare.Item1.DiscountPriceTotalExclVATSHARE - flowDiscountPriceExclVATShareOLD);
                         }
 
                         docBiz.DiscountPriceTotalInclVATPARTNERInternal = docDiscountPriceInclVATShareRest;
 
-                        docBiz.DiscountPriceTotalExclVATPARTNERInternal = flowDiscountPriceInclVATShareSUM2;
+                        docBiz.DiscountPriceTotalExclVATPARTNERInternal = flowDiscountPriceExclVATShareSUM2;
                     }
 
                     //Jiné náklady
@@ -561,7 +561,7 @@ namespace VELVITO.Library.Doc
                         docDiscountPriceInclVATShareRest = docPriceTotalInclVATShareSum * (docBiz.DiscountPriceTotalPAYMENTRate / 100);
 
                         decimal flowDiscountPriceInclVATShareSUM = 0;
-                        decimal flowDiscountPriceInclVATShareSUM2 = 0;
+                        decimal flowDiscountPriceExclVATShareSUM2 = 0;
 
                         for (var i = 0; i < docDiscountPriceShares.Count; i++)
                         {
@@ -584,12 +584,12 @@ namespace VELVITO.Library.Doc
                                 docDiscountPriceShare.Item1.DiscountPriceTotalInclVATSHARE += flowDiscountPriceInclVATShare;
                             }
 
-                            flowDiscountPriceInclVATShareSUM2 += (docDiscountPriceShare.Item1.DiscountPriceTotalExclVATSHARE - flowDiscountPriceExclVATShareOLD);
+                            flowDiscountPriceExclVATShareSUM2 += (docDiscountPriceShare.Item1.DiscountPriceTotalExclVATSHARE - flowDiscountPriceExclVATShareOLD);
                         }
 
                         docBiz.DiscountPriceTotalInclVATPAYMENTInternal = docDiscountPriceInclVATShareRest;
 
-                        docBiz.DiscountPriceTotalExclVATPAYMENTInternal = flowDiscountPriceInclVATShareSUM2;
+                        docBiz.DiscountPriceTotalExclVATPAYMENTInternal = flowDiscountPriceExclVATShareSUM2;
                     }
                 }
 
@@ -825,7 +825,7 @@ namespace VELVITO.Library.Doc
                     // The receivable is the entry with object type 20050. It is created on first
                     // use, so a document of these types always has exactly one after a
                     // recalculation.
-                    var flowForDebt = docBiz.FlowForDebtPaymentCollection.FirstOrDefault(f => f.IDObjectType == 20050) as FlowForDebt;
+                    var flowForDebt = docBiz.FlowForDebtPaymentCollection.FirstOrDefault(f => f.IDObjectType == (int)FlowObjectType.FlowForDebt) as FlowForDebt;
                     if (flowForDebt == null)
                     {
                         flowForDebt = FlowForDebt.New(docBiz.IDDoc, docBiz.FlowForDebtPaymentCollection.GetNewRowNumber(), 30, 0, int.MinValue, int.MinValue);
@@ -1267,9 +1267,9 @@ namespace VELVITO.Library.Doc
         {
             // Here VAT is taken out of the converted incl-VAT total. Example: 121 at 0.21 gives a
             // base of 100 and a value of 21, so base plus value always equals the converted total.
-            decimal docPriceTotalInclVATRounded = CurrencyRateCalc.Calculate(flowBiz.PriceTotalInclVAT, docBiz.CurrencyRateTaxRate, docBiz.CurrencyRateTaxQuantity);
-            flowBiz.VATBase = docPriceTotalInclVATRounded / (decimal.One + flowBiz.TaxVATRate);
-            flowBiz.VATValue = docPriceTotalInclVATRounded - flowBiz.VATBase;
+            decimal flowPriceTotalInclVATConverted = CurrencyRateCalc.Calculate(flowBiz.PriceTotalInclVAT, docBiz.CurrencyRateTaxRate, docBiz.CurrencyRateTaxQuantity);
+            flowBiz.VATBase = flowPriceTotalInclVATConverted / (decimal.One + flowBiz.TaxVATRate);
+            flowBiz.VATValue = flowPriceTotalInclVATConverted - flowBiz.VATBase;
         }
         #endregion
         #endregion
@@ -1300,7 +1300,7 @@ namespace VELVITO.Library.Doc
         /// PriceReward gets no excl-VAT value; both stay zero. Without a parent item and document,
         /// nothing is created and null is returned.
         /// </summary>
-        public FlowPrice FlowPriceAddNew(FlowPriceCollection flowPriceCollection, string code, int idPriceListValueDetail = int.MinValue, decimal valueInclVAT = 0M - 79228162514264337593543950335M, decimal valueExclVAT = 0M - 79228162514264337593543950335M, decimal listPrice = 0M - 79228162514264337593543950335M)
+        public FlowPrice FlowPriceAddNew(FlowPriceCollection flowPriceCollection, string code, int idPriceListValueDetail = int.MinValue, decimal valueInclVAT = decimal.MinValue, decimal valueExclVAT = decimal.MinValue, decimal listPrice = decimal.MinValue)
         {
             IFlowBiz flowBiz = null;
             if (flowPriceCollection.TryGetParent<IFlowBiz>(out flowBiz))

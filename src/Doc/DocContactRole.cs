@@ -156,10 +156,9 @@ namespace VELVITO.Library.Doc
 
 		private static RuleResult ValidateIDContactIsNotEmptyWhenObligatory(object target, RuleArgs e)
 		{
-			bool ok = true;
-			var commandBase = target as DocContactRole;
+			var docContactRole = target as DocContactRole;
 			
-			ok = !commandBase.IsObligatory || commandBase.IDContact != int.MinValue;
+			bool ok = !docContactRole.IsObligatory || docContactRole.IDContact != int.MinValue;
 				
 			if (!ok)
 			{

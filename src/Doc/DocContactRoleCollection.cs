@@ -106,7 +106,7 @@ namespace VELVITO.Library.Doc
         {
             // Contact 4 takes its contact type code from the PartnerAnonymousX dial rather than
             // from the command; every other id goes through ContactTypeCommand.
-            string contactTypeCode = idContact != 4 ? ContactTypeCommand.Execute(idContact) : ((PartnerAnonymousEntry)GetContainerDial("PartnerAnonymousX").GetEntry("ID", 4)).ContactTypeCode;
+            string contactTypeCode = idContact != CoreModule.PartnerIDAnonymous ? ContactTypeCommand.Execute(idContact) : ((PartnerAnonymousEntry)GetContainerDial("PartnerAnonymousX").GetEntry("ID", CoreModule.PartnerIDAnonymous)).ContactTypeCode;
             Dial dial = GetContainerDial("ObjectContactTypeX");
             return (int)dial.GetEntry("Code", contactTypeCode).Value;
         }

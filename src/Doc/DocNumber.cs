@@ -97,11 +97,11 @@ namespace VELVITO.Library.Doc
 
         private static RuleResult ValidateNumberIsNotEmptyWhenObligatory(object target, RuleArgs e)
         {
-            DocNumber manager = target as DocNumber;
+            DocNumber docNumber = target as DocNumber;
 
             // Passes when the type is optional or the number is non-empty. For an obligatory type,
             // both null and "" fail.
-            bool result = !manager.IsObligatory || !string.IsNullOrEmpty(manager.Number);
+            bool result = !docNumber.IsObligatory || !string.IsNullOrEmpty(docNumber.Number);
 
             if (!result)
                 return RuleResult.Failure(Resources.DocNumber_ObligatoryErrorText);

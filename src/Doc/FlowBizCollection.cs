@@ -4,6 +4,7 @@ namespace VELVITO.Library.Doc
     using AvalancheX.Services;
     using System;
     using System.Runtime.Serialization;
+    using BRATEREX.Library.Properties;
 
     /// <summary>
     /// Collection of document entries that notifies the owning document through IDocBizService
@@ -41,7 +42,7 @@ namespace VELVITO.Library.Doc
             base.InsertItem(index, item);
             // The cast yields null when the parent is not an IDocBiz; the service is called only
             // when a parent exists.
-            IDocBiz parent = ((IDocBiz)this.Parent);
+            IDocBiz parent = this.Parent;
             if (this.Parent != null)
             {
                 ServiceProvider.GetService<IDocBizService>().FlowInserted(parent, item);
@@ -54,9 +55,9 @@ namespace VELVITO.Library.Doc
             // The entry's type is read before base removal, since after it this[index] no longer
             // refers to the removed entry; the flag tells the recalculation whether a debt entry
             // left.
-            bool isDebtFlow = this[index].IDObjectType == 20050;
+            bool isDebtFlow = this[index].IDObjectType == (int)FlowObjectType.FlowForDebt;
             base.RemoveItem(index);
-            IDocBiz parent = ((IDocBiz)this.Parent);
+            IDocBiz parent = this.Parent;
             if (this.Parent != null)
             {
                 ServiceProvider.GetService<IDocBizService>().BizDocReCalc(parent, isDebtFlow, false, false);

@@ -9,6 +9,7 @@ namespace VELVITO.Library.Doc
     using AvalancheX.Validation;
     using System;
     using System.Runtime.Serialization;
+    using BRATEREX.Library.Properties;
 
     /// <summary>
     /// Advance entry: never taxed, never counted in the document total, and read-only once loaded
@@ -34,7 +35,7 @@ namespace VELVITO.Library.Doc
             /// Passes fixed type values to the base criteria along with the caller's data.
             /// </summary>
             public Criteria(int idDoc, int rowNumber, int idTaxVAT, decimal taxVATRate, decimal price, int idFlowOrigin)
-                : base(idDoc, rowNumber, 10, idTaxVAT, taxVATRate, price, 20020, idFlowOrigin, int.MinValue)
+                : base(idDoc, rowNumber, 10, idTaxVAT, taxVATRate, price, (int)FlowObjectType.FlowForAdvance, idFlowOrigin, int.MinValue)
             {
 
             }

@@ -219,7 +219,7 @@ namespace VELVITO.Library.Doc
 			/// An object type of int.MinValue means "not given" and maps to 20050.
 			/// </summary>
 			public Criteria(int idDoc, int rowNumber, int idDebtType, int idTaxVAT = int.MinValue, decimal taxVATRate = DecimalEmpty, decimal price = 0, int idObjectType = int.MinValue, int idFlowOrigin = int.MinValue, int idCurrency = int.MinValue)
-				: base(idObjectType != int.MinValue ? idObjectType : 20050, idDoc, rowNumber, idTaxVAT, taxVATRate, price, idCurrency)
+				: base(idObjectType != int.MinValue ? idObjectType : (int)BRATEREX.Library.Properties.FlowObjectType.FlowForDebt, idDoc, rowNumber, idTaxVAT, taxVATRate, price, idCurrency)
 			{
 				IDDebtType = idDebtType;
 				IDFlowOrigin = idFlowOrigin;
@@ -283,7 +283,7 @@ namespace VELVITO.Library.Doc
 			// Only types 20020 and 20050 get the extra debt record, and only when this row itself
 			// changed.
 			if (IsSelfDirty)
-				if (IDObjectType == 20020 || IDObjectType == 20050)
+				if (IDObjectType == (int)BRATEREX.Library.Properties.FlowObjectType.FlowForAdvance || IDObjectType == (int)BRATEREX.Library.Properties.FlowObjectType.FlowForDebt)
 				{
 					DataMap map = new DataMap();
 					map.Add("IDFlow", ID);
@@ -297,10 +297,10 @@ namespace VELVITO.Library.Doc
 				}
 			// The parent is told of each newly saved row of types 20050 and 20020.
 			if (IsNew)
-				if (IDObjectType == 20050 || IDObjectType == 20020)
+				if (IDObjectType == (int)BRATEREX.Library.Properties.FlowObjectType.FlowForDebt || IDObjectType == (int)BRATEREX.Library.Properties.FlowObjectType.FlowForAdvance)
 					Parent.OnFlowForDebtNewSaved(this);
 			// Only type 20050 is explicitly marked old here.
-			if (IDObjectType == 20050)
+			if (IDObjectType == (int)BRATEREX.Library.Properties.FlowObjectType.FlowForDebt)
 				MarkOld();
 		}
 		#endregion

@@ -796,7 +796,7 @@ namespace VELVITO.Library.Doc {
         /// Replaces any failure with the standard "price must not be zero" message.
         /// </summary>
         protected static RuleResult ValidatePriceUnitNotEqualsZero(object target, RuleArgs e) {
-            RuleResult retVal = ((FlowItem<T>)(T)target).ValidatePriceUnitNotEqualsZero(e);
+            RuleResult retVal = ((T)target).ValidatePriceUnitNotEqualsZero(e);
             if (retVal.Result == false)
                 return RuleResult.Failure(Resources.FlowItem_PriceUnitNotZero);
             else
@@ -820,9 +820,7 @@ namespace VELVITO.Library.Doc {
         /// A negative quantity fails. MinAmount is not consulted here.
         /// </summary>
         protected virtual RuleResult ValidateAmountValue(RuleArgs e) {
-            bool retVal = true;
-
-            retVal = (Amount >= 0);
+            bool retVal = (Amount >= 0);
 
             if (retVal == false)
                 return RuleResult.Failure(Resources.FlowItem_AmountMustBeGreaterThenOrEqualZeroError);

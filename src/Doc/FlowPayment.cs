@@ -289,8 +289,7 @@ namespace VELVITO.Library.Doc
                     IDocBiz docBiz = null;
                     if (paymentCollection.TryGetParent<IDocBiz>(out docBiz) && docBiz.ValidateCashPayment)
                     {
-                        int[] idAccountTypes = null;
-                        idAccountTypes = new int[] { 20, 30, 40, 70, 80, 90 };
+                        int[] idAccountTypes = new int[] { 20, 30, 40, 70, 80, 90 };
                         var cashPaymentTotal = default(decimal);
                         // Sums every payment in the collection with one of these account types,
                         // not just this one, so the rule reacts to the whole set of payments on
@@ -383,8 +382,7 @@ namespace VELVITO.Library.Doc
                     IDocBiz docBiz = null;
                     if (paymentCollection.TryGetParent<IDocBiz>(out docBiz) && docBiz.ValidateFiscalSINoLoan)
                     {
-                        int[] idAccountTypes = null;
-                        idAccountTypes = new int[] { 30 };
+                        int[] idAccountTypes = new int[] { 30 };
                         if (docBiz.IDCountry == 185)
                         {
                             var loanTotal = default(decimal);

@@ -262,7 +262,7 @@ namespace VELVITO.Library.Doc
 			{
 				IFlowBiz flow;
 				if (this.TryGetParent(out flow))
-					return ((IFlow) flow).Amount;
+					return flow.Amount;
 
 				return decimal.Zero; 
 			}

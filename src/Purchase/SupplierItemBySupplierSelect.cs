@@ -129,16 +129,16 @@ namespace VELVITO.Library.Purchase
         /// </summary>
         public static SupplierItemBySupplierSelectResult Execute(int idSupplier, int idMediator = int.MinValue)
         {
-            var result = new SupplierItemBySupplierSelect(idSupplier, idMediator);
-            result = DataPortal.Execute(result);
-            return new SupplierItemBySupplierSelectResult(result.IDCatalog, result.IDHierarchyType, result.IDHierarchy, result.HierarchyCode, result.HierarchyName);
+            var command = new SupplierItemBySupplierSelect(idSupplier, idMediator);
+            command = DataPortal.Execute(command);
+            return new SupplierItemBySupplierSelectResult(command.IDCatalog, command.IDHierarchyType, command.IDHierarchy, command.HierarchyCode, command.HierarchyName);
         }
 
 		public static async Task<SupplierItemBySupplierSelectResult> ExecuteAsync(int idSupplier, int idMediator = int.MinValue)
 		{
-            var result = new SupplierItemBySupplierSelect(idSupplier, idMediator);
-            result = await DataPortal.ExecuteAsync(result);
-            return new SupplierItemBySupplierSelectResult(result.IDCatalog, result.IDHierarchyType, result.IDHierarchy, result.HierarchyCode, result.HierarchyName);
+            var command = new SupplierItemBySupplierSelect(idSupplier, idMediator);
+            command = await DataPortal.ExecuteAsync(command);
+            return new SupplierItemBySupplierSelectResult(command.IDCatalog, command.IDHierarchyType, command.IDHierarchy, command.HierarchyCode, command.HierarchyName);
         }
 
         #endregion

@@ -751,7 +751,7 @@ namespace VELVITO.Library.Sale
         /// returns 100, and the loop stops there. Every advance uses the country's base VAT entry.
         /// </summary>
         public decimal SuggestFlowForAdvance(decimal[] advanceInclVATList,
-            decimal priceTotalInclVATExplicit = -79228162514264337593543950335M)
+            decimal priceTotalInclVATExplicit = decimal.MinValue)
         {
             decimal result = 0;
 
@@ -814,7 +814,7 @@ namespace VELVITO.Library.Sale
         /// Builds one advance per VAT rate from the included flows. Groups are ordered by ascending
         /// total, so a partial advance fills the smallest VAT groups first.
         /// </summary>
-        public decimal SuggestFlowForAdvance(decimal advanceTotalInclVAT = -79228162514264337593543950335M)
+        public decimal SuggestFlowForAdvance(decimal advanceTotalInclVAT = decimal.MinValue)
         {
             decimal result = 0;
 
@@ -1108,7 +1108,7 @@ namespace VELVITO.Library.Sale
             get
             {
                 return
-                    DocContactRoleCollection.FirstOrDefault(dcr => dcr.IDDocContactRoleType == 3010);
+                    DocContactRoleCollection.FirstOrDefault(dcr => dcr.IDDocContactRoleType == IDDocContactRoleType.Customer);
             }
         }
 
@@ -1257,7 +1257,7 @@ namespace VELVITO.Library.Sale
         {
             get
             {
-                var contactRoleCustomer = DocContactRoleCollection.FirstOrDefault(dcr => dcr.IDDocContactRoleType == 3010);
+                var contactRoleCustomer = DocContactRoleCollection.FirstOrDefault(dcr => dcr.IDDocContactRoleType == IDDocContactRoleType.Customer);
 
                 return contactRoleCustomer != null && contactRoleCustomer.IDContact != int.MinValue;
             }
@@ -1328,7 +1328,7 @@ namespace VELVITO.Library.Sale
 
                 if (docText != null)
                 {
-                    bool origIsReadOnly = docText.SuppressReadOnly;
+                    bool origSuppressReadOnly = docText.SuppressReadOnly;
                     try
                     {
                         docText.SuppressReadOnly = true;
@@ -1337,7 +1337,7 @@ namespace VELVITO.Library.Sale
                     }
                     finally
                     {
-                        docText.SuppressReadOnly = origIsReadOnly;
+                        docText.SuppressReadOnly = origSuppressReadOnly;
                     }
                 }
             }
@@ -1998,7 +1998,7 @@ namespace VELVITO.Library.Sale
         {
             base.AddBusinessRules();
 
-            ValidationRules.AddRule((handler, str) => IsCustomerValid(handler, str), new RuleArgs(CustomerProperty));
+            ValidationRules.AddRule((target, e) => IsCustomerValid(target, e), new RuleArgs(CustomerProperty));
 
             ValidationRules.AddRule(FlowCollectionEmptyWarning,
                 new RuleArgs(FlowCollectionProperty, RuleSeverity.Warning));
@@ -2276,14 +2276,14 @@ namespace VELVITO.Library.Sale
             var criteria = (Criteria)criteriaBase;
 
             // First throws if base.Create did not add supplier and customer roles.
-            DocContactRole docContactRoleSupplier = DocContactRoleCollection.First(dcr => dcr.IDDocContactRoleType == 3020);
-            DocContactRole docContactRoleCustomer = DocContactRoleCollection.First(dcr => dcr.IDDocContactRoleType == 3010);
+            DocContactRole docContactRoleSupplier = DocContactRoleCollection.First(dcr => dcr.IDDocContactRoleType == IDDocContactRoleType.Supplier);
+            DocContactRole docContactRoleCustomer = DocContactRoleCollection.First(dcr => dcr.IDDocContactRoleType == IDDocContactRoleType.Customer);
 
             // Without an explicit supplier, the current user's owner becomes the supplier.
             if (criteria.IDDocContactSupplier == int.MinValue)
             {
                 // Set default supplier
-                docContactRoleSupplier.SetContact(ApplicationContext.User.Identity.IDOwner, 1001);
+                docContactRoleSupplier.SetContact(ApplicationContext.User.Identity.IDOwner, (int)ObjectTypes.ContactCompany);
             }
             else
             {
@@ -2292,7 +2292,7 @@ namespace VELVITO.Library.Sale
 
             if (DocContactRoleUserSeller != null)
             {
-                DocContactRoleUserSeller.SetContact(ApplicationContext.User.Identity.IDUser, 1007);
+                DocContactRoleUserSeller.SetContact(ApplicationContext.User.Identity.IDUser, (int)ObjectTypes.ContactUser);
             }
 
             // Without an explicit customer, only document types that allow anonymous sale get the
@@ -2307,7 +2307,7 @@ namespace VELVITO.Library.Sale
                     // The anonymous contact is assigned only when Search returns null.
                     if (ps.Search(PartnerSelector.SelectedType.Anonymous) == null)
                     {
-                        docContactRoleCustomer.SetContact(ps.IDContact, 1003, ps.SelectedPartner);
+                        docContactRoleCustomer.SetContact(ps.IDContact, (int)ObjectTypes.ContactPerson, ps.SelectedPartner);
                     }
                 }
             }
@@ -2681,7 +2681,7 @@ namespace VELVITO.Library.Sale
         {
             if (!IsClosed && FieldManager.FieldHasValue(DocBizCondProperty) && !DocBizCond.IDPaymentTypeIsReadOnly)
             {
-                if (DocContactRoleCollection.FirstOrDefault(dcr => dcr.IDDocContactRoleType == 3010)?.IDContact != int.MinValue)
+                if (DocContactRoleCollection.FirstOrDefault(dcr => dcr.IDDocContactRoleType == IDDocContactRoleType.Customer)?.IDContact != int.MinValue)
                 {
                     DocBizCondCustomerStats result = await DocBizCondCustomerStats.GetAsync(int.MinValue, Customer.IDContact, IDOwnerCompany, int.MinValue);
                     DocBizCond.IDPaymentType = result.IDPaymentType;
@@ -2754,7 +2754,7 @@ namespace VELVITO.Library.Sale
         {
             if (idCountry == 185 && IDDocType == 10011)
             {
-                return 1000;
+                return DocPrice.VATNumCheckInclVATLimitSKSI;
             }
 
             return base.GetVATNumCheckInclVATLimit(idCountry);
@@ -2937,8 +2937,8 @@ namespace VELVITO.Library.Sale
         {
             return new int[]
             {
-                3010 /*Customer*/,
-                3020 /*Supplier*/
+                IDDocContactRoleType.Customer,
+                IDDocContactRoleType.Supplier
             };
         }
 
@@ -2947,8 +2947,8 @@ namespace VELVITO.Library.Sale
             var dt = DateTimeSupport.CESTToday;
             return new DocDateConfiguration[]
             {
-                DocDateConfiguration.Get(10010 /*VATDate*/, dt, true, dt),
-                DocDateConfiguration.Get(10020 /*ReceivedDate*/, dt, true, dt),
+                DocDateConfiguration.Get(DateType.VAT, dt, true, dt),
+                DocDateConfiguration.Get(DateType.Document, dt, true, dt),
                 DocDateConfiguration.Get(10030 /*PayDate*/, dt, false, DateTime.MaxValue),
                 DocDateConfiguration.Get(10050 /*Delivery*/, dt, false, DateTime.MaxValue)
             };

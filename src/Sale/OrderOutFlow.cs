@@ -1768,34 +1768,34 @@ namespace VELVITO.Library.Sale
                                 LoadProperty(AmountShiftProperty, (decimal)map["AmountShift"]);
 
                             // обновляем связки отображения быстрой продажи
-                            object idItemNew = map["IDItemNew"];
+                            object outputValue = map["IDItemNew"];
 
                             // The procedure may switch the line to another item, store amount,
                             // purchase price or store. int.MinValue or -1 in the outputs means no
                             // change.
-                            if (idItemNew is int)
+                            if (outputValue is int)
                             {
-                                int idItem = (int)idItemNew;
+                                int idItem = (int)outputValue;
                                 if (idItem != int.MinValue)
                                 {
                                     LoadProperty(IDItemProperty, idItem);
                                     LoadProperty(ItemCodeProperty, (string)map["ItemCodeNew"]);
 
-                                    idItemNew = map["StoreAmountNew"];
+                                    outputValue = map["StoreAmountNew"];
 
-                                    if (idItemNew is decimal)
+                                    if (outputValue is decimal)
                                     {
-                                        decimal storeAmount = (decimal)idItemNew;
+                                        decimal storeAmount = (decimal)outputValue;
 
                                         if (storeAmount != -1)
                                             LoadProperty(StoreAmountProperty, storeAmount);
                                     }
 
-                                    idItemNew = map["StorePriceNew"];
+                                    outputValue = map["StorePriceNew"];
 
-                                    if (idItemNew is decimal)
+                                    if (outputValue is decimal)
                                     {
-                                        decimal storePrice = (decimal)idItemNew;
+                                        decimal storePrice = (decimal)outputValue;
 
                                         if (storePrice != -1)
                                             LoadProperty(StorePriceProperty, storePrice);
@@ -1803,11 +1803,11 @@ namespace VELVITO.Library.Sale
                                 }
                             }
 
-                            idItemNew = map["IDStoreNew"];
+                            outputValue = map["IDStoreNew"];
 
-                            if (idItemNew is int)
+                            if (outputValue is int)
                             {
-                                int idStore = (int)idItemNew;
+                                int idStore = (int)outputValue;
                                 if (idStore != int.MinValue)
                                     LoadProperty(IDStoreProperty, idStore);
                             }

@@ -373,7 +373,7 @@ namespace VELVITO.Library.Sale
 
             // Takes the first location of type 8 for this store and throws if there is none, so an
             // update that needs a transfer fails when no such location exists.
-            return (contactLocationDial.GetLocationsForStore(IDStore, 8, false, null).FirstOrDefault() ?? throw new AvalancheException(BRATEREX.Library.Properties.Resources.StoreInDiffData_TransferLocation_NotFound, ExceptionReportMode.Error)).ID;
+            return (contactLocationDial.GetLocationsForStore(IDStore, (int)ContactLocationUsageFlag.Transfer, false, null).FirstOrDefault() ?? throw new AvalancheException(BRATEREX.Library.Properties.Resources.StoreInDiffData_TransferLocation_NotFound, ExceptionReportMode.Error)).ID;
         }
 
         #endregion

@@ -216,7 +216,7 @@ namespace VELVITO.Library.Sale
 			// Reads the stored B2C customer ID for this customer. A missing mapping or a value
 			// that is not plain digits gives null; NumberStyles.None also rejects signs and
 			// whitespace, so "-5" gives null.
-			var b2cIDCustomer = (int?) (int.TryParse((ObjectB2BPartnerIDCollection.Get(filterBy, ObjectB2BPartnerIDSelectMode.OBJECTID).FirstOrDefault(i => (i.IDObject == IDCustomer))?.Value ?? string.Empty), NumberStyles.None, CultureInfo.InvariantCulture, out tempB2CCustomerID) ? tempB2CCustomerID : (int?) null);
+			var b2cIDCustomer = (int.TryParse((ObjectB2BPartnerIDCollection.Get(filterBy, ObjectB2BPartnerIDSelectMode.OBJECTID).FirstOrDefault(i => (i.IDObject == IDCustomer))?.Value ?? string.Empty), NumberStyles.None, CultureInfo.InvariantCulture, out tempB2CCustomerID) ? tempB2CCustomerID : (int?) null);
 			var contactType = ContactTypeCommand.Execute(IDCustomer);
 			// Company and subcompany contacts fill CompanyName and NumID from the company record;
 			// every other type is sent as a person with first and last name.

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Linq.Expressions;
 
 using System.Threading.Tasks;
+using VELVITO.Library.Core;
 using VELVITO.Library.Doc;
 
 namespace VELVITO.Library.Store
@@ -127,8 +128,8 @@ namespace VELVITO.Library.Store
                 // A closed document adds nothing against the credit. For example, credit 1000 with
                 // 1200 left unpaid gives 0, while 1000 left unpaid gives 1, because the test is
                 // strictly greater.
-                var PaymentLeftTotal = doc.IsClosed ? 0 : doc.PaymentLeftPriceTotal;
-                return(PaymentLeftTotal > this.CreditInDocCurr? 0 : 1);
+                var paymentLeftTotal = doc.IsClosed ? 0 : doc.PaymentLeftPriceTotal;
+                return(paymentLeftTotal > this.CreditInDocCurr? 0 : 1);
             }
         }
 
@@ -420,7 +421,7 @@ namespace VELVITO.Library.Store
         {
             // Contact 4 gets no statistics. Its table properties stay unfetched (see Fetch) and
             // all stat values keep their defaults.
-            if (_idContact != 4)
+            if (_idContact != CoreModule.PartnerIDAnonymous)
             {
                 // Credit is seeded first so that CreditInDocCurr holds a value even when the
                 // parent or currency check below skips the conversion.
@@ -464,7 +465,7 @@ namespace VELVITO.Library.Store
         /// </summary>
         public override async Task FillStatsAsync()
         {
-            if (_idContact != 4)
+            if (_idContact != CoreModule.PartnerIDAnonymous)
             {
                 LoadProperty(CreditInDocCurrProperty, ReadProperty(DocBizCond.CreditProperty));
 
@@ -560,7 +561,7 @@ namespace VELVITO.Library.Store
             // _idContact is stored before the check so that FillStats and FillStatsAsync later
             // apply the same contact-4 rule.
             _idContact = criteria.IDContact;
-            if (_idContact != 4)
+            if (_idContact != CoreModule.PartnerIDAnonymous)
             {
                 DataMap map = new DataMap();
                 map.Add("IDContact", criteria.IDContact);

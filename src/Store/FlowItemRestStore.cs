@@ -208,9 +208,9 @@ namespace VELVITO.Library.Store
         protected override void Create(Flow<T>.Criteria criteria)
         {
             base.Create(criteria);
-            // The criteria is cast through object because the parameter type is the base Criteria.
+            // The parameter type is the base Criteria, so the criteria is cast down directly.
             // It must be this class's Criteria, or the cast throws.
-            LoadProperty(IDStoreProperty, ((Criteria)(object)criteria).IDStore);
+            LoadProperty(IDStoreProperty, ((Criteria)criteria).IDStore);
         }
         internal override void Update()
         {

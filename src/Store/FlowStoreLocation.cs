@@ -152,14 +152,14 @@ namespace VELVITO.Library.Store
                 {
                     // The check uses the new location with the current ident. The ident list is
                     // rebuilt because the idents on offer depend on the location.
-                    bool revalidated = this.OnAmountChanged(this.Amount, this.Amount - this.AmountStore, value, this.IDStoreIdent, this.StoreIdent);
+                    bool amountAccepted = this.OnAmountChanged(this.Amount, this.Amount - this.AmountStore, value, this.IDStoreIdent, this.StoreIdent);
 
                     this.ResetIdentDial(value);
                     this.SetProperty(IDContactLocationProperty, value);
 
                     // Validation is forced only when OnAmountChanged rejected the values.
                     // Otherwise the amount error stays as it was.
-                    if (!revalidated)
+                    if (!amountAccepted)
                         this.ValidationRules.CheckRules(AmountProperty);
                 }
             }
@@ -226,10 +226,10 @@ namespace VELVITO.Library.Store
             {
                 if (this.IDStoreIdent != value)
                 {
-                    bool revalidated = this.OnAmountChanged(this.Amount, this.Amount - this.AmountStore, this.IDContactLocation, value, this.StoreIdent);
+                    bool amountAccepted = this.OnAmountChanged(this.Amount, this.Amount - this.AmountStore, this.IDContactLocation, value, this.StoreIdent);
 
                     this.SetProperty(IDStoreIdentProperty, value);
-                    if (!revalidated)
+                    if (!amountAccepted)
                         this.ValidationRules.CheckRules(AmountProperty);
                 }
             }
@@ -243,10 +243,10 @@ namespace VELVITO.Library.Store
             {
                 if (this.StoreIdent != value)
                 {
-                    bool revalidated = this.OnAmountChanged(this.Amount, this.Amount - this.AmountStore, this.IDContactLocation, this.IDStoreIdent, value);
+                    bool amountAccepted = this.OnAmountChanged(this.Amount, this.Amount - this.AmountStore, this.IDContactLocation, this.IDStoreIdent, value);
 
                     this.SetProperty(StoreIdentProperty, value);
-                    if (!revalidated)
+                    if (!amountAccepted)
                         this.ValidationRules.CheckRules(AmountProperty);
                 }
             }

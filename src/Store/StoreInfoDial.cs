@@ -50,9 +50,9 @@ namespace VELVITO.Library.Store {
         /// </summary>
         public static StoreInfoDial Get(string code) {
             if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server) {
-                var dialEntry = new StoreInfoDial();
-                dialEntry.Fetch(new Criteria(code));
-                return (dialEntry);
+                var dial = new StoreInfoDial();
+                dial.Fetch(new Criteria(code));
+                return (dial);
             } else
                 return (DataPortal.Fetch<StoreInfoDial>(new Criteria(code)));
         }

@@ -101,7 +101,7 @@ namespace VELVITO.Library.B2B
 			{
 				try
 				{
-					var doc = XDocument.Parse(val);
+					XDocument.Parse(val);
 					return true;
 				}
 				catch { }

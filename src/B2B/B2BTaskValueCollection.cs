@@ -73,14 +73,14 @@ namespace VELVITO.Library.B2B
         /// </summary>
         public B2BTaskValue AddNew(string b2bValueType, string value)
         {
-            var existingItem = AddNew();
+            var newItem = AddNew();
 
             // Resolves the type code through the "B2BValueTypeX" dial; the cast assumes the entry
             // exists and its value is an int.
-            existingItem.IDB2BValueType = (int)ToolSupport.GetDial("B2BValueTypeX").GetEntry("Code", b2bValueType).Value;
-            existingItem.Value = value;
+            newItem.IDB2BValueType = (int)ToolSupport.GetDial("B2BValueTypeX").GetEntry("Code", b2bValueType).Value;
+            newItem.Value = value;
 
-            return existingItem;
+            return newItem;
         }
 
         public void AddOrUpdate(string b2bValueType, string value)

@@ -157,14 +157,14 @@ namespace VELVITO.Library.B2B
 				int idIndexType = indexKeys[i];
 				// Rows with a null or empty Value are left out, so they can never be found by
 				// GetByValue and never count as duplicates.
-				var idIndexTypes = this.Where(o => o.IDB2BPartnerIDType == idIndexType && !string.IsNullOrEmpty(o.Value));
+				var partnerIDsOfType = this.Where(o => o.IDB2BPartnerIDType == idIndexType && !string.IsNullOrEmpty(o.Value));
 
 				if (_validateUnique)
 				{
 					// Every row that shares a Value with another row of the same type is
 					// collected, so its IDObject shows up once per copy, e.g. two rows with value
 					// "A" for objects 5 and 9 give "5,9".
-					var duplicateIDObjects = idIndexTypes
+					var duplicateIDObjects = partnerIDsOfType
 									.GroupBy(o => o.Value)
 									.Where(g => g.Count() > 1)
 									.SelectMany(g => g)
@@ -178,14 +178,14 @@ namespace VELVITO.Library.B2B
 					// Values are already proven distinct here, so ToDictionary cannot hit a
 					// duplicate key.
 					_index[idIndexType] = 
-						idIndexTypes
+						partnerIDsOfType
 							.ToDictionary(k => k.Value, v => v);
 				}
 				else
 				{
 					// Without validation, duplicates are settled by keeping the row with the
 					// highest IDObject.
-					_index[idIndexType] = idIndexTypes
+					_index[idIndexType] = partnerIDsOfType
 											.GroupBy(o => o.Value)
 											.ToDictionary(k => k.Key, v => v.OrderByDescending(p => p.IDObject).First());
 				}
@@ -352,14 +352,14 @@ namespace VELVITO.Library.B2B
 			base.OnSetState(info);
 			// Each field is read only if it was written, so state saved without a field keeps that
 			// field's default.
-			var info2 = info.GetNameSet();
+			var names = info.GetNameSet();
 
-			if (info2.Contains("_idObject"))
+			if (names.Contains("_idObject"))
 			{
 				_idObject = info.GetValue<int>("_idObject");
 			}
 
-			if (info2.Contains("_validateUnique"))
+			if (names.Contains("_validateUnique"))
 			{
 				_validateUnique = info.GetValue<bool>("_validateUnique");
 			}

@@ -39,7 +39,7 @@ namespace VELVITO.Library.Components
         public void SendSMS(string phoneNumber, string messageText, string login, string password)
         {
             // The gateway address comes from the setting SMSBranaCZUrl; its default is the provider's address.
-            string b_baseUrl = ApplicationContext.ConfigurationManager.GetValue<string>("SMSBranaCZUrl", "https://api.smsbrana.cz/smsconnect/http.php");
+            string baseUrl = ApplicationContext.ConfigurationManager.GetValue<string>("SMSBranaCZUrl", "https://api.smsbrana.cz/smsconnect/http.php");
 
             LoginCommand loginCommand = new LoginCommand(login, password);
 
@@ -50,7 +50,7 @@ namespace VELVITO.Library.Components
             // action for send an sms
             queryString += "&action=xml_queue";
             // sestavím URI z BaseUrl a query stringu
-            UriBuilder uriBuilder = new UriBuilder(b_baseUrl) { Query = queryString };
+            UriBuilder uriBuilder = new UriBuilder(baseUrl) { Query = queryString };
 
             // send request to SMS Brana
             HttpWebRequest webRequest = WebRequest.Create(uriBuilder.Uri) as HttpWebRequest;

@@ -161,9 +161,9 @@ namespace VELVITO.Library.Item
                 // while stored articles are fetched.
                 if (this.ShouldLoadPropertyAsync(ItemLinkCollectionProperty))
                     if (!this.IsNew)
-                        this.LoadPropertyAsync(ItemLinkCollectionProperty, () => { return VELVITO.Library.Item.ItemLinkCollection.GetAsync(90, this.IDItem, this.IDObjectType, IsReadOnly, false, null); });
+                        this.LoadPropertyAsync(ItemLinkCollectionProperty, () => { return VELVITO.Library.Item.ItemLinkCollection.GetAsync((int)ItemLinkTypeValue.Superior_Inferior, this.IDItem, this.IDObjectType, IsReadOnly, false, null); });
                     else
-                        this.LoadProperty(ItemLinkCollectionProperty, VELVITO.Library.Item.ItemLinkCollection.New(90, this.IDItem, this.IDObjectType, null));
+                        this.LoadProperty(ItemLinkCollectionProperty, VELVITO.Library.Item.ItemLinkCollection.New((int)ItemLinkTypeValue.Superior_Inferior, this.IDItem, this.IDObjectType, null));
 
                 return this.ReadProperty(ItemLinkCollectionProperty);
             }
@@ -572,7 +572,7 @@ namespace VELVITO.Library.Item
             {
                 this.LoadProperty(ItemUnitDefaultProperty, VELVITO.Library.Item.ItemUnitDefault.Get(IDItem, IDObjectType, IDCatalog));
                 this.LoadProperty(ItemLinksProperty, VELVITO.Library.Item.ItemLinks.New(IDItem, IDObjectType));
-                this.LoadProperty(ItemLinkCollectionProperty, VELVITO.Library.Item.ItemLinkCollection.New(90, IDItem, IDObjectType, null));
+                this.LoadProperty(ItemLinkCollectionProperty, VELVITO.Library.Item.ItemLinkCollection.New((int)ItemLinkTypeValue.Superior_Inferior, IDItem, IDObjectType, null));
                 this.LoadProperty(ItemContactCollectionProperty, VELVITO.Library.Item.ItemContactCollection.New(IDItem));
                 if (!this.FieldManager.FieldHasValue(ItemPropCollectionProperty))
                 {
@@ -649,7 +649,7 @@ namespace VELVITO.Library.Item
             {
                 // 品目間紐付け
                 this.LoadProperty(ItemLinksProperty, VELVITO.Library.Item.ItemLinks.Get(IDItem, IDObjectType, IsReadOnly));
-                this.LoadProperty(ItemLinkCollectionProperty, VELVITO.Library.Item.ItemLinkCollection.Get(90, IDItem, IDObjectType, IsReadOnly, false, null));
+                this.LoadProperty(ItemLinkCollectionProperty, VELVITO.Library.Item.ItemLinkCollection.Get((int)ItemLinkTypeValue.Superior_Inferior, IDItem, IDObjectType, IsReadOnly, false, null));
                 this.LoadProperty(ItemContactCollectionProperty, VELVITO.Library.Item.ItemContactCollection.Get(IDItem, IsReadOnly));
             }
 

@@ -353,10 +353,10 @@ namespace VELVITO.Library.Item
 
         protected override void DataPortalUpdate()
         {
-            var resolver = ServiceProvider.GetService<ITransactionScopeFactory>();
+            var scopeFactory = ServiceProvider.GetService<ITransactionScopeFactory>();
             // Deletes and saves commit together. If any step throws, Complete is skipped and none
             // of them are kept.
-            using (ITransactionScope transactionScope = resolver.Create())
+            using (ITransactionScope transactionScope = scopeFactory.Create())
             {
                 Update();
                 transactionScope.Complete();

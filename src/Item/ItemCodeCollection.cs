@@ -203,9 +203,9 @@ namespace VELVITO.Library.Item
                     _idItem = value;
 
                     //Update children
-                    foreach (var childPropertyCode in this)
+                    foreach (var itemCode in this)
                     {
-                        childPropertyCode.IDItem = _idItem;
+                        itemCode.IDItem = _idItem;
                     }
                 }
             }

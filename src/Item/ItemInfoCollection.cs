@@ -20,9 +20,9 @@ namespace VELVITO.Library.Item
         /// </summary>
         internal void MarkAsOld()
         {
-            foreach (var items in this)
+            foreach (var item in this)
             {
-                items.MarkAsOld();
+                item.MarkAsOld();
             }
         }
 
@@ -55,9 +55,9 @@ namespace VELVITO.Library.Item
 
         public void SelectItems(int[] idItemTable)
         {
-            foreach (var item in idItemTable)
+            foreach (var idItem in idItemTable)
             {
-                var pi = this.FirstOrDefault(pi1 => pi1.IDItem == item);
+                var pi = this.FirstOrDefault(i => i.IDItem == idItem);
                 // IDs that are not in the list are skipped without error. Selecting only adds to
                 // the current selection, so call UnselectAll first to replace it.
                 pi?.SelectItem();

@@ -309,7 +309,7 @@ namespace VELVITO.Library.Item
                 // This applies to link types 70 and 80 only, and only to non-foreign links. The
                 // parent must hold at least two links. For example, a collection holding one
                 // type-70 link fails.
-                if (item.IDItemLinkType == 70 || item.IDItemLinkType == 80)
+                if (item.IDItemLinkType == (int)ItemLinkTypeValue.Concatenation || item.IDItemLinkType == (int)ItemLinkTypeValue.Combine)
                 {
                     if (!item.IsForeignItemLink)
                     {
@@ -347,14 +347,14 @@ namespace VELVITO.Library.Item
             ItemLink item = target as ItemLink;
             // For link type 80 the To object type must be one of 2070, 2080 or 2100. For other
             // link types, and for foreign links, any object type passes.
-            if (item != null && item.IDItemLinkType == 80 && !item.IsForeignItemLink)
+            if (item != null && item.IDItemLinkType == (int)ItemLinkTypeValue.Combine && !item.IsForeignItemLink)
             {
                 var propInfo = e.PropertyInfo;
                 // The value is read through e.PropertyInfo, so the check uses whichever property
                 // the rule was attached to, here IDObjectTypeToProperty.
-                result = ((int)item.ReadProperty(propInfo)) == 2070 ||
-                    ((int)item.ReadProperty(propInfo)) == 2080 ||
-                    ((int)item.ReadProperty(propInfo)) == 2100;
+                result = ((int)item.ReadProperty(propInfo)) == (int)ObjectTypeValue.ItemSet ||
+                    ((int)item.ReadProperty(propInfo)) == (int)ObjectTypeValue.ItemBOM ||
+                    ((int)item.ReadProperty(propInfo)) == (int)ObjectTypeValue.ItemTurnOver;
 
                 if (!result.Result)
                     return RuleResult.Failure(BRATEREX.Library.Properties.Resources.ItemLink_AllowedObjectTypes);
@@ -370,7 +370,7 @@ namespace VELVITO.Library.Item
             ItemLink item = target as ItemLink;
             if (item != null)
             {
-                if (item.IDItemLinkType == 70 || item.IDItemLinkType == 80)
+                if (item.IDItemLinkType == (int)ItemLinkTypeValue.Concatenation || item.IDItemLinkType == (int)ItemLinkTypeValue.Combine)
                 {
                     if (!item.IsForeignItemLink && (item.Parent as ItemLinkCollection).Count<ItemLink>(i => i.IDItemTo == item.IDItemTo) > 1)
                     {

@@ -114,8 +114,7 @@ namespace VELVITO.Library.Item
             }
             else
             {
-                var prop = IDPropType;
-                switch (prop)
+                switch (IDPropType)
                 {
                     case (int)PropertyType.Text:
                         // AltValue is cleared together with Value so that no alternative text

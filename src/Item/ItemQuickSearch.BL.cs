@@ -93,7 +93,7 @@ namespace VELVITO.Library.Item
             
             // An empty array is treated like null and leaves the catalogue filter unset.
             if (idCatalogList != null && idCatalogList.Count() > 0)
-                this.IDCatalogTable = idCatalogList.Cast<int>().ToArray();            
+                this.IDCatalogTable = idCatalogList.ToArray();            
 
             if (idProducer != int.MinValue)
                 this.IDProducer = idProducer;

@@ -398,20 +398,20 @@ namespace VELVITO.Library.Item
             if (!uom.Selected)
                 return (RuleResult)true;
 
-            var unit = uom.IndivisibleAmountItem;
-            var item = uom.IndivisibleAmountUnit;
+            var itemAmount = uom.IndivisibleAmountItem;
+            var unitAmount = uom.IndivisibleAmountUnit;
 
             // The item amount must be a whole multiple of the unit amount: 2.5 over 0.5 passes,
             // 2.5 over 1 leaves 0.5 and fails.
-            if (!unit.Equals(-1.0M) && !item.Equals(-1.0M) && !item.Equals(0))
-                result = (RuleResult)decimal.Remainder(unit, item).Equals(0);
+            if (!itemAmount.Equals(-1.0M) && !unitAmount.Equals(-1.0M) && !unitAmount.Equals(0))
+                result = (RuleResult)decimal.Remainder(itemAmount, unitAmount).Equals(0);
 
             if (result.Result)
                 return result;
 
             // The message shows the unit's indivisible amount with three decimals, e.g. 0.5 as
             // "0.500".
-            return RuleResult.Failure(String.Format(Resources.ItemUnit_Divisibility, item.ToString("0.000")));
+            return RuleResult.Failure(String.Format(Resources.ItemUnit_Divisibility, unitAmount.ToString("0.000")));
         }
 
         #endregion

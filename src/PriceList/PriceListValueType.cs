@@ -370,7 +370,6 @@ namespace VELVITO.Library.PriceList
         private static RuleResult CalcTypeRequired(object target, RuleArgs e)
         {
             var control = target as PriceListValueType;
-            var idValue = control.IDPriceListCalcType;
             if (control.IDPriceListValueSource.Equals((int)BRATEREX.Library.Enum.PriceListValueSource.Calculated))
             {
                 if (control.IDPriceListCalcType.Equals(int.MinValue))

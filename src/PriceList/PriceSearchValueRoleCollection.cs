@@ -96,9 +96,9 @@ namespace VELVITO.Library.PriceList
                 System.Data.DataTable dataTable = new System.Data.DataTable("dtIDTable");
                 dataTable.Columns.Add("ID", typeof(int));
 
-                foreach (int idItem in criteria.PriceSearchTypeDenied)
+                foreach (int idPriceSearchType in criteria.PriceSearchTypeDenied)
                 {
-                    dataTable.Rows.Add(idItem);
+                    dataTable.Rows.Add(idPriceSearchType);
                 }
 
                 dataMap.Add("PriceSearchTypeDenied", dataTable);

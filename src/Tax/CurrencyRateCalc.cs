@@ -152,8 +152,7 @@ namespace VELVITO.Library.Tax
 
 				foreach (decimal item in values)
 				{
-					decimal convertedValue = command.Calculate(item);
-					convertedValueList.Add(convertedValue);
+					convertedValueList.Add(command.Calculate(item));
 				}
 				return convertedValueList;
 			}

@@ -72,7 +72,7 @@ namespace VELVITO.Library.Tax
         /// </summary>
         public Decimal GetValidRate(DateTime date)
         {
-            var validValue = Decimal.MinValue;
+            var validRate = Decimal.MinValue;
 
             if (this.TaxValues != null)
             {
@@ -80,10 +80,10 @@ namespace VELVITO.Library.Tax
                 // value ending on 1 March and the next starting on 1 March never both match. If
                 // ranges overlap, the earlier element in the XML wins.
                 var taxValue = this.TaxValues.FirstOrDefault(tv => tv.ValidFrom <= date && date < tv.ValidTill);
-                if (taxValue != null) { validValue = taxValue.Rate; }
+                if (taxValue != null) { validRate = taxValue.Rate; }
             }
 
-            return validValue;
+            return validRate;
         }
 
         /// <summary>
@@ -316,8 +316,8 @@ namespace VELVITO.Library.Tax
         public System.Decimal AddPHECore(System.Int32 idCurrency, System.Decimal value, System.Int32 idPHE, Int32 idDPH = Int32.MinValue)
         {
             var taxItem = this.GetTaxItem(idPHE);
-            var peValue = idDPH != Int32.MinValue ? this.AddDPHCore(idCurrency, taxItem.ValidValue, idDPH) : taxItem.ValidValue;
-            return value + peValue;
+            var pheValue = idDPH != Int32.MinValue ? this.AddDPHCore(idCurrency, taxItem.ValidValue, idDPH) : taxItem.ValidValue;
+            return value + pheValue;
         }
 
         /// <summary>

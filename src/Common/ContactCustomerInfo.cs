@@ -276,7 +276,7 @@ namespace VELVITO.Library.Common
             LoadProperty<Int32>(IDProjectProperty, criteria.IDProject);
             // A newly created record always gets object type 1101; IDContact and the text fields
             // are not loaded here.
-            LoadProperty<Int32>(IDObjectTypeProperty, 1101);
+            LoadProperty<Int32>(IDObjectTypeProperty, (int)Core.ObjectTypes.ContactCustomer);
         }
 
         private void Fetch(FetchCriteria criteria)

@@ -158,7 +158,7 @@ namespace VELVITO.Library.Common
 
             if (!string.IsNullOrEmpty(IDEventVarTypeXml))
             {
-                var ids = XDocument.Parse(IDEventVarTypeXml).Descendants((XName)("ID")).Select(p => int.Parse(p.Value)).ToArray();
+                var ids = XDocument.Parse(IDEventVarTypeXml).Descendants("ID").Select(p => int.Parse(p.Value)).ToArray();
                 LoadProperty(IDEventVarTypeListProperty, ids);
             }
             else

@@ -209,19 +209,19 @@ namespace VELVITO.Library.Common
             {
                 // A person needs two reads: name, country, e-mail and phone come from ContactInfo,
                 // first and last name from ContactPerson.
-                var infoPerson = ContactInfo.Get(this.IDCustomer);
-                var info = ContactPerson.Get(this.IDCustomer);
+                var contactInfo = ContactInfo.Get(this.IDCustomer);
+                var person = ContactPerson.Get(this.IDCustomer);
                 return new BRATEREX.B2C.Contracts.Contact.CustomerBasic
                 {
                     ID = idB2C,
-                    Name = infoPerson.Name,
+                    Name = contactInfo.Name,
                     B2BID = this.IDCustomer.ToString(),
                     B2BPartnerCode = this.B2BPartnerCode,
-                    FirstName = info.FirstName,
-                    LastName = info.LastName,
-                    CountryCode = GetContainerDial("CountryX").GetEntry("ID", infoPerson.IDCountry)?.Code ?? String.Empty,
-                    Email = infoPerson.Email,
-                    Phone = infoPerson.Phone
+                    FirstName = person.FirstName,
+                    LastName = person.LastName,
+                    CountryCode = GetContainerDial("CountryX").GetEntry("ID", contactInfo.IDCountry)?.Code ?? String.Empty,
+                    Email = contactInfo.Email,
+                    Phone = contactInfo.Phone
                 };
             }
         }

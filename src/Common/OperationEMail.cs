@@ -235,12 +235,10 @@ namespace VELVITO.Library.Common
 
         internal static IPropertyInfo[] GetAdditionalProperties()
         {
-            var result = new IPropertyInfo[]
+            return new IPropertyInfo[]
             {
                 IDEMailProperty
             };
-
-            return result;
         }
         protected override void AddBusinessRules()
         {

@@ -161,12 +161,10 @@ namespace VELVITO.Library.Common
 
         internal static IPropertyInfo[] GetAdditionalProperties()
         {
-            var result = new IPropertyInfo[]
+            return new IPropertyInfo[]
             {
                 IDSMSProperty
             };
-
-            return result;
         }
         #endregion " Business and Validation Rules "
         #region " Factory Methods "

@@ -1,5 +1,4 @@
 using System;
-using System.Linq.Expressions;
 using System.Runtime.Serialization;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
@@ -24,9 +23,9 @@ namespace VELVITO.Library.Common
         static TaskType2TaskValueTypeEntry()
         {
             // declare properties
-            IDTaskTypeProperty = RegisterProperty<int>((Expression<Func<TaskType2TaskValueTypeEntry, object>>)(p => p.IDTaskType));
-            IDTaskValueTypeProperty = RegisterProperty<int>((Expression<Func<TaskType2TaskValueTypeEntry, object>>)(p => p.IDTaskValueType));
-            RequiredProperty = RegisterProperty<bool>((Expression<Func<TaskType2TaskValueTypeEntry, object>>)(p => p.Required));
+            IDTaskTypeProperty = RegisterProperty<int>(p => p.IDTaskType);
+            IDTaskValueTypeProperty = RegisterProperty<int>(p => p.IDTaskValueType);
+            RequiredProperty = RegisterProperty<bool>(p => p.Required);
         }
 
         #region Properties

@@ -1,5 +1,4 @@
 using System;
-using System.Linq.Expressions;
 using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
@@ -21,14 +20,14 @@ namespace VELVITO.Library.Common
         static TaskValue()
         {
             // declare properties
-            IDTaskProperty = RegisterProperty<int>((Expression<Func<TaskValue, object>>)(p => p.IDTask));
+            IDTaskProperty = RegisterProperty<int>(p => p.IDTask);
             // The display names come from resources so validation messages show readable labels.
-            IDTaskValueTypeProperty = RegisterProperty<int>((Expression<Func<TaskValue, object>>)(p => p.IDTaskValueType),  Resources.TaskValue_IDTaskValueType);
-            ValueProperty = RegisterProperty<string>((Expression<Func<TaskValue, object>>)(p => p.Value), Resources.TaskValue_Value);
+            IDTaskValueTypeProperty = RegisterProperty<int>(p => p.IDTaskValueType,  Resources.TaskValue_IDTaskValueType);
+            ValueProperty = RegisterProperty<string>(p => p.Value, Resources.TaskValue_Value);
             // IsRequired and IsSet are excluded from insert and update, so they never reach the
             // stored procedure.
-            IsRequiredProperty = RegisterProperty<bool>((Expression<Func<TaskValue, object>>)(p => p.IsRequired), Resources.TaskValue_IsRequired, new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
-            IsSetProperty = RegisterProperty<bool>((Expression<Func<TaskValue, object>>)(p => p.IsSet), new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
+            IsRequiredProperty = RegisterProperty<bool>(p => p.IsRequired, Resources.TaskValue_IsRequired, new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
+            IsSetProperty = RegisterProperty<bool>(p => p.IsSet, new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
         }
 
         #region Properties
@@ -180,9 +179,9 @@ namespace VELVITO.Library.Common
             static Criteria()
             {
                 // declare references to the properties for lambda methods
-                IDTaskProperty = RegisterProperty<int>((Expression<Func<Criteria, object>>)(p => p.IDTask));
-                IDTaskValueTypeProperty = RegisterProperty<int>((Expression<Func<Criteria, object>>)(p => p.IDTaskValueType));
-                ValueProperty = RegisterProperty<string>((Expression<Func<Criteria, object>>)(p => p.Value));
+                IDTaskProperty = RegisterProperty<int>(p => p.IDTask);
+                IDTaskValueTypeProperty = RegisterProperty<int>(p => p.IDTaskValueType);
+                ValueProperty = RegisterProperty<string>(p => p.Value);
             }
 
             #region Properties

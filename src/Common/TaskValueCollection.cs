@@ -1,5 +1,4 @@
 using System;
-using System.Linq.Expressions;
 using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
@@ -123,8 +122,8 @@ namespace VELVITO.Library.Common
             static Criteria()
             {
                 // declare references to the properties for lambda methods
-                IDTaskProperty = RegisterProperty<int>((Expression<Func<Criteria, object>>)(p => p.IDTask));
-                IDTaskTypeProperty = RegisterProperty<int>((Expression<Func<Criteria, object>>)(p => p.IDTaskType));
+                IDTaskProperty = RegisterProperty<int>(p => p.IDTask);
+                IDTaskTypeProperty = RegisterProperty<int>(p => p.IDTaskType);
             }
 
             #region Properties

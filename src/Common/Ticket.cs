@@ -406,11 +406,11 @@ namespace VELVITO.Library.Common
         {
             // If Update throws, Complete is never reached, so disposing the scope does not commit.
             // The ticket and its tasks are saved together or not at all.
-            using (ITransactionScope _ITransactionScope = ServiceProvider.GetService<ITransactionScopeFactory>().Create())
+            using (ITransactionScope scope = ServiceProvider.GetService<ITransactionScopeFactory>().Create())
                 {
                     Update();
                     // mark self complete, preventing implicit rollback
-                    _ITransactionScope.Complete();
+                    scope.Complete();
                 }
         }
     }

@@ -129,7 +129,7 @@ namespace VELVITO.Library.Common
                 {
                     // First throws if the "ProjectX" dial has no entry whose ID equals IDProject,
                     // so an IDProject that is set but unknown makes this getter throw.
-                    return ((ProjectDial)(object)ToolSupport.GetDial("ProjectX")).First(p => p.ID == IDProject).Code;
+                    return ((ProjectDial)ToolSupport.GetDial("ProjectX")).First(p => p.ID == IDProject).Code;
                 }
                 else return String.Empty;
             }

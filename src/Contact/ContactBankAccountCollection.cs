@@ -132,9 +132,9 @@ namespace VELVITO.Library.Contact
 		{
 			// The name set is read first so that state without "_idContact" still loads. In that
 			// case the field keeps Int32.MinValue.
-			var x = info.GetNameSet();
+			var names = info.GetNameSet();
 			base.OnSetState(info);
-            if (x.Contains("_idContact"))
+            if (names.Contains("_idContact"))
 			{
                 _idContact = info.GetValue<int>("_idContact");
 			}

@@ -66,14 +66,13 @@ namespace VELVITO.Library.Contact
 		/// </summary>
 		internal static ContactOpeningTimePrecalc New(int idContact, DateTime date, string timeFrom, string timeTo)
 		{
-			var item = new ContactOpeningTimePrecalc
+			return new ContactOpeningTimePrecalc
 			{
 				IDContact = idContact,
 				Date = date,
 				TimeFrom = timeFrom,
 				TimeTo = timeTo
 			};
-			return item;
 		}
 
 		internal static ContactOpeningTimePrecalc Get(DataMap map)

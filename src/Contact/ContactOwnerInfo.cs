@@ -44,8 +44,7 @@ namespace VELVITO.Library.Contact
 
 		internal static ContactOwnerInfoEntry New()
 		{
-			var d = new ContactOwnerInfoEntry();
-			return d;
+			return new ContactOwnerInfoEntry();
 		}
 
 		internal static ContactOwnerInfoEntry Get(DataMap map)

@@ -499,7 +499,7 @@ namespace VELVITO.Library.Contact
             // than the previous one, even across instances, because the counter is shared.
             LoadProperty(Core.Contact.IDContactProperty, --Core.Contact._lastNewIDContact); //negatívne identifikátory pre nové nezapísané prvky
             LoadProperty(Core.Contact.IDObjectTypeProperty, 1200);
-            LoadProperty(Core.Contact.IDStateProperty, 1);
+            LoadProperty(Core.Contact.IDStateProperty, (int)ContactStates.Registered);
             LoadProperty(IDVehicleKindProperty, 100);
             // The country must be loaded before the register helper is created, because the helper
             // is built for IDRegistrationCountry.

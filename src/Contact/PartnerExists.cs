@@ -257,8 +257,7 @@ namespace VELVITO.Library.Contact
       result = map["IDPartner"];
       if (result is int)
       {
-        var id = (int)result;
-        this.IDPartner = id;
+        this.IDPartner = (int)result;
       }
       else
         this.IDPartner = int.MinValue;

@@ -52,13 +52,13 @@ namespace VELVITO.Library.Contact
                 if (ShouldLoadPropertyAsync(ContactProperty))
                     switch (IDObjectType)
                     {
-                        case 1001:
-                        case 1006:
+                        case (int)ObjectTypes.ContactCompany:
+                        case (int)ObjectTypes.ContactReseller:
                             LoadBasePropertyAsync(ContactProperty, () => ContactCompany.GetAsync(IDContact));
                             break;
 
-                        case 1003:
-                        case 1007:
+                        case (int)ObjectTypes.ContactPerson:
+                        case (int)ObjectTypes.ContactUser:
                             LoadBasePropertyAsync(ContactProperty, () => ContactPerson.GetAsync(IDContact));
                             break;
 
@@ -81,13 +81,13 @@ namespace VELVITO.Library.Contact
                     Contact result = null;
                     switch (IDObjectType)
                     {
-                        case 1001:
-                        case 1006:
+                        case (int)ObjectTypes.ContactCompany:
+                        case (int)ObjectTypes.ContactReseller:
                             result = await ContactCompany.GetAsync(IDContact);
                             break;
 
-                        case 1003:
-                        case 1007:
+                        case (int)ObjectTypes.ContactPerson:
+                        case (int)ObjectTypes.ContactUser:
                             result = await ContactPerson.GetAsync(IDContact);
                             break;
 

@@ -160,9 +160,9 @@ namespace VELVITO.Library.Contact
         /// </summary>
         private bool IsIDObjectType(int idObjectType)
         {
-            var piDObjectType = ReadProperty(IDObjectTypeProperty);
-            if (!string.IsNullOrEmpty(piDObjectType) &&
-                XDocument.Parse(piDObjectType).Descendants("ID").Any(i => XmlConvert.ToInt32(i.Value) == idObjectType)) return true;
+            var idObjectTypeXml = ReadProperty(IDObjectTypeProperty);
+            if (!string.IsNullOrEmpty(idObjectTypeXml) &&
+                XDocument.Parse(idObjectTypeXml).Descendants("ID").Any(i => XmlConvert.ToInt32(i.Value) == idObjectType)) return true;
             var idParent = IDParent;
             if (idParent.Equals(int.MinValue)) return false;
             var c = Parent as PartnerPositionTreeCollection;

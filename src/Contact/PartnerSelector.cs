@@ -379,13 +379,13 @@ namespace VELVITO.Library.Contact
                     // Contact 4 is the anonymous partner. Its partner ID is read from the
                     // PartnerAnonymousX dial. Int32.MinValue there means the partner does not
                     // exist yet for this owner.
-                    idPartner = ((PartnerAnonymousEntry)(ToolSupport.GetDial("PartnerAnonymousX").GetEntry("ID", 4 /* anonymní partner */))).IDPartner;
+                    idPartner = ((PartnerAnonymousEntry)(ToolSupport.GetDial("PartnerAnonymousX").GetEntry("ID", Core.CoreModule.PartnerIDAnonymous))).IDPartner;
 
                     if (idPartner.Equals(Int32.MinValue))
                     {
                         idPartner =
                             PartnerInsert.Execute(ApplicationContext.User.Identity.IDOwner
-                            , 4 /* anonymní partner */
+                            , Core.CoreModule.PartnerIDAnonymous
                             , 3010 /* zakaznik */
                             , ApplicationContext.User.Identity.IDUser
                             , 1 /* true */
@@ -396,7 +396,7 @@ namespace VELVITO.Library.Contact
                     SetProperty(IDPartnerProperty, idPartner);
                     // The anonymous selection always uses contact 4 and a fixed display text.
                     // Stats and card registration are turned off because they do not apply to it.
-                    SetProperty(IDContactProperty, 4 /* anonymní partner */);
+                    SetProperty(IDContactProperty, Core.CoreModule.PartnerIDAnonymous);
                     SetProperty(SelectedPartnerProperty, Resources.OrderOutCustomerSearch_Anonymous);
 
                     OnPropertyChanged("CanShowCompanyResults");
@@ -534,7 +534,7 @@ namespace VELVITO.Library.Contact
 
                         // Picking the anonymous contact from a list turns off stats and card
                         // registration, the same as the Anonymous search.
-                        if (IDContact.Equals(4 /* anonymní partner */))
+                        if (IDContact.Equals(Core.CoreModule.PartnerIDAnonymous))
                         {
                             CanShowPartnerStats = false;
                             CanShowPartnerCardRegistration = false;

@@ -136,12 +136,12 @@ namespace VELVITO.Library.Contact
             base.OnSetState(info);
             // Each field is restored only if its name is present, so state written without it
             // keeps the field's initial value.
-            var v = info.GetNameSet();
-            if (v.Contains("_idObjectType")) { _idObjectType = info.GetValue<int>("_idObjectType"); }
+            var names = info.GetNameSet();
+            if (names.Contains("_idObjectType")) { _idObjectType = info.GetValue<int>("_idObjectType"); }
             // The mode is stored as an int, matching the cast in Fetch.
-            if (v.Contains("_mode")) { _mode = info.GetValue<int>("_mode"); }
-            if (v.Contains("_numID")) { _numID = info.GetValue<string>("_numID"); }
-            if (v.Contains("_idCountry")) { _idCountry = info.GetValue<int>("_idCountry"); }
+            if (names.Contains("_mode")) { _mode = info.GetValue<int>("_mode"); }
+            if (names.Contains("_numID")) { _numID = info.GetValue<string>("_numID"); }
+            if (names.Contains("_idCountry")) { _idCountry = info.GetValue<int>("_idCountry"); }
         }
         #endregion
         #region Backend methods.

@@ -163,9 +163,9 @@ namespace VELVITO.Library.Contact
         /// </summary>
         internal static PartnerSelectorPerson New()
         {
-            PartnerSelectorPerson ppow = new PartnerSelectorPerson();
-            ppow.Create();
-            return ppow;
+            PartnerSelectorPerson selectorPerson = new PartnerSelectorPerson();
+            selectorPerson.Create();
+            return selectorPerson;
         }
 
         internal static PartnerSelectorPerson Get(DataMap map)

@@ -286,13 +286,13 @@ namespace VELVITO.Library.Core
         internal void DeleteSelf()
         {
             if (!IsDirty || IsNew) return;
-            var dataPortal = ServiceProvider.GetService<IPersister>();
+            var persister = ServiceProvider.GetService<IPersister>();
 
             var parameters = new DataMap(2);
             parameters.Add("IDContact", IDContact);
             parameters.Add("IDContactAddressNetType", IDContactAddressNetType);
             parameters.Add("IDUser", ApplicationContext.User.Identity.IDUser);
-            dataPortal.Execute("pContactAddressNet_DIU", parameters);
+            persister.Execute("pContactAddressNet_DIU", parameters);
 
             // MarkNew after the delete call marks the entry as no longer stored.
             MarkNew();

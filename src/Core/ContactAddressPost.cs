@@ -179,11 +179,11 @@ namespace VELVITO.Library.Core
 
         private static AvalancheX.Validation.RuleResult StringMaxLength(object target, AvalancheX.Validation.RuleArgs e)
         {
-            var original = target as ContactAddressPost;
+            var address = target as ContactAddressPost;
             // While suppressed, length and ZIP checks always succeed. The coordinate format check
             // ignores this flag.
-            if (original._suppressValidation)
-                return (AvalancheX.Validation.RuleResult)true;
+            if (address._suppressValidation)
+                return true;
 
             return AvalancheX.Validation.CommonRules.StringMaxLength(target, e);
         }
@@ -191,12 +191,11 @@ namespace VELVITO.Library.Core
         private static AvalancheX.Validation.RuleResult ZipFormat(object target, AvalancheX.Validation.RuleArgs e)
         {
 
-            bool retVal = true;
-            var original = target as ContactAddressPost;
-            if (original._suppressValidation)
-                return (AvalancheX.Validation.RuleResult)true;
+            var address = target as ContactAddressPost;
+            if (address._suppressValidation)
+                return true;
 
-            if (original.IDCountry == CountryIDCzechRepublic)
+            if (address.IDCountry == CountryIDCzechRepublic)
             {
                 // Only Czech addresses get a pattern check. NullResultOptions.RuleFalse makes an
                 // empty postcode fail for the Czech Republic, while other countries accept any
@@ -205,16 +204,15 @@ namespace VELVITO.Library.Core
                 return AvalancheX.Validation.CommonRules.RegExMatch(target, args);
             }
 
-            return (AvalancheX.Validation.RuleResult)retVal;
+            return true;
         }
 
         private static AvalancheX.Validation.RuleResult DecimalDegreeStringFormat(object target, AvalancheX.Validation.RuleArgs e)
         {
             string val = (string)((ContactAddressPost)target).ReadProperty(e.PropertyInfo);
-            decimal cnvdVal;
             // Empty or null coordinates pass. decimal.TryParse uses the current culture, so
             // whether "50,1" or "50.1" is accepted depends on the thread culture.
-            if (string.IsNullOrEmpty(val) || decimal.TryParse(val, out cnvdVal))
+            if (string.IsNullOrEmpty(val) || decimal.TryParse(val, out _))
                 return AvalancheX.Validation.RuleResult.Success;
 
             return AvalancheX.Validation.RuleResult.Failure(string.Format(AvalancheX.Properties.Resources.RegExMatchRule, e.PropertyFriendlyName));

@@ -154,8 +154,8 @@ namespace VELVITO.Library.Core
 			// next -2. Update replaces this with the database identifier.
 			LoadProperty(Contact.IDContactProperty, --_lastNewIDContact);
 			// Every new branch contact starts with object type 1002 and state 1.
-			LoadProperty(Contact.IDObjectTypeProperty, 1002);
-			LoadProperty(Contact.IDStateProperty, 1);
+			LoadProperty(Contact.IDObjectTypeProperty, (int)ObjectTypes.ContactBranch);
+			LoadProperty(Contact.IDStateProperty, (int)ContactStates.Registered);
 		
 			// Runs the rules at once, so a fresh object already shows which required values are
 			// missing.

@@ -800,7 +800,7 @@ namespace VELVITO.Library.Core
       LoadProperty(IDContactCompanyProperty, --_lastNewIDContactCompany); // Could be overriden
       LoadProperty(IDObjectTypeProperty, ObjectType.CompanyContact);
 
-      LoadProperty(IDStateProperty, 1);
+      LoadProperty(IDStateProperty, (int)ContactStates.Registered);
       LoadProperty(IDLegalFormProperty, 1);
 
       // The country may already have been loaded by Create(CreateCriteria). Only when it is still
@@ -810,7 +810,7 @@ namespace VELVITO.Library.Core
         LoadProperty(IDCountryProperty, (int)Country.CzechRepublic);
       }
 
-      LoadProperty(IDStateProperty, 1);
+      LoadProperty(IDStateProperty, (int)ContactStates.Registered);
 
       // The region and VAT data are created after the temporary IDContact and the final IDCountry
       // are loaded, because both objects are built from those values.

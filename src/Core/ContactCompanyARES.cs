@@ -57,25 +57,25 @@ namespace VELVITO.Library.Core
 		public bool LineOfBusinessOverwrite { get; set; }
 		internal void CompareARESValues()
 		{
-			ContactCompany _this = this.ContactCompany;
+			ContactCompany storedCompany = this.ContactCompany;
 
 			if(this.ARESType)
 			{
-				this.NameOverwrite = _this.Name != this.Name;
-				this.AltNameOverwrite = _this.AltName != this.AltName;
-				this.IDLegalFormOverwrite = _this.IDLegalForm != this.IDLegalForm;
-				this.CityOverwrite = _this.City != this.City;
-				this.DistrictOverwrite = _this.District != this.District;
+				this.NameOverwrite = storedCompany.Name != this.Name;
+				this.AltNameOverwrite = storedCompany.AltName != this.AltName;
+				this.IDLegalFormOverwrite = storedCompany.IDLegalForm != this.IDLegalForm;
+				this.CityOverwrite = storedCompany.City != this.City;
+				this.DistrictOverwrite = storedCompany.District != this.District;
 				// Street and house number share one flag because the overwrite step copies them as
 				// a pair. A change in either one marks both for copying.
-				this.StreetOverwrite = _this.Street != this.Street || _this.HouseNum != this.HouseNum;
-				this.ZIPOverwrite = _this.Zip != this.Zip;
-				this.IDCountryOverwrite = _this.IDCountry != this.IDCountry;
-				this.NumIDOverwrite = _this.NumID != this.NumID;
-				this.NumRegOverwrite = _this.NumReg != this.NumReg;
-				this.NumVATSKOverwrite = _this.NumVATSK != this.NumVATSK;
-				this.NoteOverwrite = _this.Note != this.Note;
-				this.LineOfBusinessOverwrite = _this.LineOfBusiness != this.LineOfBusiness;
+				this.StreetOverwrite = storedCompany.Street != this.Street || storedCompany.HouseNum != this.HouseNum;
+				this.ZIPOverwrite = storedCompany.Zip != this.Zip;
+				this.IDCountryOverwrite = storedCompany.IDCountry != this.IDCountry;
+				this.NumIDOverwrite = storedCompany.NumID != this.NumID;
+				this.NumRegOverwrite = storedCompany.NumReg != this.NumReg;
+				this.NumVATSKOverwrite = storedCompany.NumVATSK != this.NumVATSK;
+				this.NoteOverwrite = storedCompany.Note != this.Note;
+				this.LineOfBusinessOverwrite = storedCompany.LineOfBusiness != this.LineOfBusiness;
 
 				this.OnPropertyChanged(nameof(this.NameOverwrite));
 				this.OnPropertyChanged(nameof(this.AltNameOverwrite));
@@ -93,10 +93,10 @@ namespace VELVITO.Library.Core
 			}
 			else
 			{
-				this.NameOverwrite = _this.Name != this.Name;
-				this.CityOverwrite = _this.City != this.City;
-				this.StreetOverwrite = _this.Street != this.Street || _this.HouseNum != this.HouseNum;
-				this.ZIPOverwrite = _this.Zip != this.Zip;
+				this.NameOverwrite = storedCompany.Name != this.Name;
+				this.CityOverwrite = storedCompany.City != this.City;
+				this.StreetOverwrite = storedCompany.Street != this.Street || storedCompany.HouseNum != this.HouseNum;
+				this.ZIPOverwrite = storedCompany.Zip != this.Zip;
 
 				this.OnPropertyChanged(nameof(this.NameOverwrite));
 				this.OnPropertyChanged(nameof(this.CityOverwrite));
@@ -112,8 +112,8 @@ namespace VELVITO.Library.Core
 
 		protected void CompareNumTax()
 		{
-			ContactCompany _this = this.ContactCompany;
-			this.NumTaxOverwrite = _this.NumTax != this.NumTax;
+			ContactCompany storedCompany = this.ContactCompany;
+			this.NumTaxOverwrite = storedCompany.NumTax != this.NumTax;
 			this.OnPropertyChanged(nameof(this.NumTaxOverwrite));
 		}
 		#endregion
@@ -122,56 +122,56 @@ namespace VELVITO.Library.Core
 		#region Methods
 		public void OverwriteByARES(bool saveToHistory)
 		{
-			ContactCompany _this = this.ContactCompany;
+			ContactCompany storedCompany = this.ContactCompany;
 			// The synchronous path assigns Zip and country directly, without the region update
 			// that the async path performs.
-			if(this.ZIPOverwrite) _this.Zip = this.Zip;
-			if(this.IDCountryOverwrite) _this.IDCountry = this.IDCountry;
+			if(this.ZIPOverwrite) storedCompany.Zip = this.Zip;
+			if(this.IDCountryOverwrite) storedCompany.IDCountry = this.IDCountry;
 
 			this.OverwriteByARESCore(saveToHistory);
 		}
 
 		public async Task OverwriteByARESAsync(bool saveToHistory)
 		{
-			ContactCompany _this = this.ContactCompany;
+			ContactCompany storedCompany = this.ContactCompany;
 			// The region is set through SetRegionAsync with both values at once. The field that is
 			// not flagged keeps the contact's current value, so only the chosen one changes.
 			if(this.ZIPOverwrite || this.IDCountryOverwrite)
-				await _this.SetRegionAsync(this.IDCountryOverwrite ? this.IDCountry : _this.IDCountry, this.ZIPOverwrite ? this.Zip : _this.Zip);
+				await storedCompany.SetRegionAsync(this.IDCountryOverwrite ? this.IDCountry : storedCompany.IDCountry, this.ZIPOverwrite ? this.Zip : storedCompany.Zip);
 
 			this.OverwriteByARESCore(saveToHistory);
 		}
 
 		public void OverwriteByARESCore(bool saveToHistory)
 		{
-			ContactCompany _this = this.ContactCompany;
-			if(this.NameOverwrite) _this.Name = this.Name;
-			if(this.AltNameOverwrite) _this.AltName = this.AltName;
-			if(this.IDLegalFormOverwrite) _this.IDLegalForm = this.IDLegalForm;
-			if(this.CityOverwrite) _this.City = this.City;
-			if(this.DistrictOverwrite) _this.District = this.District;
+			ContactCompany storedCompany = this.ContactCompany;
+			if(this.NameOverwrite) storedCompany.Name = this.Name;
+			if(this.AltNameOverwrite) storedCompany.AltName = this.AltName;
+			if(this.IDLegalFormOverwrite) storedCompany.IDLegalForm = this.IDLegalForm;
+			if(this.CityOverwrite) storedCompany.City = this.City;
+			if(this.DistrictOverwrite) storedCompany.District = this.District;
 			if(this.StreetOverwrite)
 			{
-				_this.Street = this.Street;
-				_this.HouseNum = this.HouseNum;
+				storedCompany.Street = this.Street;
+				storedCompany.HouseNum = this.HouseNum;
 			}
-			if(this.NumIDOverwrite) _this.NumID = this.NumID;
-			if(this.NumTaxOverwrite) _this.NumTax = this.NumTax;
+			if(this.NumIDOverwrite) storedCompany.NumID = this.NumID;
+			if(this.NumTaxOverwrite) storedCompany.NumTax = this.NumTax;
 			if(this.NumVATSKOverwrite)
 			{
-				_this.NumVATSK = this.NumVATSK;
+				storedCompany.NumVATSK = this.NumVATSK;
 				// The VAT detail is copied only when this object's VATNumData field is loaded.
 				// Otherwise only the plain VAT number is taken.
 				if(FieldManager.FieldHasValue(ContactCompany.VATNumDataProperty))
-					_this.VATNumData.Copy(this.VATNumData);
+					storedCompany.VATNumData.Copy(this.VATNumData);
 			}
-			if(this.NumRegOverwrite) _this.NumReg = this.NumReg;
-			if(this.NoteOverwrite) _this.Note = this.Note;
-			if(this.LineOfBusinessOverwrite) _this.LineOfBusiness = this.LineOfBusiness;
+			if(this.NumRegOverwrite) storedCompany.NumReg = this.NumReg;
+			if(this.NoteOverwrite) storedCompany.Note = this.Note;
+			if(this.LineOfBusinessOverwrite) storedCompany.LineOfBusiness = this.LineOfBusiness;
 
 			// The history flag is set on the contact even when no field was flagged, so the
 			// caller's choice always reaches the save.
-			_this.SaveToHistory = saveToHistory;
+			storedCompany.SaveToHistory = saveToHistory;
 
 			// The values are compared again after copying, so the flags for fields now equal to
 			// the register values are cleared. CanOverwriteByARES then reflects only the

@@ -32,25 +32,25 @@ namespace VELVITO.Library.Core
         /// </summary>
         public ContactCompany AddNew()
         {
-            var ccompany = ContactCompany.New();
-            var ccedit = Parent as ContactCompanyEdit;
-            ccompany.Name = ccedit.Name;
-            ccompany.AltName = ccedit.AltName;
-            ccompany.NumID = ccedit.NumID;
-            ccompany.NumTax = ccedit.NumTax;
-            ccompany.NumReg = ccedit.NumReg;
-            ccompany.Street = ccedit.Street;
-            ccompany.HouseNum = ccedit.HouseNum;
-            ccompany.City = ccedit.City;
-            ccompany.District = ccedit.District;
-            ccompany.Zip = ccedit.Zip;
-            ccompany.IDCountry = ccedit.IDCountry;
-            ccompany.IDLegalForm = ccedit.IDLegalForm;
-            ccompany.Note = ccedit.Note;
-            ccompany.LineOfBusiness = ccedit.LineOfBusiness;
-            ccompany.NumVATSK = ccedit.NumVATSK;
-            Add(ccompany);
-            return ccompany;
+            var company = ContactCompany.New();
+            var parentEdit = Parent as ContactCompanyEdit;
+            company.Name = parentEdit.Name;
+            company.AltName = parentEdit.AltName;
+            company.NumID = parentEdit.NumID;
+            company.NumTax = parentEdit.NumTax;
+            company.NumReg = parentEdit.NumReg;
+            company.Street = parentEdit.Street;
+            company.HouseNum = parentEdit.HouseNum;
+            company.City = parentEdit.City;
+            company.District = parentEdit.District;
+            company.Zip = parentEdit.Zip;
+            company.IDCountry = parentEdit.IDCountry;
+            company.IDLegalForm = parentEdit.IDLegalForm;
+            company.Note = parentEdit.Note;
+            company.LineOfBusiness = parentEdit.LineOfBusiness;
+            company.NumVATSK = parentEdit.NumVATSK;
+            Add(company);
+            return company;
         }
 
         /// <summary>
@@ -58,25 +58,25 @@ namespace VELVITO.Library.Core
         /// </summary>
         public async Task<ContactCompany> AddNewAsync()
         {
-            var ccompany = await ContactCompany.NewAsync();
-            var ccedit = Parent as ContactCompanyEdit;
-            ccompany.Name = ccedit.Name;
-            ccompany.AltName = ccedit.AltName;
-            ccompany.NumID = ccedit.NumID;
-            ccompany.NumTax = ccedit.NumTax;
-            ccompany.NumReg = ccedit.NumReg;
-            ccompany.Street = ccedit.Street;
-            ccompany.HouseNum = ccedit.HouseNum;
-            ccompany.City = ccedit.City;
-            ccompany.District = ccedit.District;
-            ccompany.Zip = ccedit.Zip;
-            ccompany.IDCountry = ccedit.IDCountry;
-            ccompany.IDLegalForm = ccedit.IDLegalForm;
-            ccompany.Note = ccedit.Note;
-            ccompany.LineOfBusiness = ccedit.LineOfBusiness;
-            ccompany.NumVATSK = ccedit.NumVATSK;
-            Add(ccompany);
-            return ccompany;
+            var company = await ContactCompany.NewAsync();
+            var parentEdit = Parent as ContactCompanyEdit;
+            company.Name = parentEdit.Name;
+            company.AltName = parentEdit.AltName;
+            company.NumID = parentEdit.NumID;
+            company.NumTax = parentEdit.NumTax;
+            company.NumReg = parentEdit.NumReg;
+            company.Street = parentEdit.Street;
+            company.HouseNum = parentEdit.HouseNum;
+            company.City = parentEdit.City;
+            company.District = parentEdit.District;
+            company.Zip = parentEdit.Zip;
+            company.IDCountry = parentEdit.IDCountry;
+            company.IDLegalForm = parentEdit.IDLegalForm;
+            company.Note = parentEdit.Note;
+            company.LineOfBusiness = parentEdit.LineOfBusiness;
+            company.NumVATSK = parentEdit.NumVATSK;
+            Add(company);
+            return company;
         }
 
         #endregion

@@ -103,12 +103,12 @@ namespace VELVITO.Library.Core
     {
 			base.AddBusinessRules();
       base.ValidationRules.AddRule(CommonRules.ValueRequired<string>, new RuleArgs(LastNameProperty));
-      base.ValidationRules.AddRule(CommonRules.StringMaxLength, (RuleArgs)new CommonRules.MaxLengthRuleArgs(FirstNameProperty, 255));
-      base.ValidationRules.AddRule(CommonRules.StringMaxLength, (RuleArgs)new CommonRules.MaxLengthRuleArgs(LastNameProperty, 255));
-      base.ValidationRules.AddRule(CommonRules.StringMaxLength, (RuleArgs)new CommonRules.MaxLengthRuleArgs(CompanyNameProperty, 255));
-      base.ValidationRules.AddRule(CommonRules.StringMaxLength, (RuleArgs)new CommonRules.MaxLengthRuleArgs(NumIDProperty, 50));
-      base.ValidationRules.AddRule(CommonRules.StringMaxLength, (RuleArgs)new CommonRules.MaxLengthRuleArgs(NumTaxProperty, 50));
-      base.ValidationRules.AddRule(CommonRules.StringMaxLength, (RuleArgs)new CommonRules.MaxLengthRuleArgs(NumVATSKProperty, 50));
+      base.ValidationRules.AddRule(CommonRules.StringMaxLength, new CommonRules.MaxLengthRuleArgs(FirstNameProperty, 255));
+      base.ValidationRules.AddRule(CommonRules.StringMaxLength, new CommonRules.MaxLengthRuleArgs(LastNameProperty, 255));
+      base.ValidationRules.AddRule(CommonRules.StringMaxLength, new CommonRules.MaxLengthRuleArgs(CompanyNameProperty, 255));
+      base.ValidationRules.AddRule(CommonRules.StringMaxLength, new CommonRules.MaxLengthRuleArgs(NumIDProperty, 50));
+      base.ValidationRules.AddRule(CommonRules.StringMaxLength, new CommonRules.MaxLengthRuleArgs(NumTaxProperty, 50));
+      base.ValidationRules.AddRule(CommonRules.StringMaxLength, new CommonRules.MaxLengthRuleArgs(NumVATSKProperty, 50));
     }
     
     public static ContactCustomer New()

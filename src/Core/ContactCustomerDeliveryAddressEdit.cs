@@ -227,7 +227,7 @@ namespace VELVITO.Library.Core
 			// contacts never collide with stored positive ids.
 			LoadProperty(IDContactProperty, --_lastNewIDContact);
 			LoadProperty(IDObjectTypeProperty, 1103);
-			LoadProperty(IDStateProperty, 1);
+			LoadProperty(IDStateProperty, (int)ContactStates.Registered);
 			// The address and both lists are created with this temporary id; Update reassigns the
 			// real id before saving them.
 			LoadProperty(ContactAddressPostProperty, VELVITO.Library.Core.ContactAddressPost.NewAndClean());

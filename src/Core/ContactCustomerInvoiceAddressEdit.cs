@@ -154,7 +154,7 @@ namespace VELVITO.Library.Core
             // contacts until saved. For example, -1 and then -2.
             LoadProperty(IDContactProperty, --_lastNewIDContact);
             LoadProperty(IDObjectTypeProperty, 1102);
-            LoadProperty(IDStateProperty, 1);
+            LoadProperty(IDStateProperty, (int)ContactStates.Registered);
             LoadProperty(ContactAddressPostProperty, ContactAddressPost.New());
             CheckRules();
         }

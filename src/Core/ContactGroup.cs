@@ -85,8 +85,8 @@ namespace VELVITO.Library.Core
             // Uses the shared counter for temporary negative IDs, the same one used by other new
             // contacts.
             LoadProperty(IDContactProperty, --_lastNewIDContact);
-            LoadProperty(IDObjectTypeProperty, 1005);
-            LoadProperty(IDStateProperty, 1);
+            LoadProperty(IDObjectTypeProperty, (int)ObjectTypes.ContactGroup);
+            LoadProperty(IDStateProperty, (int)ContactStates.Registered);
             LoadProperty(NameProperty, Resources.ContactGroup_NewName);
         }
 

@@ -30,8 +30,8 @@ namespace VELVITO.Library.Core
 			// with the ID the database returns.
 			LoadProperty(IDContactProperty, --_lastNewIDContact);
 			// These fixed type and state codes are what every new person contact starts with.
-			LoadProperty(IDObjectTypeProperty, 1003);
-			LoadProperty(IDStateProperty, 1);
+			LoadProperty(IDObjectTypeProperty, (int)ObjectTypes.ContactPerson);
+			LoadProperty(IDStateProperty, (int)ContactStates.Registered);
 
 			// Rules are checked at once so that required fields such as LastName show as broken on
 			// a new object.

@@ -62,17 +62,17 @@ namespace VELVITO.Library.Core
                 // The type is looked up before the loop, so an unknown code fails even when the
                 // value would only change an existing phone.
                 var idTyp = (int)ToolSupport.GetDial("ContactPhoneTypeX").GetEntry("Code", code).GetPropertyValue("ID");
-                var added = false;
+                var found = false;
                 foreach (var item in this)
                 {
                     if (item.ContactPhoneCode == code)
                     {
                         item.Value = value;
-                        added = true;
+                        found = true;
                         break;
                     }
                 }
-                if (!added)
+                if (!found)
                 {
                     // New phones take the collection's suppress flag so they validate the same way
                     // as the ones already in it.

@@ -478,7 +478,7 @@ namespace VELVITO.Library.Core
             if (entry.IDUser != int.MinValue && !string.IsNullOrEmpty(entry.VATNum) && entry.IsVerified)
                 return CommonRules.ValueRequired<string>(target, e);
 
-            return (RuleResult)true;
+            return true;
         }
 
         private static RuleResult ResultRequired(object target, RuleArgs e)
@@ -488,7 +488,7 @@ namespace VELVITO.Library.Core
             if (entry.Mode == VerifyMode.VIES)
                 return CommonRules.ValueRequired<string>(target, e);
 
-            return (RuleResult)true;
+            return true;
         }
 
 		#endregion

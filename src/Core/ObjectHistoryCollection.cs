@@ -147,12 +147,12 @@ namespace VELVITO.Library.Core
         protected override void OnSetState(System.Runtime.Serialization.SerializationInfo info)
         {
             base.OnSetState(info);
-            var miNames = info.GetNameSet();
-            if (miNames.Contains("IDUserChange"))
+            var names = info.GetNameSet();
+            if (names.Contains("IDUserChange"))
                 IDUserChange = info.GetValue<int>("IDUserChange");
-            if (miNames.Contains("ChangeTimeFrom"))
+            if (names.Contains("ChangeTimeFrom"))
                 ChangeTimeFrom = info.GetValue<DateTime>("ChangeTimeFrom");
-            if (miNames.Contains("ChangeTimeTill"))
+            if (names.Contains("ChangeTimeTill"))
                 ChangeTimeTill = info.GetValue<DateTime>("ChangeTimeTill");
         }
 

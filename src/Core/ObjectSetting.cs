@@ -378,8 +378,7 @@ namespace VELVITO.Library.Core
 		#region [ Factory Methods ]
 		internal static ObjectSetting Get(DataMap map)
 		{
-			var setting = new ObjectSetting(map);
-			return setting;
+			return new ObjectSetting(map);
 		}
 		#endregion
 

@@ -27,8 +27,7 @@ namespace VELVITO.Library.Core
 		#region [ Factory Methods ]
 		internal static SettingParam Get(int idSettingParamType, string value)
 		{
-			var param = new SettingParam(idSettingParamType, value);
-			return param;
+			return new SettingParam(idSettingParamType, value);
 		}
 		#endregion
 

@@ -305,10 +305,10 @@ namespace VELVITO.Library.Main
                     UpdateIDAndReferences(IDContact);
                 }
 
-                var dbFactory = ServiceProvider.GetService<IPersister>();
+                var persister = ServiceProvider.GetService<IPersister>();
                 // The tree row is written with IDParent as it stands, which may be int.MinValue
                 // for a root node.
-                dbFactory.Execute(
+                persister.Execute(
                     "pContactStructTree_I",
                     new DataMap(2)
                     {
@@ -329,8 +329,8 @@ namespace VELVITO.Library.Main
 
             #region Data Portal
 
-            var dbFactory = ServiceProvider.GetService<IPersister>();
-            dbFactory.Execute(
+            var persister = ServiceProvider.GetService<IPersister>();
+            persister.Execute(
                 "pContactStructTree_D",
                 new DataMap(1)
                 {

@@ -19,7 +19,7 @@ namespace VELVITO.Library.Main
 		/// Object type of a company. AddNew rejects it, so companies never enter the tree through
 		/// this collection.
 		/// </summary>
-		private const Int32 CompanyObjectType = 1001;
+		private const Int32 CompanyObjectType = ObjectType.CompanyContact;
 
 		/// <summary>
 		/// Resolved on every access, so a validator registered with ServiceProvider takes

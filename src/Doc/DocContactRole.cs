@@ -179,9 +179,9 @@ namespace VELVITO.Library.Doc
 
 			if (businessCollection != null)
 			{
-				if (idDocContactRoleType == 3020 || idDocContactRoleType == 3025)
+				if (idDocContactRoleType == VELVITO.Library.Doc.IDDocContactRoleType.Supplier || idDocContactRoleType == VELVITO.Library.Doc.IDDocContactRoleType.Mediator)
 				{
-					var matchIDDocContactRoleType = idDocContactRoleType == 3020 ? 3025 : 3020;
+					var matchIDDocContactRoleType = idDocContactRoleType == VELVITO.Library.Doc.IDDocContactRoleType.Supplier ? VELVITO.Library.Doc.IDDocContactRoleType.Mediator : VELVITO.Library.Doc.IDDocContactRoleType.Supplier;
 
 					var counterpartRole = businessCollection.FirstOrDefault(i => i.IDDocContactRoleType == matchIDDocContactRoleType);
 					if (counterpartRole != null)

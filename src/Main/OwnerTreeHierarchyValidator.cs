@@ -1,5 +1,6 @@
 using System.Linq;
 using AvalancheX.Extensions;
+using VELVITO.Library.Core;
 
 namespace VELVITO.Library.Main
 {
@@ -48,11 +49,11 @@ namespace VELVITO.Library.Main
             // Example: 1005 may be placed under 1001, 1002, 1005 or 1006, and may nest inside
             // itself.
             System.Collections.Generic.Dictionary<int, int[]> rules = new System.Collections.Generic.Dictionary<int, int[]>(5);
-            rules.Add(int.MinValue, new[] { (int)Core.ObjectTypes.ContactCompany });
-            rules.Add((int)Core.ObjectTypes.ContactCompany, new[] { (int)Core.ObjectTypes.ContactBranch, (int)Core.ObjectTypes.ContactGroup, (int)Core.ObjectTypes.ContactReseller, (int)Core.ObjectTypes.ContactFolder });
-            rules.Add((int)Core.ObjectTypes.ContactBranch, new[] { (int)Core.ObjectTypes.ContactUser, (int)Core.ObjectTypes.ContactAsset, (int)Core.ObjectTypes.ContactGroup });
-            rules.Add((int)Core.ObjectTypes.ContactGroup, new[] { (int)Core.ObjectTypes.ContactBranch, (int)Core.ObjectTypes.ContactUser, (int)Core.ObjectTypes.ContactAsset, (int)Core.ObjectTypes.ContactGroup });
-            rules.Add((int)Core.ObjectTypes.ContactReseller, new[] { (int)Core.ObjectTypes.ContactBranch, (int)Core.ObjectTypes.ContactGroup });
+            rules.Add(int.MinValue, new[] { (int)ObjectTypes.ContactCompany });
+            rules.Add((int)ObjectTypes.ContactCompany, new[] { (int)ObjectTypes.ContactBranch, (int)ObjectTypes.ContactGroup, (int)ObjectTypes.ContactReseller, (int)ObjectTypes.ContactFolder });
+            rules.Add((int)ObjectTypes.ContactBranch, new[] { (int)ObjectTypes.ContactUser, (int)ObjectTypes.ContactAsset, (int)ObjectTypes.ContactGroup });
+            rules.Add((int)ObjectTypes.ContactGroup, new[] { (int)ObjectTypes.ContactBranch, (int)ObjectTypes.ContactUser, (int)ObjectTypes.ContactAsset, (int)ObjectTypes.ContactGroup });
+            rules.Add((int)ObjectTypes.ContactReseller, new[] { (int)ObjectTypes.ContactBranch, (int)ObjectTypes.ContactGroup });
             return rules;
         }
 
@@ -65,10 +66,10 @@ namespace VELVITO.Library.Main
             // checked. Example: 1004 under a 1005 that sits in 1002 is judged against 1002's list
             // {1007, 1004}.
             System.Collections.Generic.Dictionary<int, int[]> rules = new System.Collections.Generic.Dictionary<int, int[]>(4);
-            rules.Add(int.MinValue, new[] { (int)Core.ObjectTypes.ContactCompany });
-            rules.Add((int)Core.ObjectTypes.ContactCompany, new[] { (int)Core.ObjectTypes.ContactBranch, (int)Core.ObjectTypes.ContactReseller, (int)Core.ObjectTypes.ContactFolder });
-            rules.Add((int)Core.ObjectTypes.ContactBranch, new[] { (int)Core.ObjectTypes.ContactUser, (int)Core.ObjectTypes.ContactAsset });
-            rules.Add((int)Core.ObjectTypes.ContactReseller, new[] { (int)Core.ObjectTypes.ContactBranch });
+            rules.Add(int.MinValue, new[] { (int)ObjectTypes.ContactCompany });
+            rules.Add((int)ObjectTypes.ContactCompany, new[] { (int)ObjectTypes.ContactBranch, (int)ObjectTypes.ContactReseller, (int)ObjectTypes.ContactFolder });
+            rules.Add((int)ObjectTypes.ContactBranch, new[] { (int)ObjectTypes.ContactUser, (int)ObjectTypes.ContactAsset });
+            rules.Add((int)ObjectTypes.ContactReseller, new[] { (int)ObjectTypes.ContactBranch });
             return rules;
         }
 
@@ -84,14 +85,14 @@ namespace VELVITO.Library.Main
 
             // For a child of type 1005 the nearest descendant of another type
             // must be logically allowed under the parent
-            if (child.IDObjectType == (int)Core.ObjectTypes.ContactGroup)
+            if (child.IDObjectType == (int)ObjectTypes.ContactGroup)
             {
                 // Assumes the parent belongs to an OwnerTreeCollection; the cast throws otherwise.
                 OwnerTreeCollection collection = (OwnerTreeCollection)parent.Collection;
                 // Finds the shallowest descendant of the child that is not itself 1005, so moving
                 // a chain of 1005 nodes cannot carry a disallowed team under a new parent.
                 var firstNonGroupDescendant = collection.GetChildItems(child.ID).Traverse(i => collection.GetChildItems(i.ID)).
-                    Where(i => i.IDObjectType != (int)Core.ObjectTypes.ContactGroup).OrderBy(i => i.Level).FirstOrDefault();
+                    Where(i => i.IDObjectType != (int)ObjectTypes.ContactGroup).OrderBy(i => i.Level).FirstOrDefault();
 
                 // When every descendant is 1005, or there are none, no further check applies.
                 if (firstNonGroupDescendant != null && !CheckLogicalRules(parent, firstNonGroupDescendant.IDObjectType)) return false;
@@ -111,7 +112,7 @@ namespace VELVITO.Library.Main
 
             // A 1005 child passes on ChildTypeRules alone, because the logical rules skip that
             // type.
-            if (isOk && idObjectType != (int)Core.ObjectTypes.ContactGroup)
+            if (isOk && idObjectType != (int)ObjectTypes.ContactGroup)
                 isOk = CheckLogicalRules(parent, idObjectType);
             return isOk;
         }

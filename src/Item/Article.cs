@@ -52,7 +52,7 @@ namespace VELVITO.Library.Item
 		/// </summary>
 		public static void Get(EventHandler<DataPortalResult<Article>> callback, Int32 idItem)
 		{
-			DataPortal.BeginFetch<Article>(idItem, callback);
+			DataPortal.BeginFetch<Article>(new Item.Criteria(idItem, int.MinValue), callback);
 		}
 
 		/// <summary>

@@ -514,6 +514,7 @@ namespace VELVITO.Library.Item
             else
                 parameters.Add(new ValueTuple<string, Type>("Version", typeof(int)), null);
 
+            AvalancheX.Services.ServiceProvider.GetService<IPersister>().Execute("pItem_D", parameters);
             Delete();
 
             // After deletion the item carries the Delete state and is marked new, so it no longer

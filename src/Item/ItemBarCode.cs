@@ -289,6 +289,7 @@ namespace VELVITO.Library.Item
                 { ("IDUser", typeof(int)), ApplicationContext.User.Identity.IDUser }
             };
 
+            AvalancheX.Services.ServiceProvider.GetService<IPersister>().Execute("pItemBarCode_D", barCodeMap);
             Delete();
 
             // After the delete the object counts as new again, so a later Update would insert it.

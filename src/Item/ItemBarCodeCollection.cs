@@ -70,7 +70,7 @@ namespace VELVITO.Library.Item
 
         #region Overrides
 
-        private object AddNew()
+        public ItemBarCode AddNew()
         {
             // The new barcode goes after the highest Sort, not after the count. With sorts 1 and 3
             // it gets 4, and in an empty list it gets 1.

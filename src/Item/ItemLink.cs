@@ -725,6 +725,7 @@ namespace VELVITO.Library.Item
                 { "IDItemLink", this.ReadProperty<int>(IDItemLinkProperty) }
             };
 
+            ServiceProvider.GetService<IPersister>().Execute("pItemLink_D", args, -1, true);
             this.Delete();
             // After deletion the object is marked new, so a later Update would insert it again
             // rather than update a row that no longer exists.

@@ -379,7 +379,7 @@ namespace VELVITO.Library.Item
 					};
 
 					// update child object.
-					this.Update("pItemCode_IUD", paramMap);
+					this.Update("pItemMeasure_IUD", paramMap);
 
 					// The cast assumes the procedure always fills the output parameter; a null
 					// there throws.
@@ -389,7 +389,7 @@ namespace VELVITO.Library.Item
 				else
 				{
 					// update child object.
-					this.Update("pItemCode_IUD");
+					this.Update("pItemMeasure_IUD");
 				}
 			}
 			MarkOld();

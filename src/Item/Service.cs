@@ -44,7 +44,7 @@ namespace VELVITO.Library.Item
        
         public static void Get(EventHandler<DataPortalResult<Service>> callback, int idItem)
         {
-            DataPortal.BeginFetch<Service>(idItem, callback);
+            DataPortal.BeginFetch<Service>(new Criteria(idItem, int.MinValue), callback);
         }
 
         

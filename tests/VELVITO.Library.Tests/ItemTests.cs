@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using AvalancheX;
+using AvalancheX.Transport.Client;
 using AvalancheX.Validation;
 using VELVITO.Example;
 using VELVITO.Library.Item;
@@ -71,6 +72,18 @@ namespace VELVITO.Library.Tests
             article.Save();
             Assert.Empty(ArticleEdit.Get(article.IDItem).ItemCodeCollection);
             Assert.NotNull(ArticleEdit.NewAsync(1, false).Result.ObjectAttributeTreeCollection);
+            DataPortalResult<Article> loaded = null;
+            Article.Get((sender, e) => loaded = e, article.IDItem);
+            Assert.Equal(("Winter tyre 205/55 R16", null), (loaded.Object?.Name, loaded.Error));
+
+            ItemMeasure measure = ItemMeasure.New(article.IDItem, 1);
+            measure.Width = 205m;
+            measure.Save();
+            Assert.Equal(205m, ItemMeasure.Get(article.IDItem, 1, false).Width);
+
+            fetched.Delete();
+            fetched.Save();
+            Assert.DoesNotContain(Host.Database.Rows("Item"), i => Equals(i["IDItem"], article.IDItem));
         }
 
         [Theory]
@@ -95,11 +108,19 @@ namespace VELVITO.Library.Tests
             barCode.IDBarCodeType = 13;
             barCode.Value = "8594000000013";
             article.ItemUnitDefault.ItemBarCodeCollection.Add(barCode);
+            ItemBarCode added = article.ItemUnitDefault.ItemBarCodeCollection.AddNew();
+            added.IDBarCodeType = 13;
+            added.Value = "8594000000020";
             article.Save();
 
-            Assert.Equal(new[] { "8594000000013" }, ItemUnitDefault.Get(article.IDItem, 2001, 1).ItemBarCodeCollection.Select(b => b.Value));
+            Assert.Equal(new[] { ((short)1, "8594000000013"), ((short)2, "8594000000020") },
+                ItemUnitDefault.Get(article.IDItem, 2001, 1).ItemBarCodeCollection.Select(b => (b.Sort, b.Value)).OrderBy(b => b.Sort));
             Assert.True(ItemBarCodeExists.Execute(int.MinValue, "8594000000013", 1).Result);
             Assert.False(ItemBarCodeExists.Execute(article.IDItem, "8594000000013", 1).Result);
+
+            article.ItemUnitDefault.ItemBarCodeCollection.Remove(barCode);
+            article.Save();
+            Assert.Equal(new[] { "8594000000020" }, ItemUnitDefault.Get(article.IDItem, 2001, 1).ItemBarCodeCollection.Select(b => b.Value));
         }
 
         [Fact]
@@ -204,10 +225,17 @@ namespace VELVITO.Library.Tests
             Assert.Empty(fetched.ItemLinkAccessoryCollection);
             ItemLink read = fetched.ItemLinkAccessoryServiceCollection.Single();
             Assert.Equal((fitting.ItemCode, "Wheel fitting", 4, 1.5m), (read.CodeItemTo, read.NameItemTo, read.IDUnitTo, read.AmountTo));
+            DataPortalResult<Service> loaded = null;
+            Service.Get((sender, e) => loaded = e, fitting.IDItem);
+            Assert.Equal(("Wheel fitting", null), (loaded.Object?.Name, loaded.Error));
 
             Assert.Equal(Tuple.Create(article.IDItem, fitting.IDItem, 2020, int.MinValue), ItemsLinksSelect.Execute(new List<int> { article.IDItem }, 10).Single());
             var rate = ItemsLinkRatesSelect.Execute(new List<string> { article.ItemCode }, 1, 10)[article.ItemCode].Single();
             Assert.Equal((fitting.ItemCode, 1m, 1.5m), (rate.Item3, rate.Item2, rate.Item6));
+
+            fetched.ItemLinkAccessoryServiceCollection.Remove(read);
+            fetched.Save();
+            Assert.Empty(ItemLinks.Get(article.IDItem, 2001).ItemLinkAccessoryServiceCollection);
         }
 
         [Fact]

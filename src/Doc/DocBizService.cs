@@ -831,9 +831,9 @@ namespace VELVITO.Library.Doc
                         flowForDebt = FlowForDebt.New(docBiz.IDDoc, docBiz.FlowForDebtPaymentCollection.GetNewRowNumber(), 30, 0, int.MinValue, int.MinValue);
                         docBiz.FlowForDebtPaymentCollection.AddNew(flowForDebt);
                     }
-                    // The receivable follows the master total of the calc type: excl VAT for type
-                    // 10, incl VAT otherwise.
-                    flowForDebt.Price = docBiz.IDVATCalcType == 10 ? docBiz.PriceTotalExclVAT : docBiz.PriceTotalInclVAT;
+                    // The receivable is the total incl VAT, whichever side the calc type works
+                    // from.
+                    flowForDebt.Price = docBiz.PriceTotalInclVAT;
                     break;
             }
         }
@@ -1151,6 +1151,7 @@ namespace VELVITO.Library.Doc
 
         /// <summary>
         /// A new item gets its reward and VAT calculated, then the whole document is recalculated.
+        /// Without a document only the item's VAT is.
         /// </summary>
         public void FlowInserted(IDocBiz docBiz, IFlowBiz flowBiz)
         {
@@ -1159,7 +1160,10 @@ namespace VELVITO.Library.Doc
                 flowBiz.RewardReCalc();
             }
             this.FlowBizFlowReCalc(flowBiz);
-            this.BizDocReCalc(docBiz, suppressUpdateDebt: false);
+            if (docBiz != null)
+            {
+                this.BizDocReCalc(docBiz, suppressUpdateDebt: false);
+            }
         }
 
         /// <summary>

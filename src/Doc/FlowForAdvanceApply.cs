@@ -133,13 +133,12 @@ namespace VELVITO.Library
       }
 
       /// <summary>
-      /// The change is cleared before PriceNew is reset; the setter then adds Price minus PriceNew
-      /// back to _priceChange.
+      /// PriceNew is reset to Price first, then the change is cleared, so nothing stays pending.
       /// </summary>
       public void RollbackPriceNew()
       {
-        _priceChange = 0m;
         PriceNew = Price;
+        _priceChange = 0m;
       }
 
       /// <summary>

@@ -237,8 +237,8 @@ namespace VELVITO.Library.Doc
         }
 
         /// <summary>
-        /// Sends every dirty text in one table-valued call and then lets each item mark itself
-        /// saved. The column order IDObject, IDType, Text must match the rows added below.
+        /// Sends every removed and dirty text in one table-valued call and then lets each item mark
+        /// itself saved. The column order IDObject, IDType, Text must match the rows added below.
         /// </summary>
         internal void Update()
         {
@@ -249,14 +249,21 @@ namespace VELVITO.Library.Doc
             dt.Columns.Add("IDType", typeof(int));
             dt.Columns.Add("Text", typeof(string));
 
+            // A removed text that was stored goes as a row with a null text, which deletes it.
+            FlowText[] deleted = DeletedList.Where(p => p.IsDirty && !p.IsNew).ToArray();
+            foreach (var t in deleted)
+            {
+                dt.Rows.Add(t.IDFlow, t.IDTextType, DBNull.Value);
+            }
+
             FlowText[] tarr = this.Where(p => p.IsDirty).ToArray();
             foreach (var t in tarr)
             {
                 dt.Rows.Add(t.IDFlow, t.IDTextType, t.Text);
             }
 
-            // The collection can be dirty while no item is, for example when only removals
-            // happened. In that case no call is made.
+            // The collection can be dirty while no row is to be sent, for example when only
+            // unsaved texts were removed. In that case no call is made.
             if (dt.Rows.Count > 0)
             {
                 var db = ServiceProvider.GetService<IPersister>();
@@ -265,6 +272,9 @@ namespace VELVITO.Library.Doc
                 db.Execute("pFlowText_Batch_IUD", data, -1, true);
                 // Items are marked saved only after Execute returns, so a failing call leaves them
                 // dirty.
+                foreach (var t in deleted)
+                    t.MarkNew();
+                DeletedList.Clear();
                 foreach (var t in tarr)
                     t.UpdateBatch();
             }

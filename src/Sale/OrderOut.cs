@@ -862,7 +862,7 @@ namespace VELVITO.Library.Sale
             // below.
             decimal priceTotalSum = advanceList.Sum(v => v.Item3);
 
-            // The rounded document total is what the parts are shared from.
+            // The document's cash rounding is what the parts share.
             decimal priceTotal = PriceTotalRoundInclVAT;
             decimal priceSum = 0;
             decimal priceUnit = new decimal(0.01);
@@ -2489,7 +2489,7 @@ namespace VELVITO.Library.Sale
         public bool CanCloseDocInTask()
         {
             _suppressCanClose = true;
-            bool result = base.CanDeleteDoc();
+            bool result = base.CanClose();
             _suppressCanClose = false;
             return result;
         }

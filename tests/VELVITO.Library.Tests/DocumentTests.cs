@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using AvalancheX.Services;
 using VELVITO.Example;
 using VELVITO.Library.Common;
 using VELVITO.Library.Doc;
@@ -40,17 +41,23 @@ namespace VELVITO.Library.Tests
         [Fact]
         public void OrderWithLinesIsSavedAndFetchedBack()
         {
-            OrderOut order = (OrderOut)NewDocument(10013, (9001, 4, 2420m), (9002, 2, 3025m)).Save();
+            OrderOut order = NewDocument(10013, (9001, 4, 2420m), (9002, 2, 3025m));
+            order.FlowCollection.First().FlowNote = "Winter set";
+            order = (OrderOut)order.Save();
 
             OrderOut fetched = OrderOut.Get(order.IDDoc);
+            Assert.Equal("Winter set", fetched.FlowCollection.Single(f => f.IDItem == 9001).FlowNote);
             Assert.Equal(new[] { (9001, 4m, 9680m), (9002, 2m, 6050m) }, fetched.FlowCollection.Select(f => (f.IDItem, f.Amount, f.PriceTotalInclVAT)).OrderBy(f => f.Item1));
             Assert.Equal((15730m, 13000m), (fetched.PriceTotalInclVAT, fetched.PriceTotalExclVAT));
 
             // A line taken out of the saved order is gone from it and from its totals.
             fetched.FlowCollection.Single(f => f.IDItem == 9002).DeleteFlow();
+            // A removed line text is gone too.
+            FlowTextCollection texts = fetched.FlowCollection.Single(f => f.IDItem == 9001).FlowTextCollection;
+            texts.Remove(texts.Single());
             fetched.Save();
             OrderOut shorter = OrderOut.Get(order.IDDoc);
-            Assert.Equal((9001, 9680m, 8000m), (shorter.FlowCollection.Single().IDItem, shorter.PriceTotalInclVAT, shorter.PriceTotalExclVAT));
+            Assert.Equal((9001, 9680m, 8000m, ""), (shorter.FlowCollection.Single().IDItem, shorter.PriceTotalInclVAT, shorter.PriceTotalExclVAT, shorter.FlowCollection.Single().FlowNote));
         }
 
         [Theory]
@@ -83,6 +90,8 @@ namespace VELVITO.Library.Tests
             OrderOut order = (OrderOut)NewDocument(10013, (9001, 2, 1210.20m), (9002, 1, 3025m), (9003, 3, 112.13m)).Save();
 
             OrderOut fetched = OrderOut.Get(order.IDDoc);
+            // A line reported as inserted without its document is only recalculated itself.
+            ServiceProvider.GetService<IDocBizService>().FlowInserted(null, fetched.FlowCollection.First());
             Assert.Equal(new[] { (9001, 2000.22m, 420.18m), (9002, 2499.86m, 525.14m), (9003, 300.36m, 36.03m) },
                 fetched.FlowCollection.Select(f => (f.IDItem, f.VATBase, f.VATValue)).OrderBy(f => f.IDItem));
             Assert.Equal(new[] { (1, 0.21m, 4500.08m, 945.32m), (2, 0.12m, 300.36m, 36.03m) },
@@ -130,6 +139,7 @@ namespace VELVITO.Library.Tests
 
             Assert.Equal("Cannot close unsaved document.", (await Assert.ThrowsAsync<InvalidOperationException>(() => order.Close())).Message);
             Assert.Equal("Cannot close document.", (await Assert.ThrowsAsync<InvalidOperationException>(() => empty.Close())).Message);
+            Assert.False(empty.CanCloseDocInTask());
         }
 
         [Fact]
@@ -205,6 +215,11 @@ namespace VELVITO.Library.Tests
             apply.PriceNew = 1600m;
 
             Assert.Equal(new[] { "The applied amount exceeds the remaining advance or would become negative." }, apply.BrokenRulesCollection.Select(r => r.Description));
+            // Rolled back, nothing is pending: the remaining advance stays as it was.
+            decimal rest = apply.PriceAdvanceBlockRest;
+            apply.RollbackPriceNew();
+            apply.CommitPriceNew();
+            Assert.Equal((1000m, rest), (apply.Price, apply.PriceAdvanceBlockRest));
         }
 
         // D-4: the database keeps a payment's debts with the opposite sign; a payment taken out is cancelled by a negated copy.
@@ -307,6 +322,11 @@ namespace VELVITO.Library.Tests
             Assert.Equal((before.PriceDebt + 7260m, before.PriceDebtOverdue + 7260m), (overdue.PriceDebt, overdue.PriceDebtOverdue));
             // What is left of the credit (at most 2 740) does not cover a second invoice of 4 840.
             Assert.Equal(0, ForCustomer(10010, (9001, 2, 2420m)).DocBizCond.CreditState);
+            // An invoice worked from its prices excl. VAT is owed with its VAT too.
+            Host.Database.Execute("pDocTax_U", new AvalancheX.Data.DataMap { { "IDDoc", invoice.IDDoc }, { "IDVATCalcType", 10 } });
+            OrderOut exclVAT = OrderOut.Get(invoice.IDDoc);
+            exclVAT.FlowCollection.Single().Amount = 2;
+            Assert.Equal((10, 4000m, 4840m, 4840m), (exclVAT.IDVATCalcType, exclVAT.PriceTotalExclVAT, exclVAT.PriceTotalInclVAT, exclVAT.FlowForDebtPriceTotal));
         }
 
         // D-7: an invoice in EUR is taxed at the owner's tax rate into CZK, and its debt counts in a CZK document's statistics.

@@ -74,14 +74,13 @@ namespace VELVITO.Library.PriceList
         #region Server DataPortal
 
         /// <summary>
-        /// The IDOwner parameters are built but not passed to the call, so the procedure receives
-        /// only its name and child factory.
+        /// Reads the value types of the signed-in user's owner.
         /// </summary>
         private void Fetch()
         {
             var parameters = new DataMap(1);
             parameters.Add("IDOwner", ApplicationContext.User.Identity.IDOwner);
-            Fetch("pPriceListValueType_S", PriceListValueType.Get);
+            Fetch("pPriceListValueType_S", parameters, PriceListValueType.Get);
         }
 
         /// <summary>

@@ -153,6 +153,9 @@ namespace VELVITO.Library.Tests
             Assert.True(price.HasVAT && price.IsEditable);
             Assert.False(types.Single(t => t.Code == "DISCOUNT").HasVAT);
             Assert.False(types.Single(t => t.Code == "DISCOUNT").IsEditable);
+            // Another owner's value type is not read.
+            Host.Database.Insert("PriceListValueType", new Dictionary<string, object> { ["IDPriceListValueType"] = 901, ["Code"] = "OTHER", ["IDOwner"] = Host.IDOwner + 1, ["IsSystem"] = false });
+            Assert.DoesNotContain("OTHER", (await PriceListValueTypeCollection.GetAsync("PriceListValueTypeX")).Select(t => t.Code));
         }
 
         [Theory]

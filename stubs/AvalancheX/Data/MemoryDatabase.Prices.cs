@@ -1,8 +1,8 @@
-// Stand-in for the project's stored procedures that search prices for a scope of contacts and read a supplier's
-// catalogue preset (not available): part of the in-memory database (MemoryDatabase.cs, answered as the computed
-// procedures of MemoryDatabase.Computed.cs are), written from their callers in src/PriceList (PriceSearch,
-// PriceSearchValueRoleCollection, PriceSearchValueTypeCollection, PriceSearchScopeCollection, PriceSearchContactRoleCollection)
-// and src/Purchase (SupplierItemBySupplierSelect).
+// Stand-in for the project's stored procedures that search prices for a scope of contacts, read an owner's price value
+// types and read a supplier's catalogue preset (not available): part of the in-memory database (MemoryDatabase.cs,
+// answered as the computed procedures of MemoryDatabase.Computed.cs are), written from their callers in src/PriceList
+// (PriceSearch, PriceListValueTypeCollection, PriceSearchValueRoleCollection, PriceSearchValueTypeCollection,
+// PriceSearchScopeCollection, PriceSearchContactRoleCollection) and src/Purchase (SupplierItemBySupplierSelect).
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -23,7 +23,14 @@ namespace AvalancheX.Data
                 { "pPriceSearchValueRole_S", (db, map) => db.PriceSearchValues(map) },
                 { "pPriceSearchValueType_S", (db, map) => db.PriceSearchValues(map) },
                 { "pSupplierItem_BySupplier_S", (db, map) => db.SupplierItemPreset(map) },
+                { "pPriceListValueType_S", (db, map) => db.PriceListValueTypes(map) },
             };
+
+        /// <summary>pPriceListValueType_S: the value types of the owner IDOwner and the system ones (IsSystem), which every owner reads.</summary>
+        private List<Dictionary<string, object>> PriceListValueTypes(DataMap map)
+        {
+            return RowsOf("PriceListValueType").Where(r => Same(Cell(r, "IDOwner"), Value(map, "IDOwner")) || Equals(Cell(r, "IsSystem"), true)).ToList();
+        }
 
         /// <summary>The column of a price row that a contact role names (PriceSearch.SearchContactRoleCollection: 20 supplier, 30 mediator).</summary>
         private static readonly Dictionary<int, string> PriceContactRoleColumns = new Dictionary<int, string> { { 20, "IDSupplier" }, { 30, "IDMediator" } };

@@ -293,9 +293,12 @@ namespace VELVITO.Library.Contact
         /// </summary>
         public DateTime? STKDate
         {
-            // Unlike DateRegistration, DateTime.MinValue is not turned into null here. The
-            // non-nullable property value converts implicitly, so this getter never returns null.
-            get { return ReadProperty(STKDateProperty); }
+            // As for DateRegistration, DateTime.MinValue marks a missing date and becomes null.
+            get
+            {
+                var stkDate = ReadProperty(STKDateProperty);
+                return stkDate != DateTime.MinValue ? stkDate : (DateTime?)null;
+            }
         }
 
         /// <summary>

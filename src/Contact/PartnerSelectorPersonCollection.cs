@@ -4,6 +4,7 @@ using AvalancheX.Data;
 using AvalancheX.Serialization;
 using AvalancheX.Transport.Client;
 using System;
+using System.Globalization;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using static AvalancheX.ApplicationContext;
@@ -170,11 +171,10 @@ namespace VELVITO.Library.Contact
             _bornMonth = criteria.BornMonth;
             _bornYear = criteria.BornYear;
             // int.MinValue marks a birth date part as not given. A full date is built only when
-            // all three parts are set. An invalid combination such as day 31 in month 2 makes the
-            // DateTime constructor throw.
+            // all three parts are set and make a real date; day 31 in month 2 builds none.
             if (_bornDay != int.MinValue && _bornMonth != int.MinValue && _bornYear != int.MinValue)
             {
-                _bornDate = new DateTime(_bornYear, _bornMonth, _bornDay);
+                DateTime.TryParseExact($"{_bornYear:D4}{_bornMonth:D2}{_bornDay:D2}", "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out _bornDate);
             }
 
 

@@ -165,11 +165,6 @@ namespace VELVITO.Library.Core
             if (number == null || string.IsNullOrEmpty(number.Trim()))
                 return string.Empty;
 
-            // Only the last nine characters are kept, so "0049301234567" becomes "301234567"
-            // before the prefix is worked out.
-            if (number.Length > 9)
-                number = number.Substring(number.Length - 9, 9);
-
             // int.MinValue means no country, and the number then comes back as it was given.
             if (idCountry != int.MinValue)
             {

@@ -55,9 +55,9 @@ namespace VELVITO.Library.Core
 
         public ContactVATNumCountry AddNew()
         {
-            // Passes the collection's contact ID to New as the country argument, so the new item's
-            // IDCountry is set to that value.
-            var item = ContactVATNumCountry.New(_idContact);
+            // The new item has no country yet and belongs to the collection's contact.
+            var item = ContactVATNumCountry.New(int.MinValue);
+            item.IDContact = _idContact;
             Add(item);
             return item;
         }

@@ -123,6 +123,7 @@ namespace VELVITO.Library.Tests
         [InlineData("00421905111222", 185, "+421905111222")]
         [InlineData("004219051", 185, "+4219051")]
         [InlineData("420777123456", 53, "+420777123456")]
+        [InlineData("15112345678", 54, "+4915112345678")]
         [InlineData(" ", 53, "")]
         public void PhoneNumberGetsCountryPrefix(string number, int idCountry, string expected)
         {
@@ -148,6 +149,8 @@ namespace VELVITO.Library.Tests
                 (company.Name, company.Street, company.HouseNum, company.City, company.Zip, company.IDLegalForm, company.NumTax));
             Assert.Equal(("CZ27082440", true, true), (company.NumVATSK, company.VATNumData.IsVerified, company.VATNumData.IsUnreliable));
             Assert.False(company.CanOverwriteByARES());
+            ContactVATNumCountry added = ContactVATNumCountryCollection.Get(5001).AddNew();
+            Assert.Equal((5001, int.MinValue), (added.IDContact, added.IDCountry));
         }
 
         [Fact]

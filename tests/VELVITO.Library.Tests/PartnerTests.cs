@@ -54,7 +54,7 @@ namespace VELVITO.Library.Tests
             ContactVehicle fetched = ContactVehicle.Get(first.IDContact);
             Assert.Equal(("1AB2345", "VF1AAA00000000001", 53, 100), (fetched.SPZ, fetched.VIN, fetched.IDRegistrationCountry, fetched.IDVehicleKind));
             ContactVehicleInfo info = ContactVehicleInfo.Get(first.IDContact, Host.IDOwner);
-            Assert.Equal(("1AB2345", "Skoda", "Skoda - Octavia", ""), (info.SPZ, info.BrandName, info.ModelSerie, info.OwnerName));
+            Assert.Equal(("1AB2345", "Skoda", "Skoda - Octavia", "", null), (info.SPZ, info.BrandName, info.ModelSerie, info.OwnerName, info.STKDate));
             int idSecond = PartnerLinkCollection.Get(customer.IDPartner, PartnerLinkDirection.From2To).Single().IDContact;
             Assert.Equal(new[] { ("1AB2345", "Skoda", "Skoda - Octavia", ""), ("2BC3456", "Volkswagen", "Volkswagen - Golf", "Majitel s.r.o.") },
                 ContactVehicleInfoCollection.Get(new[] { first.IDContact, idSecond }, Host.IDOwner).Select(v => (v.SPZ, v.BrandName, v.ModelSerie, v.OwnerName)).OrderBy(v => v.SPZ));
@@ -285,6 +285,13 @@ namespace VELVITO.Library.Tests
             selector.Search(PartnerSelector.SelectedType.Person);
             Assert.Equal((person.IDContact, PartnerSelector.ResultState.ContactExistsOnly), (selector.PartnerSelectorPersonCollection[0].IDContact, selector.PartnerSelectorPersonCollection[0].ResultState));
             Assert.Equal(2, selector.PartnerSelectorPersonCollection.Count);
+
+            // A birthday that is no date (31 April) finds nobody.
+            selector.PersonBornDay = 31;
+            selector.PersonBornMonth = 4;
+            selector.PersonBornYear = 1970;
+            selector.Search(PartnerSelector.SelectedType.Person);
+            Assert.Equal(new[] { PartnerSelector.ResultState.None }, selector.PartnerSelectorPersonCollection.Select(p => p.ResultState));
         }
 
         // CT-5: bank accounts are saved with their company.
